@@ -138,7 +138,7 @@ namespace PribeRel
         {
             if (version == 2019)
             {
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     if (cHelper.ColumnExist("Banken", "FaelligkeitVorschlag_Reihung", conn, trans))
                     {
@@ -321,7 +321,7 @@ namespace PribeRel
 
                 string SQL = String.Empty;
                 // Access has no Mandant column; SQL Server requires one, with NOT NULL.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE TABLE [Banken] (" +
                             "[Nr] Long," +
@@ -368,7 +368,7 @@ namespace PribeRel
 
                 // On Access the primary key comes from this index with WITH PRIMARY, because the
                 // Nr column above has none.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE UNIQUE INDEX PrimaryKey ON Banken(Nr) WITH PRIMARY";
                 }
@@ -381,7 +381,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE TABLE [Banken_Konditionen] (" +
                                 "[Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY," +
@@ -427,7 +427,7 @@ namespace PribeRel
             // The tenant filter is added only for SQL Server; a given where must already start
             // with WHERE, since it is extended with AND. For Mandant 3 the result is " WHERE
             // Banken.Mandant=3".
-            if (Provider == cConnection.enProvider.SQLClient)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -443,7 +443,7 @@ namespace PribeRel
 
         public override async Task<DataTable> TableViewAsync(string where, string orderby, List<cParameter> parameter = null)
         {
-            if (Provider == cConnection.enProvider.SQLClient)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {

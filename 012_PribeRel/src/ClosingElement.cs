@@ -143,7 +143,7 @@ namespace PribeRel
                 string sqlString = "SELECT COUNT(Nr) AS myCounter FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                 // On Access_SQL names are unique per client. On other providers they are unique
                 // across the whole table.
-                if (this.Provider == cConnection.enProvider.Access_SQL)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                     sqlString += " AND Mandant=@Mandant";
                 using (cConnection connection = new cConnection(this.Provider, this.ConnectionString))
                 {
@@ -151,7 +151,7 @@ namespace PribeRel
                     using (cCommand command = new cCommand(sqlString, connection))
                     {
                         command.Parameters.Add(new cParameter("@Bezeichnung", (object)this.Bezeichnung));
-                        if (this.Provider == cConnection.enProvider.Access_SQL)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                             command.Parameters.Add(new cParameter("@Mandant", (object)this.Mandant));
                         if (cHelper.VarToInt(command.ExecuteScalar()) > 0)
                             return enValidation.BezeichnungVorhanden;
@@ -163,7 +163,7 @@ namespace PribeRel
 
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            if (this.Provider == cConnection.enProvider.Access_SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + this.Tabellenname + ".Mandant=" + this.Mandant.ToString();
@@ -188,7 +188,7 @@ namespace PribeRel
             string commandText = "";
             // The Access_SQL branch creates the SQL Server table with a client column. All other
             // providers get the Access table without one.
-            if (this.Provider == cConnection.enProvider.Access_SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
                 commandText = "CREATE TABLE [Buchungstextvorlage] ([Nr] int, [Bezeichnung] nvarchar(50), [Buchungstext] nvarchar(255), [Mandant] int NOT NULL)";
             else
                 commandText = "CREATE TABLE [Buchungstextvorlage] ([Nr] Long, [Bezeichnung] VarChar(50), [Buchungstext] VarChar(255))";

@@ -97,7 +97,7 @@ namespace PribeRel
             {
                 // For the ACC provider the year comes from the Einstellungen table and wj is
                 // ignored. Other providers look up the fiscal year by its number.
-                if (provider == cConnection.enProvider.ACC)
+                if (provider == cConnection.enProvider.Access)
                 {
                     using (cConnection conn = new cConnection(provider, connectionstring))
                     {

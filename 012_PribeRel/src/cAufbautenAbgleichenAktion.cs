@@ -51,7 +51,7 @@ namespace PribeRel
         /// </summary>
         public string AufbauAbgleichen(cJahresabschluss_Aufbau aufbau)
         {
-            if (this.Provider == cConnection.enProvider.SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 throw new Exception("Diese Funktion ist nur im Access Betrieb möglich!");
             }

@@ -69,7 +69,7 @@ namespace PribeRel
 
             // Prüfen, ob die Bezeichnung bereits vorhanden ist
             string CommandString = String.Empty;
-            if (Provider == cConnection.enProvider.OLEDB)
+            if (Provider == cConnection.enProvider.Access)
             {
                 CommandString = "SELECT COUNT(Nr) AS myCounter FROM " + Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
             }
@@ -83,7 +83,7 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand(CommandString, conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Bezeichnung", Bezeichnung));
-                    if (Provider == cConnection.enProvider.SQLClient)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -109,7 +109,7 @@ namespace PribeRel
         public override System.Data.DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
             string CommandString = "SELECT Nr, Bezeichnung, Anmerkung FROM " + this.Tabellenname;
-            if (Provider == cConnection.enProvider.SQLClient)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Same Mandant filter as for banks: only on SQL Server, with AND when a where is
                 // passed in.
@@ -154,7 +154,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.OLEDB)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = "CREATE TABLE [Belegkreise] (" +
                                   "[Nr] Long," +
@@ -177,7 +177,7 @@ namespace PribeRel
 
             // Holds the last document and open-item number per Belegkreis; on SQL Server also per
             // Mandant and Wirtschaftsjahr.
-            if (Provider == cConnection.enProvider.OLEDB)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = "CREATE TABLE [Belegkreis_Nummern] (" +
                               "[Belegkreis] VarChar(5)," +

@@ -57,7 +57,7 @@ namespace PribeRel
 
 			// In Access the supplementary figures live in the single row Nr = 1. Other providers
 			// key the row by client and fiscal year.
-			if (db.Conn.Provider == cConnection.enProvider.MSAccess)
+			if (db.Conn.Provider == cConnection.enProvider.Access)
 			{
 				items.Add("Nr", 1);
 			}
@@ -356,7 +356,7 @@ namespace PribeRel
 
 			DataTable table = new DataTable();
 
-			if (db.Conn.Provider == cConnection.enProvider.MSAccess)
+			if (db.Conn.Provider == cConnection.enProvider.Access)
 			{
 				// The code is matched with LIKE and no wildcard, so it must equal the stored text.
 				// Only digits from the integer are inserted.
@@ -370,7 +370,7 @@ namespace PribeRel
 			// Konten holen
 			using (cCommand command = new cCommand(commandText, db.Conn))
 			{
-				if (db.Conn.Provider != cConnection.enProvider.MSAccess)
+				if (db.Conn.Provider != cConnection.enProvider.Access)
 					command.Parameters.Add(new cParameter("@Mandant", db.Mandant));
 
 				DbDataReader reader = command.ExecuteReader();
@@ -390,7 +390,7 @@ namespace PribeRel
 				{
 					// Access databases hold a single client and year, so no Mandant or
 					// Wirtschaftsjahr filter is applied there.
-					if (db.Conn.Provider == cConnection.enProvider.MSAccess)
+					if (db.Conn.Provider == cConnection.enProvider.Access)
 					{
 						if (i == 0)
 							commandText = "SELECT SUM(Sollbetrag) AS SumSoll FROM Buchungen WHERE Sollkonto=@Konto";
@@ -417,7 +417,7 @@ namespace PribeRel
 						// The fiscal-year parameter is added only for ODBC, while every non-Access
 						// query text references it. Order matters: parameters are added in the
 						// order the placeholders appear in the text.
-						if (db.Conn.Provider == cConnection.enProvider.ODBC)
+						if (db.Conn.Provider == cConnection.enProvider.SQLServer)
 							command.Parameters.Add(new cParameter("@Wirtschaftsjahr", db.Wirtschaftsjahr));
 
 						if (!abschlussbuchungen)
@@ -527,7 +527,7 @@ namespace PribeRel
 		{
 			string commandstring = string.Empty;
 
-			if (this.Provider == cConnection.enProvider.MSAccess)
+			if (this.Provider == cConnection.enProvider.Access)
 				commandstring = "CREATE TABLE [BetrieblicheKZZusatz] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Anlagenzugaenge] Double, [BeschaeftigtenAnzahl] Double, [Kassenumsaetze] Double, [ForderungenAusLLUSt] Double, [KorrekturpostenEK] Double, [KorrekturpostenFKKurz] Double, [KorrekturpostenFKLang] Double, [AusserordentlicheErtrageRuecklagen] Double, [SonstigeErtrageEnthalteneZinsen] Double)";
 			else
 				commandstring = "CREATE TABLE [BetrieblicheKZZusatz] ([Nr] int NOT NULL IDENTITY(1,1) PRIMARY KEY, [Anlagenzugaenge] float, [BeschaeftigtenAnzahl] float, [Kassenumsaetze] float, [ForderungenAusLLUSt] float, [KorrekturpostenEK] float, [KorrekturpostenFKKurz] float, [KorrekturpostenFKLang] float, [AusserordentlicheErtrageRuecklagen] float, [SonstigeErtrageEnthalteneZinsen] float, [Mandant] int NOT NULL, [Wirtschaftsjahr] int NOT NULL)";

@@ -240,13 +240,13 @@ namespace PribeRel
             if (this.AufbauTyp != EnumJahresabschluss_Aufbau_Typ.Kostenhierarchie)
             {
                 string sql = string.Empty;
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "SELECT Pflichtkonto_6, Pflichtkonto_7, Pflichtkonto_Gewinnausschuettung FROM Einstellungen";
                 else
                     sql = "SELECT Pflichtkonto_6, Pflichtkonto_7, Pflichtkonto_Gewinnausschuettung FROM Einstellungen WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                 using (var oComEinstellungen = new cCommand(sql, aktuelleDb.Conn))
                 {
-                    if (Provider == cConnection.enProvider.MSACCESS)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         oComEinstellungen.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         oComEinstellungen.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -354,12 +354,12 @@ namespace PribeRel
                 for (int zeitraum = 0; zeitraum < anzahlZeitraeume; zeitraum++)
                 {
                     commandText = "SELECT Nr FROM Konten WHERE AFAKonto=@AFAKonto";
-                    if (this.Provider == cConnection.enProvider.MSACCESS)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                         commandText += " AND Mandant=@Mandant";
                     using (var oComKonten = new cCommand(commandText, zeitraeume[zeitraum].Datenbank.Conn))
                     {
                         oComKonten.Parameters.Add(new cParameter("@AFAKonto", true));
-                        if (this.Provider == cConnection.enProvider.MSACCESS)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                             oComKonten.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         var oDatareaderKonten = oComKonten.ExecuteReader();
                         oDTVorsteuerkonten = new DataTable();
@@ -413,12 +413,12 @@ namespace PribeRel
                 for (int zeitraum = 0; zeitraum < anzahlZeitraeume; zeitraum++)
                 {
                     commandText = "SELECT Nr FROM Konten WHERE Zahllastkonto=@Zahllastkonto";
-                    if (this.Provider == cConnection.enProvider.MSACCESS)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                         commandText += " AND Mandant=@Mandant";
                     using (var oComKonten = new cCommand(commandText, zeitraeume[zeitraum].Datenbank.Conn))
                     {
                         oComKonten.Parameters.Add(new cParameter("@Zahllastkonto", true));
-                        if (this.Provider == cConnection.enProvider.MSACCESS)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                             oComKonten.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         var oDatareaderKonten = oComKonten.ExecuteReader();
                         oDTZahllastKonto = new DataTable();
@@ -465,13 +465,13 @@ namespace PribeRel
         private double bruttomethodeEigenverbrauch(int zr)
         {
             var commandText = "SELECT Nr FROM Konten WHERE Eigenverbrauch=@Eigenverbrauch";
-            if (this.Provider == cConnection.enProvider.MSACCESS)
+            if (this.Provider == cConnection.enProvider.SQLServer)
                 commandText += " AND Mandant=@Mandant";
             DataTable odtEigenverbrauchKonten = null;
             using (var oComEigenverbrauchKonten = new cCommand(commandText, zeitraeume[zr].Datenbank.Conn))
             {
                 oComEigenverbrauchKonten.Parameters.Add(new cParameter("@Eigenverbrauch", true));
-                if (this.Provider == cConnection.enProvider.MSACCESS)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                     oComEigenverbrauchKonten.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 var oDatareaderEigenverbrauchKonten = oComEigenverbrauchKonten.ExecuteReader();
                 odtEigenverbrauchKonten = new DataTable();
@@ -539,7 +539,7 @@ namespace PribeRel
                 {
                     for (int zeitraum = 0; zeitraum < anzahlZeitraeume; zeitraum++)
                     {
-                        if (this.Provider == cConnection.enProvider.MSUSACCESS)
+                        if (this.Provider == cConnection.enProvider.Access)
                             kontonr = ermittleKontoNrZuKontoInWJ(cHelper.VarToString(rowkonto["Kontonummer"]), cHelper.VarToInt(rowkonto["Nr"]), zeitraum);
                         else
                             kontonr = cHelper.VarToInt(rowkonto["Nr"]);
@@ -621,7 +621,7 @@ namespace PribeRel
                 {
                     durchbuchung = 0;
 
-                    if (this.Provider == cConnection.enProvider.MSUSACCESS)
+                    if (this.Provider == cConnection.enProvider.Access)
                         kontonr = ermittleKontoNrZuKontoInWJ(cHelper.VarToString(row["Kontonummer"]), cHelper.VarToInt(row["Nr"]), zeitraum);
                     else
                         kontonr = cHelper.VarToInt(row["Nr"]);
@@ -754,7 +754,7 @@ namespace PribeRel
                 for (int zeitraum = 0; zeitraum < anzahlZeitraeume; zeitraum++)
                 {
                     durchbuchung = 0;
-                    if (this.Provider == cConnection.enProvider.MSUSACCESS)
+                    if (this.Provider == cConnection.enProvider.Access)
                         kontonr = ermittleKontoNrZuKontoInWJ(cHelper.VarToString(row["Kontonummer"]), cHelper.VarToInt(row["Nr"]), zeitraum);
                     else
                         kontonr = cHelper.VarToInt(row["Nr"]);
@@ -827,7 +827,7 @@ namespace PribeRel
             int gliederungskennzahlsoll = -2;
             var commandKoReEinzelplaetze = string.Empty;
             var commandKoReKostentraeger = string.Empty;
-            if (this.Provider == cConnection.enProvider.MSUSACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 commandKoReEinzelplaetze = "SELECT myKoRe.Nr AS KoReNr, 0 AS KontoNr, myKoRe.Nummer AS InfoNummer, myKoRe.Kuerzel AS InfoKuerzel, myKoRe.Bezeichnung AS InfoBezeichnung, myKoRe.GKZ AS GKZNr, 1 AS InfoTyp FROM Gliederungskennzahlen INNER JOIN [;database=" + zeitraeume[0].Datenbank.KoReDBPfad + "].Kostenstellen AS myKoRe ON Gliederungskennzahlen.Nr = myKoRe.GKZ";
                 commandKoReKostentraeger = "SELECT myKoRe.Nr AS KoReNr, 0 AS KontoNr, myKoRe.Nummer AS InfoNummer, myKoRe.Kuerzel AS InfoKuerzel, myKoRe.Bezeichnung AS InfoBezeichnung, myKoRe.GKZ AS GKZNr, 2 as InfoTyp FROM Gliederungskennzahlen INNER JOIN [;database=" + zeitraeume[0].Datenbank.KoReDBPfad + "].Kostentraeger AS myKoRe ON Gliederungskennzahlen.Nr = myKoRe.GKZ";
@@ -840,14 +840,14 @@ namespace PribeRel
             var commandText = string.Empty;
             if (this.Kostenstellendarstellen)
             {
-                if (this.Provider == cConnection.enProvider.MSUSACCESS)
+                if (this.Provider == cConnection.enProvider.Access)
                     commandText = commandKoReEinzelplaetze + " ORDER BY myKoRe.Nummer, myKoRe.Kuerzel, myKoRe.Bezeichnung";
                 else
                     commandText = commandKoReEinzelplaetze + " ORDER BY Nummer, Kuerzel, Gliederungskennzahlen.Bezeichnung";
             }
             else if (this.Kostentraegerdarstellen)
             {
-                if (this.Provider == cConnection.enProvider.MSUSACCESS)
+                if (this.Provider == cConnection.enProvider.Access)
                     commandText = commandKoReKostentraeger + " ORDER BY myKoRe.Nummer, myKoRe.Kuerzel, myKoRe.Bezeichnung";
                 else
                     commandText = commandKoReKostentraeger + " ORDER BY Nummer, Kuerzel, Gliederungskennzahlen.Bezeichnung";
@@ -884,7 +884,7 @@ namespace PribeRel
                     {
                         tableboxKOreBuchungen = "(SELECT Kosten_Buchungen.Nr, Kosten_Buchungen.Manuell, Kosten_Buchungen.BuchungNr, Kosten_Buchungen.SplitNr, Kosten_Buchungen.Stapel, Kosten_Buchungen.Belegkreis, Kosten_Buchungen.Belegnummer, Kosten_Buchungen.Buchungstext, " + (this.KoreBelegdatum ? "Kosten_Buchungen.KoreBelegdatum" : "Kosten_Buchungen.Belegdatum") + " AS myBelegdatum, False AS IsKostenstelle, Kosten_Buchungen_Positionen.KostentraegerNr AS myKostenstelleNr, Kostentraeger.Nummer AS myKostenstelleNummer, Kostentraeger.Kuerzel AS myKostenstelleKuerzel, Kostentraeger.Bezeichnung AS myKostenstelleBezeichnung, IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,HabenkontoSachkontoart,SollkontoSachkontoart) AS mySachkontoart, IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,HabenkontoNr,SollkontoNr) AS myKontoNr, IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,Habenkontonummer,Sollkontonummer) AS myKontoNummer, IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,Habenkontobezeichnung,Sollkontobezeichnung) AS myKontoBezeichnung, IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,HabenkontoGemeinkostenart,SollkontoGemeinkostenart) AS myGemeinkostenart, IIf(Fix=" + cHelper.BoolToDatenbankBool(true, this.Provider) + ",0,IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,0,Kosten_Buchungen_Positionen.Betrag)) AS mySollVariabel, IIf(Fix=" + cHelper.BoolToDatenbankBool(true, this.Provider) + ",0,IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,Kosten_Buchungen_Positionen.Betrag,0)) AS myHabenVariabel, IIf(Fix=" + cHelper.BoolToDatenbankBool(true, this.Provider) + ",IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,0,Kosten_Buchungen_Positionen.Betrag),0) AS mySollFix, IIf(Fix=" + cHelper.BoolToDatenbankBool(true, this.Provider) + ",IIf(HabenkontoSachkontoart=3 Or HabenkontoSachkontoart=4,Kosten_Buchungen_Positionen.Betrag,0),0) AS myHabenFix, Kostentraeger.GKZ AS myGKZ FROM Kosten_Buchungen INNER JOIN (Kostentraeger INNER JOIN Kosten_Buchungen_Positionen ON Kostentraeger.Nr = Kosten_Buchungen_Positionen.KostentraegerNr) ON Kosten_Buchungen.Nr = Kosten_Buchungen_Positionen.KostenNr WHERE Kosten_Buchungen_Positionen.KostentraegerNr>0)";
                     }
-                    if (this.Provider == cConnection.enProvider.MSACCESS)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                         tableboxKOreBuchungen += " AS DerivedTbl";
 
                     // The sum is negated, so cost (Soll) comes out negative, matching the
@@ -2155,13 +2155,13 @@ namespace PribeRel
             double soll2 = 0;
             string sql = string.Empty;
             var Verrechnungkonto = 0;
-            if (Provider == cConnection.enProvider.MSUSACCESS)
+            if (Provider == cConnection.enProvider.Access)
                 sql = "SELECT Nr FROM Konten WHERE Kontonummer='0000'";
             else
                 sql = "SELECT Nr FROM Konten WHERE Kontonummer='0000' AND Mandant=@Mandant";
             using (var com = new cCommand(sql, datenbank.Conn))
             {
-                if (Provider == cConnection.enProvider.MSACCESS)
+                if (Provider == cConnection.enProvider.SQLServer)
                     com.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 Verrechnungkonto = cHelper.VarToInt(com.ExecuteScalar());
             }
@@ -2247,7 +2247,7 @@ namespace PribeRel
             var sql = string.Empty;
             if (AufbauTyp == EnumJahresabschluss_Aufbau_Typ.Bilanz || AufbauTyp == EnumJahresabschluss_Aufbau_Typ.GuV)
             {
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // With a single period, only accounts with any balance column filled, plus the
                     // profit account, are read. With several periods all mapped accounts are read,
@@ -2266,7 +2266,7 @@ namespace PribeRel
                     if (anzahlZeitraeume == 1)
                         com.Parameters.Add(new cParameter("@Jahresgewinnkonto", JahresgewinnVerlustKonto));
                     com.Parameters.Add(new cParameter("@Auswertungtyp", (int)AufbauTyp));
-                    if (Provider == cConnection.enProvider.MSACCESS)
+                    if (Provider == cConnection.enProvider.SQLServer)
                         com.Parameters.Add(new cParameter("@Mandant", MandantNr));
                     using (var oda = new cDataAdapter(com))
                     {
@@ -2280,7 +2280,7 @@ namespace PribeRel
             {
                 string sqltmp = string.Empty;
                 var databasepath = string.Empty;
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     if (anzahlZeitraeume > 1)
                     {
@@ -2350,7 +2350,7 @@ namespace PribeRel
             var ergebnisvortrage = new List<Ergebnisvortraege>();
 
             string query = string.Empty;
-            if (Provider == cConnection.enProvider.MSUSACCESS)
+            if (Provider == cConnection.enProvider.Access)
                 query = "SELECT Distinct Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, Konten.Gliederungskennzahl_Haben, Konten.Gliederungskennzahl_Soll, Konten.Anfangshaben, Konten.Anfangssoll FROM Gliederungskennzahlen INNER JOIN Konten ON (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Haben) OR (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Soll) WHERE (Konten.Nr=@Ergebnisvortrag) AND Gliederungskennzahlen.GKZ_Auswertung_Typ=@GKZAuswertungTyp ORDER BY Konten.Kontonummer DESC";
             else
                 query = "SELECT Distinct Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, Konten.Gliederungskennzahl_Haben, Konten.Gliederungskennzahl_Soll, Anfangshaben, Anfangssoll FROM Gliederungskennzahlen INNER JOIN Konten ON (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Haben) OR (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Soll) LEFT JOIN Kontensalden ON Konten.Nr=Kontensalden.KontoNr WHERE Konten.Nr=@Ergebnisvortrag AND Gliederungskennzahlen.GKZ_Auswertung_Typ=@GKZAuswertungTyp AND COALESCE(Kontensalden.Wirtschaftsjahr, " + Wirtschaftsjahr.ToString() + ")=" + Wirtschaftsjahr.ToString() + " ORDER BY Konten.Kontonummer DESC";
@@ -2368,7 +2368,7 @@ namespace PribeRel
                 }
                 oDataReader.Close();
             }
-            if (Provider == cConnection.enProvider.MSUSACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Every .mdb in the folder is checked. Only files that end before the current
                 // period count, and a file that fails is skipped silently. Each connection is
@@ -2515,10 +2515,10 @@ namespace PribeRel
             int gliederungskennzahlhaben = -1; // -1, wegen GKZ 0
             int gliederungskennzahlsoll = -2; // -2, GKZ auf -1 bereits benutzt
 
-            using (var com = new cCommand("SELECT Distinct Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, Konten.Gliederungskennzahl_Haben, Konten.Gliederungskennzahl_Soll, (SELECT Bezeichnung FROM Gliederungskennzahlen WHERE Nr=Konten.Gliederungskennzahl_Haben) AS HabenGKZBezeichnung, (SELECT Bezeichnung FROM Gliederungskennzahlen WHERE Nr=Konten.Gliederungskennzahl_Soll) AS SollGKZBezeichnung FROM Gliederungskennzahlen INNER JOIN Konten ON (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Haben) OR (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Soll) WHERE Gliederungskennzahlen.GKZ_Auswertung_Typ=@Typ" + (Provider == cConnection.enProvider.MSACCESS ? " AND Gliederungskennzahlen.Mandant=@Mandant" : string.Empty) + " ORDER BY Konten.Kontonummer DESC", aktuelleDb.Conn))
+            using (var com = new cCommand("SELECT Distinct Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, Konten.Gliederungskennzahl_Haben, Konten.Gliederungskennzahl_Soll, (SELECT Bezeichnung FROM Gliederungskennzahlen WHERE Nr=Konten.Gliederungskennzahl_Haben) AS HabenGKZBezeichnung, (SELECT Bezeichnung FROM Gliederungskennzahlen WHERE Nr=Konten.Gliederungskennzahl_Soll) AS SollGKZBezeichnung FROM Gliederungskennzahlen INNER JOIN Konten ON (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Haben) OR (Gliederungskennzahlen.Nr = Konten.Gliederungskennzahl_Soll) WHERE Gliederungskennzahlen.GKZ_Auswertung_Typ=@Typ" + (Provider == cConnection.enProvider.SQLServer ? " AND Gliederungskennzahlen.Mandant=@Mandant" : string.Empty) + " ORDER BY Konten.Kontonummer DESC", aktuelleDb.Conn))
             {
                 com.Parameters.Add(new cParameter("@Typ", (int)AufbauTyp));
-                if (Provider == cConnection.enProvider.MSACCESS)
+                if (Provider == cConnection.enProvider.SQLServer)
                     com.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 var oDataReader = com.ExecuteReader();
                 while (oDataReader.Read())
@@ -2861,7 +2861,7 @@ namespace PribeRel
             for (int i = 0; i < anzahlZeitraeume; i++)
             {
                 SMSDatenbank datenbank = null;
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     datenbank = ermittleDatenbankZuPeriode(aktuelleDb, this.Beginndatum[i], this.Endedatum[i], Provider, inklusivekore);
                 }
@@ -2871,7 +2871,7 @@ namespace PribeRel
                 }
                 if (datenbank != null)
                 {
-                    if (Provider == cConnection.enProvider.MSACCESS)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         datenbank.Mandant = MandantNr;
                         cWirtschaftsjahr owj = new cWirtschaftsjahr(datenbank.Conn.Connection.ConnectionString, Provider);
@@ -2900,14 +2900,14 @@ namespace PribeRel
 
             DataTable table = null;
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.MSUSACCESS)
+            if (Provider == cConnection.enProvider.Access)
                 sql = "SELECT * FROM Konten_Planwerte WHERE Konto=@Konto";
             else
                 sql = "SELECT * FROM Konten_Planwerte WHERE Konto=@Konto AND Wirtschaftsjahr=@Wirtschaftsjahr";
             using (var com = new cCommand(sql, zr.Datenbank.Conn))
             {
                 com.Parameters.Add(new cParameter("@Konto", konto));
-                if (Provider == cConnection.enProvider.MSACCESS)
+                if (Provider == cConnection.enProvider.SQLServer)
                     com.Parameters.Add(new cParameter("@Wirtschaftsjahr", zr.Datenbank.Wirtschaftsjahr));
                 using (var oda = new cDataAdapter(com))
                 {
@@ -2980,19 +2980,19 @@ namespace PribeRel
                 this.aktuelleDb = new SMSDatenbank();
                 aktuelleDb.EinstellungVon = this.EinstellungVon;
                 aktuelleDb.EinstellungBis = this.EinstellungBis;
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                     aktuelleDb.Conn = new cConnection(Provider, cHelper.BuildConnectionString(this.Datenbank));
                 else
                     aktuelleDb.Conn = new cConnection(Provider, this.Datenbank);
                 aktuelleDb.Conn.Open();
                 string sql = string.Empty;
-                if (Provider == cConnection.enProvider.MSUSACCESS)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "SELECT Nettomethode FROM Einstellungen";
                 else
                     sql = "SELECT Nettomethode FROM Einstellungen WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                 using (var comNettomethode = new cCommand(sql, aktuelleDb.Conn))
                 {
-                    if (Provider == cConnection.enProvider.MSACCESS)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         comNettomethode.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         comNettomethode.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -3003,7 +3003,7 @@ namespace PribeRel
                 if (this.AufbauTyp == EnumJahresabschluss_Aufbau_Typ.Kostenhierarchie)
                 {
                     aktuelleDb.KoReDBPfad = this.KoreDatenbank;
-                    if (Provider == cConnection.enProvider.MSUSACCESS)
+                    if (Provider == cConnection.enProvider.Access)
                         aktuelleDb.KoreConn = new cConnection(Provider, cHelper.BuildConnectionStringWithoutPassword(KoreDatenbank));
                     else
                         aktuelleDb.KoreConn = new cConnection(Provider, this.Datenbank);
@@ -3040,7 +3040,7 @@ namespace PribeRel
         {
             double wert = 0;
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.MSUSACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 if (Stapelbuchungen)
                     sql = "SELECT (" + cHelper.DBZahlToSQL("Anfangshaben", this.Provider) + "+" + cHelper.DBZahlToSQL("Haben", this.Provider) + "+" + cHelper.DBZahlToSQL("Stapelbuchung_Haben", this.Provider) + "-" + cHelper.DBZahlToSQL("Anfangssoll", this.Provider) + "-" + cHelper.DBZahlToSQL("Soll", this.Provider) + "-" + cHelper.DBZahlToSQL("Stapelbuchung_Soll", this.Provider) + ") AS Ergebnisvortrag FROM Konten WHERE Nr=@Nr";
@@ -3054,7 +3054,7 @@ namespace PribeRel
             }
             else
             {
-                cKontensaldo oKontensaldo = new cKontensaldo(db.Conn.Connection.ConnectionString, cConnection.enProvider.MSACCESS);
+                cKontensaldo oKontensaldo = new cKontensaldo(db.Conn.Connection.ConnectionString, cConnection.enProvider.SQLServer);
                 ListDictionary oLDwhere = new ListDictionary();
                 oLDwhere.Add("KontoNr", this.Ergebnisvortragkonto);
                 oLDwhere.Add("Wirtschaftsjahr", db.Wirtschaftsjahr);
@@ -3192,14 +3192,14 @@ namespace PribeRel
                 if (cHelper.TableExist("AFA", zeitraeume[i].Datenbank.Conn))
                 {
                     string sql = "SELECT SUM(AFA.Anschaffungskosten) AS myAnschaffungskosten FROM AFA Where (Afa.KMUFoerderung=@KMUFoerderung OR Afa.KMUFoerderungWertpapier=@KMUFoerderungWertpapier) AND YEAR(AFA.Anschaffungsdatum)=@Anschaffungsjahr";
-                    if (Provider == cConnection.enProvider.MSACCESS)
+                    if (Provider == cConnection.enProvider.SQLServer)
                         sql += " AND Mandant=@Mandant";
                     using (var com = new cCommand(sql, zeitraeume[i].Datenbank.Conn))
                     {
                         com.Parameters.Add(new cParameter("@KMUFoerderung", true));
                         com.Parameters.Add(new cParameter("@KMUFoerderungWertpapier", true));
                         com.Parameters.Add(new cParameter("@Anschaffungsjahr", zeitraeume[i].Von.Year));
-                        if (Provider == cConnection.enProvider.MSACCESS)
+                        if (Provider == cConnection.enProvider.SQLServer)
                             com.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         ermittlebegguetinv[i] = cHelper.VarToDbl(com.ExecuteScalar());
                     }

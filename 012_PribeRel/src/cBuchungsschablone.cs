@@ -250,7 +250,7 @@ public class cBuchungsschablone : cDatabaseObject
             conn.Open();
             string sql = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.MSAccess)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT COUNT(Nr) AS myCounter FROM " + this.Tabellenname + " WHERE Kurzbez=@Kurzbez";
             }
@@ -264,7 +264,7 @@ public class cBuchungsschablone : cDatabaseObject
                 cmd.Parameters.Add(new cParameter("@Kurzbez", kurzbez));
 
                 // Only MSSQL gets @Mandant: on Access the SQL text has no such placeholder.
-                if (Provider == cConnection.enProvider.MSSQL)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                 }
@@ -351,7 +351,7 @@ public class cBuchungsschablone : cDatabaseObject
         // The two providers use separate version counters, so the same OPNummer widening runs at
         // Access version 2025 and at SQL Server version 17. Other versions change nothing and
         // still return true.
-        if ((this.Provider == cConnection.enProvider.MSAccess && version == 2025) || this.Provider == cConnection.enProvider.MSSQL && version == 17)
+        if ((this.Provider == cConnection.enProvider.Access && version == 2025) || this.Provider == cConnection.enProvider.SQLServer && version == 17)
         {
             string sql = "ALTER TABLE " + this.Tabellenname + " ALTER COLUMN OPNummer VarChar(20)";
             using (cCommand cmd = new cCommand(sql, conn, trans))
@@ -380,7 +380,7 @@ public class cBuchungsschablone : cDatabaseObject
             transaction = conn.BeginTransaction();
             string sql = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.MSAccess)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The Access schema has no Mandant column and declares no key here; the key is
                 // added by the index after the table is created.
@@ -408,7 +408,7 @@ public class cBuchungsschablone : cDatabaseObject
                 cmd.ExecuteNonQuery();
             }
 
-            if (this.Provider == cConnection.enProvider.MSAccess)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // WITH PRIMARY makes this unique index the Access primary key over the same three
                 // columns that SQL Server declares inline.
@@ -419,7 +419,7 @@ public class cBuchungsschablone : cDatabaseObject
                 }
             }
 
-            if (this.Provider == cConnection.enProvider.MSSQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 // Only SQL Server gets the secondary index on Belegnummer.
                 sql = "CREATE NONCLUSTERED INDEX [idxBuchungsschablonen_Belegnummer] ON [Buchungsschablonen]([Belegnummer])";
@@ -477,7 +477,7 @@ public class cBuchungsschablone : cDatabaseObject
 
         // The client number is concatenated into the SQL text, not passed as a parameter. A null
         // Mandant gives "Mandant=", which is invalid SQL.
-        if (this.Provider == cConnection.enProvider.MSSQL)
+        if (this.Provider == cConnection.enProvider.SQLServer)
         {
             if (string.IsNullOrEmpty(where))
             {

@@ -79,7 +79,7 @@ public class cBuchungstext : cDatabaseObject
     {
         // On SQL Server the client filter is added before the base view runs, so texts of other
         // clients never appear. Mandant is concatenated into the SQL as literal text.
-        if (this.Provider == cConnection.enProvider.MSSQL)
+        if (this.Provider == cConnection.enProvider.SQLServer)
         {
             if (string.IsNullOrEmpty(where))
             {
@@ -126,7 +126,7 @@ public class cBuchungstext : cDatabaseObject
 
         // The column sets differ by provider: only SQL Server gets Mandant, as NOT NULL. Neither
         // schema declares a primary key on Nr.
-        if (this.Provider == cConnection.enProvider.MSSQL)
+        if (this.Provider == cConnection.enProvider.SQLServer)
         {
             sql = "CREATE TABLE [Buchungstexte] ([Nr] int, [Buchungstext] nvarchar(255), [Mandant] int NOT NULL)";
         }

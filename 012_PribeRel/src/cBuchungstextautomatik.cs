@@ -121,7 +121,7 @@ namespace PribeRel
                     // With den_DevartODBC the table has no Mandant column, so the name must be
                     // unique across the whole table. The other providers count only rows of the
                     // same Mandant.
-                    if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         commandString = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }
@@ -135,7 +135,7 @@ namespace PribeRel
                         // The @Mandant parameter is added only for den_SageDB. Any other provider
                         // that is not den_DevartODBC gets a query that names @Mandant without a
                         // value being supplied.
-                        if (this.Provider == cConnection.enProvider.den_SageDB)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -256,7 +256,7 @@ namespace PribeRel
                 string commandString = string.Empty;
 
                 //Tabelle
-                if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // Without a Mandant column this provider enforces unique names through the
                     // index below. The other providers create no index, so there uniqueness
@@ -273,7 +273,7 @@ namespace PribeRel
                 }
 
                 //Index
-                if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     commandString = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Buchungstextautomatik] ([Bezeichnung]) WITH DISALLOW NULL";
                     using (cCommand cmd = new cCommand(commandString, conn, trans))
@@ -304,7 +304,7 @@ namespace PribeRel
         {
             // Only den_SageDB filters the grid by Mandant. Mandant is written into the SQL as
             // text, so a null Mandant gives "Mandant=" with nothing after it.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

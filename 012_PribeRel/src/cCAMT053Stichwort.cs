@@ -79,7 +79,7 @@ namespace PribeRel
         {
             string strCreate = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The Access table has no Mandant column, because Access stores a single client
                 // per database, and it also has no Buchungstext column, which the upgrade adds
@@ -104,8 +104,8 @@ namespace PribeRel
             // This runs only for the schema version that introduced Buchungstext. The version
             // numbers are counted separately for each provider, so Access 2030 and SQL Server 26
             // mark the same step.
-            if ((this.Provider == cConnection.enProvider.MicrosoftAccessOleDb && version == 2030)
-                || (this.Provider == cConnection.enProvider.MicrosoftSqlServer && version == 26))
+            if ((this.Provider == cConnection.enProvider.Access && version == 2030)
+                || (this.Provider == cConnection.enProvider.SQLServer && version == 26))
             {
                 // The column check makes the step repeatable: if it runs a second time on an
                 // upgraded table, nothing is altered and it still returns true.
@@ -113,7 +113,7 @@ namespace PribeRel
                 {
                     string strUpdate = string.Empty;
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         strUpdate = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN [Buchungstext] VarChar(255)";
                     }
@@ -140,7 +140,7 @@ namespace PribeRel
 
                 string strSelect = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     strSelect = "SELECT * FROM " + this.Tabellenname;
                 }
@@ -153,7 +153,7 @@ namespace PribeRel
                 {
                     // The @Mandant parameter is added only for SQL Server, because only that
                     // SELECT contains the placeholder.
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }

@@ -159,7 +159,7 @@ namespace PribeRel
             string commandString = string.Empty;
 
             //Tabelle
-            if (this.Provider == cConnection.enProvider.den_DevartODBC)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // Columns are sized to the ISO 20022 limits, for example 35 characters for
                 // identifiers and IBANs and 140 for names and remittance text.
@@ -439,7 +439,7 @@ namespace PribeRel
         {
             // Only den_SageDB filters by Mandant and Wirtschaftsjahr. Both are written into the
             // SQL as text, so a null value leaves an incomplete condition.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -465,7 +465,7 @@ namespace PribeRel
         {
             // Must stay identical to the filter in TableView so that sync and async loads return
             // the same rows.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {

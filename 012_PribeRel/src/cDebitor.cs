@@ -345,7 +345,7 @@ namespace PribeRel
                     // The OLE database has no Mandant column, so uniqueness there is checked
                     // across all accounts. Under SQL Server the check is limited to the current
                     // Mandant.
-                    if (this.Provider == cConnection.enProvider.OLE)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         strsql = "SELECT COUNT(Nr) FROM Konten " +
                             "WHERE Kontonummer=@Kontonummer";
@@ -359,7 +359,7 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(strsql, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer));
-                        if (this.Provider == cConnection.enProvider.SQL)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -460,7 +460,7 @@ namespace PribeRel
 
             // Under SQL Server, every list query is restricted to the current Mandant. Mandant is
             // concatenated into the SQL text, not passed as a parameter.
-            if (this.Provider == cConnection.enProvider.SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -545,7 +545,7 @@ namespace PribeRel
                 // OLE keeps balances on the account row. SQL Server keeps them per fiscal year in
                 // Kontensalden, so without Wirtschaftsjahr the balances there stay at their
                 // defaults.
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     String strsql = "SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2, Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, Haben, Haben_2, Stapelbuchung_Haben, Stapelbuchung_Haben_2, Soll, Soll_2, Stapelbuchung_Soll, Stapelbuchung_Soll_2 FROM Konten WHERE Nr=@Nr";
                     using (cCommand cmd = new cCommand(strsql, conn))
@@ -756,7 +756,7 @@ namespace PribeRel
             try
             {
                 String strsql = String.Empty;
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Kontonummer is text, so it is converted to a number before MAX. Otherwise
                     // "9999" would sort above "10000".
@@ -775,7 +775,7 @@ namespace PribeRel
                     {
                         // 11 is the Sachkontoart code used here for customer accounts.
                         cmd.Parameters.Add(new cParameter("@Sachkontoart", 11));
-                        if (Provider == cConnection.enProvider.SQL)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -908,7 +908,7 @@ namespace PribeRel
                             dRow["IsDebi"] = -1;
                             dRow["DSAktuell"] = true;
 
-                            if (Provider == cConnection.enProvider.SQL)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 dRow["Mandant"] = this.Mandant;
                             }
@@ -980,7 +980,7 @@ namespace PribeRel
 
                             dRow2["IsDebi"] = -1;
                             dRow2["DSAktuell"] = false;
-                            if (Provider == cConnection.enProvider.SQL)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 dRow2["Mandant"] = this.Mandant;
                             }
@@ -1314,7 +1314,7 @@ namespace PribeRel
                 conn.Open();
                 String strsql = String.Empty;
 
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strsql = "SELECT TOP 1 Nr FROM Konten WHERE Sachkontoart=@Sachkontoart";
                 }
@@ -1325,7 +1325,7 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand(strsql, conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Sachkontoart", 14));
-                    if (Provider == cConnection.enProvider.SQL)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -1357,7 +1357,7 @@ namespace PribeRel
         {
             ListDictionary lst = new ListDictionary();
             lst.Add("StandardDebitor", true);
-            if (Provider == cConnection.enProvider.SQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 lst.Add("Mandant", this.Mandant);
             }

@@ -77,7 +77,7 @@ namespace PribeRel
 
             // The OleDb table has no Mandant or Wirtschaftsjahr columns, although both properties
             // are marked as fields, so the two providers produce different table layouts.
-            if (this.Provider == cConnection.enProvider.OleDb)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 strSQL = "CREATE TABLE [Debitoren_Kurse_Bewertung] (" +
                     "[NR] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +

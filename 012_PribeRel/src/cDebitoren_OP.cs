@@ -262,7 +262,7 @@ namespace PribeRel
                 if (!cHelper.ColumnExist(this.Tabellenname, "EARSachkonto", conn, trans))
                 {
                     string sql = String.Empty;
-                    if (Provider == cConnection.enProvider.OleDB)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN EARSachkonto LONG";
                     else
                         sql = "ALTER TABLE " + this.Tabellenname + " ADD EARSachkonto int";
@@ -283,7 +283,7 @@ namespace PribeRel
             try
             {
                 string sql = String.Empty;
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP] ([Nr] Long PRIMARY KEY" + //0
                     ", [NrVorjahr] Long" + //1
                     ", [MaxPosVorjahr] Long" + //2
@@ -385,7 +385,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP_Historie] ([OPNr] Long" + 
                     ", [Position] Long" +
                     ",[Stapelbuchung] Bit NOT NULL" +
@@ -422,7 +422,7 @@ namespace PribeRel
                 }
 
                 // Access takes the composite key of the history table through a separate index.
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     sql = "CREATE UNIQUE INDEX PrimaryKey ON Debitoren_OP_Historie (OPNr, [Position]) WITH PRIMARY";
                     using (cCommand cmd = new cCommand(sql, conn, transaction))
@@ -431,7 +431,7 @@ namespace PribeRel
                     }
                 }
 
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP_Steuersaetze] ([Nr] Long PRIMARY KEY" + //0
                     ", [OPNummer] Long" + "" + //1
                     ", [UStNummer] Long" + //2
@@ -704,7 +704,7 @@ namespace PribeRel
                         string sql = String.Empty;
                         // Access needs "DELETE *". All rates of the item are deleted and
                         // reinserted from the in-memory list.
-                        if (Provider == cConnection.enProvider.OleDB)
+                        if (Provider == cConnection.enProvider.Access)
                             sql = "DELETE * FROM Debitoren_OP_Steuersaetze WHERE OPNummer=@OPNummer";
                         else
                             sql = "DELETE FROM Debitoren_OP_Steuersaetze WHERE OPNummer=@OPNummer";

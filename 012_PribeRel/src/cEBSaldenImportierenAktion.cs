@@ -234,7 +234,7 @@ namespace PribeRel
             parameters.Add("Kontonummer", kontonummer);
             // With the Jet provider the data is shared per client and must be filtered by it;
             // other providers work without the client filter.
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 parameters.Add("Mandant", Mandant.Nr);
             }
@@ -278,7 +278,7 @@ namespace PribeRel
                     gd.Connectionstring = Connectionstring;
                     gd.Mandant = Mandant.Nr;
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         gd.Wirtschaftsjahr = Wirtschaftsjahr;
                     }
@@ -293,14 +293,14 @@ namespace PribeRel
                     #region Andere Daten lesen
                     string szeinstellungensql = "SELECT Nettomethode FROM Einstellungen";
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         szeinstellungensql += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                     }
 
                     using (cCommand command = new cCommand(szeinstellungensql, gd.Conn))
                     {
-                        if (Provider == cConnection.enProvider.Jet)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant.Nr));
                             command.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));

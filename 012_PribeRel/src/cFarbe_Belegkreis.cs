@@ -287,7 +287,7 @@ namespace PribeRel
         {
             string sql = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = @"CREATE TABLE [Farbe_Belegkreis] " +
                       @"([Systembenutzer] Long, " +

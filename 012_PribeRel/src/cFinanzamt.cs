@@ -133,7 +133,7 @@ namespace PribeRel
             // The two statements must stay column for column in step: OleDb uses Access types
             // (Long, LongText), every other provider SQL Server types (int, nvarchar(max)).
             // FAMTGrossbetrieb is created here so fresh databases already match the upgrade.
-            if (Provider == cConnection.enProvider.OleDb)
+            if (Provider == cConnection.enProvider.Access)
             {
                 strSql = "CREATE TABLE [Finanzaemter] ([Nr] Long PRIMARY KEY, [Land] VarChar(2), [Nummer] Long, [Finanzamt] VarChar(60), [Strasse] VarChar(255), [Plz] VarChar(6), [Ort] VarChar(50), [Telefon] VarChar(25), [Mobil] VarChar(25), [Fax] VarChar(25), [Anmerkung] LongText, [Bezirk] VarChar(100), [Bankverbindung] VarChar(50), [IBAN] VarChar(35), [BIC] VarChar(20), [DVR] VarChar(20), [FAMTGrossbetrieb] bit)";
             }
@@ -156,14 +156,14 @@ namespace PribeRel
         {
             // Only the upgrade step that introduced FamtGrossbetrieb acts, 105 for OleDb and 34
             // for Sql; every other version number is a no-op that still reports success.
-            if ((Provider == cConnection.enProvider.OleDb && version == 105) || (Provider == cConnection.enProvider.Sql && version == 34))
+            if ((Provider == cConnection.enProvider.Access && version == 105) || (Provider == cConnection.enProvider.SQLServer && version == 34))
             {
                 // The existence check makes the step repeatable, so running the same version twice
                 // does not fail on an already present column.
                 if (!cHelper.ColumnExist(Tabellenname, "FamtGrossbetrieb", conn, trans))
                 {
                     string strSql = string.Empty;
-                    if (Provider == cConnection.enProvider.OleDb)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // Access requires ADD COLUMN, while SQL Server rejects the COLUMN keyword
                         // and takes plain ADD.

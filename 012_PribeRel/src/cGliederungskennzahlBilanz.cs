@@ -107,7 +107,7 @@ namespace PribeRel
                 {
                     conn.Open();
                     string strSql = string.Empty;
-                    if (Provider == cConnection.enProvider.OleDb)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         strSql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     }
@@ -122,7 +122,7 @@ namespace PribeRel
                     {
                         cmd.Parameters.Add(new cParameter("@AuswertungTyp", GKZAuswertungTypBilanz));
                         cmd.Parameters.Add(new cParameter("@GKZNr", GKZNr));
-                        if (Provider == cConnection.enProvider.Sql)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -156,7 +156,7 @@ namespace PribeRel
             try
             {
                 string strSql;
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strSql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] Long PRIMARY KEY, [GKZNr] Long, [GKZ_Auswertung_Typ] Short, [Bezeichnung] VarChar(150), [Aktiva] Bit NOT NULL, [Passiva] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [JABGKZ] VarChar(25),[EBilanzGKZ] VarChar(25))";
                 }
@@ -171,7 +171,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // The index enforces one GKZNr per report type; DISALLOW NULL is Access syntax
                     // and rejects rows with null key parts.
@@ -205,7 +205,7 @@ namespace PribeRel
 
             // Mandant is added by text; when it is null ToString gives an empty string, producing
             // "Mandant=" and invalid SQL.
-            if (Provider == cConnection.enProvider.Sql) // Mandantenbezogene Gliederungskennzahlen
+            if (Provider == cConnection.enProvider.SQLServer) // Mandantenbezogene Gliederungskennzahlen
             {
                 if (string.IsNullOrEmpty(where))
                 {

@@ -92,7 +92,7 @@ namespace PribeRel
                     string sql = string.Empty;
                     // Access files hold a single client and have no Mandant column, so only SQL
                     // Server narrows the count by client.
-                    if (Provider == cConnection.enProvider.MS_Access)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     else
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr AND Mandant=@Mandant";
@@ -102,7 +102,7 @@ namespace PribeRel
                         cmd.Parameters.Add(new cParameter("@GKZNr", GKZNr));
                         // The parameter is added only when the query text contains @Mandant, so
                         // the parameter list always matches the SQL.
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         // The count is converted through VarToInt, so any value above zero means
                         // the pair of number and type is already taken.
@@ -131,7 +131,7 @@ namespace PribeRel
                 string sql = string.Empty;
                 // The Access version has no Mandant column and marks Aktiva and Passiva NOT NULL.
                 // The SQL Server version requires Mandant.
-                if (Provider == cConnection.enProvider.MS_Access)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] Long PRIMARY KEY, [GKZNr] Long, [GKZ_Auswertung_Typ] Short, [Bezeichnung] VarChar(150), [Aktiva] Bit NOT NULL, [Passiva] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [JABGKZ] VarChar(25),[EBilanzGKZ] VarChar(25))";
                 else
                     sql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] int PRIMARY KEY, [GKZNr] int, [GKZ_Auswertung_Typ] smallint, [Bezeichnung] nvarchar(150), [Aktiva] Bit, [Passiva] Bit, [geaendert_am] DateTime, [geaendert_von] nvarchar(35), [JABGKZ] nvarchar(25),[EBilanzGKZ] nvarchar(25), [Mandant] int NOT NULL)";
@@ -140,7 +140,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
                 // The index makes the pair (GKZNr, type) unique across the whole table.
-                if (Provider == cConnection.enProvider.MS_Access)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "CREATE UNIQUE INDEX [Index_GKZNr_Typ] ON [Gliederungskennzahlen] ([GKZNr], [GKZ_Auswertung_Typ]) WITH DISALLOW NULL";
                 else
                     sql = "CREATE UNIQUE INDEX [Index_GKZNr_Typ] ON [Gliederungskennzahlen] ([GKZNr], [GKZ_Auswertung_Typ])";
@@ -169,7 +169,7 @@ namespace PribeRel
             string sql = "SELECT Nr, GKZNr, GKZ_Auswertung_Typ, Bezeichnung, geaendert_am, geaendert_von, EBilanzGKZ FROM " + Tabellenname;
             // The client filter is added before the type filter, so the type condition can always
             // be joined with AND once where is non-empty.
-            if (Provider == cConnection.enProvider.SQL_Server)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();

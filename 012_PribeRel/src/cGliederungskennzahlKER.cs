@@ -87,7 +87,7 @@ namespace PribeRel
                     string sql = string.Empty;
                     // Only SQL Server stores several clients, so only there is the count
                     // restricted by Mandant.
-                    if (Provider == cConnection.enProvider.MS_Access)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     else
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr AND Mandant=@Mandant";
@@ -96,7 +96,7 @@ namespace PribeRel
                         cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlKER.GKZAuswertungTypKER));
                         cmd.Parameters.Add(new cParameter("@GKZNr", GKZNr));
                         // Adds @Mandant exactly when the SQL text uses it.
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         if (cHelper.VarToInt(cmd.ExecuteScalar()) > 0)
                             return enValidation.NummerBereitsVorhanden;
@@ -122,7 +122,7 @@ namespace PribeRel
             {
                 string sql = string.Empty;
                 // The Access table has no Mandant column. The SQL Server table requires one.
-                if (Provider == cConnection.enProvider.MS_Access)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] Long PRIMARY KEY, [GKZNr] Long, [GKZ_Auswertung_Typ] Short, [Bezeichnung] VarChar(150), [Aktiva] Bit NOT NULL, [Passiva] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [JABGKZ] VarChar(25),[EBilanzGKZ] VarChar(25))";
                 else
                     sql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] int PRIMARY KEY, [GKZNr] int, [GKZ_Auswertung_Typ] smallint, [Bezeichnung] nvarchar(150), [Aktiva] Bit, [Passiva] Bit, [geaendert_am] DateTime, [geaendert_von] nvarchar(35), [JABGKZ] nvarchar(25),[EBilanzGKZ] nvarchar(25), [Mandant] int NOT NULL)";
@@ -132,7 +132,7 @@ namespace PribeRel
                 }
                 // Number and type together must be unique. The same GKZNr may therefore exist once
                 // per type.
-                if (Provider == cConnection.enProvider.MS_Access)
+                if (Provider == cConnection.enProvider.Access)
                     sql = "CREATE UNIQUE INDEX [Index_GKZNr_Typ] ON [Gliederungskennzahlen] ([GKZNr], [GKZ_Auswertung_Typ]) WITH DISALLOW NULL";
                 else
                     sql = "CREATE UNIQUE INDEX [Index_GKZNr_Typ] ON [Gliederungskennzahlen] ([GKZNr], [GKZ_Auswertung_Typ])";
@@ -160,7 +160,7 @@ namespace PribeRel
             string sql = "SELECT Nr, GKZNr, GKZ_Auswertung_Typ, Bezeichnung, geaendert_am, geaendert_von FROM " + Tabellenname;
             // The client condition goes first, so the type condition is always added with AND when
             // where is not empty.
-            if (Provider == cConnection.enProvider.SQL_Server)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();

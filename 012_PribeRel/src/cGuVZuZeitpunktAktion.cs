@@ -76,7 +76,7 @@ namespace PribeRel
 
 				// Only SQL Server filters by client. On other providers every Konten row is used
 				// whatever mandant is passed.
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -107,7 +107,7 @@ namespace PribeRel
 
                 s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Unterbilanzkonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -134,7 +134,7 @@ namespace PribeRel
 
 				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -162,7 +162,7 @@ namespace PribeRel
 
                 s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -187,7 +187,7 @@ namespace PribeRel
 
 				s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -213,7 +213,7 @@ namespace PribeRel
 
 				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -274,7 +274,7 @@ namespace PribeRel
 
 			DataTable tblAnlagekonten = null;
 			s = "SELECT Nr FROM Konten WHERE AFAKonto=@AFAKonto";
-			if (conn.Provider == cConnection.enProvider.SQLSERVER)
+			if (conn.Provider == cConnection.enProvider.SQLServer)
 			{
 				s += " AND Mandant=@Mandant";
 			}
@@ -282,7 +282,7 @@ namespace PribeRel
 			using (cCommand cmd = new cCommand(s, conn))
 			{
 				cmd.Parameters.Add(new cParameter("@AFAKonto", true));
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Mandant", mandant));
 				}
@@ -328,7 +328,7 @@ namespace PribeRel
 
 			DataTable tblZahllastkonten = null;
 			s = "SELECT Nr FROM Konten WHERE Zahllastkonto=@Zahllastkonto";
-			if (conn.Provider == cConnection.enProvider.SQLSERVER)
+			if (conn.Provider == cConnection.enProvider.SQLServer)
 			{
 				s += " AND Mandant=@Mandant";
 			}
@@ -336,7 +336,7 @@ namespace PribeRel
 			using (cCommand cmd = new cCommand(s, conn))
 			{
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", true));
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Mandant", mandant));
 				}

@@ -60,7 +60,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(RalvaFen.cConnection conn)
         {
             string strSQL = string.Empty;
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // The Access table gets no primary key here; the 2009 upgrade adds it over Nr.
                 strSQL = "CREATE TABLE [JAB_Bilanzdaten] ([Nr] Long, [UGBText] VarChar(50), [Wert] Double, [Vorjahreswert] Double, [EBilanz] Bit NOT NULL)";

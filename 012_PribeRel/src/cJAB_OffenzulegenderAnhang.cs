@@ -47,7 +47,7 @@ namespace PribeRel
             if ((version == 2008) && (!cHelper.ColumnExist(Tabellenname, "UGBText", conn, trans)))
             {
                 string strSQL = string.Empty;
-                if (Provider == cConnection.enProvider.MSAccess)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // UGBText is added with length 30 here; it is not part of the CREATE TABLE
                     // below, so new tables get it only through this upgrade.
@@ -72,7 +72,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(RalvaFen.cConnection conn)
         {
             string strSQL = string.Empty;
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // No primary key is created in either variant, although Nr is marked as key on the
                 // property.

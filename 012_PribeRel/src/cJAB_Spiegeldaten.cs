@@ -60,7 +60,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(RalvaFen.cConnection conn)
         {
             string strSQL = string.Empty;
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Access has no client or fiscal year columns, so one database holds data for a
                 // single client and year.

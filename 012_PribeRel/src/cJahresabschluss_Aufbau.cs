@@ -98,14 +98,14 @@ namespace PribeRel
                 string sqlString = "";
                 // On OleDb the name must be unique across the whole table, because that schema has
                 // no Mandant. On Access_SQL it only has to be unique within the client.
-                if (this.Provider == cConnection.enProvider.OleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                     sqlString = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                 else
                     sqlString = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung AND Mandant=@Mandant";
                 using (cCommand cms = new cCommand(sqlString, connection))
                 {
                     cms.Parameters.Add(new cParameter("@Bezeichnung", (object)this.Bezeichnung));
-                    if (this.Provider == cConnection.enProvider.Access_SQL)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                         cms.Parameters.Add(new cParameter("@Mandant", (object)this.Mandant));
                     // A count above zero is a failure whether the object is new or already loaded.
                     if (cHelper.VarToInt(cms.ExecuteScalar()) > 0)
@@ -120,7 +120,7 @@ namespace PribeRel
             // Only OleDb databases need this column added at schema version 2023. The SQL Server
             // CREATE TABLE below already includes AutoNummerierung, and the column check makes
             // repeated runs do nothing.
-            if (this.Provider == cConnection.enProvider.OleDb && version == 2023 && !cHelper.ColumnExist(this.Tabellenname, "AutoNummerierung", conn, trans))
+            if (this.Provider == cConnection.enProvider.Access && version == 2023 && !cHelper.ColumnExist(this.Tabellenname, "AutoNummerierung", conn, trans))
             {
                 using (cCommand cmd = new cCommand("ALTER TABLE " + this.Tabellenname + " ADD COLUMN AutoNummerierung BIT", conn, trans))
                     cmd.ExecuteNonQuery();
@@ -138,13 +138,13 @@ namespace PribeRel
             try
             {
                 string commandText = "";
-                if (this.Provider == cConnection.enProvider.OleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                     commandText = "CREATE TABLE [Jahresabschluss_Aufbau] ([Nr] Long PRIMARY KEY, [Typ] Short, [Bezeichnung] VarChar(100), [unloeschbar] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35))";
                 else
                     commandText = "CREATE TABLE [Jahresabschluss_Aufbau] ([Nr] int PRIMARY KEY, [Typ] smallint, [Bezeichnung] nvarchar(100), [unloeschbar] Bit NOT NULL, [AutoNummerierung] Bit, [geaendert_am] DateTime, [geaendert_von] nvarchar(35), [Mandant] int NOT NULL)";
                 using (cCommand cmd = new cCommand(commandText, conn, transaction))
                     cmd.ExecuteNonQuery();
-                if (this.Provider == cConnection.enProvider.OleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // This unique index on (Typ, Bezeichnung) is created only for Access. It
                     // enforces at table level the name rule that ValidateObject checks.
@@ -152,7 +152,7 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(commandText, conn, transaction))
                         cmd.ExecuteNonQuery();
                 }
-                if (this.Provider == cConnection.enProvider.OleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                     commandText = "CREATE TABLE [Jahresabschluss_Aufbau_Positionen] ([Aufbaunr] Long, [Position] Long, [Bezeichnung] VarChar(250), [GKZNr] Long, [Ebene] Short, [Formelbezeichnung] VarChar(150), [Formelinhalt] LongText, [immer_drucken] Bit NOT NULL, [neue_Seite] Bit NOT NULL, [Gliederung] Short, [b100_Prozent] Bit NOT NULL)";
                 else
                     commandText = "CREATE TABLE [Jahresabschluss_Aufbau_Positionen] ([Aufbaunr] int, [Position] int, [Bezeichnung] nvarchar(250), [GKZNr] int, [Ebene] smallint, [Formelbezeichnung] nvarchar(150), [Formelinhalt] nvarchar(max), [immer_drucken] Bit NOT NULL, [neue_Seite] Bit NOT NULL, [Gliederung] smallint, [b100_Prozent] Bit NOT NULL)";
@@ -257,7 +257,7 @@ namespace PribeRel
                     // All positions of this layout are deleted and rewritten from the list, so the
                     // database ends up holding exactly the current list. Access requires "DELETE
                     // *" in this syntax.
-                    if (this.Provider == cConnection.enProvider.OleDb)
+                    if (this.Provider == cConnection.enProvider.Access)
                         cText = "DELETE * FROM Jahresabschluss_Aufbau_Positionen WHERE AufbauNr=@AufbauNr";
                     else
                         cText = "DELETE FROM Jahresabschluss_Aufbau_Positionen WHERE AufbauNr=@AufbauNr";
@@ -325,7 +325,7 @@ namespace PribeRel
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
             string cText = "SELECT Nr, Bezeichnung, AutoNummerierung, geaendert_am, geaendert_von FROM " + this.Tabellenname;
-            if (this.Provider == cConnection.enProvider.Access_SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + this.Tabellenname + ".Mandant=" + this.Mandant.ToString();

@@ -48,7 +48,7 @@ namespace PribeRel
             {
                 progress.Report("Basiskontorahmen ermitteln");
                 DataTable myTable = new DataTable();
-                using (cConnection conn = new cConnection(cConnection.enProvider.Jet,ermittleConnectionstringZuDatenbank(this.Basismandant)))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access,ermittleConnectionstringZuDatenbank(this.Basismandant)))
                 {
                     // KonsolidierungsmandantErstellenAsync reads this path as the source of the
                     // account chart, so this check has to run before the company is created.
@@ -84,7 +84,7 @@ namespace PribeRel
                         throw new Exception("Für den Mandanten " + c.Kurzbez + " ist kein Wirtschaftsjahr vom " + this.WirtschaftsjahrVon.ToShortDateString() + " bis " + this.WirtschaftsjahrVon.AddYears(1).AddDays(-1).ToShortDateString() + " vorhanden");
                     }
 
-                    using (cConnection conn = new cConnection(cConnection.enProvider.Jet,connektionstring))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.Access,connektionstring))
                     {
                         conn.Open();
 
@@ -194,7 +194,7 @@ namespace PribeRel
                 }
                 // The clearing account is created as an asset account with its own balance, in the
                 // new company's database.
-                cSachkonto konsolidierungsimtkonto = new cSachkonto(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), cConnection.enProvider.Jet);
+                cSachkonto konsolidierungsimtkonto = new cSachkonto(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), cConnection.enProvider.Access);
                 konsolidierungsimtkonto.Kontonummer = this.Konsolidierungskonto;
                 konsolidierungsimtkonto.Bezeichnung = "Konsolidierung";
                 konsolidierungsimtkonto.Sachkontoart = (int)cSachkonto.enSachkontoart.Aktivkonto;
@@ -218,7 +218,7 @@ namespace PribeRel
                 string connKonsolidierungsmandant = cHelper.BuildConnectionString( Path.Combine(konsolidierungsmandant.AccessDatenverzeichnisFuerMandant(), "Firma_00000001", "FiBu", "FiBu_1.mdb"));
                                 
 
-                using (cConnection connKons = new cConnection(cConnection.enProvider.Jet,connKonsolidierungsmandant))
+                using (cConnection connKons = new cConnection(cConnection.enProvider.Access,connKonsolidierungsmandant))
                 {
                     connKons.Open();
                     DataTable myTableKons = new DataTable();
@@ -239,7 +239,7 @@ namespace PribeRel
                         {
                             throw new Exception("Für den Mandanten " + c.Kurzbez + " ist kein Wirtschaftsjahr vom " + this.WirtschaftsjahrVon.ToShortDateString() + " bis " + this.WirtschaftsjahrVon.AddYears(1).AddDays(-1).ToShortDateString() + " vorhanden");
                         }
-                        using (cConnection conn = new cConnection(cConnection.enProvider.Jet,connectionstring))
+                        using (cConnection conn = new cConnection(cConnection.enProvider.Access,connectionstring))
                         {
                             conn.Open();
                             DataTable myTable = new DataTable();
@@ -258,7 +258,7 @@ namespace PribeRel
                             {
                                 progress.Report("Konto " + cHelper.VarToString(row["Kontonummer"]) + " im Mandanten " + c.Kurzbez + " prüfen");
                                 bool fundKons;
-                                using (cConnection connKonss = new cConnection(cConnection.enProvider.Jet, connKons.Connection.ConnectionString))
+                                using (cConnection connKonss = new cConnection(cConnection.enProvider.Access, connKons.Connection.ConnectionString))
                                 {
                                     connKonss.Open();
                                     using (cCommand command = new cCommand(@"SELECT COUNT(Nr) AS myCounter FROM Konten WHERE Kontonummer=@Kontonummer", connKonss))
@@ -295,7 +295,7 @@ namespace PribeRel
                // The consolidation database is taken from programmdatenbankKonsolidierungsmandant.
                // That field must already be set, either by creating the company or by looking up
                // an existing one, before this method runs.
-               SMSDatenbank konsolidierungDb = cHelper.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Jet, null, null, true);
+               SMSDatenbank konsolidierungDb = cHelper.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                
                using (cCommand command = new cCommand(@"SELECT Nr, Kontonummer, Bezeichnung FROM Konten ORDER BY Kontonummer", konsolidierungDb.Conn))
                {
@@ -322,7 +322,7 @@ namespace PribeRel
                List<SMSDatenbank> datenbanken = new List<SMSDatenbank>();
 
                // datenbank erstellen zum Abrufen der Salden im EBMandant
-               SMSDatenbank basismandantDatenbank = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Jet, null, null, true);
+               SMSDatenbank basismandantDatenbank = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                // The base company's balances are added in as well, even though it is not part of
                // ZuKonsolidierendeMandanten.
                datenbanken.Add(basismandantDatenbank);
@@ -330,7 +330,7 @@ namespace PribeRel
                // datenbanken erstellen zum Abrufen der Salden im zu konsolidierenden Mandanten
                foreach (cMandant mandant in this.ZuKonsolidierendeMandanten)
                {
-                   SMSDatenbank c = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Jet, null, null, true);
+                   SMSDatenbank c = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                    datenbanken.Add(c);
                }
 
@@ -469,7 +469,7 @@ namespace PribeRel
             try
             {
                 string strConnBasis = connectionstring;
-                cSachkonto konto = new cSachkonto(strConnBasis, cConnection.enProvider.Jet);
+                cSachkonto konto = new cSachkonto(strConnBasis, cConnection.enProvider.Access);
 
                 ListDictionary where = new ListDictionary();
                 where.Add("Nr", cHelper.VarToInt(row["Nr"]));
@@ -480,7 +480,7 @@ namespace PribeRel
                 {
                     where = new ListDictionary();
                     where.Add("Nr", konto.USt.Value);
-                    cUSt ust = new cUSt(strConnBasis, cConnection.enProvider.Jet);
+                    cUSt ust = new cUSt(strConnBasis, cConnection.enProvider.Access);
                     ust.LoadFromDB(conn, where);
 
                     using (cCommand commandKons = new cCommand(@"SELECT Nr FROM USt WHERE Bezeichnung=@Bezeichnung", connKonsolidierungsmandant))
@@ -518,7 +518,7 @@ namespace PribeRel
                 {
                     where = new ListDictionary();
                     where.Add("Nr", konto.VSt_verbuchen_auf_Konto.Value);
-                    cSachkonto vstKonto = new cSachkonto(strConnBasis, cConnection.enProvider.Jet);
+                    cSachkonto vstKonto = new cSachkonto(strConnBasis, cConnection.enProvider.Access);
                     vstKonto.LoadFromDB(conn, where);
 
                     // Prüfen ob das Konto im Konsolidierungsmandanten vorhanden ist
@@ -552,7 +552,7 @@ namespace PribeRel
                 {
                     where = new ListDictionary();
                     where.Add("Nr", konto.USt_verbuchen_auf_Konto.Value);
-                    cSachkonto ustKonto = new cSachkonto(strConnBasis, cConnection.enProvider.Jet);
+                    cSachkonto ustKonto = new cSachkonto(strConnBasis, cConnection.enProvider.Access);
                     ustKonto.LoadFromDB(conn, where);
 
                     // Prüfen ob das Konto im Konsolidierungsmandanten vorhanden ist
@@ -589,7 +589,7 @@ namespace PribeRel
                     // same Gliederungskennzahlen table by GKZNr.
                     if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
                     {
-                        cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Jet);
+                        cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);
                         //  GKZ im KonsolidierungsMandant
                         using (cCommand commandKons = new cCommand(@"SELECT Nr FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr", connKonsolidierungsmandant))
@@ -615,7 +615,7 @@ namespace PribeRel
                     }
                     else
                     {
-                        cGliederungskennzahlBilanz GKZ_Bilanz = new cGliederungskennzahlBilanz(strConnBasis, cConnection.enProvider.Jet);
+                        cGliederungskennzahlBilanz GKZ_Bilanz = new cGliederungskennzahlBilanz(strConnBasis, cConnection.enProvider.Access);
                         GKZ_Bilanz.LoadFromDB(conn, where);
                         //  GKZ im KonsolidierungsMandant
                         using (cCommand commandKons = new cCommand(@"SELECT Nr FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr", connKonsolidierungsmandant))
@@ -647,7 +647,7 @@ namespace PribeRel
                     where.Add("Nr", konto.GKZHaben.Value);
                     if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
                     {
-                        cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Jet);
+                        cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);
                         //  GKZ im KonsolidierungsMandant
                         using (cCommand commandKons = new cCommand(@"SELECT Nr FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr", connKonsolidierungsmandant))
@@ -671,7 +671,7 @@ namespace PribeRel
                     }
                     else
                     {
-                        cGliederungskennzahlBilanz GKZ_Bilanz = new cGliederungskennzahlBilanz(strConnBasis, cConnection.enProvider.Jet);
+                        cGliederungskennzahlBilanz GKZ_Bilanz = new cGliederungskennzahlBilanz(strConnBasis, cConnection.enProvider.Access);
                         GKZ_Bilanz.LoadFromDB(conn, where);
                         //  GKZ im KonsolidierungsMandant
                         using (cCommand commandKons = new cCommand(@"SELECT Nr FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr", connKonsolidierungsmandant))
@@ -728,7 +728,7 @@ namespace PribeRel
                 // upper and lower case.
                 if (f.Name.ToLower().StartsWith("fibu_"))
                 {
-                    using (cConnection conn = new cConnection(cConnection.enProvider.Jet,cHelper.BuildConnectionString( f.FullName)))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.Access,cHelper.BuildConnectionString( f.FullName)))
                     {
                         conn.Open();
                         using (  cCommand command = new cCommand(@"SELECT Von, Bis FROM Einstellungen", conn))

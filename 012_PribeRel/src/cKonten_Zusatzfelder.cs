@@ -88,7 +88,7 @@ namespace PribeRel
                 }
             }
             // && binds tighter than ||, so this reads as (Access and 2027) or (Sql and 23).
-            if (Provider == cConnection.enProvider.Access && version == 2027 || Provider == cConnection.enProvider.Sql && version == 23)
+            if (Provider == cConnection.enProvider.Access && version == 2027 || Provider == cConnection.enProvider.Access && version == 23)
             {
                 if (!cHelper.ColumnExist(Tabellenname, "SollKZStatistikAustria", conn, trans))
                 {
@@ -126,7 +126,7 @@ namespace PribeRel
             }
             // This drops the two statistics columns that were added at 2027/23. Once a database
             // passes both steps, neither column is left.
-            if (Provider == cConnection.enProvider.Access && version == 2036 || Provider == cConnection.enProvider.Sql && version == 36)
+            if (Provider == cConnection.enProvider.Access && version == 2036 || Provider == cConnection.enProvider.Access && version == 36)
             {
                 if (cHelper.ColumnExist(Tabellenname, "SollKZStatistikAustria", conn, trans))
                 {

@@ -318,7 +318,7 @@ namespace PribeRel
                     // SQLite holds a single client, so there is no Mandant filter; SQL Server
                     // databases hold several clients and duplicates are checked only within the
                     // current one.
-                    if (Provider == cConnection.enProvider.SQLite)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }
@@ -582,7 +582,7 @@ namespace PribeRel
 
                 // SQLite keeps balances directly in Konten, while SQL Server keeps them per fiscal
                 // year in Kontensalden.
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2," +
                                     "Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, " +
@@ -804,7 +804,7 @@ namespace PribeRel
             try
             {
                 string sql = string.Empty;
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // The number is cast to a number before MAX, so "9999" does not beat "30001"
                     // as it would in a text comparison.
@@ -1228,7 +1228,7 @@ namespace PribeRel
                     // here.
                     base.DeleteFromDB(conn, transaction);
 
-                    if (Provider == cConnection.enProvider.SQLite)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // SQLite needs a different delete statement syntax from SQL Server here.
                         sql = "DELETE * FROM Konten_Zusatz WHERE KontoNr=@KontoNr";
@@ -1394,7 +1394,7 @@ namespace PribeRel
 
                 // Takes the first account of type 13 as the customer's collective account; on SQL
                 // Server only within the same client.
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "SELECT TOP 1 Nr FROM Konten WHERE Sachkontoart=@Sachkontoart";
                 }

@@ -89,7 +89,7 @@ namespace PribeRel
             // The OLE provider gets the Access schema, which has no Mandant or Wirtschaftsjahr
             // columns, matching the NotForMSAccess flag on those two properties; every other
             // provider gets the SQL Server schema.
-            if (this.Provider == cConnection.enProvider.OLE)
+            if (this.Provider == cConnection.enProvider.Access)
                 sql = "CREATE TABLE [Kreditoren_Kurse_Bewertung] ([NR] Long NOT NULL IDENTITY(1,1) PRIMARY KEY," +
                                               " [OPNr] Long," +
                                               " [Kurs] Double," +

@@ -96,7 +96,7 @@ namespace PribeRel
 
                     // SQLite checks uniqueness across the whole table, SQL Server only within the
                     // client, matching the unique indexes created below.
-                    if (Provider == cConnection.enProvider.sqlite)
+                    if (Provider == cConnection.enProvider.Access)
                         strCmd = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode";
                     else
                         strCmd = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode AND Mandant=@Mandant";
@@ -107,7 +107,7 @@ namespace PribeRel
 
                         // Only SQL Server gets the client parameter; any other non-SQLite provider
                         // would run the client query without it.
-                        if (Provider == cConnection.enProvider.sqlserver)
+                        if (Provider == cConnection.enProvider.SQLServer)
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
 
                         // Opens its own connection outside any caller transaction, so a pending
@@ -152,7 +152,7 @@ namespace PribeRel
                 string strCmd = string.Empty;
 
                 // Tabelle erstellen
-                if (Provider == cConnection.enProvider.sqlite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strCmd = "CREATE TABLE [Laender] " +
                              "([Nr] Long PRIMARY KEY, " +
@@ -178,7 +178,7 @@ namespace PribeRel
                 }
 
                 // Indizes erstellen
-                if (Provider == cConnection.enProvider.sqlite)
+                if (Provider == cConnection.enProvider.Access)
                     strCmd = "CREATE UNIQUE INDEX [Index_ISOCode] ON [Laender] ([ISOCode]) WITH DISALLOW NULL";
                 else
                     strCmd = "CREATE UNIQUE INDEX [Index_ISOCode] ON [Laender] ([ISOCode], [Mandant])";
@@ -205,7 +205,7 @@ namespace PribeRel
         public override System.Data.DataTable TableView(string where, string orderby, System.Collections.Generic.List<cParameter> parameter = null)
         {
             // Für MSSQL die Mandantennummer immer anhängen
-            if (Provider == cConnection.enProvider.sqlserver)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Mandantennummer mit anhängen
                 if (string.IsNullOrEmpty(where))

@@ -149,7 +149,7 @@ namespace PribeRel
         {
             string SQLCommand = string.Empty;
 
-            if (Provider == cConnection.enProvider.sqlite)
+            if (Provider == cConnection.enProvider.Access)
             {
                 SQLCommand = "CREATE TABLE [Lieferanten] ([Nr] Long PRIMARY KEY, " +
                              "[Matchcode] VarChar(255), " +
@@ -208,7 +208,7 @@ namespace PribeRel
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
             // Für MSSQL die Mandantennummer immer anhängen
-            if (Provider == cConnection.enProvider.sqlserver)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Mandantennummer mit anhängen
                 if (string.IsNullOrEmpty(where))

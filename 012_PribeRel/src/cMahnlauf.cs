@@ -617,7 +617,7 @@ namespace PribeRel
             string sql = string.Empty;
             
             // Jet's DELETE needs the * form; the Mandant filter exists only on SQL Server.
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = "DELETE * FROM Mahnlauf WHERE Mahnlauf_Datum<@MahnlaufDatum";
             }
@@ -645,7 +645,7 @@ namespace PribeRel
             // als 'Historisch' markiert werden!
             if(_ausgewaehlteDebitorenOP == null)
             {
-                if (Provider == cConnection.enProvider.Jet)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "UPDATE Mahnungen SET Historisch=@Historisch WHERE Historisch=@NotHistorisch";
                 }
@@ -677,7 +677,7 @@ namespace PribeRel
 
             // MAHNLAUF SPEICHERN
 
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = "INSERT INTO Mahnlauf (Nr, Debitoren_OPNr, Mahnungennr, Debitoren_OP_zuletzt_gemahnt, Mahnlauf_Datum) VALUES (@Nr, @Debitoren_OPNr, @Mahnungennr, @Debitoren_OP_zuletzt_gemahnt, @Mahnlauf_Datum)";
             }
@@ -724,7 +724,7 @@ namespace PribeRel
             }
 
             // letztes Mahndatum setzen
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = "UPDATE Einstellungen SET Datum_Mahnlauf=@DatumMahnlauf";
             }
@@ -1084,7 +1084,7 @@ namespace PribeRel
 
             // alle das Datum betreffenden Einträge in der Mahnlauftabelle löschen
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Deletes all Mahnlauf rows with this date for every client.
                 sql = "DELETE * FROM " + Tabellenname + " WHERE Mahnlauf_Datum=@MahnlaufDatum";
@@ -1238,7 +1238,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Jet has no client column; on SQL Server Mandant is required, so every insert
                 // there must pass it.

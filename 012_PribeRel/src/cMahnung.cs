@@ -214,7 +214,7 @@ namespace PribeRel {
         public override bool UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version) {
             // Schema upgrade for version 2022 on OLEDB only: widens PLZ to 8 characters to match
             // the SQL Server definition below.
-            if (Provider == cConnection.enProvider.OLEDB && version == 2022) {
+            if (Provider == cConnection.enProvider.Access && version == 2022) {
                 using (cCommand comm = new cCommand("ALTER TABLE " + Tabellenname + " ALTER COLUMN PLZ VarChar(8)", conn, trans)) {
                     comm.ExecuteNonQuery();
                 }
@@ -225,7 +225,7 @@ namespace PribeRel {
         public override void DatenbanktabelleErstellen(cConnection conn) {
             string sql = string.Empty;
 
-            if (Provider == cConnection.enProvider.OLEDB) {
+            if (Provider == cConnection.enProvider.Access) {
                 sql = "CREATE TABLE [Mahnungen] ([Nr] Long PRIMARY KEY, [Konto] Long, [Waehrungennr] Short, [Datum] DateTime, [Firmenname] VarChar(50), [Zusatz] VarChar(50), [Strasse] VarChar(50), [Land] VarChar(2), [Plz] VarChar(6), [Ort] VarChar(50), [EMailadresse] LongText, [Telefon] VarChar(25), [Mobil] VarChar(25), [Fax] VarChar(25), [Anmerkung] VarChar(250), [Ansprechpartner] VarChar(50), [Mahnstufe] Short, [Mahnbetrag] Double, [Mahngebuehren] Double, [Verzugszinsen] Double, [SonstGebuehren] Double, [Gesamtbetrag] Double, [Kurs] Double, [Rechnungsnr] VarChar(50), [Rechnungsdatum] DateTime, [Valutadatum] DateTime, [historisch] Bit NOT NULL, [Mahnlauf_Datum] DateTime, [gedruckt] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [ValutadatumEingabe] DateTime, [ZahlbarBis] DateTime, [ZahlungenBeruecksichtigtBis] DateTime, [Status] VarChar(11), [BulkEmail] Bit NOT NULL, [BulkEMailDatum] DateTime)";
             } else {
                 // The SQL Server table also has a Mandant column with NOT NULL, which the OLEDB
@@ -365,7 +365,7 @@ namespace PribeRel {
             if (erg) {
                 using (transaction = conn.BeginTransaction()) {
                     string sql = string.Empty;
-                    if (Provider == cConnection.enProvider.OLEDB) {
+                    if (Provider == cConnection.enProvider.Access) {
                         // Positions are deleted and rewritten rather than updated, so removing an
                         // item from Positionen removes its row.
                         sql = "DELETE * FROM Mahnungen_Positionen WHERE Mahnungennr=@Mahnungennr";
@@ -418,7 +418,7 @@ namespace PribeRel {
                 conn.Open();
                 connectionLocal = true;
             }
-            if (Provider == cConnection.enProvider.OLEDB) {
+            if (Provider == cConnection.enProvider.Access) {
                 sql = "DELETE * FROM " + Tabellenname + " WHERE Nr=@Nr";
             } else {
                 sql = "DELETE FROM " + Tabellenname + " WHERE Nr=@Nr";
@@ -427,7 +427,7 @@ namespace PribeRel {
                 comm.Parameters.Add(new cParameter("@Nr", Nr));
                 comm.ExecuteNonQuery();
             }
-            if(Provider == cConnection.enProvider.OLEDB) {
+            if(Provider == cConnection.enProvider.Access) {
                 sql = "DELETE * FROM Mahnlauf WHERE Mahnungennr=@Nr";
             } else {
                 sql = "DELETE FROM Mahnlauf WHERE Mahnungennr=@Nr";

@@ -113,7 +113,7 @@ namespace PribeRel
 			// The OleDb provider gets Access-style types (Long, Double, VarChar), and every other
 			// provider gets SQL Server types (int, float, nvarchar). Keep both statements in step
 			// when a column changes.
-			if (Provider == cConnection.enProvider.OleDb)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				sql = "CREATE TABLE [Mahnungen_Positionen] ([Mahnungennr] Long, [Position] Long, [Rechnungsnr] VarChar(50), [Rechnungsdatum] DateTime, [Valutadatum] DateTime, [Betrag] Double, [Debitoren_OPNr] Long, [Mahnstufe] Long, [ValutadatumEingabe] DateTime)";
 			}

@@ -396,7 +396,7 @@ namespace PribeRel
             // The SQLite branch uses Long and VarChar types while the else branch uses SQL Server
             // int and nvarchar; the column list and lengths in both must be kept in step with the
             // properties and with each other.
-            if (this.Provider == cConnection.enProvider.SQLite)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // Column lengths here match the lengths noted on the properties; longer values are
                 // not cut on the .NET side.

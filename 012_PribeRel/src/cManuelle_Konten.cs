@@ -120,7 +120,7 @@ namespace PribeRel
             // The SQLite table gets no Mandant or Wirtschaftsjahr columns, although both
             // properties are marked as required fields; TableView only filters on them for SQL
             // Server.
-            if (this.Provider == cConnection.enProvider.SQLite)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql =
                 "CREATE TABLE [manuelle_Konten] (" +
@@ -157,7 +157,7 @@ namespace PribeRel
         {
             // Only SQL Server gets the filter, because only that table has the Mandant and
             // Wirtschaftsjahr columns.
-            if (this.Provider == cConnection.enProvider.MicrosoftSQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 // With no caller filter a WHERE is opened here; otherwise the passed text is
                 // expected to contain its own WHERE, and the filter is joined with AND.

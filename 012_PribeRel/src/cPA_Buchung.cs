@@ -101,7 +101,7 @@ namespace PribeRel
 			string Statement = string.Empty;
 			// Only the Jet OLE DB 4.0 provider gets the Access layout; every other provider value
 			// takes the SQL Server branch.
-			int gieDBType = this.Provider == cConnection.enProvider.Microsoft_Jet_OLEDB_4__0 ? 1 : 2;
+			int gieDBType = this.Provider == cConnection.enProvider.Access ? 1 : 2;
 			if (gieDBType == 1)
 			{
 				Statement = "CREATE TABLE [PA_Buchungen] " +

@@ -308,7 +308,7 @@ namespace PribeRel
                     // On Jet the number must be unique across the whole table. On SQL Server it
                     // only has to be unique within the current Mandant, which matches the two
                     // index definitions below.
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         cmdtext = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }
@@ -521,7 +521,7 @@ namespace PribeRel
                 trans = conn.BeginTransaction();
 
                 StringBuilder stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // The Konten table also carries columns for personal accounts (address,
                     // payment terms, dunning and so on) that this class does not map. The Jet
@@ -572,7 +572,7 @@ namespace PribeRel
                 }
 
                 string cmdtext = string.Empty;
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // On Jet the account number is unique across the whole table and may not be
                     // null.
@@ -590,7 +590,7 @@ namespace PribeRel
                 }
 
                 stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     stb.Append("CREATE TABLE [SachkontenHistorie] ([Nr] Long NOT NULL IDENTITY(1,1), [Datum] DateTime, [Systembenutzer] VarChar(255), [Rechnername] VarChar(255), [Kontonummer] VarChar(8), [Bezeichnung] VarChar(50), ");
                     stb.Append("[Typ] VarChar(50), [Sachkontoart] VarChar(100), [Privatanteil] Double, [Zahllastkonto] Bit NOT NULL, [Verrechnungskonto_FA] Bit NOT NULL, [USt] VarChar(100), [Vst_Verbuchen_auf_Konto] VarChar(50), ");
@@ -613,7 +613,7 @@ namespace PribeRel
                 }
 
                 stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     stb.Append("CREATE TABLE [Debi_Kredi_Historie] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Datum] DateTime, [Systembenutzer] VarChar(255), [Rechnername] VarChar(255), [Kontonummer] VarChar(12), ");
                     stb.Append("[Bezeichnung] VarChar(50), [Firmenname] VarChar(50), [Zusatz] VarChar(50), [Strasse] VarChar(50), [Land] VarChar(2), [PLZ] VarChar(6), [Ort] VarChar(50), [EMailadresse] LongText, ");
@@ -635,7 +635,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     cmdtext = "CREATE TABLE [MaxAusstandDebitoren] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [DebitorenKonto] Long, [MaxAusstand] Double)";
                 }
@@ -684,7 +684,7 @@ namespace PribeRel
             // Jet returns joined columns named Table.Column, while SQL Server would return bare
             // names. The aliases give SQL Server the same names, because the code below and the
             // grid attributes read columns such as "Konten.Typ" and "USt.Typ".
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 cmdtext.Append("SELECT Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, USt.Bezeichnung, USt.Satz, Konten.Typ, USt.Typ, Konten.Sachkontoart, Konten.Umsatzsteuerkennzahl, GliederungskennzahlenSoll.GKZNr, ");
                 cmdtext.Append("GliederungskennzahlenHaben.GKZNr, GliederungskennzahlenSoll.Bezeichnung, GliederungskennzahlenHaben.Bezeichnung, GliederungskennzahlenKER.GKZNr, GliederungskennzahlenKER.Bezeichnung, ");
@@ -851,7 +851,7 @@ namespace PribeRel
                     // read in, so the balance fields in it are not from this load.
                     this.sachkontoObjektGeladen = (cSachkonto)this.Clone();
 
-                    if (this.Provider == cConnection.enProvider.Jet)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2, Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, Haben, Haben_2, Stapelbuchung_Haben, Stapelbuchung_Haben_2, Soll, Soll_2, Stapelbuchung_Soll, Stapelbuchung_Soll_2 FROM Konten WHERE Nr=@Nr", conn))
                         {
@@ -1163,7 +1163,7 @@ namespace PribeRel
 
             string cmdtext = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.Jet)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The delete uses the new Kontonummer. When the number was just changed, the
                 // current row stored under the old number is not matched by this delete.
@@ -1190,7 +1190,7 @@ namespace PribeRel
             
             // The same INSERT text is reused for the second row below, which is why cmdtext must
             // still hold the INSERT when that command is built.
-            if (this.Provider == cConnection.enProvider.Jet)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 cmdtext = "INSERT INTO SachkontenHistorie (Datum, Systembenutzer, Rechnername, Kontonummer, Bezeichnung, Typ, Sachkontoart, Privatanteil, Zahllastkonto, Verrechnungskonto_FA, USt, Vst_Verbuchen_auf_Konto, Ust_Verbuchen_auf_Konto, Umsatzsteuerland, Umsatzsteuerkennzahl, DSAktuell, SoLei, Dreiecksgeschaeft, GKZ1, GKZ2, GKZ3) VALUES (@Datum, @Systembenutzer, @Rechnername, @Kontonummer, @Bezeichnung, @Typ, @Sachkontoart, @Privatanteil, @Zahllastkonto, @Verrechnungskonto_FA, @USt, @Vst_Verbuchen_auf_Konto, @Ust_Verbuchen_auf_Konto, @Umsatzsteuerland, @Umsatzsteuerkennzahl, @DSAktuell, @SoLei, @Dreiecksgeschaeft, @GKZ1, @GKZ2, @GKZ3)";
             }
@@ -1628,7 +1628,7 @@ namespace PribeRel
 
                     string cmdtext = string.Empty;
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         cmdtext = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }

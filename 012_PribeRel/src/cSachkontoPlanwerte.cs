@@ -176,7 +176,7 @@ namespace PribeRel
             // Erstellung der Tabelle in der Datenbank
             StringBuilder sb = new StringBuilder();
             // access
-            if (this.Provider == cConnection.enProvider.OleDb)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // access
                 sb.Append("CREATE TABLE [Konten_Planwerte] ([Konto] Long PRIMARY KEY, [Sollbetraege] Bit NOT NULL, [Planwert_1] Double, [Planwert_2] Double, ");
@@ -220,7 +220,7 @@ namespace PribeRel
             }
 
             string sql = string.Empty;
-            if (this.Provider == RalvaFen.cConnection.enProvider.OleDb)
+            if (this.Provider == RalvaFen.cConnection.enProvider.Access)
             {
                 // Access has no fiscal year column, so there the account number alone identifies
                 // the row and at most one planning record per account exists.
@@ -243,7 +243,7 @@ namespace PribeRel
                 // The account is passed as a 64-bit parameter although the column is a 32-bit
                 // integer; the values fit because Konto is an Int32.
                 myCommand.Parameters.Add(new RalvaFen.cParameter("@Konto", this.Konto, RalvaFen.cParameter.enDataType.typeInt64));
-                if (this.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                if (this.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     // On SQL Server the row key includes the fiscal year, so Wirtschaftsjahr must
                     // be set before saving; a null value makes .Value throw
@@ -290,7 +290,7 @@ namespace PribeRel
                             neu["Planwert_10"] = this.Planwert_10;
                             neu["Planwert_11"] = this.Planwert_11;
                             neu["Planwert_12"] = this.Planwert_12;
-                            if (this.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                            if (this.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                             {
                                 // The nullable year is boxed as is; a null would reach the NOT
                                 // NULL column, which the earlier .Value access already rules out

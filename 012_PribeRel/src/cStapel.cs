@@ -151,12 +151,12 @@ namespace PribeRel
             // This upgrade step runs only at Access version 2047 or SQL Server version 57. Unlike
             // the keyword table, it does not check whether the column already exists, so running
             // it a second time would fail on the ALTER.
-            if ((conn.Provider == cConnection.enProvider.MicrosoftAccessOleDb && version == 2047)
-                || (conn.Provider == cConnection.enProvider.MicrosoftSqlServer && version == 57))
+            if ((conn.Provider == cConnection.enProvider.Access && version == 2047)
+                || (conn.Provider == cConnection.enProvider.SQLServer && version == 57))
             {
                 string strAlter = string.Empty;
 
-                if (conn.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     strAlter = "ALTER TABLE [" + this.Tabellenname + "] ADD COLUMN [KontoBuchungsinfo] Long";
                 }
@@ -185,7 +185,7 @@ namespace PribeRel
             {
                 var strCreate = new System.Text.StringBuilder();
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // Nr is not an identity column, so whoever saves a record has to supply the
                     // key.
@@ -208,7 +208,7 @@ namespace PribeRel
 
                 string strIndex = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // On Access, Bezeichnung must be unique across the whole database and may not
                     // be NULL.
@@ -257,7 +257,7 @@ namespace PribeRel
             // numbering-range fields.
             string strSql = "SELECT Nr, Bezeichnung, Anmerkung, geaendert_am, geaendert_von FROM " + this.Tabellenname;
 
-            if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 // On SQL Server the client filter is always appended. If the caller passes a
                 // where, it must begin with " WHERE" so that the " AND" can follow it; for example
@@ -356,7 +356,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Nr FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung AND unloeschbar=@Unloeschbar";
                 }
@@ -372,7 +372,7 @@ namespace PribeRel
                     cmd.Parameters.Add(new cParameter("Bezeichnung", "Abschlussbuchungen"));
                     cmd.Parameters.Add(new cParameter("unloeschbar", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -395,7 +395,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Nr FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung AND unloeschbar=@Unloeschbar";
                 }
@@ -409,7 +409,7 @@ namespace PribeRel
                     cmd.Parameters.Add(new cParameter("Bezeichnung", "Standardstapel"));
                     cmd.Parameters.Add(new cParameter("unloeschbar", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -418,7 +418,7 @@ namespace PribeRel
 
                     // If Access finds no standard batch, it falls back to Nr 1. SQL Server gets no
                     // such fallback.
-                    if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb && stapel == 0) stapel = 1;
+                    if (this.Provider == cConnection.enProvider.Access && stapel == 0) stapel = 1;
 
                     return stapel;
                 }
@@ -437,7 +437,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // This returns the Nr of the first row the database delivers among all
                     // recurring batches. The order is not defined when several exist.
@@ -452,7 +452,7 @@ namespace PribeRel
                 {
                     cmd.Parameters.Add(new cParameter("@Wiederkehrend", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -460,7 +460,7 @@ namespace PribeRel
                     int stapel = cHelper.VarToInt(cmd.ExecuteScalar());
 
                     // As with the standard batch, Access falls back to 1 when nothing is found.
-                    if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb && stapel == 0) stapel = 1;
+                    if (this.Provider == cConnection.enProvider.Access && stapel == 0) stapel = 1;
 
                     return stapel;
                 }

@@ -612,7 +612,7 @@ namespace PribeRel
       // The OLEDB branch uses the Access/Jet type Short for the key. The other branch uses the SQL
       // Server type smallint, and the rest of the statement is the same in both. Keep the two
       // branches in step when adding a column.
-      if (this.Provider == cConnection.enProvider.OLEDB)
+      if (this.Provider == cConnection.enProvider.Access)
       {
         sb.Append("CREATE TABLE [Systembenutzer_FiBu] ([Nr] Short PRIMARY KEY, [Recht_Buchungen_Hinzufuegen] Bit NOT NULL, [Recht_Buchungen_Aendern] Bit NOT NULL, ");
         sb.Append("[Recht_Buchungen_Loeschen] Bit NOT NULL, [Recht_Stapelbuchungen_Hinzufuegen] Bit NOT NULL, [Recht_Stapelbuchungen_Aendern] Bit NOT NULL, ");
@@ -708,7 +708,7 @@ namespace PribeRel
         string sql = string.Empty;
         // Access SQL needs ADD COLUMN, while SQL Server takes ADD with a comma-separated column
         // list.
-        if (this.Provider == cConnection.enProvider.OLEDB)
+        if (this.Provider == cConnection.enProvider.Access)
         {
           // These columns are added without NOT NULL, so rows that existed before the upgrade hold
           // NULL in them rather than false.

@@ -161,7 +161,7 @@ namespace PribeRel {
 
             try {
                 StringBuilder sb = new StringBuilder();
-                if (Provider == cConnection.enProvider.Jet) {
+                if (Provider == cConnection.enProvider.Access) {
                     // Jet columns omit Mandant, so a Jet database keeps one set of rates; only the
                     // MsSQL layout stores rates per client company.
                     sb.Append("CREATE TABLE [USt] ([Nr] Long PRIMARY KEY, [Bezeichnung] VarChar(50), [Satz] Double, [Typ] Short, [ErhalteneSkonti] Long, [GewaehrteSkonti] Long, ");
@@ -175,7 +175,7 @@ namespace PribeRel {
                     cmd1.ExecuteNonQuery();
 
                 sb.Clear();
-                if (Provider == cConnection.enProvider.Jet) {
+                if (Provider == cConnection.enProvider.Access) {
                     // On Jet a Bezeichnung must be unique across the whole table and may not be
                     // null.
                     sb.Append("CREATE UNIQUE INDEX [Index_Bezeichnung] ON [USt] ([Bezeichnung]) WITH DISALLOW NULL");
@@ -225,7 +225,7 @@ namespace PribeRel {
 
             // On MsSQL the list is always limited to the current Mandant. A caller's where text
             // must therefore start with " WHERE", because the filter is appended with " AND".
-            if (Provider == cConnection.enProvider.MsSQL) {
+            if (Provider == cConnection.enProvider.SQLServer) {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();
                 else

@@ -203,7 +203,7 @@ namespace PribeRel
                     // OLEDB tables have no Mandant column, so an ISO code must be unique across
                     // the whole table there. On SQL Server it only has to be unique within one
                     // tenant, which matches the unique index in DatenbanktabelleErstellen.
-                    if (Provider == cConnection.enProvider.OLEDB)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         stmt = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode";
                     }
@@ -214,7 +214,7 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(stmt, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@ISOCode", ISOCode));
-                        if (Provider == cConnection.enProvider.SqlServer)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -271,7 +271,7 @@ namespace PribeRel
             try
             {
                 string stmt = string.Empty;
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Nr is Short or smallint in the database, so it only holds values up to 32767
                     // even though the property is an int.
@@ -286,7 +286,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // The OLEDB index covers ISOCode alone and rejects NULL. The SQL Server index
                     // covers ISOCode and Mandant together, so each tenant can use the same code
@@ -514,7 +514,7 @@ namespace PribeRel
             string stmt = string.Empty;
             // Like ValidateObject, only SQL Server filters by Mandant, because OLEDB tables have
             // no such column.
-            if (Provider == cConnection.enProvider.OLEDB)
+            if (Provider == cConnection.enProvider.Access)
             {
                 stmt = "SELECT TOP 1 (Waehrungen_Kurse.Kurs) FROM Waehrungen INNER JOIN Waehrungen_Kurse ON Waehrungen.Nr = Waehrungen_Kurse.Waehrungennr WHERE Waehrungen.ISOCode=@ISOCode ORDER BY Waehrungen_Kurse.gueltig_ab DESC";
             }
@@ -525,7 +525,7 @@ namespace PribeRel
             using (cCommand cmd = new cCommand(stmt, conn))
             {
                 cmd.Parameters.Add(new cParameter("@ISOCode", isocode));
-                if (Provider == cConnection.enProvider.SqlServer)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                 }
@@ -635,7 +635,7 @@ namespace PribeRel
         {
             // On SQL Server every table view is limited to the current tenant. The condition is
             // appended to a given filter or becomes the whole filter when none is given.
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

@@ -130,7 +130,7 @@ namespace PribeRel
             // This table gets no primary key, no index and no transaction. One rate per currency
             // and date is kept only by validation and by the update-then-insert step in cWaehrung.
             string stmt = string.Empty;
-            if (Provider == cConnection.enProvider.OLEDB)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Waehrungennr uses the same Short or smallint type as Waehrungen.Nr, so the two
                 // columns join directly.

@@ -395,7 +395,7 @@ namespace PribeRel
         {
             string sql = "SELECT WEB.Nr, WEB.Belegdatum, WEB.Belegnummer, WEB.SplitNr, WEB.Storniert, WEB.Tag_des_Erwerbes, WEB.Bezeichnung_der_Ware, WEB.Bruttorechnungsbetrag, WEB.BGL_ig_Erwerbe, WEB.Erwerbssteuer, WEB.EUSt, WEB.Entgelt, WEB.Reiner_Einkaufspreis_1, WEB.Warennebenkosten, WEB.Skontisatz, WEB.Skonti, WEB.Sonstige_Abzuege, WEB.LieferantenNr, WEB.Zahlungsbetrag, WEB.VSt_Prozent, WEB.VSt_absolut, WEB.geaendert_am, WEB.geaendert_von, WEB.WebBelegnummer, WEB.WebBelegdatum, WEB.Lieferdatum, WEB.LieferungBelegnummer, WEB.Stapel, Lieferanten.Firmenname AS LieferantFirmenname FROM WEB LEFT JOIN Lieferanten ON Lieferanten.Nr = WEB.LieferantenNr";
             //WHERE Mandant + WirtschaftsJahr nur für PostgreSQL anhängen
-            if (Provider == cConnection.enProvider.PostgreSQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // On PostgreSQL all clients and fiscal years share one table, so the client and
                 // year filter is always added to the query. A where passed in by the caller must

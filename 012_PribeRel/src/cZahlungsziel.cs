@@ -287,7 +287,7 @@ namespace PribeRel
                 string sqlstr = string.Empty;
                 // The OLEDB dialect uses Long, Double and VarChar and has no Mandant column. The
                 // SQL Server table adds a Mandant int NOT NULL column.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sqlstr = "CREATE TABLE [Zahlungsziele] ([Nr] Long PRIMARY KEY, [Bezeichnung] VarChar(50), " +
                             "[Tage1] Long, [Skonto1] Double, [Tage2] Long, [Skonto2] Double,[TageNetto] Long, " +
@@ -305,7 +305,7 @@ namespace PribeRel
 
                 // Bezeichnung is unique. On OLEDB it may also not be null. On SQL Server
                 // uniqueness holds per Mandant, so two clients may use the same name.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zahlungsziele] ([Bezeichnung]) WITH DISALLOW NULL";
                 else
                     sqlstr = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zahlungsziele] ([Bezeichnung], [Mandant])";
@@ -388,7 +388,7 @@ namespace PribeRel
 
                 string sqlstr = string.Empty;
 
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr = "UPDATE Konten SET Zahlungszielnr=@ZZ WHERE Sachkontoart=@Sachkontoart";
                 else
                     sqlstr = "UPDATE Konten SET Zahlungszielnr=@ZZ WHERE Sachkontoart=@Sachkontoart AND Mandant=@Mandant";
@@ -427,7 +427,7 @@ namespace PribeRel
                     conn.Open();
 
                     string sqlstr = string.Empty;
-                    if (this.Provider == cConnection.enProvider.OLEDB)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }

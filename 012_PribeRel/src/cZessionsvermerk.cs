@@ -147,7 +147,7 @@ namespace PribeRel
             try
             {
                 StringBuilder sqlstr = new StringBuilder();
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Bezeichnung allows 150 characters and each text line 75. Only the SQL Server
                     // variant has the Mandant column.
@@ -170,7 +170,7 @@ namespace PribeRel
 
                 // On OLEDB the name must be unique and not null. On SQL Server it is unique per
                 // Mandant.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr2 = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zessionsvermerke] ([Bezeichnung]) WITH DISALLOW NULL";
                 else
                     sqlstr2 = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zessionsvermerke] ([Bezeichnung], [Mandant])";
@@ -232,7 +232,7 @@ namespace PribeRel
                     conn.Open();
 
                     string sqlstr = string.Empty;
-                    if (this.Provider == cConnection.enProvider.OLEDB)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }

@@ -1526,13 +1526,13 @@ namespace PribeRel.AFA
                     conn.Open();
 
                     String sql = String.Empty;
-                    if (Provider == cConnection.enProvider.ODBC) sql = "SELECT COUNT(Nr) AS myCounter FROM " + this.Tabellenname + " WHERE Inventarnummer=@Inventarnummer";
+                    if (Provider == cConnection.enProvider.Access) sql = "SELECT COUNT(Nr) AS myCounter FROM " + this.Tabellenname + " WHERE Inventarnummer=@Inventarnummer";
                     else sql = "SELECT COUNT(Nr) AS myCounter FROM " + this.Tabellenname + " WHERE Inventarnummer=@Inventarnummer AND Mandant=@Mandant";
 
                     using (cCommand cmd = new cCommand(sql, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Inventarnummer", this.Inventarnummer));
-                        if (Provider == cConnection.enProvider.SQLSERVER) cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
+                        if (Provider == cConnection.enProvider.SQLServer) cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         int myCounter = cHelper.VarToInt(cmd.ExecuteScalar());
 
                         if (myCounter > 0)
@@ -1585,11 +1585,11 @@ namespace PribeRel.AFA
         {
             // Each block runs for exactly one schema version. ODBC and SQL Server have their own
             // version numbers for the same step.
-            if (Provider == cConnection.enProvider.ODBC && version == 2039 || Provider==cConnection.enProvider.SQLSERVER && version==40)
+            if (Provider == cConnection.enProvider.Access && version == 2039 || Provider==cConnection.enProvider.SQLServer && version==40)
             {
                 // Spalte hinzufügen
                 String sql = String.Empty;
-                if (Provider == cConnection.enProvider.ODBC)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Under ODBC the column is added without a default. It is then filled row by
                     // row below, before the old flag columns are dropped.
@@ -1663,11 +1663,11 @@ namespace PribeRel.AFA
               
             }
 
-            if (Provider == cConnection.enProvider.ODBC && version == 2041 || Provider == cConnection.enProvider.SQLSERVER && version == 42)
+            if (Provider == cConnection.enProvider.Access && version == 2041 || Provider == cConnection.enProvider.SQLServer && version == 42)
             {
                 // Spalte hinzufügen
                 String sql = String.Empty;
-                if (Provider == cConnection.enProvider.ODBC)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN [Anmerkung] VarChar(255)";
                 }
@@ -1682,11 +1682,11 @@ namespace PribeRel.AFA
                 }
             }
 
-            if (Provider == cConnection.enProvider.ODBC && version == 2044 || Provider == cConnection.enProvider.SQLSERVER && version == 45)
+            if (Provider == cConnection.enProvider.Access && version == 2044 || Provider == cConnection.enProvider.SQLServer && version == 45)
             {
                 // Spalte hinzufügen
                 String sql = String.Empty;
-                if (Provider == cConnection.enProvider.ODBC)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN [IFB] Double";
                 }
@@ -1701,11 +1701,11 @@ namespace PribeRel.AFA
                 }
             }
 
-            if (Provider == cConnection.enProvider.ODBC && version == 2045 || Provider == cConnection.enProvider.SQLSERVER && version == 53)
+            if (Provider == cConnection.enProvider.Access && version == 2045 || Provider == cConnection.enProvider.SQLServer && version == 53)
             {
                 // Spalte hinzufügen
                 String sql = String.Empty;
-                if (Provider == cConnection.enProvider.ODBC)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN [KostenstelleGuid] VarChar(70), [KostentraegerGuid] VarChar(70)";
                 }
@@ -1737,7 +1737,7 @@ namespace PribeRel.AFA
                 // The new table still has the GWG and GemischteAFA columns and no AFATyp column.
                 // The migration step for version 2039/40 converts them. Only the SQL Server table
                 // has Mandant.
-                if (Provider == cConnection.enProvider.ODBC) sql = "CREATE TABLE [AFA] ([Nr] Long, [AFAGuid] GUID NOT NULL, [AFAKonto] Long, [Inventarnummer] VarChar(35), [Bezeichnung] VarChar(255), [Anschaffungsdatum] DateTime, [Inbetriebnahme] DateTime, [Nutzungsdauer] Double, [AFASatz] Double, [Anschaffungskosten] Double, [Ausgeschieden_am] DateTime, [Beweglich] Bit, [GWG] Bit, [Buchwert_bei_Ausscheidung] Double, [KMUFoerderung] Bit, [KMUFoerderungWertpapier] Bit, [VorzeitigeAFA] Double, [GemischteAFA] Bit, [AFAAenderung] Bit, [NeueAFAAbJahr] Long, [NeuerAFASatz] Double, [Erinnerungswert] Double, [Konto] Long, [LieferantenNr] Long, [Lieferantenname] VarChar(255), [Belegdatum] DateTime, [BuchungNr] Long, [SplitNr] Long, [Stapel] Bit, [Geaendert_am] DateTime, [Geaendert_von] VarChar(35))";
+                if (Provider == cConnection.enProvider.Access) sql = "CREATE TABLE [AFA] ([Nr] Long, [AFAGuid] GUID NOT NULL, [AFAKonto] Long, [Inventarnummer] VarChar(35), [Bezeichnung] VarChar(255), [Anschaffungsdatum] DateTime, [Inbetriebnahme] DateTime, [Nutzungsdauer] Double, [AFASatz] Double, [Anschaffungskosten] Double, [Ausgeschieden_am] DateTime, [Beweglich] Bit, [GWG] Bit, [Buchwert_bei_Ausscheidung] Double, [KMUFoerderung] Bit, [KMUFoerderungWertpapier] Bit, [VorzeitigeAFA] Double, [GemischteAFA] Bit, [AFAAenderung] Bit, [NeueAFAAbJahr] Long, [NeuerAFASatz] Double, [Erinnerungswert] Double, [Konto] Long, [LieferantenNr] Long, [Lieferantenname] VarChar(255), [Belegdatum] DateTime, [BuchungNr] Long, [SplitNr] Long, [Stapel] Bit, [Geaendert_am] DateTime, [Geaendert_von] VarChar(35))";
                 else sql = "CREATE TABLE [AFA] ([Nr] int, [AFAGuid] UNIQUEIDENTIFIER NOT NULL, [AFAKonto] int, [Inventarnummer] nvarchar(35), [Bezeichnung] nvarchar(255), [Anschaffungsdatum] DateTime, [Inbetriebnahme] DateTime, [Nutzungsdauer] float, [AFASatz] float, [Anschaffungskosten] float, [Ausgeschieden_am] DateTime, [Beweglich] Bit, [GWG] Bit, [Buchwert_bei_Ausscheidung] float, [KMUFoerderung] Bit, [KMUFoerderungWertpapier] Bit, [VorzeitigeAFA] float, [GemischteAFA] Bit, [AFAAenderung] Bit, [NeueAFAAbJahr] int, [NeuerAFASatz] float, [Erinnerungswert] float, [Konto] int, [LieferantenNr] int, [Lieferantenname] nvarchar(255), [Belegdatum] DateTime, [BuchungNr] int, [SplitNr] int, [Stapel] Bit, [Geaendert_am] DateTime, [Geaendert_von] nvarchar(35), [Mandant] int NOT NULL)";
 
                 using (cCommand cmd = new cCommand(sql, conn, trans))
@@ -1745,7 +1745,7 @@ namespace PribeRel.AFA
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.ODBC) sql = "CREATE UNIQUE INDEX PrimaryKey ON AFA(Nr) WITH PRIMARY";
+                if (Provider == cConnection.enProvider.Access) sql = "CREATE UNIQUE INDEX PrimaryKey ON AFA(Nr) WITH PRIMARY";
                 else sql = "CREATE UNIQUE INDEX PrimaryKey ON AFA(Nr)";
 
                 using (cCommand cmd = new cCommand(sql, conn, trans))
@@ -1858,7 +1858,7 @@ namespace PribeRel.AFA
             // depreciation account is optional, so it is joined with LEFT JOIN.
             String sql = "SELECT AFA.Nr, AFA.Inventarnummer, AFA.Bezeichnung, AFA.Anschaffungsdatum, AFA.Inbetriebnahme, AFA.Lieferantenname, AFA.Nutzungsdauer, AFA.AFASatz, AFA.Anschaffungskosten, AFA.Ausgeschieden_am, AFA.Beweglich, AFA.Buchwert_bei_Ausscheidung, AFA.KMUFoerderung, AFA.KMUFoerderungWertpapier, AFA.IFB, AFA.VorzeitigeAFA, AFA.Erinnerungswert, AFA.Lieferantenname, AFA.NeueAFAAbJahr, AFA.NeuerAFASatz, AFA.AFATyp, AFA.Anmerkung, Konten_1.Kontonummer AS Anlagekontonummer, Konten_1.Bezeichnung AS Anlagekontobezeichnung, Konten.Kontonummer AS AFAKontonummer, Konten.Bezeichnung AS AFAKontobezeichnung FROM (AFA LEFT JOIN Konten ON AFA.AFAKonto = Konten.Nr) INNER JOIN Konten AS Konten_1 ON AFA.Konto = Konten_1.Nr";
             
-            if (Provider == cConnection.enProvider.SQLSERVER)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // On SQL Server the Mandant filter is always added. A where given by the caller
                 // must therefore start with " WHERE", and orderby must include its own " ORDER
@@ -1952,12 +1952,12 @@ namespace PribeRel.AFA
                     conn.Open();
 
                     String sql = String.Empty;
-                    if (Provider == cConnection.enProvider.ODBC) sql = "SELECT DISTINCT Inventarnummer FROM AFA ORDER BY Inventarnummer DESC";
+                    if (Provider == cConnection.enProvider.Access) sql = "SELECT DISTINCT Inventarnummer FROM AFA ORDER BY Inventarnummer DESC";
                     else sql = "SELECT DISTINCT Inventarnummer FROM AFA WHERE Mandant=@Mandant ORDER BY Inventarnummer DESC";
 
                     using (cCommand cmd = new cCommand(sql, conn))
                     {
-                        if (Provider == cConnection.enProvider.SQLSERVER) cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
+                        if (Provider == cConnection.enProvider.SQLServer) cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         value = cHelper.VarToString(cmd.ExecuteScalar());
                     }
                 }

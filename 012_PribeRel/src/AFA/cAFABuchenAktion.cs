@@ -89,7 +89,7 @@ namespace PribeRel.AFA
                     // Only SQL Server keys the data by Mandant and Wirtschaftsjahr, so
                     // wirtschaftsjahr must have a value there or .Value throws before any booking
                     // starts.
-                    if (provider == cConnection.enProvider.MSSQL)
+                    if (provider == cConnection.enProvider.SQLServer)
                     { 
                         datenbank.Mandant = mandant.Nr;
                         datenbank.Wirtschaftsjahr = wirtschaftsjahr.Value;
@@ -101,14 +101,14 @@ namespace PribeRel.AFA
                     // Nettomethode is read once and applies to every booking in this run; on SQL
                     // Server it is filtered to the given client and fiscal year.
                     string einstellungSql = "SELECT Nettomethode FROM Einstellungen";
-                    if (provider == cConnection.enProvider.MSSQL)
+                    if (provider == cConnection.enProvider.SQLServer)
                     {
                         einstellungSql += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                     }
 
                     using (cCommand cmdEinstellungen = new cCommand(einstellungSql, conn))
                     {
-                        if (provider == cConnection.enProvider.MSSQL)
+                        if (provider == cConnection.enProvider.SQLServer)
                         {
                             cmdEinstellungen.Parameters.Add(new cParameter("@Mandant", mandant.Nr));
                             cmdEinstellungen.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahr));
@@ -262,7 +262,7 @@ namespace PribeRel.AFA
                 koreBuchung.HabenkontoNr = buchung.Buchungszeilen[0].Habenkonto_Nr;
                 koreBuchung.HabenkontoSachkontoart = (int)buchung.Buchungszeilen[0].Habenkonto_Sachkontoart.Value;
 
-                if (provider == cConnection.enProvider.MSSQL)
+                if (provider == cConnection.enProvider.SQLServer)
                 {
                     // Client and fiscal year are copied from the posting's database settings,
                     // which were only set for SQL Server.
@@ -514,7 +514,7 @@ namespace PribeRel.AFA
                                 condition.Add("AFAGuid", anlagegut.AFAGuid);
                                 condition.Add("Belegdatum",ba.Belegdatum);
 
-                                if (provider == cConnection.enProvider.MSSQL )
+                                if (provider == cConnection.enProvider.SQLServer )
                                 {
                                     condition.Add("Wirtschaftsjahr", wirtschaftsjahr.Value);
                                 }
@@ -609,7 +609,7 @@ namespace PribeRel.AFA
                             condition.Add("AFAGuid", anlagegut.AFAGuid);
                             // Without SQL Server there is no fiscal-year column, so every booking
                             // ever recorded for the asset is subtracted.
-                            if (provider == cConnection.enProvider.MSSQL)
+                            if (provider == cConnection.enProvider.SQLServer)
                             {
                                condition.Add("Wirtschaftsjahr", wirtschaftsjahr.Value);
                             }

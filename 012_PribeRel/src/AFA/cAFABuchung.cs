@@ -45,7 +45,7 @@ namespace PribeRel.AFA
         {
             string sql = string.Empty;
 
-            if (this.Provider == RalvaFen.cConnection.enProvider.Jet) // AccessSql
+            if (this.Provider == RalvaFen.cConnection.enProvider.Access) // AccessSql
             {
                 sql = "CREATE TABLE [" + this.Tabellenname + @"] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [AFAGuid] GUID NOT NULL, [BuchungNr] Long NOT NULL, " +
                     "[Belegdatum] DateTime NOT NULL, [Stapelbuchung] Bit NOT NULL, [AFABetrag] Double)";

@@ -90,7 +90,7 @@ namespace PribeRel.AFA
         {
             string strCreate = string.Empty;
 
-            if (Provider == cConnection.enProvider.OLEDB_Jet4)
+            if (Provider == cConnection.enProvider.Access)
             {
                 strCreate = "CREATE TABLE " + Tabellenname + " ([Nr] Long PRIMARY KEY, [AFAGuid] GUID NOT NULL, [AFAJahr] Long, [Abschreibung_lfd_Jahr] double)";
             }

@@ -121,7 +121,7 @@ namespace PribeRel.Buchen
                 throw new Exception("Das Anlagegut in der AfA konnte nicht gelöscht werden da die angegebene AfA Datei nicht gefunden werden konnte!");
             }
 
-            using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB_Jet4, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
             {
                 conn.Open();
 
@@ -152,7 +152,7 @@ namespace PribeRel.Buchen
         /// </summary>
         public void Anlegen()
         {
-            using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB_Jet4, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
             {
                 conn.Open();
 

@@ -177,7 +177,7 @@ namespace PribeRel.Buchen
 
                     // The parameters are added only for SqlServer, while the SQL text above has
                     // the extra placeholders for every provider other than Access.
-                    if (db.Conn.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                    if (db.Conn.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", mandant.Value));
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", wirtschaftsjahr.Value));
@@ -295,7 +295,7 @@ namespace PribeRel.Buchen
 
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Belegkreis", belegkreis));
 
-                    if (conn.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                    if (conn.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", mandant.Value));
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", wirtschaftsjahr.Value));
@@ -790,7 +790,7 @@ namespace PribeRel.Buchen
             {
                 // The parameters are bound only for SqlServer, while the filtered SQL is chosen
                 // for every provider other than Access.
-                if (db.Conn.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                if (db.Conn.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", db.Mandant));
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", db.Wirtschaftsjahr));
@@ -839,7 +839,7 @@ namespace PribeRel.Buchen
 
             using (var cmd = new RalvaFen.cCommand(sql, conn))
             {
-                if (conn.Provider == RalvaFen.cConnection.enProvider.SqlServer)
+                if (conn.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", mandant));
                 }

@@ -296,7 +296,7 @@ namespace PribeRel.Buchen
                                     // while other providers keep them per business year in
                                     // Kontensalden. That is why only the second form filters on
                                     // Wirtschaftsjahr and wraps the result in ROUND and COALESCE.
-                                    if (Datenbank.Conn.Provider == cConnection.enProvider.OLEDB)
+                                    if (Datenbank.Conn.Provider == cConnection.enProvider.Access)
                                     {
                                         sql = "UPDATE Konten SET Stapelbuchung_Soll=" + cHelper.DBZahlToSQL("Stapelbuchung_Soll") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag)
                                             + ", Stapelbuchung_Soll_2=" + cHelper.DBZahlToSQL("Stapelbuchung_Soll_2") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag_2) + " WHERE Nr=" + kontoinfo.KontoNr;
@@ -314,7 +314,7 @@ namespace PribeRel.Buchen
                                 }
                                 else
                                 {
-                                    if (Datenbank.Conn.Provider == cConnection.enProvider.OLEDB)
+                                    if (Datenbank.Conn.Provider == cConnection.enProvider.Access)
                                     {
                                         sql = "UPDATE Konten SET Stapelbuchung_Haben=" + cHelper.DBZahlToSQL("Stapelbuchung_Haben") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag)
                                             + ", Stapelbuchung_Haben_2=" + cHelper.DBZahlToSQL("Stapelbuchung_Haben_2") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag_2) + " WHERE Nr=" + kontoinfo.KontoNr;
@@ -335,7 +335,7 @@ namespace PribeRel.Buchen
                             {
                                 if (kontoinfo.Sollseite)
                                 {
-                                    if (Datenbank.Conn.Provider == cConnection.enProvider.OLEDB)
+                                    if (Datenbank.Conn.Provider == cConnection.enProvider.Access)
                                     {
                                         sql = "UPDATE Konten SET Soll=" + cHelper.DBZahlToSQL("Soll") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag)
                                             + ", Soll_2=" + cHelper.DBZahlToSQL("Soll_2") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag_2) + " WHERE Nr=" + kontoinfo.KontoNr;
@@ -353,7 +353,7 @@ namespace PribeRel.Buchen
                                 }
                                 else
                                 {
-                                    if (Datenbank.Conn.Provider == cConnection.enProvider.OLEDB)
+                                    if (Datenbank.Conn.Provider == cConnection.enProvider.Access)
                                     {
                                         sql = "UPDATE Konten SET Haben=" + cHelper.DBZahlToSQL("Haben") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag)
                                             + ", Haben_2=" + cHelper.DBZahlToSQL("Haben_2") + " - " + cHelper.DoubleToSQLStringFuerBerechnung(kontoinfo.Betrag_2) + " WHERE Nr=" + kontoinfo.KontoNr;
@@ -1139,7 +1139,7 @@ namespace PribeRel.Buchen
 
                 // OLEDB databases hold a single client, so only other providers filter templates
                 // by Mandant.
-                if (Datenbank.Conn.Provider == cConnection.enProvider.OLEDB)
+                if (Datenbank.Conn.Provider == cConnection.enProvider.Access)
                 {
                     sql = "SELECT * FROM Buchungsschablonen WHERE Nr=@Nr ORDER BY SplitNr";
                 }
@@ -1151,7 +1151,7 @@ namespace PribeRel.Buchen
                 using (cCommand command = new cCommand(sql, Datenbank.Conn))
                 {
                     command.Parameters.Add(new cParameter("@Nr", nr));
-                    if (Datenbank.Conn.Provider != cConnection.enProvider.OLEDB)
+                    if (Datenbank.Conn.Provider != cConnection.enProvider.Access)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Datenbank.Mandant));
                     }

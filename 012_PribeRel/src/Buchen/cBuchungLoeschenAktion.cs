@@ -323,7 +323,7 @@ namespace PribeRel.Buchen
 
 					// OLE DB databases keep one number row per document range; SQL Server scopes
 					// it by client and fiscal year.
-					if(conn.Provider == cConnection.enProvider.OleDB)
+					if(conn.Provider == cConnection.enProvider.Access)
 						sql = "SELECT letzte_Belegnummer FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis";
 					else
 						sql = "SELECT letzte_Belegnummer FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis AND Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
@@ -331,7 +331,7 @@ namespace PribeRel.Buchen
 					using(cCommand command = new cCommand(sql, this.conn))
 					{
 						command.Parameters.Add(new cParameter("@Belegkreis", belegkreis));
-						if(conn.Provider == cConnection.enProvider.SqlServer)
+						if(conn.Provider == cConnection.enProvider.SQLServer)
 						{
 							command.Parameters.Add(new cParameter("@Mandant", this.Mandant.Nr));
 							command.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
@@ -344,7 +344,7 @@ namespace PribeRel.Buchen
 					if(letzteBelegnummer.Equals(belegnummer))
 					{
 						string	neueletzteBelegnummer = string.Empty;
-						if(conn.Provider == cConnection.enProvider.OleDB)
+						if(conn.Provider == cConnection.enProvider.Access)
 							sql = "SELECT Belegnummer FROM Buchungen WHERE Belegkreis=@BelegkreisBuchungen ORDER BY Belegnummer DESC UNION ALL SELECT Belegnummer FROM Stapel_Buchungen WHERE Belegkreis=@BelegkreisStapelbuchungen ORDER BY Belegnummer DESC";
 						else
 							sql = "(SELECT Belegnummer FROM Buchungen WHERE Belegkreis=@BelegkreisBuchungen AND Mandant=@MandantBuchungen AND Wirtschaftsjahr=@WirtschaftsjahrBuchungen) UNION ALL (SELECT Belegnummer FROM Stapel_Buchungen WHERE Belegkreis=@BelegkreisStapelbuchungen AND Mandant=@MandantStapelbuchungen AND Wirtschaftsjahr=@WirtschaftsjahrStapelbuchungen) ORDER BY Belegnummer DESC";
@@ -352,13 +352,13 @@ namespace PribeRel.Buchen
 						using(cCommand command = new cCommand(sql, this.conn))
 						{
 							command.Parameters.Add(new cParameter("@BelegkreisBuchungen", belegkreis));
-							if(conn.Provider == cConnection.enProvider.SqlServer)
+							if(conn.Provider == cConnection.enProvider.SQLServer)
 							{
 								command.Parameters.Add(new cParameter("@MandantBuchungen", this.Mandant.Nr));
 								command.Parameters.Add(new cParameter("@WirtschaftsjahrBuchungen", this.Wirtschaftsjahr));
 							}
 							command.Parameters.Add(new cParameter("@BelegkreisStapelbuchungen", belegkreis));
-							if(conn.Provider == cConnection.enProvider.SqlServer)
+							if(conn.Provider == cConnection.enProvider.SQLServer)
 							{
 								command.Parameters.Add(new cParameter("@MandantStapelbuchungen", this.Mandant.Nr));
 								command.Parameters.Add(new cParameter("@WirtschaftsjahrStapelbuchungen", this.Wirtschaftsjahr));
@@ -380,7 +380,7 @@ namespace PribeRel.Buchen
 						//wenn keine Buchung mehr vorhanden ist muß der Satz in der Tabelle gelöscht werden
 						if(string.IsNullOrEmpty(neueletzteBelegnummer))
 						{
-							if(conn.Provider == cConnection.enProvider.OleDB)
+							if(conn.Provider == cConnection.enProvider.Access)
 								sql = "DELETE FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis";
 							else
 								sql = "DELETE FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis AND Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
@@ -388,7 +388,7 @@ namespace PribeRel.Buchen
 							using(cCommand command = new cCommand(sql, this.conn))
 							{
 								command.Parameters.Add(new cParameter("@Belegkreis", belegkreis));
-								if(conn.Provider == cConnection.enProvider.SqlServer)
+								if(conn.Provider == cConnection.enProvider.SQLServer)
 								{
 									command.Parameters.Add(new cParameter("@Mandant", this.Mandant.Nr));
 									command.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
@@ -399,7 +399,7 @@ namespace PribeRel.Buchen
 						}
 						else
 						{
-							if(conn.Provider == cConnection.enProvider.OleDB)
+							if(conn.Provider == cConnection.enProvider.Access)
 								sql = "UPDATE Belegkreis_Nummern SET letzte_Belegnummer=@letzteBelegnummer WHERE Belegkreis=@Belegkreis";
 							else
 								sql = "UPDATE Belegkreis_Nummern SET letzte_Belegnummer=@letzteBelegnummer WHERE Belegkreis=@Belegkreis AND Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
@@ -408,7 +408,7 @@ namespace PribeRel.Buchen
 							{
 								command.Parameters.Add(new cParameter("@letzteBelegnummer", neueletzteBelegnummer));
 								command.Parameters.Add(new cParameter("@Belegkreis", belegkreis));
-								if(conn.Provider == cConnection.enProvider.SqlServer)
+								if(conn.Provider == cConnection.enProvider.SQLServer)
 								{
 									command.Parameters.Add(new cParameter("@Mandant", this.Mandant.Nr));
 									command.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
@@ -479,7 +479,7 @@ namespace PribeRel.Buchen
 			{
 				if(File.Exists(this.AfaDatenbank))
 				{
-					using(cConnection connAfa = new cConnection(cConnection.enProvider.OleDB, cHelper.BuildConnectionStringWithoutPassword(this.AfaDatenbank)))
+					using(cConnection connAfa = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(this.AfaDatenbank)))
 					{
 						connAfa.Open();
 						using(cCommand command = new cCommand("DELETE * FROM Anlage WHERE lfnr=@Nr", connAfa))
@@ -531,7 +531,7 @@ namespace PribeRel.Buchen
 			string	feldzweitebuchungskreis = feld + "_2";
 			string	sql = string.Empty;
 
-			if(conn.Provider == cConnection.enProvider.OleDB)
+			if(conn.Provider == cConnection.enProvider.Access)
 			{
 				// The SQL is built as text; only a numeric account number and formatted amounts
 				// are inserted into it.
@@ -584,7 +584,7 @@ namespace PribeRel.Buchen
 			try
 			{
 				//Rechte prüfen
-				if(this.Provider == cConnection.enProvider.SqlServer)
+				if(this.Provider == cConnection.enProvider.SQLServer)
 				{
 					if(cHelper.VarToInt(this.Mandant.Dokumentenstorage)==0 && string.IsNullOrEmpty(this.DokumentePfadGUID))
 						return;
@@ -599,7 +599,7 @@ namespace PribeRel.Buchen
 				string	pfadDokumente = string.Empty;
 				// For OLE DB, the document folder lies next to the database file; for SQL Server,
 				// the configured value is used as the path directly.
-				if(this.Provider == cConnection.enProvider.OleDB)
+				if(this.Provider == cConnection.enProvider.Access)
 				{
 					System.IO.FileInfo	f = new System.IO.FileInfo(this.conn.Connection.DataSource);
 					pfadDokumente = System.IO.Path.Combine(f.Directory.FullName, this.DokumentePfadGUID);
@@ -688,7 +688,7 @@ namespace PribeRel.Buchen
 			double	betrag = 0;
 
 			string	sql = string.Empty;
-			if(conn.Provider == cConnection.enProvider.OleDB)
+			if(conn.Provider == cConnection.enProvider.Access)
 				sql = "SELECT Anfangshaben, Haben, Anfangssoll, Soll, Stapelbuchung_Haben, Stapelbuchung_Soll FROM Konten WHERE Nr=@Nr"; 
 			else
 				sql = "SELECT Anfangshaben, Haben, Anfangssoll, Soll, Stapelbuchung_Haben, Stapelbuchung_Soll FROM Kontensalden WHERE KontoNr=@Nr AND Wirtschaftsjahr=@Wirtschaftsjahr";
@@ -697,7 +697,7 @@ namespace PribeRel.Buchen
 			{
 				command.Parameters.Add(new cParameter("@Nr", kassenkonto));
 
-				if(conn.Provider == cConnection.enProvider.SqlServer)
+				if(conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					command.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
 				}

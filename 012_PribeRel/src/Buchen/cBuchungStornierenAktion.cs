@@ -283,7 +283,7 @@ namespace PribeRel.Buchen
 
             // With MS Access the maximum is taken over the whole table. With SQL Server it is
             // limited to the current Mandant and Wirtschaftsjahr.
-            if (this.Provider == cConnection.enProvider.MSAccess)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT MAX(Buchungsnummer) FROM Buchungen";
             }
@@ -548,7 +548,7 @@ namespace PribeRel.Buchen
             {
                 if (System.IO.File.Exists(AfaDatenbank))
                 {
-                    using (cConnection conn = new cConnection(cConnection.enProvider.MSAccess, cHelper.BuildConnectionStringWithoutPassword(AfaDatenbank)))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(AfaDatenbank)))
                     {
                         conn.Open();
 
@@ -718,7 +718,7 @@ namespace PribeRel.Buchen
             String feld2 = feld + "_2";
             String sql = string.Empty;
 
-            if (conn.Provider == cConnection.enProvider.MSAccess)
+            if (conn.Provider == cConnection.enProvider.Access)
             {
                 // MS Access keeps the balances in Konten, while SQL Server keeps them per year in
                 // Kontensalden.
@@ -756,7 +756,7 @@ namespace PribeRel.Buchen
 
             var sql = string.Empty;
 
-            if (conn.Provider == cConnection.enProvider.MSAccess)
+            if (conn.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT Anfangshaben, Haben, Anfangssoll, Soll, Stapelbuchung_Haben, Stapelbuchung_Soll FROM Konten WHERE Nr=@Nr";
             }

@@ -2152,7 +2152,7 @@ namespace PribeRel.Buchen
             using (cCommand cmd = new cCommand(sqlstr, datenbank.Conn))
             {
                 cmd.Parameters.Add(new cParameter("@Nr", kontonr));
-                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                 }
@@ -2717,7 +2717,7 @@ namespace PribeRel.Buchen
 
                                 // The MySQL schema keeps Mandant and fiscal year on each row, and
                                 // the Habenbuchung column has to be filled there.
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2837,7 +2837,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2954,7 +2954,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -3278,7 +3278,7 @@ namespace PribeRel.Buchen
                                     dr["SBBuchung"] = SBBuchung;
                                 }
                                 dr["SoLei"] = SoLei;
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Mandant"] = datenbank.Mandant;
                                     dr["Wirtschaftsjahr"] = datenbank.Wirtschaftsjahr;
@@ -3577,7 +3577,7 @@ namespace PribeRel.Buchen
                         cmd.Transaction = Transaction;
                     }
                     cmd.Parameters.Add(new cParameter("@KontoNr", kontonr));
-                    if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                    if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     }

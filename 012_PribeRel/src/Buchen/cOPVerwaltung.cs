@@ -437,7 +437,7 @@ namespace PribeRel.Buchen
                                 dr["Faelligkeit"] = faelligkeitErrechnen(op, _buchung.Datenbank);
                                 dr["geaendert_von"] = _buchung.Systembenutzer;
                                 dr["geaendert_am"] = _buchung.Geaendert_Am != null ? _buchung.Geaendert_Am.Value : DateTime.Now;
-                                if (_buchung.Datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (_buchung.Datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                     dr["Mandant"] = _buchung.Datenbank.Mandant;
                                 ds.Tables[0].Rows.Add(dr);
                                 da.Update(ds);

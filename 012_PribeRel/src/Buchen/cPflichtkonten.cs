@@ -86,7 +86,7 @@ namespace PribeRel.Buchen
 
                 // With an Access provider the settings table has no client or year filter, so the
                 // first row is used.
-                if (db.Conn.Provider == cConnection.enProvider.MsAccess)
+                if (db.Conn.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Pflichtkonto_1, Pflichtkonto_2, Pflichtkonto_3, Pflichtkonto_4, Pflichtkonto_5, Pflichtkonto_6, Pflichtkonto_7, Pflichtkonto_8, Pflichtkonto_9, Pflichtkonto_USt_nicht_faellig, Pflichtkonto_VST_Nicht_faellig, Rundungsdifferenzen_verbuchen_auf_Konto FROM Einstellungen";
                 }
@@ -100,7 +100,7 @@ namespace PribeRel.Buchen
                     // Parameters are only added for SQL Server. Any other non-Access provider
                     // would get the filtered SQL without parameters and fail, which sets
                     // PflichtkontenGeladen to false.
-                    if (db.Conn.Provider == cConnection.enProvider.MsSQLServer)
+                    if (db.Conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", db.Mandant));
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", db.Wirtschaftsjahr));
@@ -150,7 +150,7 @@ namespace PribeRel.Buchen
             {
                 string strSQL = string.Empty;
 
-                if (conn.Provider == cConnection.enProvider.MsAccess)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Pflichtkonto_1, Pflichtkonto_2, Pflichtkonto_3, Pflichtkonto_4, Pflichtkonto_5, Pflichtkonto_6, Pflichtkonto_7, Pflichtkonto_8, Pflichtkonto_9, Pflichtkonto_USt_nicht_faellig, Pflichtkonto_VST_Nicht_faellig, Rundungsdifferenzen_verbuchen_auf_Konto FROM Einstellungen";
                 }
@@ -161,7 +161,7 @@ namespace PribeRel.Buchen
 
                 using (cCommand cmd = new cCommand(strSQL, conn))
                 {
-                    if (conn.Provider == cConnection.enProvider.MsSQLServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahr));

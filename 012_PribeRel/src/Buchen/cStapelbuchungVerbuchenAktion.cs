@@ -376,7 +376,7 @@ namespace PribeRel.Buchen
                 // timestamp, while the SQL Server form names its columns and also sets EBBuchung =
                 // 0, Mandant and Wirtschaftsjahr. The new entry number is written into the text as
                 // a literal.
-                if (conn.Provider == cConnection.enProvider.access)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     insert = "INSERT INTO Buchungen " +
                         "SELECT " + cHelper.FormatDateTimeToDatenbankString(System.DateTime.Now) + " AS geaendert_am, @geaendert_von as geaendert_von, " +
@@ -828,7 +828,7 @@ namespace PribeRel.Buchen
                 #region "debitoren_op.stapelop = No"
                 // Access has no UPDATE ... FROM, so it uses a multi-table update with implicit
                 // join; SQL Server uses UPDATE with an INNER JOIN. Both mean the same.
-                if (conn.Provider == cConnection.enProvider.access)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     sql = "UPDATE debitoren_op,debitoren_op_historie SET debitoren_op.stapelop=@StapelFalse WHERE debitoren_op.stapelop=@StapelTrue AND debitoren_op_historie.opnr = debitoren_op.nr AND debitoren_op_historie.[position] = @OPPosition AND debitoren_op_historie.stapelbuchung = @StapelTrue AND debitoren_op_historie.Buchung_Nummer = @BuchungNr AND debitoren_op_historie.buchung_Datum = @Belegdatum";
 
@@ -849,7 +849,7 @@ namespace PribeRel.Buchen
                 #endregion
 
                 #region "kreditoren_op.stapelop = No"
-                if (conn.Provider == cConnection.enProvider.access)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     sql = "UPDATE kreditoren_op,kreditoren_op_historie SET kreditoren_op.stapelop=@StapelFalse WHERE kreditoren_op.stapelop=@StapelTrue AND kreditoren_op_historie.opnr = kreditoren_op.nr AND kreditoren_op_historie.[position] = @OPPosition AND kreditoren_op_historie.stapelbuchung = @StapelTrue AND kreditoren_op_historie.Buchung_Nummer = @BuchungNr AND kreditoren_op_historie.buchung_Datum = @Belegdatum";
                 }
@@ -1198,7 +1198,7 @@ namespace PribeRel.Buchen
                 if (kostenstelle != 0)
                 {
                     feld = stapel == true ? "Stapelbuchung_Soll" : "Soll";
-                    if (this.Provider == cConnection.enProvider.access)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         tabelle = "Kostenstellen";
                         sql = "UPDATE " + tabelle + " SET " + feld + "=" + cHelper.DBZahlToSQL(feld) + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + " WHERE Nr=@Nr";
@@ -1211,7 +1211,7 @@ namespace PribeRel.Buchen
                     using (cCommand cmd = new cCommand(sql, this.connKore, trans))
                     {
                         cmd.Parameters.Add(new cParameter("@Nr", kostenstelle));
-                        if (this.Provider == cConnection.enProvider.sqlserver)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
                         }
@@ -1221,7 +1221,7 @@ namespace PribeRel.Buchen
                 if (kostentraeger != 0)
                 {
                     feld = stapel == true ? "Stapelbuchung_Soll" : "Soll";
-                    if (this.Provider == cConnection.enProvider.access)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         tabelle = "Kostentraeger";
                         sql = "UPDATE " + tabelle + " SET " + feld + "=" + cHelper.DBZahlToSQL(feld) + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + " WHERE Nr=@Nr";
@@ -1234,7 +1234,7 @@ namespace PribeRel.Buchen
                     using (cCommand cmd = new cCommand(sql, this.connKore, trans))
                     {
                         cmd.Parameters.Add(new cParameter("@Nr", kostentraeger));
-                        if (this.Provider == cConnection.enProvider.sqlserver)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
                         }
@@ -1269,7 +1269,7 @@ namespace PribeRel.Buchen
                 if (kostenstelle != 0)
                 {
                     feld = stapel == true ? "Stapelbuchung_Haben" : "Haben";
-                    if (this.Provider == cConnection.enProvider.access)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         tabelle = "Kostenstellen";
                         sql = "UPDATE " + tabelle + " SET " + feld + "=" + cHelper.DBZahlToSQL(feld) + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + " WHERE Nr=@Nr";
@@ -1282,7 +1282,7 @@ namespace PribeRel.Buchen
                     using (cCommand cmd = new cCommand(sql, this.connKore, trans))
                     {
                         cmd.Parameters.Add(new cParameter("@Nr", kostenstelle));
-                        if (this.Provider == cConnection.enProvider.sqlserver)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
                         }
@@ -1292,7 +1292,7 @@ namespace PribeRel.Buchen
                 if (kostentraeger != 0)
                 {
                     feld = stapel == true ? "Stapelbuchung_Haben" : "Haben";
-                    if (this.Provider == cConnection.enProvider.access)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         tabelle = "Kostentraeger";
                         sql = "UPDATE " + tabelle + " SET " + feld + "=" + cHelper.DBZahlToSQL(feld) + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + " WHERE Nr=@Nr";
@@ -1305,7 +1305,7 @@ namespace PribeRel.Buchen
                     using (cCommand cmd = new cCommand(sql, this.connKore, trans))
                     {
                         cmd.Parameters.Add(new cParameter("@Nr", kostentraeger));
-                        if (this.Provider == cConnection.enProvider.sqlserver)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));
                         }
@@ -1337,7 +1337,7 @@ namespace PribeRel.Buchen
             {
                 if (konto > 0)
                 {
-                    if (conn.Provider == cConnection.enProvider.access)
+                    if (conn.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("UPDATE Konten SET Soll=" + cHelper.DBZahlToSQL("Soll") + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + ", Soll_2=" + cHelper.DBZahlToSQL("Soll_2") + "+" + cHelper.FormatDoubleToDatenbankString(betrag_2) + " WHERE Nr=@Nr", conn, trans))
                         {
@@ -1374,7 +1374,7 @@ namespace PribeRel.Buchen
             {
                 if (konto > 0)
                 {
-                    if (conn.Provider == cConnection.enProvider.access)
+                    if (conn.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("UPDATE Konten SET Stapelbuchung_Soll=" + cHelper.DBZahlToSQL("Stapelbuchung_Soll") + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + ", Stapelbuchung_Soll_2=" + cHelper.DBZahlToSQL("Stapelbuchung_Soll_2") + "+" + cHelper.FormatDoubleToDatenbankString(betrag_2) + " WHERE Nr=@Nr", conn, trans))
                         {
@@ -1410,7 +1410,7 @@ namespace PribeRel.Buchen
             {
                 if (konto > 0)
                 {
-                    if (conn.Provider == cConnection.enProvider.access)
+                    if (conn.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("UPDATE Konten SET Haben=" + cHelper.DBZahlToSQL("Haben") + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + ", Haben_2=" + cHelper.DBZahlToSQL("Haben_2") + "+" + cHelper.FormatDoubleToDatenbankString(betrag_2) + " WHERE Nr=@Nr", conn, trans))
                         {
@@ -1446,7 +1446,7 @@ namespace PribeRel.Buchen
             {
                 if (konto > 0)
                 {
-                    if (conn.Provider == cConnection.enProvider.access)
+                    if (conn.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("UPDATE Konten SET Stapelbuchung_Haben=" + cHelper.DBZahlToSQL("Stapelbuchung_Haben") + "+" + cHelper.FormatDoubleToDatenbankString(betrag) + ", Stapelbuchung_Haben_2=" + cHelper.DBZahlToSQL("Stapelbuchung_Haben_2") + "+" + cHelper.FormatDoubleToDatenbankString(betrag_2) + " WHERE Nr=@Nr", conn, trans))
                         {
@@ -1487,7 +1487,7 @@ namespace PribeRel.Buchen
         {
             int nummer = 0;
             string sql = string.Empty;
-            if (this.Provider == cConnection.enProvider.access)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT MAX(Buchungsnummer)+1 FROM Buchungen";
             }
@@ -1497,7 +1497,7 @@ namespace PribeRel.Buchen
             }
             using (cCommand cmd = new cCommand(sql, conn, trans))
             {
-                if (this.Provider == cConnection.enProvider.sqlserver)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr));

@@ -14,7 +14,7 @@ namespace PribeRel.Datenbankmanagement
         public static void Konvertiere(string tabelle, string mandantendatenbank, cConnection connEinstellungen, DbTransaction trans)
         {
             // NEUE datenbank holen
-            using(cConnection connNeueDatenbank = new cConnection(cConnection.enProvider.access, mandantendatenbank))
+            using(cConnection connNeueDatenbank = new cConnection(cConnection.enProvider.Access, mandantendatenbank))
             {
                 connNeueDatenbank.Open();
                 DataTable settings = new DataTable();

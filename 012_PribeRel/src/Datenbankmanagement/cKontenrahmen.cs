@@ -42,7 +42,7 @@ namespace PribeRel.Datenbankmanagement {
                 throw new Exception("Bei der Übernahme eines Kontenrahmen aus einem bestehenden Mandanten kann die Option 'Steuerfrei' nicht verwendet werden!");
 
             //Quelle
-            using(cConnection dbquelle = new cConnection(cConnection.enProvider.OleDB, cHelper.BuildConnectionString(kontenrahmenDatenbank))) {
+            using(cConnection dbquelle = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionString(kontenrahmenDatenbank))) {
                 // All Access copy statements run on the source connection. Each one is an INSERT
                 // ... IN "<target file>" SELECT, so the source engine writes straight into the
                 // target file named by dbref.Connection.DataSource. The target therefore has to be
@@ -440,11 +440,11 @@ namespace PribeRel.Datenbankmanagement {
             // connectionstring itself.
             if(kontenrahmenAuswahl != enKontenrahmen.UebernahmeFremdMandant) {
                 qelleCon = cHelper.BuildConnectionString(kontenrahmenDatenbank);
-                db = cConnection.enProvider.OleDB;
+                db = cConnection.enProvider.Access;
             }
             else {
                 qelleCon = connectionstring;
-                db = cConnection.enProvider.SQLClient;
+                db = cConnection.enProvider.SQLServer;
             }
 
             //Quelle
@@ -455,7 +455,7 @@ namespace PribeRel.Datenbankmanagement {
                     // Gliederungskennzahlen
                     string cmd = string.Empty;
                     // An Access template holds a single chart, so it needs no Mandant filter.
-                    if(db == cConnection.enProvider.OleDB) {
+                    if(db == cConnection.enProvider.Access) {
                         cmd = "SELECT GKZNr, GKZ_Auswertung_Typ, Bezeichnung, Aktiva, Passiva, JABGKZ, EBilanzGKZ FROM Gliederungskennzahlen";
                     }
                     else {
@@ -463,7 +463,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     using(cCommand cKontexport = new cCommand(cmd, dbquelle)) {
-                        if(db == cConnection.enProvider.SQLClient) {
+                        if(db == cConnection.enProvider.SQLServer) {
                             cKontexport.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
                         }
 
@@ -516,7 +516,7 @@ namespace PribeRel.Datenbankmanagement {
                     // position's Gliederungskennzahl has to be translated to the key it just
                     // received in the target.
                     cmd = string.Empty;
-                    if(db == cConnection.enProvider.OleDB) {
+                    if(db == cConnection.enProvider.Access) {
                         cmd = "SELECT Nr, Typ, Bezeichnung FROM Jahresabschluss_Aufbau";
                     }
                     else {
@@ -524,7 +524,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     using(cCommand dbCmd = new cCommand(cmd, dbquelle)) {
-                        if(db == cConnection.enProvider.SQLClient) {
+                        if(db == cConnection.enProvider.SQLServer) {
                             dbCmd.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
                         }
                         DbDataReader dbSchritt1 = dbCmd.ExecuteReader();
@@ -582,7 +582,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     // Länder
-                    if(db == cConnection.enProvider.OleDB) {
+                    if(db == cConnection.enProvider.Access) {
                         cmd = "SELECT ISOCode,Bezeichnung FROM Laender";
                     }
                     else {
@@ -590,7 +590,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     using(cCommand cKontexport = new cCommand(cmd, dbquelle)) {
-                        if(db == cConnection.enProvider.SQLClient) {
+                        if(db == cConnection.enProvider.SQLServer) {
                             cKontexport.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
                         }
 
@@ -628,7 +628,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     // USt
-                    if(db == cConnection.enProvider.OleDB) {
+                    if(db == cConnection.enProvider.Access) {
                         cmd = "SELECT Bezeichnung, Satz, Typ FROM USt";
                     }
                     else {
@@ -636,7 +636,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     using(cCommand cKontexport = new cCommand(cmd, dbquelle)) {
-                        if(db == cConnection.enProvider.SQLClient) {
+                        if(db == cConnection.enProvider.SQLServer) {
                             cKontexport.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
                         }
 
@@ -678,7 +678,7 @@ namespace PribeRel.Datenbankmanagement {
                     }
 
                     // Waehrung
-                    if(db == cConnection.enProvider.OleDB) {
+                    if(db == cConnection.enProvider.Access) {
                         // Euro hinzufügen
                         cWaehrung werA = new cWaehrung(connectionstring, provider) {
                                                                                        ISOCode = "EUR",
@@ -792,12 +792,12 @@ namespace PribeRel.Datenbankmanagement {
                 //*** Ende Grunddaten ***
 
                 //*** Grunddaten bestehender Mandant ***
-                    cmd = "SELECT Konten.Kontonummer, Konten.Bezeichnung AS Kontenbezeichnung, Konten.Typ, Konten.Sachkontoart, UST.Bezeichnung AS UStBezeichnung, Konten_1.Kontonummer AS VstVerbuchenAufKonto, Konten_2.Kontonummer AS UStVerbuchenAufKonto, Laender.ISOCode AS UStLand, Konten.Umsatzsteuerkennzahl, Konten.Eigenverbrauch, Konten.Zahllastkonto, Konten.Verrechnungskonto_FA, Konten.nicht_auf_ZM, Gliederungskennzahlen.GKZNr AS SollGKZ, Gliederungskennzahlen_1.GKZNr AS HabenGKZ, Gliederungskennzahlen_2.GKZNr AS KERGKZ, " + (mandant.Oesterreichische_Version ? "Konten.GKZ_E1a, Konten.GKZ_E1b, Konten.GKZ_E1c, Konten.GKZ_K1, Konten.GKZ_E6a, Konten.Nicht_abziehbar_ReverseCharge, " : "") + "SoLei, Dreiecksgeschaeft, GKZ_Win1A_Analyse, GKZ_Win1A_Analyse_Haben, GKZ_CashTrends_Soll, GKZ_CashTrends_Haben, GKZ_Diagnose_Soll, GKZ_Diagnose_Haben FROM (((((((Konten LEFT JOIN UST ON Konten.USt = UST.Nr) LEFT JOIN Konten AS Konten_1 ON Konten.VSt_verbuchen_auf_Konto = Konten_1.Nr) LEFT JOIN Konten AS Konten_2 ON Konten.USt_verbuchen_auf_Konto = Konten_2.Nr) LEFT JOIN Laender ON Konten.Umsatzsteuerland = Laender.Nr) LEFT JOIN Gliederungskennzahlen ON Konten.Gliederungskennzahl_Soll = Gliederungskennzahlen.Nr) LEFT JOIN Gliederungskennzahlen AS Gliederungskennzahlen_1 ON Konten.Gliederungskennzahl_Haben = Gliederungskennzahlen_1.Nr) LEFT JOIN Gliederungskennzahlen AS Gliederungskennzahlen_2 ON Konten.Gliederungskennzahl_KER = Gliederungskennzahlen_2.Nr) LEFT JOIN Konten_Zusatzfelder ON Konten.Nr = Konten_Zusatzfelder.KontoNr " + (db == cConnection.enProvider.SQLClient ? " WHERE Konten.Mandant=@Mandant AND Konten.Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) " : "") + "ORDER BY Konten.Kontonummer";
+                    cmd = "SELECT Konten.Kontonummer, Konten.Bezeichnung AS Kontenbezeichnung, Konten.Typ, Konten.Sachkontoart, UST.Bezeichnung AS UStBezeichnung, Konten_1.Kontonummer AS VstVerbuchenAufKonto, Konten_2.Kontonummer AS UStVerbuchenAufKonto, Laender.ISOCode AS UStLand, Konten.Umsatzsteuerkennzahl, Konten.Eigenverbrauch, Konten.Zahllastkonto, Konten.Verrechnungskonto_FA, Konten.nicht_auf_ZM, Gliederungskennzahlen.GKZNr AS SollGKZ, Gliederungskennzahlen_1.GKZNr AS HabenGKZ, Gliederungskennzahlen_2.GKZNr AS KERGKZ, " + (mandant.Oesterreichische_Version ? "Konten.GKZ_E1a, Konten.GKZ_E1b, Konten.GKZ_E1c, Konten.GKZ_K1, Konten.GKZ_E6a, Konten.Nicht_abziehbar_ReverseCharge, " : "") + "SoLei, Dreiecksgeschaeft, GKZ_Win1A_Analyse, GKZ_Win1A_Analyse_Haben, GKZ_CashTrends_Soll, GKZ_CashTrends_Haben, GKZ_Diagnose_Soll, GKZ_Diagnose_Haben FROM (((((((Konten LEFT JOIN UST ON Konten.USt = UST.Nr) LEFT JOIN Konten AS Konten_1 ON Konten.VSt_verbuchen_auf_Konto = Konten_1.Nr) LEFT JOIN Konten AS Konten_2 ON Konten.USt_verbuchen_auf_Konto = Konten_2.Nr) LEFT JOIN Laender ON Konten.Umsatzsteuerland = Laender.Nr) LEFT JOIN Gliederungskennzahlen ON Konten.Gliederungskennzahl_Soll = Gliederungskennzahlen.Nr) LEFT JOIN Gliederungskennzahlen AS Gliederungskennzahlen_1 ON Konten.Gliederungskennzahl_Haben = Gliederungskennzahlen_1.Nr) LEFT JOIN Gliederungskennzahlen AS Gliederungskennzahlen_2 ON Konten.Gliederungskennzahl_KER = Gliederungskennzahlen_2.Nr) LEFT JOIN Konten_Zusatzfelder ON Konten.Nr = Konten_Zusatzfelder.KontoNr " + (db == cConnection.enProvider.SQLServer ? " WHERE Konten.Mandant=@Mandant AND Konten.Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) " : "") + "ORDER BY Konten.Kontonummer";
 
                     DataTable dtexp = new DataTable();
 
                     using(cCommand dbquellCmd = new cCommand(cmd, dbquelle)) {
-                        if(db == cConnection.enProvider.SQLClient) {
+                        if(db == cConnection.enProvider.SQLServer) {
                             dbquellCmd.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
                             dbquellCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
                             dbquellCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
@@ -1319,7 +1319,7 @@ namespace PribeRel.Datenbankmanagement {
             using(cConnection conn = new cConnection(provider, connectionstring)) {
                 string cmd = string.Empty;
                 // An Access database holds one client, so all of its accounts are taken.
-                if(provider == cConnection.enProvider.OleDB) {
+                if(provider == cConnection.enProvider.Access) {
                     cmd = "SELECT Nr, Typ, USt, VSt_Verbuchen_auf_Konto, USt_Verbuchen_auf_Konto, Umsatzsteuerland, Umsatzsteuerkennzahl FROM Konten";
                 }
                 else {
@@ -1327,7 +1327,7 @@ namespace PribeRel.Datenbankmanagement {
                 }
 
                 using(cCommand dbCmd = new cCommand(cmd, conn)) {
-                    if(provider == cConnection.enProvider.SQLClient) {
+                    if(provider == cConnection.enProvider.SQLServer) {
                         dbCmd.Parameters.Add(new cParameter("@Mandant", mandantnr));
                     }
 
@@ -1460,7 +1460,7 @@ namespace PribeRel.Datenbankmanagement {
             // Client copy: mandatory accounts and the currency come from the source client's
             // settings.
             if((int)kontenrahmenAuswahl == (int)enKontenrahmen.UebernahmeFremdMandant) {
-                if(provider == cConnection.enProvider.OleDB) {
+                if(provider == cConnection.enProvider.Access) {
                     using(cConnection con = new cConnection(provider, cHelper.BuildConnectionString(kontenrahmenDatenbank))) {
                         con.Open();
 
@@ -1566,7 +1566,7 @@ namespace PribeRel.Datenbankmanagement {
                 // Connection zur neuen Datenbank
                 using(cConnection conn = new cConnection(provider, connectionstring)) {
                     conn.Open();
-                    if(provider == cConnection.enProvider.SQLClient) {
+                    if(provider == cConnection.enProvider.SQLServer) {
                         //3. Währung
                             using(cCommand dbCmd = new cCommand("SELECT Nr FROM Waehrungen WHERE Mandant=@Mandant", conn)) {
                                 dbCmd.Parameters.Add(new cParameter("@Mandant", mandantnr));
@@ -1634,11 +1634,11 @@ namespace PribeRel.Datenbankmanagement {
             sb.Append("INSERT INTO Einstellungen (");
             // SQL rows are identified by Mandant and Wirtschaftsjahr. Access rows carry the year's
             // Von/Bis dates instead. Column and value lists must change together.
-            if(provider == cConnection.enProvider.SQLClient) {
+            if(provider == cConnection.enProvider.SQLServer) {
                 sb.Append("Mandant, Wirtschaftsjahr, ");
             }
             sb.Append("Waehrung, ");
-            if(provider == cConnection.enProvider.OleDB) {
+            if(provider == cConnection.enProvider.Access) {
                 sb.Append("Von, Bis, ");
             }
             sb.Append("Nettomethode, Eroeffnungsbuchungen_anzeigen, Kontenrahmen, Rundungsdifferenzen_verbuchen_auf_Konto, ");
@@ -1650,11 +1650,11 @@ namespace PribeRel.Datenbankmanagement {
             sb.Append("Mahnstufe_drucken_mit_Sonstige, Mahnstufe_drucken_mit_1, Mahnstufe_drucken_mit_2, Mahnstufe_drucken_mit_3, ");
             sb.Append("[1teMahnung_nach], Pflichtkonto_USt_nicht_faellig, Belegkreis_Abschlussbuchung, MahnlaufLoeschen_Monate, Pflichtkonto_VST_Nicht_faellig)");
             sb.Append(" VALUES (");
-            if(provider == cConnection.enProvider.SQLClient) {
+            if(provider == cConnection.enProvider.SQLServer) {
                 sb.Append("@Mandant, @Wirtschaftsjahr, ");
             }
             sb.Append("@Waehrung, ");
-            if(provider == cConnection.enProvider.OleDB) {
+            if(provider == cConnection.enProvider.Access) {
                 sb.Append("@Von, @Bis, ");
             }
             sb.Append("@Nettomethode, @Eroeffnungsbuchungen_anzeigen, @Kontenrahmen, @Rundungsdifferenzen_verbuchen_auf_Konto, ");
@@ -1670,12 +1670,12 @@ namespace PribeRel.Datenbankmanagement {
                 conn.Open();
 
                 using(cCommand dbCmd = new cCommand(sb.ToString(), conn)) {
-                    if(provider == cConnection.enProvider.SQLClient) {
+                    if(provider == cConnection.enProvider.SQLServer) {
                         dbCmd.Parameters.Add(new cParameter("@Mandant", mandantnr));
                         dbCmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahrnr));
                     }
                     dbCmd.Parameters.Add(new cParameter("@Waehrung", waehrung));
-                    if(provider == cConnection.enProvider.OleDB) {
+                    if(provider == cConnection.enProvider.Access) {
                         dbCmd.Parameters.Add(new cParameter("@Von", wjVon));
                         dbCmd.Parameters.Add(new cParameter("@Bis", wjBis));
                     }
@@ -1807,7 +1807,7 @@ namespace PribeRel.Datenbankmanagement {
         private int? ermittleKontoNr(string kontonummer, cConnection conn, int mandantnr) {
             ListDictionary keys = new ListDictionary();
             keys.Add("Kontonummer", kontonummer);
-            if(conn.Provider == cConnection.enProvider.SQLClient) keys.Add("Mandant", mandantnr);
+            if(conn.Provider == cConnection.enProvider.SQLServer) keys.Add("Mandant", mandantnr);
 
             // The lookup runs on the connection that was passed in, so it sees rows written
             // earlier on that same database.
@@ -1827,7 +1827,7 @@ namespace PribeRel.Datenbankmanagement {
         private string ermittleKontonummer(int kontonr, cConnection conn, int mandantnr) {
             ListDictionary keys = new ListDictionary();
             keys.Add("Nr", kontonr);
-            if(conn.Provider == cConnection.enProvider.SQLClient) keys.Add("Mandant", mandantnr);
+            if(conn.Provider == cConnection.enProvider.SQLServer) keys.Add("Mandant", mandantnr);
 
             DataTable dt = new cSachkonto(conn.Connection.ConnectionString, conn.Provider).ErmittleTabellenWerte(conn, keys, new string[] {"Kontonummer"});
             if(dt.Rows.Count > 0) {

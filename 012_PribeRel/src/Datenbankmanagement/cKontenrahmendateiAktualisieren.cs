@@ -55,7 +55,7 @@ namespace PribeRel.Datenbankmanagement
             // clause early.
             string zieldatei = kontenrahmendatei.Replace("'", "''");
 
-            using (cConnection conn = new cConnection(cConnection.enProvider.MicrosoftJetOleDb40, connectionstring))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, connectionstring))
             {
                 conn.Open();
 
@@ -111,36 +111,36 @@ namespace PribeRel.Datenbankmanagement
         {
             string connstring = cHelper.BuildConnectionString(kontenrahmendatei);
 
-            using (cConnection conn = new cConnection(cConnection.enProvider.MicrosoftJetOleDb40, connstring))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, connstring))
             {
                 conn.Open();
 
                 // Tabelle Länder
-                cLand land = new cLand(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cLand land = new cLand(connstring, cConnection.enProvider.Access);
                 land.DatenbanktabelleErstellen(conn);
 
                 // Tabelle Bilanzgliederungskennzahlen
-                cGliederungskennzahlBilanz gliederungskennzahl = new cGliederungskennzahlBilanz(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cGliederungskennzahlBilanz gliederungskennzahl = new cGliederungskennzahlBilanz(connstring, cConnection.enProvider.Access);
                 gliederungskennzahl.DatenbanktabelleErstellen(conn);
 
                 // Tabelle Konten-Zusatz
-                cKonten_Zusatz zusatz = new cKonten_Zusatz(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cKonten_Zusatz zusatz = new cKonten_Zusatz(connstring, cConnection.enProvider.Access);
                 zusatz.DatenbanktabelleErstellen(conn);
 
                 // Tabelle Konten-Zusatzfelder
-                cKonten_Zusatzfelder zusatzfelder = new cKonten_Zusatzfelder(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cKonten_Zusatzfelder zusatzfelder = new cKonten_Zusatzfelder(connstring, cConnection.enProvider.Access);
                 zusatzfelder.DatenbanktabelleErstellen(conn);
 
                 // Sachkonten
-                cSachkonto konto = new cSachkonto(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cSachkonto konto = new cSachkonto(connstring, cConnection.enProvider.Access);
                 konto.DatenbanktabelleErstellen(conn);
 
                 // Umsatzsteuerkonten
-                cUSt ust = new cUSt(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cUSt ust = new cUSt(connstring, cConnection.enProvider.Access);
                 ust.DatenbanktabelleErstellen(conn);
 
                 // Jahresabschluß-Aufbau
-                cJahresabschluss_Aufbau jaaufbau = new cJahresabschluss_Aufbau(connstring, cConnection.enProvider.MicrosoftJetOleDb40);
+                cJahresabschluss_Aufbau jaaufbau = new cJahresabschluss_Aufbau(connstring, cConnection.enProvider.Access);
                 jaaufbau.DatenbanktabelleErstellen(conn);
             }
         }

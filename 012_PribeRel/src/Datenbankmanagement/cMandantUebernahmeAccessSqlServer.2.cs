@@ -17,7 +17,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge der Accessdatenbank lesen
                 var tblEinstellungenAccess = new DataTable();
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, cHelper.BuildConnectionString(AccessProgrammdatenbankConnectionstring)))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionString(AccessProgrammdatenbankConnectionstring)))
                 {
                     AccessPDBConn.Open();
 
@@ -34,7 +34,7 @@ namespace PribeRel.Datenbankmanagement
 
 
                 // alle Einträge der SQLServerdatenbank lesen
-                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLOleDB, SQLServerConnectionstring))
+                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     SQLServerPDBConn.Open();
                     using (var ad = new cCommand("SELECT * FROM Einstellungen WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr", SQLServerPDBConn))
@@ -168,7 +168,7 @@ namespace PribeRel.Datenbankmanagement
                 // alle Einträge der Accessdatenbank lesen
                 DataTable tblBelegkreiseAccess = null;
                 DataTable tblBelegkreisNrAccess = null;
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -192,7 +192,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge in die SQLServerdatenbank schreiben
                 foreach (DataRow zeile in tblBelegkreiseAccess.Rows)
-                    new cBelegkreis(SQLServerConnectionstring, cConnection.enProvider.SQLOleDB)
+                    new cBelegkreis(SQLServerConnectionstring, cConnection.enProvider.SQLServer)
                     {
                         Bezeichnung = cHelper.VarToString(zeile["Bezeichnung"]),
                         Anmerkung = cHelper.VarToString(zeile["Anmerkung"]),
@@ -201,7 +201,7 @@ namespace PribeRel.Datenbankmanagement
 
 
                 // alle Einträge in die SQLServerdatenbank schreiben
-                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLOleDB, SQLServerConnectionstring))
+                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     SQLServerPDBConn.Open();
 
@@ -238,7 +238,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge der Accessdatenbank lesen
                 DataTable tblBuchungstexteAccess = null;
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -254,7 +254,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge in die SQLServerdatenbank schreiben
                 foreach (DataRow zeile in tblBuchungstexteAccess.Rows)
-                    new cBuchungstext(SQLServerConnectionstring, cConnection.enProvider.SQLOleDB)
+                    new cBuchungstext(SQLServerConnectionstring, cConnection.enProvider.SQLServer)
                     {
                         Buchungstext = cHelper.VarToString(zeile["Buchungstext"]),
                         Mandant = _mandantNrSQLServer
@@ -275,7 +275,7 @@ namespace PribeRel.Datenbankmanagement
             try
             {
                 // alle Einträge der Accessdatenbank lesen
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -295,7 +295,7 @@ namespace PribeRel.Datenbankmanagement
                 // alle Einträge in die SQLServerdatenbank schreiben
                 foreach (DataRow zeile in tblAnzahlungsarten.Rows)
                 {
-                    var ad = new cAnzahlungsart(SQLServerConnectionstring, cConnection.enProvider.SQLOleDB);
+                    var ad = new cAnzahlungsart(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                     ad.Debitor = cHelper.VarToBool(zeile["Debitor"]);
                     ad.Bezeichnung = cHelper.VarToString(zeile["Bezeichnung"]);
                     ad.Standard = cHelper.VarToBool(zeile["Standard"]);
@@ -323,7 +323,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 // alle Einträge der Accessdatenbank lesen
                 var tblAccess = new DataTable();
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -340,7 +340,7 @@ namespace PribeRel.Datenbankmanagement
 
 
                 // alle Einträge in die SQLServerdatenbank schreiben
-                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLOleDB, SQLServerConnectionstring))
+                using (var SQLServerPDBConn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     SQLServerPDBConn.Open();
 
@@ -402,7 +402,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge der Accessdatenbank lesen
                 DataTable tblBuchungstextautomatik = new DataTable();
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -419,7 +419,7 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow r in tblBuchungstextautomatik.Rows)
                 {
                     // Objekt aus der Accessdatenbank einlesen
-                    var a = new cBuchungstextautomatik(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    var a = new cBuchungstextautomatik(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     var o = new System.Collections.Specialized.ListDictionary();
                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                     a.LoadFromDB(null, o);
@@ -430,7 +430,7 @@ namespace PribeRel.Datenbankmanagement
                     // meant to make SaveToDB write a new record instead of updating the one it
                     // loaded.
                     a.Geladen = false;
-                    a.Provider = cConnection.enProvider.SQLOleDB;
+                    a.Provider = cConnection.enProvider.SQLServer;
                     a.ConnectionString = SQLServerConnectionstring;
                     a.SaveToDB();
                 }
@@ -454,7 +454,7 @@ namespace PribeRel.Datenbankmanagement
         private void gliederungentabelleVorbereiten()
         {
             // alle Einträge der Accessdatenbank lesen
-            using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+            using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
             {
                 AccessPDBConn.Open();
 
@@ -482,7 +482,7 @@ namespace PribeRel.Datenbankmanagement
             {
 
                 // alle Einträge der Accessdatenbank lesen
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -493,7 +493,7 @@ namespace PribeRel.Datenbankmanagement
                                 case (int)cGliederungskennzahl.gkzTyp.Jahresergebnis:
 
                                     // Jahresergebnis-Objekt aus der Accessdatenbank einlesen
-                                    var g = new cGliederungskennzahlBilanz(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                                    var g = new cGliederungskennzahlBilanz(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                                     var o = new ListDictionary();
                                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                                     // The open Access connection is passed in here, while most
@@ -503,7 +503,7 @@ namespace PribeRel.Datenbankmanagement
                                     // Jahresergebnis-Objekt in die SQLServerdatenbank übertragen
                                     g.Mandant = _mandantNrSQLServer;
                                     g.ConnectionString = SQLServerConnectionstring;
-                                    g.Provider = cConnection.enProvider.SQLOleDB;
+                                    g.Provider = cConnection.enProvider.SQLServer;
                                     g.Geladen = false;
                                     g.Geaendert_am = DateTime.Now;
                                     g.Geaendert_von = Systembenutzerbezeichnung;
@@ -516,7 +516,7 @@ namespace PribeRel.Datenbankmanagement
                                 case (int)cGliederungskennzahl.gkzTyp.Erfolgsrechnung:
 
                                     // GuVObjekt aus der Accessdatenbank einlesen
-                                    var j = new cGliederungskennzahlGuV(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                                    var j = new cGliederungskennzahlGuV(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                                     o = new ListDictionary();
                                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                                     j.LoadFromDB(AccessPDBConn, o);
@@ -524,7 +524,7 @@ namespace PribeRel.Datenbankmanagement
                                     // GuVObjekt in die SQLServerdatenbank übertragen
                                     j.Mandant = _mandantNrSQLServer;
                                     j.ConnectionString = SQLServerConnectionstring;
-                                    j.Provider = cConnection.enProvider.SQLOleDB;
+                                    j.Provider = cConnection.enProvider.SQLServer;
                                     j.Geladen = false;
                                     j.Geaendert_am = DateTime.Now;
                                     j.Geaendert_von = Systembenutzerbezeichnung;
@@ -536,7 +536,7 @@ namespace PribeRel.Datenbankmanagement
                                 case (int)cGliederungskennzahl.gkzTyp.KER:
 
                                     // KER-Objekt aus der Accessdatenbank einlesen
-                                    var ker = new cGliederungskennzahlKER(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                                    var ker = new cGliederungskennzahlKER(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                                     o = new ListDictionary();
                                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                                     ker.LoadFromDB(AccessPDBConn, o);
@@ -544,7 +544,7 @@ namespace PribeRel.Datenbankmanagement
                                     // KER-Objekt in die SQLServerdatenbank übertragen
                                     ker.Mandant = _mandantNrSQLServer;
                                     ker.ConnectionString = SQLServerConnectionstring;
-                                    ker.Provider = cConnection.enProvider.SQLOleDB;
+                                    ker.Provider = cConnection.enProvider.SQLServer;
                                     ker.Geladen = false;
                                     ker.Geaendert_am = DateTime.Now;
                                     ker.Geaendert_von = Systembenutzerbezeichnung;
@@ -556,7 +556,7 @@ namespace PribeRel.Datenbankmanagement
                                 case (int)cGliederungskennzahl.gkzTyp.Kostenhierarchie:
 
                                     // Kostenhierarchie-Objekt aus der Accessdatenbank einlesen
-                                    var k = new PribeRel.KoRe.cGliederungskennzahlKostenhierarchie(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                                    var k = new PribeRel.KoRe.cGliederungskennzahlKostenhierarchie(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                                     o = new ListDictionary();
                                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                                     k.LoadFromDB(AccessPDBConn, o);
@@ -564,7 +564,7 @@ namespace PribeRel.Datenbankmanagement
                                     // Kostenhierarchie-Objekt in die SQLServerdatenbank übertragen
                                     k.Mandant = _mandantNrSQLServer;
                                     k.ConnectionString = SQLServerConnectionstring;
-                                    k.Provider = cConnection.enProvider.SQLOleDB;
+                                    k.Provider = cConnection.enProvider.SQLServer;
                                     k.Geladen = false;
                                     k.Geaendert_am = DateTime.Now;
                                     k.Geaendert_von = Systembenutzerbezeichnung;
@@ -597,7 +597,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // alle Einträge der Accessdatenbank lesen
                 DataTable tblNummern = null;
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -617,7 +617,7 @@ namespace PribeRel.Datenbankmanagement
                     foreach (DataRow r in tblNummern.Rows)
                     {
                         // Objekt aus der Accessdatenbank einlesen
-                        var accessAbslussAufbau = new cJahresabschluss_Aufbau(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                        var accessAbslussAufbau = new cJahresabschluss_Aufbau(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                         var o = new System.Collections.Specialized.ListDictionary();
                         o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                         accessAbslussAufbau.LoadFromDB(null, o);
@@ -631,7 +631,7 @@ namespace PribeRel.Datenbankmanagement
                                 int? gkzNr = null;
                                 // A separate SQL Server connection is opened for each position.
                                 // The lookup goes by the ratio number, the type and the client.
-                                using (var sqlserverconn = new cConnection(cConnection.enProvider.SQLOleDB, SQLServerConnectionstring))
+                                using (var sqlserverconn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                                 {
                                     sqlserverconn.Open();
                                     using (var sqlservercmd = new cCommand("SELECT Nr FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr AND GKZ_Auswertung_Typ=@Auswertungtyp AND Mandant=@Mandant", sqlserverconn))
@@ -655,7 +655,7 @@ namespace PribeRel.Datenbankmanagement
 
                         // Objekt in die SQLServerdatenbank übertragen
                         accessAbslussAufbau.Geladen = false;
-                        accessAbslussAufbau.Provider = cConnection.enProvider.SQLOleDB;
+                        accessAbslussAufbau.Provider = cConnection.enProvider.SQLServer;
                         accessAbslussAufbau.ConnectionString = SQLServerConnectionstring;
                         accessAbslussAufbau.Mandant = _mandantNrSQLServer;
                         accessAbslussAufbau.Geaendert_am = DateTime.Now;
@@ -682,7 +682,7 @@ namespace PribeRel.Datenbankmanagement
             {
 
                 // alle Einträge der Accessdatenbank lesen
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -701,13 +701,13 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow r in tblZahlungsziele.Rows)
                 {
                     // Objekt aus der Accessdatenbank einlesen
-                    var a = new cZahlungsziel(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    var a = new cZahlungsziel(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     var o = new System.Collections.Specialized.ListDictionary();
                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                     a.LoadFromDB(null, o);
 
                     // Objekt in die SQLServerdatenbank übertragen
-                    a.Provider = cConnection.enProvider.SQLOleDB;
+                    a.Provider = cConnection.enProvider.SQLServer;
                     a.ConnectionString = SQLServerConnectionstring;
                     a.Mandant = _mandantNrSQLServer;
                     a.Geaendert_am = DateTime.Now;
@@ -716,7 +716,7 @@ namespace PribeRel.Datenbankmanagement
                     // ConnectionString and Provider are set twice. Only the last values count, and
                     // they are the same.
                     a.ConnectionString = SQLServerConnectionstring;
-                    a.Provider = cConnection.enProvider.SQLOleDB;
+                    a.Provider = cConnection.enProvider.SQLServer;
                     a.SaveToDB();
 
                     r["NrNeu"] = a.Nr;
@@ -737,7 +737,7 @@ namespace PribeRel.Datenbankmanagement
             {
 
                 // alle Einträge der Accessdatenbank lesen
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -758,13 +758,13 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow r in tblZessionsvermerke.Rows)
                 {
                     // Objekt aus der Accessdatenbank einlesen
-                    var a = new cZessionsvermerk(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    var a = new cZessionsvermerk(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     var o = new System.Collections.Specialized.ListDictionary();
                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                     a.LoadFromDB(null, o);
 
                     // Objekt in die SQLServerdatenbank übertragen
-                    a.Provider = cConnection.enProvider.SQLOleDB;
+                    a.Provider = cConnection.enProvider.SQLServer;
                     a.ConnectionString = SQLServerConnectionstring;
                     a.Mandant = _mandantNrSQLServer;
                     a.Geaendert_am = DateTime.Now;
@@ -791,7 +791,7 @@ namespace PribeRel.Datenbankmanagement
             {
 
                 // alle Einträge der Accessdatenbank lesen
-                using (var AccessPDBConn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (var AccessPDBConn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     AccessPDBConn.Open();
 
@@ -811,13 +811,13 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow r in tblStapel.Rows)
                 {
                     // Objekt aus der Accessdatenbank einlesen
-                    var a = new cStapel(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    var a = new cStapel(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     var o = new System.Collections.Specialized.ListDictionary();
                     o.Add("Nr", cHelper.VarToInt(r["Nr"]));
                     a.LoadFromDB(null, o);
 
                     // Objekt in die SQLServerdatenbank übertragen
-                    a.Provider = cConnection.enProvider.SQLOleDB;
+                    a.Provider = cConnection.enProvider.SQLServer;
                     a.ConnectionString = SQLServerConnectionstring;
                     a.Mandant = _mandantNrSQLServer;
                     a.Geaendert_am = DateTime.Now;

@@ -23,7 +23,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Banken", cnn))
@@ -43,14 +43,14 @@ namespace PribeRel.Datenbankmanagement
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Übernehme Bank " + Count.ToString() + " von " + tblBanken.Rows.Count.ToString(), cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
         
-                    cBank MyBank = new cBank(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cBank MyBank = new cBank(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     // The entity is read through the legacy model so all of its fields come along,
                     // and only the provider, connection and bookkeeping fields are switched before
                     // saving.
                     MyBank.LoadFromDB(null, MyList);
-                    MyBank.Provider = cConnection.enProvider.MSSQL;
+                    MyBank.Provider = cConnection.enProvider.SQLServer;
                     MyBank.ConnectionString = SQLServerConnectionstring;
                     MyBank.Mandant = this._mandantNrSQLServer;
                     MyBank.Geaendert_am = DateTime.Now;
@@ -85,7 +85,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Waehrungen", cnn))
@@ -97,11 +97,11 @@ namespace PribeRel.Datenbankmanagement
                 tblWaehrungen.Columns.Add(new DataColumn() { ColumnName = "NrNeu", DataType = System.Type.GetType("System.Int32") });
                 foreach (DataRow row in tblWaehrungen.Rows)
                 {
-                    cWaehrung MyWaehrung = new cWaehrung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cWaehrung MyWaehrung = new cWaehrung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyWaehrung.LoadFromDB(null, MyList);
-                    MyWaehrung.Provider = cConnection.enProvider.MSSQL;
+                    MyWaehrung.Provider = cConnection.enProvider.SQLServer;
                     MyWaehrung.ConnectionString = SQLServerConnectionstring;
                     MyWaehrung.Mandant = this._mandantNrSQLServer;
                     MyWaehrung.Geaendert_am = DateTime.Now;
@@ -128,7 +128,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, this.AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, this.AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     // Only the number and the three account references are read; the references
@@ -143,13 +143,13 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblUSt.Rows.Count;
                 foreach (DataRow row in tblUSt.Rows)
                 {
-                    cUSt MyUSt = new cUSt(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cUSt MyUSt = new cUSt(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyUSt.LoadFromDB(null, MyList);
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle USt-Satz " + MyUSt.Bezeichnung + " (" + Count.ToString() + " von " + AnzahlGesamt.ToString() + ")", cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
-                    MyUSt.Provider = cConnection.enProvider.MSSQL;
+                    MyUSt.Provider = cConnection.enProvider.SQLServer;
                     MyUSt.ConnectionString = this.SQLServerConnectionstring;
                     MyUSt.Mandant = this._mandantNrSQLServer;
                     // These fields still hold legacy account numbers, which would be invalid in
@@ -181,7 +181,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     // Takes every account that is neither a debtor nor a creditor, plus creditor
@@ -205,13 +205,13 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblSachkonten.Rows.Count;
                 foreach (DataRow row in tblSachkonten.Rows)
                 {
-                    cSachkonto MySachkonto = new cSachkonto(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cSachkonto MySachkonto = new cSachkonto(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MySachkonto.LoadFromDB(null, MyList);
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle Sachkonto " + MySachkonto.Kontonummer + " (" + Count.ToString() + " von " + AnzahlGesamt.ToString() + ")", cMandantenUebernahmeProgress.enProgressStep.Sachkonten));
-                    MySachkonto.Provider = cConnection.enProvider.MSSQL;
+                    MySachkonto.Provider = cConnection.enProvider.SQLServer;
                     MySachkonto.ConnectionString = SQLServerConnectionstring;
                     MySachkonto.Mandant = this._mandantNrSQLServer;
                     MySachkonto.Wirtschaftsjahr = this._wirtschaftsjahrNr;
@@ -255,7 +255,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblSachkonten.Rows.Count;
                 foreach (DataRow row in tblSachkonten.Rows)
                 {
-                    cSachkonto MySachkonto = new cSachkonto(SQLServerConnectionstring, cConnection.enProvider.MSSQL);
+                    cSachkonto MySachkonto = new cSachkonto(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["NrNeu"]));
                     MySachkonto.LoadFromDB(null, MyList);
@@ -348,7 +348,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblUSt.Rows.Count;
                 foreach (DataRow row in tblUSt.Rows)
                 {
-                    cUSt MyUSt = new cUSt(SQLServerConnectionstring, cConnection.enProvider.MSSQL);
+                    cUSt MyUSt = new cUSt(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["NrNeu"]));
                     MyUSt.LoadFromDB(null, MyList);
@@ -391,7 +391,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr FROM Konten WHERE Sachkontoart=@Debitorenkonto", cnn))
@@ -406,7 +406,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblDebitoren.Rows.Count;
                 foreach (DataRow row in tblDebitoren.Rows)
                 {
-                    cDebitor MyDebitor = new cDebitor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cDebitor MyDebitor = new cDebitor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyDebitor.LoadFromDB(null, MyList);
@@ -457,7 +457,7 @@ namespace PribeRel.Datenbankmanagement
                         if(((DateTime)MyDebitor.Konten_Zusatz.ReferenzUnterzeichnungsdatum).ToShortDateString().Equals("01.01.0100")) MyDebitor.Konten_Zusatz.ReferenzUnterzeichnungsdatum = null;
                     }
 
-                    MyDebitor.Provider = cConnection.enProvider.MSSQL;
+                    MyDebitor.Provider = cConnection.enProvider.SQLServer;
                     MyDebitor.ConnectionString = SQLServerConnectionstring;
                     MyDebitor.Mandant = this._mandantNrSQLServer;
                     MyDebitor.Geladen = false;
@@ -506,7 +506,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr, KrediSachkonto FROM Konten WHERE Sachkontoart=@Kreditorenkonto", cnn))
@@ -535,7 +535,7 @@ namespace PribeRel.Datenbankmanagement
                     }
                     else
                     {
-                        cKreditor MyKreditor = new cKreditor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                        cKreditor MyKreditor = new cKreditor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                         ListDictionary MyList = new ListDictionary();
                         MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                         MyKreditor.LoadFromDB(null, MyList);
@@ -575,7 +575,7 @@ namespace PribeRel.Datenbankmanagement
                             if (((DateTime)MyKreditor.Konten_Zusatz.ReferenzUnterzeichnungsdatum).ToShortDateString().Equals("01.01.0100")) MyKreditor.Konten_Zusatz.ReferenzUnterzeichnungsdatum = null;
                         }
 
-                        MyKreditor.Provider = cConnection.enProvider.MSSQL;
+                        MyKreditor.Provider = cConnection.enProvider.SQLServer;
                         MyKreditor.ConnectionString = SQLServerConnectionstring;
                         MyKreditor.Mandant = this._mandantNrSQLServer;
                         MyKreditor.Geladen = false;

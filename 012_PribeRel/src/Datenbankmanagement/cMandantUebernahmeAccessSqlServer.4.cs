@@ -29,7 +29,7 @@ namespace PribeRel.Datenbankmanagement
             try
             {
 
-                using (cConnection cn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cn.Open();
                     using (cCommand cmd = new cCommand("SELECT * FROM manuelle_Konten", cn))
@@ -80,7 +80,7 @@ namespace PribeRel.Datenbankmanagement
             {
 
                 tblDebitorenOP = new System.Data.DataTable();
-                using (cConnection cn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, Ausstand, Belegdatum FROM Debitoren_OP", cn))
@@ -103,7 +103,7 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow dr in tblDebitorenOP.Rows)
                 {
                     progress.Report(new cMandantenUebernahmeProgress(progresscounter.ToString() + " von " + maxvalue.ToString() + " Debitoren OP übernommen", cMandantenUebernahmeProgress.enProgressStep.OffenePosten));
-                    cDebitoren_OP debop = new cDebitoren_OP(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    cDebitoren_OP debop = new cDebitoren_OP(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary lstBindungen = new ListDictionary();
                     lstBindungen.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     debop.LoadFromDB(null, lstBindungen);
@@ -281,7 +281,7 @@ namespace PribeRel.Datenbankmanagement
                 // Unlike the receivables table, this one gets no NrNeu column, because the new
                 // payable numbers are not needed later in this file.
                 tblKreditorenOP = new System.Data.DataTable();
-                using (cConnection cn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, Ausstand, Belegdatum FROM Kreditoren_OP", cn))
@@ -298,7 +298,7 @@ namespace PribeRel.Datenbankmanagement
                 foreach (DataRow dr in tblKreditorenOP.Rows)
                 {
                     progress.Report(new cMandantenUebernahmeProgress(progresscounter.ToString() + " von " + maxvalue.ToString() + " Kreditoren OP übernommen", cMandantenUebernahmeProgress.enProgressStep.OffenePosten));
-                    cKreditoren_OP kreop = new cKreditoren_OP(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    cKreditoren_OP kreop = new cKreditoren_OP(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary lstBindungen = new ListDictionary();
                     lstBindungen.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     kreop.LoadFromDB(null, lstBindungen);
@@ -457,7 +457,7 @@ namespace PribeRel.Datenbankmanagement
                 // Holds the old numbers of the dunning notices. The NrNeu column added below
                 // receives their new numbers, which the dunning run rows need.
                 DataTable tblOPHistorieNr = new System.Data.DataTable();
-                using (cConnection cn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Mahnungen WHERE historisch=@historisch", cn))
@@ -480,7 +480,7 @@ namespace PribeRel.Datenbankmanagement
                 {
                     progresscounter++;
                     progress.Report(new cMandantenUebernahmeProgress("Übernehme Mahnung " + progresscounter.ToString() + " von " + maxvalue.ToString(), cMandantenUebernahmeProgress.enProgressStep.OffenePosten));
-                    cMahnung mahn = new cMahnung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    cMahnung mahn = new cMahnung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary lstBindungen = new ListDictionary();
                     lstBindungen.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     mahn.LoadFromDB(null, lstBindungen);
@@ -532,7 +532,7 @@ namespace PribeRel.Datenbankmanagement
 
                 DataTable tblMahnlauf = new DataTable();
 
-                using (cConnection cn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cn.Open();
                     using (cCommand cmd = new cCommand("SELECT * FROM Mahnlauf", cn))

@@ -31,7 +31,7 @@ namespace PribeRel.Datenbankmanagement
             try
             {
                 tblBuchungen = new DataTable();
-                using (cConnection conn = new cConnection(cConnection.enProvider.ACCESS_OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
                     // The sort by Belegdatum, Nr, SplitNr is required. The renumbering below
@@ -67,7 +67,7 @@ namespace PribeRel.Datenbankmanagement
                     }
                 }
 
-                using (cConnection conn = new cConnection(cConnection.enProvider.MS_SQLclient, SQLServerConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     conn.Open();
 
@@ -222,7 +222,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection conn = new cConnection(cConnection.enProvider.MS_SQLclient, SQLServerConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     conn.Open();
                     // T_Buchungen holen
@@ -243,7 +243,7 @@ namespace PribeRel.Datenbankmanagement
                         progress.Report(new cMandantenUebernahmeProgress("Korrigiere Kontensalden für Buchung " + cHelper.VarToString(dr["Belegkreis"]) + cHelper.VarToString(dr["Belegnummer"]), cMandantenUebernahmeProgress.enProgressStep.Buchungen));
                         if (cHelper.VartoIntNull(dr["Sollkonto"]) != null)
                         {
-                            cKontensaldo Kontensaldo = new cKontensaldo(SQLServerConnectionstring, cConnection.enProvider.MS_SQLclient);
+                            cKontensaldo Kontensaldo = new cKontensaldo(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                             ListDictionary lstloadsaldo = new ListDictionary();
                             lstloadsaldo.Add("KontoNr", cHelper.VarToInt(dr["Sollkonto"]));
                             // The lookup key is only KontoNr. Whether the loaded balance belongs
@@ -289,7 +289,7 @@ namespace PribeRel.Datenbankmanagement
 
                         if (cHelper.VartoIntNull(dr["Habenkonto"]) != null)
                         {
-                            cKontensaldo Kontensaldo = new cKontensaldo(SQLServerConnectionstring, cConnection.enProvider.MS_SQLclient);
+                            cKontensaldo Kontensaldo = new cKontensaldo(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                             ListDictionary lstloadsaldo = new ListDictionary();
                             lstloadsaldo.Add("KontoNr", cHelper.VarToInt(dr["Habenkonto"]));
                             Kontensaldo.LoadFromDB(conn, lstloadsaldo);
@@ -348,7 +348,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // T_Buchungsschablonen holen
                 DataTable tblBuchungsschablonen = new DataTable();
-                using (cConnection conn = new cConnection(cConnection.enProvider.ACCESS_OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, Kurzbez, SplitNr FROM Buchungsschablonen", conn))
@@ -367,7 +367,7 @@ namespace PribeRel.Datenbankmanagement
                     {
                         i++;
                         progress.Report(new cMandantenUebernahmeProgress("Übernehme Buchungsschablone Datensatz " + i.ToString() + " von " + iAnz.ToString(), cMandantenUebernahmeProgress.enProgressStep.Buchungen));
-                        cBuchungsschablone oldSchablone = new cBuchungsschablone(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS_OLEDB);
+                        cBuchungsschablone oldSchablone = new cBuchungsschablone(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                         ListDictionary lstBuchung = new ListDictionary();
                         lstBuchung.Add("Nr", cHelper.VarToInt(row["Nr"]));
                         lstBuchung.Add("Kurzbez", cHelper.VarToString(row["Kurzbez"]));
@@ -376,7 +376,7 @@ namespace PribeRel.Datenbankmanagement
                         oldSchablone.LoadFromDB(null, lstBuchung);
                         // Changing the provider and connection after loading makes the save below
                         // write to the SQL server.
-                        oldSchablone.Provider = cConnection.enProvider.MS_SQLclient;
+                        oldSchablone.Provider = cConnection.enProvider.SQLServer;
                         oldSchablone.ConnectionString = SQLServerConnectionstring;
                         oldSchablone.Mandant = _mandantNrSQLServer;
 
@@ -478,7 +478,7 @@ namespace PribeRel.Datenbankmanagement
             try
             {
                 DataTable tblDokumente = new DataTable();
-                using (cConnection conn = new cConnection(cConnection.enProvider.ACCESS_OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
                     using (cCommand cmd = new cCommand("SELECT * FROM Dokumente",conn))
@@ -525,7 +525,7 @@ namespace PribeRel.Datenbankmanagement
                 }
 
                 // --- die Daten schreiben ---
-                using (cConnection conn = new cConnection(cConnection.enProvider.MS_SQLclient, SQLServerConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     conn.Open();
                     using (SqlBulkCopy bulkCopy = new SqlBulkCopy((SqlConnection)conn.Connection))

@@ -30,7 +30,7 @@ namespace PribeRel.Datenbankmanagement
                 #region Daten einlesen
                 // All three annual-report tables are read through one Access connection, which is
                 // closed before anything is written to SQL Server.
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessProgrammdatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     connection.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM JAB_Bilanzdaten", connection))
@@ -61,12 +61,12 @@ namespace PribeRel.Datenbankmanagement
                     // Only the Nr column was read. Each annual-report row is loaded in full from
                     // Access, then re-targeted to SQL Server under the target client and fiscal
                     // year before saving.
-                    cJAB_Bilanzdaten zeileAccess = new cJAB_Bilanzdaten(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cJAB_Bilanzdaten zeileAccess = new cJAB_Bilanzdaten(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     zeileAccess.LoadFromDB(null, parameter);
 
-                    zeileAccess.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    zeileAccess.Provider = cConnection.enProvider.SQLServer;
                     zeileAccess.ConnectionString = SQLServerConnectionstring;
                     zeileAccess.Geladen = false;
                     zeileAccess.Mandant = _mandantNrSQLServer;
@@ -80,12 +80,12 @@ namespace PribeRel.Datenbankmanagement
                 progress.Report(new cMandantenUebernahmeProgress("JAB offenzulegender Anhang übernehmen", cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
                 foreach (DataRow dr in tblOffenzulegenderAnhang.Rows)
                 {
-                    cJAB_OffenzulegenderAnhang zeileAccess = new cJAB_OffenzulegenderAnhang(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cJAB_OffenzulegenderAnhang zeileAccess = new cJAB_OffenzulegenderAnhang(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     zeileAccess.LoadFromDB(null, parameter);
 
-                    zeileAccess.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    zeileAccess.Provider = cConnection.enProvider.SQLServer;
                     zeileAccess.ConnectionString = SQLServerConnectionstring;
                     zeileAccess.Geladen = false;
                     zeileAccess.Mandant = _mandantNrSQLServer;
@@ -99,12 +99,12 @@ namespace PribeRel.Datenbankmanagement
                 progress.Report(new cMandantenUebernahmeProgress("JAB Spiegeldaten übernehmen", cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
                 foreach (DataRow dr in tblSpiegeldaten.Rows)
                 {
-                    cJAB_Spiegeldaten zeileAccess = new cJAB_Spiegeldaten(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cJAB_Spiegeldaten zeileAccess = new cJAB_Spiegeldaten(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     zeileAccess.LoadFromDB(null, parameter);
 
-                    zeileAccess.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    zeileAccess.Provider = cConnection.enProvider.SQLServer;
                     zeileAccess.ConnectionString = SQLServerConnectionstring;
                     zeileAccess.Geladen = false;
                     zeileAccess.Mandant = _mandantNrSQLServer;
@@ -138,7 +138,7 @@ namespace PribeRel.Datenbankmanagement
                 DataTable tblEines = new DataTable();
 
                 #region Date einlesen
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessEinstellungenConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessEinstellungenConnectionstring))
                 {
                     connection.Open();
                     using (cCommand cmd = new cCommand("SELECT Bezeichnung, Vorlage, Drucktyp, Unloeschbar, StammdatenDesign, SaldenlisteMonatlich, VorlageBilanzGuVKer FROM Druckvorlagen", connection))
@@ -154,7 +154,7 @@ namespace PribeRel.Datenbankmanagement
                 #region Druckvorlagen anlegen
                 // One SQL Server connection serves both the existence check and the insert for all
                 // templates.
-                using (cConnection connection = new cConnection(cConnection.enProvider.SQLOLEDB_11_0, SQLServerConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     connection.Open();
                     int anzahl = 0;
@@ -217,7 +217,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 tblKostenstellen = new DataTable();
                 #region Kostenstellen in temporäre Tabelle übernehmen
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessKoredatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessKoredatenbankConnectionstring))
                 {
                     connection.Open();
                     // Sorting by Nummer makes the new records get created in cost centre number
@@ -243,13 +243,13 @@ namespace PribeRel.Datenbankmanagement
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle Kostenstelle " + i.ToString() + " von " + anzahl.ToString(), cMandantenUebernahmeProgress.enProgressStep.Kostenstellen));
                     // Only Nr was read above. The full record is loaded from Access here, then
                     // switched to the SQL Server connection and saved under the target client.
-                    cKostenstelle kostenstelle = new cKostenstelle(AccessKoredatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cKostenstelle kostenstelle = new cKostenstelle(AccessKoredatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     kostenstelle.LoadFromDB(null, parameter);
 
                     kostenstelle.Mandant = _mandantNrSQLServer;
-                    kostenstelle.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    kostenstelle.Provider = cConnection.enProvider.SQLServer;
                     kostenstelle.ConnectionString = SQLServerConnectionstring;
                     kostenstelle.Geladen = false;
                     // GKZ is cleared rather than copied into the target database.
@@ -281,7 +281,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 #region Kostenträger in temporäre Tabelle übernehmen
                 tblKostentraeger = new DataTable();
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessKoredatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessKoredatenbankConnectionstring))
                 {
                     connection.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Kostentraeger ORDER BY Nummer", connection))
@@ -304,13 +304,13 @@ namespace PribeRel.Datenbankmanagement
                     anzahl++;
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle Kostenträger " + anzahl.ToString() + " von " + gesamt.ToString(), cMandantenUebernahmeProgress.enProgressStep.Kostentraeger));
 
-                    cKostentraeger kostentraeger = new cKostentraeger(AccessKoredatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cKostentraeger kostentraeger = new cKostentraeger(AccessKoredatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     kostentraeger.LoadFromDB(null, parameter);
 
                     kostentraeger.Mandant = _mandantNrSQLServer;
-                    kostentraeger.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    kostentraeger.Provider = cConnection.enProvider.SQLServer;
                     kostentraeger.ConnectionString = SQLServerConnectionstring;
                     kostentraeger.Geladen = false;
                     kostentraeger.GKZ = null;
@@ -343,7 +343,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 #region Kosten in temporäre Tabelle übernehmen
                 tblKosten = new DataTable();
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessKoredatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessKoredatenbankConnectionstring))
                 {
                     connection.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Kosten", connection))
@@ -361,12 +361,12 @@ namespace PribeRel.Datenbankmanagement
                 #region Kosten übernehmen
                 foreach (DataRow dr in tblKosten.Rows)
                 {
-                    cKalkulatorischeKosten kosten = new cKalkulatorischeKosten(AccessKoredatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cKalkulatorischeKosten kosten = new cKalkulatorischeKosten(AccessKoredatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     kosten.LoadFromDB(null, parameter);
 
-                    kosten.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    kosten.Provider = cConnection.enProvider.SQLServer;
                     kosten.ConnectionString = SQLServerConnectionstring;
                     kosten.Geladen = false;
                     kosten.Mandant = _mandantNrSQLServer;
@@ -399,7 +399,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 #region KostenSchablonen in temporäre Tabelle übernehmen
                 tblKostenschablonen = new DataTable();
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessKoredatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessKoredatenbankConnectionstring))
                 {
                     connection.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Schablonen", connection))
@@ -416,12 +416,12 @@ namespace PribeRel.Datenbankmanagement
                 #region Schablonen übernehmen
                 foreach (DataRow dr in tblKostenschablonen.Rows)
                 {
-                    cKostenaufteilungsschema schema = new cKostenaufteilungsschema(AccessKoredatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cKostenaufteilungsschema schema = new cKostenaufteilungsschema(AccessKoredatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     schema.LoadFromDB(null, parameter);
 
-                    schema.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    schema.Provider = cConnection.enProvider.SQLServer;
                     schema.ConnectionString = SQLServerConnectionstring;
                     schema.Mandant = _mandantNrSQLServer;
                     schema.Geaendert_am = cHelper.NowOLEDBCompliant();
@@ -473,7 +473,7 @@ namespace PribeRel.Datenbankmanagement
             try
             {
                 tblKostenbuchungen = new DataTable();
-                using (cConnection connection = new cConnection(cConnection.enProvider.ACE_OLEDB_15_0, AccessKoredatenbankConnectionstring))
+                using (cConnection connection = new cConnection(cConnection.enProvider.Access, AccessKoredatenbankConnectionstring))
                 {
                     connection.Open();
                     // Sorting by document date, posting and split number fixes the order in which
@@ -496,14 +496,14 @@ namespace PribeRel.Datenbankmanagement
                     anzahl++;
                     progress.Report(new cMandantenUebernahmeProgress("Verbuche " + anzahl.ToString() + " von " + gesamt.ToString() + " Kostenbuchungen", cMandantenUebernahmeProgress.enProgressStep.KoReBuchungen));
 
-                    cKostenBuchung kb = new cKostenBuchung(AccessKoredatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cKostenBuchung kb = new cKostenBuchung(AccessKoredatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", cHelper.VarToInt(dr["Nr"]));
                     kb.LoadFromDB(null, parameter);
 
                     kb.Mandant = _mandantNrSQLServer;
                     kb.Wirtschaftsjahr = _wirtschaftsjahrNr;
-                    kb.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                    kb.Provider = cConnection.enProvider.SQLServer;
                     kb.ConnectionString = SQLServerConnectionstring;
                     kb.Geaendert_am = cHelper.NowOLEDBCompliant();
                     kb.Geaendert_von = Systembenutzerbezeichnung;
@@ -636,13 +636,13 @@ namespace PribeRel.Datenbankmanagement
                 {
                     bool vorhanden = false;
 
-                    cSystembenutzer zeileAccess = new cSystembenutzer(AccessMandantdatenbankConnectionstring, cConnection.enProvider.ACE_OLEDB_15_0);
+                    cSystembenutzer zeileAccess = new cSystembenutzer(AccessMandantdatenbankConnectionstring, cConnection.enProvider.Access);
                     System.Collections.Specialized.ListDictionary parameter = new System.Collections.Specialized.ListDictionary();
                     parameter.Add("Nr", b);
                     zeileAccess.LoadFromDB(null, parameter);
 
                     // A user counts as existing when any SQL Server user has the same name.
-                    using (cConnection connection = new cConnection(cConnection.enProvider.SQLOLEDB_11_0, SQLServerConnectionstring))
+                    using (cConnection connection = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                     {
                         connection.Open();
                         using (cCommand cmd = new cCommand("SELECT COUNT(Nr) AS myCounter FROM Systembenutzer WHERE Bezeichnung=@Bezeichnung", connection))
@@ -658,13 +658,13 @@ namespace PribeRel.Datenbankmanagement
                     if (vorhanden == false)
                     {
                         zeileAccess.Geladen = false;
-                        zeileAccess.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                        zeileAccess.Provider = cConnection.enProvider.SQLServer;
                         zeileAccess.ConnectionString = SQLServerConnectionstring;
                         zeileAccess.SAConnectionString = SQLSAConnectionstring;
                         zeileAccess.MasterConnectionString = SQLMasterConnectionstring;
                         zeileAccess.Systembenutzer_Fibu.Recht_AlleMandanten = true;
                         zeileAccess.Systembenutzer_Fibu.ConnectionString = SQLServerConnectionstring;
-                        zeileAccess.Systembenutzer_Fibu.Provider = cConnection.enProvider.SQLOLEDB_11_0;
+                        zeileAccess.Systembenutzer_Fibu.Provider = cConnection.enProvider.SQLServer;
                         zeileAccess.Systembenutzer_Fibu.Geladen = false;
                         zeileAccess.Systembenutzer_Mandanten.Clear();
                         zeileAccess.SaveToDB();

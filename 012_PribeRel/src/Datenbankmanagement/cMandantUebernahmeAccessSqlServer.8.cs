@@ -23,7 +23,7 @@ namespace PribeRel.Datenbankmanagement
             System.Data.DataTable dt = new System.Data.DataTable();
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enOleDb, this.AccessMandantdatenbankConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.Access, this.AccessMandantdatenbankConnectionstring))
             {
                 c.Open();
 
@@ -40,7 +40,7 @@ namespace PribeRel.Datenbankmanagement
 
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enSQLSERVER, this.SQLServerConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.SQLServer, this.SQLServerConnectionstring))
             {
                 c.Open();
 
@@ -72,7 +72,7 @@ namespace PribeRel.Datenbankmanagement
             System.Data.DataTable dt = new System.Data.DataTable();
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enOleDb, this.AccessEinstellungenConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.Access, this.AccessEinstellungenConnectionstring))
             {
                 c.Open();
 
@@ -104,7 +104,7 @@ namespace PribeRel.Datenbankmanagement
             }
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enSQLSERVER, this.SQLServerConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.SQLServer, this.SQLServerConnectionstring))
             {
                 c.Open();
 

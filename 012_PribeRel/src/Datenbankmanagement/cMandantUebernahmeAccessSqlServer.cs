@@ -644,7 +644,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                mandant = new cMandant(AccessMandantdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                mandant = new cMandant(AccessMandantdatenbankConnectionstring, cConnection.enProvider.Access);
 
                 System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                 fieldList.Add("Nr", Mandant);
@@ -653,7 +653,7 @@ namespace PribeRel.Datenbankmanagement
                 mandant.LoadFromDB(null, fieldList);
 
                 // Mandanten mit gleichem Matchcode prüfen
-                using (cConnection conn = new cConnection(cConnection.enProvider.MSSQLServer, SQLServerConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     conn.Open();
 
@@ -678,7 +678,7 @@ namespace PribeRel.Datenbankmanagement
 
                 mandant.Dokumentenstorage = (Int32?)Dokumentstorage;
                 mandant.DokumentenpfadGUID = Dokumentenverzeichnis;
-                mandant.Provider = cConnection.enProvider.MSSQLServer;
+                mandant.Provider = cConnection.enProvider.SQLServer;
                 mandant.ConnectionString = SQLServerConnectionstring;
                 // Clearing Geladen makes the next SaveToDB treat the object as new and insert it
                 // into SQL Server, instead of updating a row with its Access number.
@@ -689,7 +689,7 @@ namespace PribeRel.Datenbankmanagement
                 {
                     Int32 nrfinanzamt = 0;
 
-                    using (cConnection conn = new cConnection(cConnection.enProvider.MSSQLServer, SQLServerConnectionstring))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                     {
                         conn.Open();
                         
@@ -710,7 +710,7 @@ namespace PribeRel.Datenbankmanagement
                     {
                         cFinanzamt fiaementry = (cFinanzamt)mandant.FinanzamtObjekt.Clone();
                         fiaementry.Geladen = false;
-                        fiaementry.Provider = cConnection.enProvider.MSSQLServer;
+                        fiaementry.Provider = cConnection.enProvider.SQLServer;
                         fiaementry.ConnectionString = SQLServerConnectionstring;
 
                         fiaementry.SaveToDB(null, null, null);
@@ -747,7 +747,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 tblLaender = new DataTable();
 
-                using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
 
@@ -764,7 +764,7 @@ namespace PribeRel.Datenbankmanagement
 
                 foreach (DataRow row in tblLaender.Rows)
                 {
-                    cLand laenderentry = new cLand(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    cLand laenderentry = new cLand(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
 
                     System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                     fieldList.Add("Nr", cHelper.VarToInt(row["Nr"]));
@@ -774,7 +774,7 @@ namespace PribeRel.Datenbankmanagement
                     // loaded Access record into an insert on SQL Server; the new Nr is read back
                     // after SaveToDB.
                     laenderentry.Geladen = false;
-                    laenderentry.Provider = cConnection.enProvider.MSSQLServer;
+                    laenderentry.Provider = cConnection.enProvider.SQLServer;
                     laenderentry.ConnectionString = SQLServerConnectionstring;
                     laenderentry.Geaendert_von = this.Systembenutzerbezeichnung;
                     laenderentry.Geaendert_am = cHelper.NowOLEDBCompliant();
@@ -804,7 +804,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 DataTable tblEinstellungen = new DataTable();
 
-                using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
 
@@ -824,7 +824,7 @@ namespace PribeRel.Datenbankmanagement
 
                 cWirtschaftsjahr wirtschaftsjahrentry;
 
-                wirtschaftsjahrentry = new cWirtschaftsjahr(this.SQLServerConnectionstring, cConnection.enProvider.MSSQLServer);
+                wirtschaftsjahrentry = new cWirtschaftsjahr(this.SQLServerConnectionstring, cConnection.enProvider.SQLServer);
 
                 wirtschaftsjahrentry.Von = cHelper.VarToDate(rowEinstellungen["Von"]);
                 wirtschaftsjahrentry.Bis = cHelper.VarToDate(rowEinstellungen["Bis"]);
@@ -853,7 +853,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                QuavoLix.cSystembenutzer systembenutzer = new QuavoLix.cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.MSSQLServer);
+                QuavoLix.cSystembenutzer systembenutzer = new QuavoLix.cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.SQLServer);
 
                 System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                 fieldList.Add("Bezeichnung", Systembenutzerbezeichnung);

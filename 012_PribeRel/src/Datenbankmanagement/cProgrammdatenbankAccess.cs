@@ -28,7 +28,7 @@ namespace PribeRel.Datenbankmanagement
         public void NeueProgrammdatenbankErstellen(cMandant mandant, string datenbank, DateTime wjVon, DateTime wjBis, cKontenrahmen.enKontenrahmen kontenrahmenAuswahl, string kontenrahmenDatenbank, bool nurPflichtkonten, bool personenkontenUebernehmen, string systembenutzerBezeichnung, bool nettomethode = true)
         {
             //zuerst die Programmdatenbank erstellen
-            if (mandant.Provider == RalvaFen.cConnection.enProvider.OleDb)
+            if (mandant.Provider == RalvaFen.cConnection.enProvider.Access)
             {
                 // The template database is written from the embedded resource and overwrites any
                 // file already at that path.
@@ -37,7 +37,7 @@ namespace PribeRel.Datenbankmanagement
 
             // Connectionstring erstellen
             string connstring = string.Empty;
-            if (mandant.Provider == RalvaFen.cConnection.enProvider.OleDb)
+            if (mandant.Provider == RalvaFen.cConnection.enProvider.Access)
             {
                 connstring = cHelper.BuildConnectionString(datenbank);
             }
@@ -372,7 +372,7 @@ namespace PribeRel.Datenbankmanagement
                                 }
 
                                 //jetzt in die Mandantendatenbank schreiben, weil der neue Pfad ja übernommen wird in die Mandantendatenbank
-                                using (var connMandant = new cConnection(cConnection.enProvider.OleDb, mandant.ConnectionString))
+                                using (var connMandant = new cConnection(cConnection.enProvider.Access, mandant.ConnectionString))
                                 {
                                     connMandant.Open();
                                     using (cCommand cmd = new cCommand("UPDATE Mandanten SET DokumentenpfadGUID=@Dokumentenpfad WHERE Nr=@Nr", connMandant))
@@ -1492,7 +1492,7 @@ namespace PribeRel.Datenbankmanagement
         {
             // Only the OleDb file database has a password to clear. Other providers leave this
             // method with no effect.
-            if (provider == cConnection.enProvider.OleDb)
+            if (provider == cConnection.enProvider.Access)
             {
                 // This connection object is never opened. It is used only to read the file path
                 // out of the connection string.

@@ -112,7 +112,7 @@ namespace PribeRel.Dokumentenverwaltung
         /// </summary>
         public override bool UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version)
         {
-            if (Provider == cConnection.enProvider.sqlserver && version == 28)
+            if (Provider == cConnection.enProvider.SQLServer && version == 28)
             {
                 string sql = "ALTER TABLE [" + Tabellenname + "] ADD Geloescht Bit NOT NULL DEFAULT 0";
                 using (cCommand command = new cCommand(sql, conn, trans))
@@ -122,14 +122,14 @@ namespace PribeRel.Dokumentenverwaltung
             }
             // Access 2034 and SQL Server 31 perform the same change. The columns are added before
             // the old ones are dropped, and every existing row then gets Objekttyp 0 (Buchungen).
-            if ((Provider == cConnection.enProvider.access && version == 2034) || (Provider == cConnection.enProvider.sqlserver && version == 31))
+            if ((Provider == cConnection.enProvider.Access && version == 2034) || (Provider == cConnection.enProvider.SQLServer && version == 31))
             {
                 string sql = string.Empty;
-                if (Provider == cConnection.enProvider.access)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "ALTER TABLE [" + Tabellenname + "] ADD COLUMN [Objekttyp] Long, [QuelleID] VarChar(50)";
                 }
-                else if (Provider == cConnection.enProvider.sqlserver)
+                else if (Provider == cConnection.enProvider.SQLServer)
                 {
                     sql = "ALTER TABLE [" + Tabellenname + "] ADD [Objekttyp] int, [QuelleID] nvarchar(50)";
                 }
@@ -154,7 +154,7 @@ namespace PribeRel.Dokumentenverwaltung
                     command.ExecuteNonQuery();
                 }
             }
-            if (Provider == cConnection.enProvider.sqlserver && version == 46)
+            if (Provider == cConnection.enProvider.SQLServer && version == 46)
             {
                 string sql = "ALTER TABLE [" + Tabellenname + "] ADD [DokumentHash] nvarchar(max)";
                 using (cCommand command = new cCommand(sql, conn, trans))
@@ -172,7 +172,7 @@ namespace PribeRel.Dokumentenverwaltung
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.sqlserver)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sql = "CREATE TABLE [Dokumente] ([Nr] int NOT NULL IDENTITY(1,1) PRIMARY KEY, [Belegdatum] DateTime, [BuchungsNr] int, [SplitNr] int, [Titel] nvarchar(255), [Dateiname] nvarchar(50), [Anmerkung] nvarchar(250), [Suchwoerter] nvarchar(100), [geaendert_am] DateTime, [geaendert_von] nvarchar(50),  [Stapel] Bit NOT NULL, [Belegkreis] nvarchar(5), [Belegnummer] nvarchar(20), [Buchungstext] nvarchar(255), [Sollkonto] nvarchar(255), [Habenkonto] nvarchar(255), [Mandant] int NOT NULL)";
             }

@@ -91,7 +91,7 @@ namespace PribeRel.FlexiblerImport
                 paramlist.Add("Inventarnummer", this.Inventarnummer);
                 // The tenant filter is added only for SQL Server, so other providers look for
                 // duplicates across all data.
-                if (conn.Provider == cConnection.enProvider.SqlServer)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     paramlist.Add("Mandant", mandant);
                 }
@@ -112,7 +112,7 @@ namespace PribeRel.FlexiblerImport
                 cSachkonto testkonto = new cSachkonto(conn.Connection.ConnectionString, conn.Provider);
                 paramlist = new ListDictionary();
                 paramlist.Add("Kontonummer", this.Anlagekonto);
-                if (conn.Provider == cConnection.enProvider.SqlServer)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     paramlist.Add("Mandant", mandant);
                 }
@@ -137,7 +137,7 @@ namespace PribeRel.FlexiblerImport
                     cSachkonto testkonto1 = new cSachkonto(conn.Connection.ConnectionString, conn.Provider);
                     paramlist = new ListDictionary();
                     paramlist.Add("Kontonummer", this.AfAKonto);
-                    if (conn.Provider == cConnection.enProvider.SqlServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         paramlist.Add("Mandant", mandant);
                     }
@@ -159,7 +159,7 @@ namespace PribeRel.FlexiblerImport
                     cKreditor testlieferant = new cKreditor(conn.Connection.ConnectionString, conn.Provider);
                     paramlist = new ListDictionary();
                     paramlist.Add("Kontonummer", this.Lieferant);
-                    if (conn.Provider == cConnection.enProvider.SqlServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         paramlist.Add("Mandant", mandant);
                     }
@@ -223,7 +223,7 @@ namespace PribeRel.FlexiblerImport
                 anlage.Geaendert_am = DateTime.Now;
                 anlage.Geaendert_von = benutzer;
                 // The tenant is stored only under SQL Server, matching the lookups above.
-                if (conn.Provider == cConnection.enProvider.SqlServer)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     anlage.Mandant = mandant;
                 }

@@ -99,7 +99,7 @@ namespace PribeRel.FlexiblerImport
                 // Only the SQL Server provider keys the lookup by Mandant as well; with other
                 // providers the account number alone must identify the row, so the
                 // existing-account check is not limited to the current client there.
-                if (conn.Provider == cConnection.enProvider.Provider_SQLServer) wheres.Add("Mandant", mandant);
+                if (conn.Provider == cConnection.enProvider.SQLServer) wheres.Add("Mandant", mandant);
                 dtValues = deb.ErmittleTabellenWerte(conn, wheres, new string[] { "Nr" });
                 if (dtValues.Rows.Count>0)
                 {
@@ -115,7 +115,7 @@ namespace PribeRel.FlexiblerImport
                     sk.Mandant = mandant;
                     wheres = new ListDictionary();
                     wheres.Add("Kontonummer", Sammelkonto);
-                    if (conn.Provider == cConnection.enProvider.Provider_SQLServer) wheres.Add("Mandant", mandant);
+                    if (conn.Provider == cConnection.enProvider.SQLServer) wheres.Add("Mandant", mandant);
                     dtValues = sk.ErmittleTabellenWerte(conn, wheres, new string[] { "Nr" });
                     // Rows[0] expects the collective account to exist; an unknown Sammelkonto
                     // number gives an empty table, and the index error lands in the catch as this
@@ -128,7 +128,7 @@ namespace PribeRel.FlexiblerImport
                     sk.Mandant = mandant;
                     wheres = new ListDictionary();
                     wheres.Add("Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorensammelkonto);
-                    if (conn.Provider == cConnection.enProvider.Provider_SQLServer) wheres.Add("Mandant", mandant);
+                    if (conn.Provider == cConnection.enProvider.SQLServer) wheres.Add("Mandant", mandant);
                     dtValues = sk.ErmittleTabellenWerte(conn, wheres, new string[] { "Nr" });
                     // Without a mapped Sammelkonto the first debtor collective account returned is
                     // used; Rows[0] fails here when the client has none.
@@ -181,7 +181,7 @@ namespace PribeRel.FlexiblerImport
                     cWaehrung wr = new cWaehrung(conn.Connection.ConnectionString, conn.Provider);
                     wheres = new ListDictionary();
                     wheres.Add("ISOcode", Waehrung);
-                    if (conn.Provider == cConnection.enProvider.Provider_SQLServer) wheres.Add("Mandant", mandant);
+                    if (conn.Provider == cConnection.enProvider.SQLServer) wheres.Add("Mandant", mandant);
                     dtValues = wr.ErmittleTabellenWerte(conn, wheres, new string[] { "Nr" });
                     // An unknown ISO code is ignored and leaves Waehrungennr unchanged, unlike an
                     // unknown Sammelkonto, which fails the row.
@@ -197,7 +197,7 @@ namespace PribeRel.FlexiblerImport
                     zz.Mandant = mandant;
                     wheres = new ListDictionary();
                     wheres.Add("StandardDebitor", true);
-                    if (conn.Provider == cConnection.enProvider.Provider_SQLServer) wheres.Add("Mandant", mandant);
+                    if (conn.Provider == cConnection.enProvider.SQLServer) wheres.Add("Mandant", mandant);
                     dtValues = zz.ErmittleTabellenWerte(wheres, new string[] { "Nr" });
                     if (dtValues.Rows.Count>0) deb.Zahlungszielnr = cHelper.VartoIntNull(dtValues.Rows[0]["Nr"]);
                 }

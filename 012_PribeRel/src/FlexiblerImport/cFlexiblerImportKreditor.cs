@@ -121,7 +121,7 @@ namespace PribeRel.FlexiblerImport
                 pKeyDictionary.Add("Kontonummer", Kontonummer);
                 // The client number is part of the key only for the SQL Server provider; every
                 // lookup below repeats this rule.
-                if (conn.Provider == cConnection.enProvider.RalvaFenProviderSQLServer)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                     pKeyDictionary.Add("Mandant", mandant);
 
                 pTable = pKreditor.ErmittleTabellenWerte(conn, pKeyDictionary, new string[] { "Nr" });
@@ -143,7 +143,7 @@ namespace PribeRel.FlexiblerImport
 
                     pKeyDictionary = new ListDictionary();
                     pKeyDictionary.Add("Kontonummer", Sammelkonto);
-                    if (conn.Provider == cConnection.enProvider.RalvaFenProviderSQLServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                         pKeyDictionary.Add("Mandant", mandant);
 
                     pTable = pSachkonto.ErmittleTabellenWerte(conn, pKeyDictionary, new string[] { "Nr" });
@@ -158,7 +158,7 @@ namespace PribeRel.FlexiblerImport
 
                     pKeyDictionary = new ListDictionary();
                     pKeyDictionary.Add("Sachkontoart", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorensammelkonto);
-                    if (conn.Provider == cConnection.enProvider.RalvaFenProviderSQLServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                         pKeyDictionary.Add("Mandant", mandant);
 
                     pTable = pSachkonto.ErmittleTabellenWerte(conn, pKeyDictionary, new string[] { "Nr" });
@@ -231,7 +231,7 @@ namespace PribeRel.FlexiblerImport
                     pWaehrung.Mandant = mandant;
                     pKeyDictionary = new ListDictionary();
                     pKeyDictionary.Add("ISOcode", Waehrung);
-                    if (conn.Provider == cConnection.enProvider.RalvaFenProviderSQLServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                         pKeyDictionary.Add("Mandant", mandant);
 
                     // An unknown ISO code is ignored silently, leaving the currency unchanged
@@ -251,7 +251,7 @@ namespace PribeRel.FlexiblerImport
 
                     pKeyDictionary = new ListDictionary();
                     pKeyDictionary.Add("StandardKreditor", true);
-                    if (conn.Provider == cConnection.enProvider.RalvaFenProviderSQLServer)
+                    if (conn.Provider == cConnection.enProvider.SQLServer)
                         pKeyDictionary.Add("Mandant", mandant);
 
                     using (DataTable pTableZiel = pZahlungsziel.ErmittleTabellenWerte(pKeyDictionary, new string[] { "Nr" }))

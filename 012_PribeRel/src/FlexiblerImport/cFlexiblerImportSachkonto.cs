@@ -102,7 +102,7 @@ namespace PribeRel.FlexiblerImport
                 sachkonto.Mandant = mandant;
                 // Only Oracle stores the fiscal year on the account; other providers leave it
                 // unset.
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     sachkonto.Wirtschaftsjahr = Wirtschaftsjahr;
                 }
@@ -110,7 +110,7 @@ namespace PribeRel.FlexiblerImport
 
                 dic = new ListDictionary();
                 dic.Add("Kontonummer", this.Kontonummer);
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     dic.Add("Mandant", mandant);
                 }
@@ -336,7 +336,7 @@ namespace PribeRel.FlexiblerImport
             gkzBilanz.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("GKZNr", gliederungskennzahl);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -364,7 +364,7 @@ namespace PribeRel.FlexiblerImport
             Land.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("ISOCode", landBezeichnung);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -390,7 +390,7 @@ namespace PribeRel.FlexiblerImport
             sachkonto1.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Kontonummer", kontonummer);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -414,7 +414,7 @@ namespace PribeRel.FlexiblerImport
             USt.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Bezeichnung", ustsatz);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }

@@ -249,7 +249,7 @@ namespace PribeRel.HOGAST
                                 // On SQL Server the lookup is by account number alone. The other
                                 // query also filters by client, and the client parameter is added
                                 // for Firebird.
-                                if (Provider == cConnection.enProvider.SqlServer)
+                                if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     sql = "SELECT Sachkontoart FROM Konten WHERE Kontonummer=@Kontonummer";
                                 }
@@ -260,7 +260,7 @@ namespace PribeRel.HOGAST
                                 using (cCommand comm = new cCommand(sql, datenbank.Conn))
                                 {
                                     comm.Parameters.Add(new cParameter("@Kontonummer", buchungszeile.Kontonummer));
-                                    if (Provider == cConnection.enProvider.FirebirdSql)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                                     }
@@ -497,7 +497,7 @@ namespace PribeRel.HOGAST
                             foreach (cHogastBuchungszeile buchungszeile in buchungssatz.Buchungszeilen.FindAll(x => !x.Kontonummer.Equals(hogastverrechnungskonto)))
                             {
                                 string sql = string.Empty;
-                                if (Provider == cConnection.enProvider.SqlServer)
+                                if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     sql = "SELECT Sachkontoart FROM Konten WHERE Kontonummer=@Kontonummer";
                                 }
@@ -508,7 +508,7 @@ namespace PribeRel.HOGAST
                                 using (cCommand comm = new cCommand(sql, datenbank.Conn))
                                 {
                                     comm.Parameters.Add(new cParameter("@Kontonummer", buchungszeile.Kontonummer));
-                                    if (Provider == cConnection.enProvider.FirebirdSql)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                                     }
@@ -683,7 +683,7 @@ namespace PribeRel.HOGAST
         private Boolean kontovorhanden(String kontonummer, cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
             }
@@ -694,7 +694,7 @@ namespace PribeRel.HOGAST
             using (cCommand comm = new cCommand(sql, conn))
             {
                 comm.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
-                if (Provider == cConnection.enProvider.FirebirdSql)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }
@@ -855,7 +855,7 @@ namespace PribeRel.HOGAST
         private int ermittleNrZuKontonummer(string kontonummer, cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sql = "SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer";
             }
@@ -866,7 +866,7 @@ namespace PribeRel.HOGAST
             using (cCommand comm = new cCommand(sql, conn))
             {
                 comm.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
-                if (Provider == cConnection.enProvider.FirebirdSql)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }

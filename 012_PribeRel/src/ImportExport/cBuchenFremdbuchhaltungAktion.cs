@@ -380,7 +380,7 @@ namespace PribeRel.ImportExport
 				// Access databases hold a single client, so only the server query filters by
 				// Mandant; the @Mandant parameter is added only for the SQL Server provider to
 				// match.
-				if (this.Provider == cConnection.enProvider.Accessdb)
+				if (this.Provider == cConnection.enProvider.Access)
 					sql = "SELECT MAX(LEN(Kontonummer)) FROM Konten WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto)";
 				else
 					sql = "SELECT MAX(LEN(Kontonummer)) FROM Konten WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) AND Mandant=@Mandant";
@@ -389,7 +389,7 @@ namespace PribeRel.ImportExport
 				{
 					cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
 					cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
-					if (this.Provider == cConnection.enProvider.MSSQLServer)
+					if (this.Provider == cConnection.enProvider.SQLServer)
 						cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
 
 					accLength = cHelper.VarToInt(cmd.ExecuteScalar());

@@ -155,7 +155,7 @@ namespace PribeRel.ImportExport
                     Params.Add("Kontonummer", s1);
                     // Only the Access provider keeps several clients in one table, so only there
                     // the lookup is narrowed by client number.
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         Params.Add("Mandant", MandantNr);
                     }
@@ -229,7 +229,7 @@ namespace PribeRel.ImportExport
 
                             // For Access the settings row is selected by client and business year;
                             // other providers read the single settings row.
-                            if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                            if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                             {
                                 sql += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                             }
@@ -237,7 +237,7 @@ namespace PribeRel.ImportExport
                             using (RalvaFen.cCommand cmd = new RalvaFen.cCommand(sql, Einstellungen.Conn))
                             {
 
-                                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                                 {
                                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                                     cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -476,7 +476,7 @@ namespace PribeRel.ImportExport
             op.Geaendert_von = Systembenutzer;
             // The client number is set only for Access, matching the client filtering used
             // elsewhere.
-            if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+            if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
             {
                 op.Mandant = MandantNr;
             }
@@ -589,7 +589,7 @@ namespace PribeRel.ImportExport
 
             op.Geaendert_am = DateTime.Now;
             op.Geaendert_von = Systembenutzer;
-            if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+            if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
             {
                 op.Mandant = MandantNr;
             }
@@ -649,7 +649,7 @@ namespace PribeRel.ImportExport
 
                 string sql = "SELECT Nettomethode FROM Einstellungen";
 
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     sql += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                 }
@@ -657,7 +657,7 @@ namespace PribeRel.ImportExport
                 using (RalvaFen.cCommand cmd = new RalvaFen.cCommand(sql, Einstellungen.Conn))
                 {
 
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -916,7 +916,7 @@ namespace PribeRel.ImportExport
 
             string sql = "SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer";
 
-            if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+            if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
             {
                 sql += " AND Mandant=@Mandant";
             }
@@ -926,7 +926,7 @@ namespace PribeRel.ImportExport
 
                 cmd.Parameters.Add(new RalvaFen.cParameter("@Kontonummer", kontonummer));
 
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                 }
@@ -948,7 +948,7 @@ namespace PribeRel.ImportExport
 
                 string sql = "SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer";
 
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     sql += " AND Mandant=@Mandant";
                 }
@@ -957,7 +957,7 @@ namespace PribeRel.ImportExport
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Kontonummer", kontonummer));
 
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                     }
@@ -1069,7 +1069,7 @@ namespace PribeRel.ImportExport
                 {
                     ListDictionary Params = new ListDictionary();
                     Params.Add("Kontonummer", sachkonto.Kontonummer);
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         Params.Add("Mandant", MandantNr);
                     }
@@ -1091,7 +1091,7 @@ namespace PribeRel.ImportExport
                 obj.Geaendert_am = DateTime.Now;
                 obj.Geaendert_von = Systembenutzer;
                 obj.Verrechnungskonto_FA = sachkonto.Verrechnungskonto_FA;
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     obj.Mandant = MandantNr;
                     obj.Wirtschaftsjahr = Wirtschaftsjahr;
@@ -1309,7 +1309,7 @@ namespace PribeRel.ImportExport
 
                     string sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
 
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         sql += " AND Mandant=@Mandant";
                     }
@@ -1320,7 +1320,7 @@ namespace PribeRel.ImportExport
                         // use the trimmed one; surrounding blanks can make these differ.
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Kontonummer", split[0]));
 
-                        if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                        if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                         }
@@ -1344,7 +1344,7 @@ namespace PribeRel.ImportExport
                 {
                     ListDictionary Params = new ListDictionary();
                     Params.Add("Kontonummer", split[0].Trim());
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         Params.Add("Mandant", MandantNr);
                     }
@@ -1356,7 +1356,7 @@ namespace PribeRel.ImportExport
                 }
                 // Always overwrites the collective account and the account type, also on update.
                 konto.DBKontoNr = sammelkonto;
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     konto.Mandant = MandantNr;
                 }
@@ -1422,7 +1422,7 @@ namespace PribeRel.ImportExport
 
                     string sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
 
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         sql += " AND Mandant=@Mandant";
                     }
@@ -1431,7 +1431,7 @@ namespace PribeRel.ImportExport
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Kontonummer", split[0]));
 
-                        if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                        if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                         }
@@ -1455,7 +1455,7 @@ namespace PribeRel.ImportExport
                 {
                     ListDictionary Params = new ListDictionary();
                     Params.Add("Kontonummer", split[0].Trim());
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         Params.Add("Mandant", MandantNr);
                     }
@@ -1466,7 +1466,7 @@ namespace PribeRel.ImportExport
                     }
                 }
                 konto.DBKontoNr = sammelkonto;
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     konto.Mandant = MandantNr;
                 }
@@ -1523,7 +1523,7 @@ namespace PribeRel.ImportExport
 
                 string sql = "SELECT Nr, Kontonummer, Bezeichnung, Sachkontoart, USt, Typ, Sachkontoart, VSt_verbuchen_auf_Konto, USt_verbuchen_auf_Konto, Zahllastkonto, Verrechnungskonto_FA, Umsatzsteuerkennzahl, Umsatzsteuerland FROM Konten WHERE Kontonummer=@Kontonummer";
 
-                if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     sql += " AND Mandant=@Mandant";
                 }
@@ -1532,7 +1532,7 @@ namespace PribeRel.ImportExport
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Kontonummer", split[0]));
 
-                    if (Provider == RalvaFen.cConnection.enProvider.AccessODBC)
+                    if (Provider == RalvaFen.cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                     }
@@ -1630,7 +1630,7 @@ namespace PribeRel.ImportExport
             cWaehrung wa = new cWaehrung(Connectionstring, Provider);
             Params = new ListDictionary();
             Params.Add("ISOCode", isocode);
-            if (Provider==RalvaFen.cConnection.enProvider.AccessODBC)
+            if (Provider==RalvaFen.cConnection.enProvider.SQLServer)
             {
                 Params.Add("Mandant", MandantNr);
             }

@@ -233,7 +233,7 @@ namespace PribeRel.ImportExport
             {
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", "Import"));
 
-                if(this.Provider == cConnection.enProvider.SQL)
+                if(this.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                 }
@@ -633,7 +633,7 @@ namespace PribeRel.ImportExport
                                     kostenbuchung.Geaendert_am = DateTime.Now;
                                     kostenbuchung.Geaendert_von = this.SystembenutzerBezeichnung;
 
-                                    if (this.Provider == cConnection.enProvider.SQL)
+                                    if (this.Provider == cConnection.enProvider.SQLServer)
                                     {
                                         kostenbuchung.Mandant = this.Mandant;
                                         kostenbuchung.Wirtschaftsjahr = this.Wirtschaftsjahr;
@@ -1174,7 +1174,7 @@ namespace PribeRel.ImportExport
                 ListDictionary para = new ListDictionary();
                 para.Add("Bezeichnung", stapelbezeichnung);
 
-                if (this.Provider == cConnection.enProvider.SQL)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                 {
                     para.Add("Mandant", this.Mandant);
                 }
@@ -1418,7 +1418,7 @@ namespace PribeRel.ImportExport
             {
                 cmd.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
 
-                if (this.Provider == cConnection.enProvider.SQL)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                 }

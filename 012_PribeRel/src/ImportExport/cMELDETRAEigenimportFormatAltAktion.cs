@@ -229,7 +229,7 @@ namespace PribeRel.ImportExport
                                     // The Mandant filter is added only for the Thomas provider.
                                     // Other providers look the account up across the whole
                                     // database.
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -249,7 +249,7 @@ namespace PribeRel.ImportExport
                                         cSachkonto _neuessammelkonto = new cSachkonto(Connectionstring, Provider);
                                         _where = new ListDictionary();
                                         _where.Add("Sachkontoart", 14);
-                                        if (Provider == cConnection.enProvider.Thomas)
+                                        if (Provider == cConnection.enProvider.SQLServer)
                                         {
                                             _where.Add("Mandant", Mandant);
                                         }
@@ -275,7 +275,7 @@ namespace PribeRel.ImportExport
                                     // Payment terms are matched by their name. If no match is
                                     // found, the term set earlier is kept and nothing is logged.
                                     _where.Add("Bezeichnung", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -298,7 +298,7 @@ namespace PribeRel.ImportExport
                                     // the currency is left unchanged, which can later fail
                                     // validation with KeineWaehrung.
                                     _where.Add("ISOCode", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -552,7 +552,7 @@ namespace PribeRel.ImportExport
                                     cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                                     ListDictionary _where = new ListDictionary();
                                     _where.Add("Kontonummer", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -570,7 +570,7 @@ namespace PribeRel.ImportExport
                                         cSachkonto _neuessammelkonto = new cSachkonto(Connectionstring, Provider);
                                         _where = new ListDictionary();
                                         _where.Add("Sachkontoart", 13);
-                                        if (Provider == cConnection.enProvider.Thomas)
+                                        if (Provider == cConnection.enProvider.SQLServer)
                                         {
                                             _where.Add("Mandant", Mandant);
                                         }
@@ -596,7 +596,7 @@ namespace PribeRel.ImportExport
                                     // Payment terms are matched by their name. If no match is
                                     // found, the term is left unchanged.
                                     _where.Add("Bezeichnung", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -618,7 +618,7 @@ namespace PribeRel.ImportExport
                                     // Currencies are matched by ISO code. If no match is found,
                                     // the currency is left unchanged.
                                     _where.Add("ISOCode", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -710,14 +710,14 @@ namespace PribeRel.ImportExport
             // 11 is the ledger account type written for customers. Collective accounts for
             // customers are looked up with type 13.
             _neuerDebitor.Sachkontoart = 11;
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerDebitor.Mandant = Mandant;
                 _neuerDebitor.Wirtschaftsjahr = Wirtschaftsjahr;
             }
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }
@@ -773,7 +773,7 @@ namespace PribeRel.ImportExport
             _neuerDebitor.Einzug = (short)(cHelper.VarToInt(_werte[28]) == 1 ? 1 : 0);
             // The one-time account flag at index 30 is read only for the SMS provider. All other
             // providers always get false.
-            if (Provider == cConnection.enProvider.SMS)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerDebitor.Einmalkonto = (cHelper.VarToInt(_werte[30]) == 1);
             }
@@ -814,7 +814,7 @@ namespace PribeRel.ImportExport
                 cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                 _where = new ListDictionary();
                 _where.Add("Sachkontoart", 13);
-                if (Provider == cConnection.enProvider.Thomas)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     _where.Add("Mandant", Mandant);
                 }
@@ -846,7 +846,7 @@ namespace PribeRel.ImportExport
             _neuerKreditor.Sachkontoart = 12;
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }
@@ -900,7 +900,7 @@ namespace PribeRel.ImportExport
             _neuerKreditor.Geaendert_am = DateTime.Now;
             _neuerKreditor.Geaendert_von = SystembenutzerBezeichnung;
             // Mandant is set after any load, so it takes the current value in both cases.
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerKreditor.Mandant = Mandant;
             }
@@ -912,7 +912,7 @@ namespace PribeRel.ImportExport
                 cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                 _where = new ListDictionary();
                 _where.Add("Sachkontoart", 14);
-                if (Provider == cConnection.enProvider.Thomas)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     _where.Add("Mandant", Mandant);
                 }
@@ -949,14 +949,14 @@ namespace PribeRel.ImportExport
             string[] _werte = zeile.Split(';');
 
             cSachkonto _sachkonto = new cSachkonto(Connectionstring, Provider);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _sachkonto.Mandant = Mandant;
                 _sachkonto.Wirtschaftsjahr = Wirtschaftsjahr;
             }
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }

@@ -293,7 +293,7 @@ namespace PribeRel.Jahreswechsel
 
                     // The prior-year document table is always opened with the SQLOLEDB provider,
                     // regardless of this.Provider.
-                    Dokumentenverwaltung.cDokument dokument = new Dokumentenverwaltung.cDokument(cHelper.BuildConnectionString(vorjahresdatenbank), cConnection.enProvider.SQLOLEDB);
+                    Dokumentenverwaltung.cDokument dokument = new Dokumentenverwaltung.cDokument(cHelper.BuildConnectionString(vorjahresdatenbank), cConnection.enProvider.Access);
                     ListDictionary fieldFilterList = new ListDictionary();
                     using (DataTable tblDokumente = dokument.ErmittleTabellenWerte(fieldFilterList, new string[] { "Belegdatum", "BuchungsNr", "SplitNr", "Titel", "Dateiname", "Anmerkung", "geaendert_am", "geaendert_von", "Stapel", "Objekttyp", "QuelleID" }))
                     {

@@ -260,7 +260,7 @@ namespace PribeRel.KoRe
                 // Access gets Long columns; SQL Server gets int and float. In the Access layout
                 // Anteil is an integer column, while the SQL Server layout uses float for
                 // fractional shares.
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sqlstr = "CREATE TABLE [Schablonen] " +
                             "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -338,7 +338,7 @@ namespace PribeRel.KoRe
             // On SQL Server every list is limited to the current client. The clause is built by
             // string concatenation, and if Mandant is null it ends up as "Mandant=" with nothing
             // after it.
-            if (base.Provider == cConnection.enProvider.ADONetSQL)
+            if (base.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -556,7 +556,7 @@ namespace PribeRel.KoRe
             // The header table name depends on the provider (Buchungsschablonen for Access,
             // Kostenbuchungschablonen for SQL Server). The positions table keeps the same name on
             // both.
-            if(Provider == cConnection.enProvider.OleDb)
+            if(Provider == cConnection.enProvider.Access)
             {
                 Tabellenname = "Buchungsschablonen";
             }
@@ -750,7 +750,7 @@ namespace PribeRel.KoRe
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
             string sqlstr = string.Empty;
-            if (Provider == cConnection.enProvider.OleDb)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sqlstr = "CREATE TABLE [Buchungsschablonen] " +
                     "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -810,7 +810,7 @@ namespace PribeRel.KoRe
         /// </summary>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            if (base.Provider == cConnection.enProvider.ADONetSQL)
+            if (base.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

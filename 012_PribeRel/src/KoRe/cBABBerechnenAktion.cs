@@ -95,7 +95,7 @@ namespace PribeRel.KoRe
                 sb.Append(" AND (myGemeinkostenart=@Einzelkosten OR myGemeinkostenart=@Gemeinkosten) AND mySachkontoart=@Aufwandskonto AND Stapel=@Stapelbuchungen ");
                 // The Mandant filter and its parameter are added only for the SQLOLEDB provider.
                 // The SQL text and the parameter list must change together.
-                if (Provider == cConnection.enProvider.SQLOLEDB)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     sb.Append(" AND myMandant=@Mandant");
                 }
@@ -115,7 +115,7 @@ namespace PribeRel.KoRe
                     cmd.Parameters.Add(new cParameter("@Gemeinkosten", 2));
                     cmd.Parameters.Add(new cParameter("@Aufwandskonto", 4));
                     cmd.Parameters.Add(new cParameter("@Stapelbuchungen", false));
-                    if (Provider == cConnection.enProvider.SQLOLEDB)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", MandantNr));
                     }
@@ -154,14 +154,14 @@ namespace PribeRel.KoRe
                     sb.Append("FROM Kostenstellenarten RIGHT JOIN Kostenstellen ON Kostenstellenarten.Nr = Kostenstellen.Art WHERE ");
                     sb.Append("Kostenstellen.Nr IN ");
                     sb.Append("(SELECT myKostenstelleNr FROM qry_bebuchte_Kostenstellen WHERE (myBelegdatum>=@Startdatum AND myBelegdatum<=@Enddatum) ");
-                    if (Provider==cConnection.enProvider.SQLOLEDB)
+                    if (Provider==cConnection.enProvider.SQLServer)
                     {
                         sb.Append("AND myMandant=@Mandant ");
                     }
                     sb.Append("AND mySachkontoart=@Aufwandskonto)) ");
                     // SQLOLEDB requires an alias for the derived table, and the other provider is
                     // given none.
-                    if (Provider == cConnection.enProvider.SQLOLEDB)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         sb.Append(" AS DerivedTbl ");
                     }
@@ -172,7 +172,7 @@ namespace PribeRel.KoRe
                     {
                         cmd.Parameters.Add(new cParameter("@Startdatum", ZRVon));
                         cmd.Parameters.Add(new cParameter("@Enddatum", ZRBis));
-                        if (Provider == cConnection.enProvider.SQLOLEDB)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", MandantNr));
                         }
@@ -365,7 +365,7 @@ namespace PribeRel.KoRe
                 sb.Append(" AND "); 
                 sb.Append("Stapel=@Stapel ");
             }
-            if (Provider == cConnection.enProvider.SQLOLEDB)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sb.Append(" AND myMandant=@Mandant ");
             }
@@ -390,7 +390,7 @@ namespace PribeRel.KoRe
                 {
                     cmd.Parameters.Add(new cParameter("@Stapel", false));
                 }
-                if (Provider == cConnection.enProvider.SQLOLEDB)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }
@@ -513,7 +513,7 @@ namespace PribeRel.KoRe
             {
                 sb.Append(" AND Stapel=@Stapel");
             }
-            if (Provider == cConnection.enProvider.SQLOLEDB)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sb.Append(" AND myMandant=@Mandant");
             }
@@ -531,7 +531,7 @@ namespace PribeRel.KoRe
                 {
                     cmd.Parameters.Add(new cParameter("@Stapel", false));
                 }
-                if (Provider == cConnection.enProvider.SQLOLEDB)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }
@@ -607,7 +607,7 @@ namespace PribeRel.KoRe
             cBABData summe=umlagenSummenzeile();
 
             string sql = "SELECT Nr, Bezeichnung, Berechnungsart, KostenstelleNr, Gesamt FROM Umlagen";
-            if (Provider == cConnection.enProvider.SQLOLEDB)
+            if (Provider == cConnection.enProvider.SQLServer)
                 {
                     sql += " WHERE Mandant=@Mandant";
                 }
@@ -615,7 +615,7 @@ namespace PribeRel.KoRe
             DataTable dtUmlagen = new DataTable();
             using (cCommand cmd = new cCommand(sql, conn))
             {
-                if (Provider == cConnection.enProvider.SQLOLEDB)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }

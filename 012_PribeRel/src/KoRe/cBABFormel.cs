@@ -194,7 +194,7 @@ namespace PribeRel.KoRe
         {
 			string strSQL = string.Empty;
 
-			if (Provider == cConnection.enProvider.OleDb)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				strSQL += " CREATE TABLE [" + "Formeln" + "] (";
 				strSQL += " [" + "Nr" + "] Long NOT NULL IDENTITY(1,1) PRIMARY KEY,";
@@ -226,7 +226,7 @@ namespace PribeRel.KoRe
 		{
 			// On PostgreSQL every list is limited to the current client; the filter is appended to
 			// any given WHERE clause with AND. A null Mandant yields "Mandant=" with no value.
-			if (Provider == cConnection.enProvider.PostgreSQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 					where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();

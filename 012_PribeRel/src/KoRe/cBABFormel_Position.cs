@@ -75,7 +75,7 @@ namespace PribeRel.KoRe
 		{
 			string strSQL = string.Empty;
 
-			if (Provider == cConnection.enProvider.OleDb)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				strSQL += " CREATE TABLE [" + "Formeln_Positionen" + "] (";
 				strSQL += " [" + "Nr" + "] Long NOT NULL IDENTITY(1,1) PRIMARY KEY,";

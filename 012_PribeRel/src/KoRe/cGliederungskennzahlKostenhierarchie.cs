@@ -113,7 +113,7 @@ namespace PribeRel.KoRe
                     string sql = string.Empty;
                     // OleDb storage has no Mandant column, so uniqueness there spans all rows of
                     // the type; SQL Server checks per client.
-                    if (Provider == cConnection.enProvider.OleDb)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     }
@@ -129,7 +129,7 @@ namespace PribeRel.KoRe
 
                         // Added only for SQL Server, matching the query that names @Mandant; a
                         // null Mandant compares as unknown and finds no duplicate.
-                        if (Provider == cConnection.enProvider.SqlServer)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -175,7 +175,7 @@ namespace PribeRel.KoRe
 
             // With Mandant null on SQL Server no client filter is added and rows of all clients
             // are listed.
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (Mandant != null)
                 {

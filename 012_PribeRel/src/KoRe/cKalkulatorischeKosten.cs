@@ -145,7 +145,7 @@ namespace PribeRel.KoRe
 
                 // OleDb uses Access-style Long and VarChar types and has no Mandant column; SQL
                 // Server adds a required Mandant.
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "CREATE TABLE [" + this.Tabellenname + "] " +
                         "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -203,7 +203,7 @@ namespace PribeRel.KoRe
 
             // On SQL Server the client filter is always added; a null Mandant becomes whatever
             // VarToInt yields for null, so no unfiltered listing is possible here.
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

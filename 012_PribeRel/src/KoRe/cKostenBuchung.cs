@@ -340,7 +340,7 @@ namespace PribeRel.KoRe
 		{
 			string sqlstring = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				if (Stapel)
 				{
@@ -369,7 +369,7 @@ namespace PribeRel.KoRe
 				// UPDATE used by da.Update.
 				cmd.Parameters.Add(new cParameter("@Nr", kostenstelleNr, cParameter.enDataType.Decimal));
 
-				if (Provider == cConnection.enProvider.SQL)
+				if (Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
 				}
@@ -384,7 +384,7 @@ namespace PribeRel.KoRe
 
 					// MDB expects the cost centre row to exist; an empty result throws, and the
 					// whole save rolls back.
-					if (Provider == cConnection.enProvider.MDB)
+					if (Provider == cConnection.enProvider.Access)
 					{
 						dr = ds.Tables[0].Rows[0];
 					}
@@ -413,7 +413,7 @@ namespace PribeRel.KoRe
 						dr["Haben"] = cHelper.Round(cHelper.VarToDbl(dr["Haben"]) + habenbetrag, 2);
 					}
 
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						// The new row is added only after its values are set. Rows.Count is still
 						// 0 at this point only for a row created by NewRow above.
@@ -436,7 +436,7 @@ namespace PribeRel.KoRe
 		{
 			string sqlstring = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				if (Stapel) 
 				{
@@ -463,7 +463,7 @@ namespace PribeRel.KoRe
 			{
 				cmd.Parameters.Add(new cParameter("@Nr", kostentraegerNr, cParameter.enDataType.Decimal));
 
-				if (Provider == cConnection.enProvider.SQL)
+				if (Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
 				}
@@ -476,7 +476,7 @@ namespace PribeRel.KoRe
 
 					DataRow dr = null;
 
-					if (Provider == cConnection.enProvider.MDB)
+					if (Provider == cConnection.enProvider.Access)
 					{
 						dr = ds.Tables[0].Rows[0];
 					}
@@ -505,7 +505,7 @@ namespace PribeRel.KoRe
 						dr["Haben"] = cHelper.Round(cHelper.VarToDbl(dr["Haben"]) + habenbetrag, 2);
 					}
 
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						if (ds.Tables[0].Rows.Count == 0)
 						{
@@ -658,7 +658,7 @@ namespace PribeRel.KoRe
 
 			// Client and fiscal year are set only for SQL Server. TableView and the balance tables
 			// filter by them.
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				Mandant = buchungszeile.datenbank.Mandant;
 				Wirtschaftsjahr = buchungszeile.datenbank.Wirtschaftsjahr;
@@ -803,7 +803,7 @@ namespace PribeRel.KoRe
 
 				string sql = string.Empty;
 
-				if (Provider == cConnection.enProvider.MDB)
+				if (Provider == cConnection.enProvider.Access)
 				{
 					sql = "SELECT DISTINCT Belegkreis FROM Kosten_Buchungen ORDER BY Belegkreis ASC";
 				}
@@ -814,7 +814,7 @@ namespace PribeRel.KoRe
 
 				using (cCommand cmd = new cCommand(sql, conn))
 				{
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
 						cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -963,7 +963,7 @@ namespace PribeRel.KoRe
 		{
 			string strSql = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				strSql = "CREATE TABLE [Kosten_Buchungen] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Manuell] Bit NOT NULL, [BuchungNr] Long, [SplitNr] Long, [Belegdatum] DateTime, [Stapel] Bit NOT NULL, [SchabloneNr] Long, [Belegnummer] VarChar(20), [Buchungstext] VarChar(255), [SollkontoNr] Long, [Sollkontonummer] VarChar(10), [Sollkontobezeichnung] VarChar(100), [SollkontoSachkontoart] Long, [SollkontoGemeinkostenart] Long, [HabenkontoNr] Long, [Habenkontonummer] VarChar(10), [Habenkontobezeichnung] VarChar(100), [HabenkontoSachkontoart] Long, [HabenkontoGemeinkostenart] Long, [Betrag] Double, [geaendert_am] DateTime, [geaendert_von] VarChar(50), [Belegkreis] VarChar(10), [Anmerkung] VarChar(255), [KoReBelegdatum] DateTime)";
 			}
@@ -985,7 +985,7 @@ namespace PribeRel.KoRe
 		/// </summary>
 		public override System.Data.DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
 		{
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 				{
@@ -1002,7 +1002,7 @@ namespace PribeRel.KoRe
 
 		public override async Task<System.Data.DataTable> TableViewAsync(string where, string orderby, List<cParameter> parameter = null)
 		{
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 				{

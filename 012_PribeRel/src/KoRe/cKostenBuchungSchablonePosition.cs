@@ -44,7 +44,7 @@ namespace PribeRel.KoRe
 
 			// OleDb databases keep these positions in a table with a different name than other
 			// providers; the constructor and the CREATE statement must agree on both names.
-			if (Provider == cConnection.enProvider.OleDb)
+			if (Provider == cConnection.enProvider.Access)
             {
                 Tabellenname = "Buchungsschablonen_Positionen";
             }
@@ -76,7 +76,7 @@ namespace PribeRel.KoRe
 
             // Access-style types (Long, Double, VarChar) for OleDb, SQL Server-style types (int,
             // float, nvarchar) otherwise; column names must match the IsFeld properties.
-            if (Provider == cConnection.enProvider.OleDb)
+            if (Provider == cConnection.enProvider.Access)
             {
                 strSQL += " CREATE TABLE [" + "Buchungsschablonen_Positionen" + "] (";
 				strSQL += " [" + "Nr" + "] Long NOT NULL IDENTITY(1,1) PRIMARY KEY,";

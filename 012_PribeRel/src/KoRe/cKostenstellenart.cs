@@ -117,7 +117,7 @@ namespace PribeRel.KoRe
                 {
                     string sql = string.Empty;
                     // Jet and SQL Server name the integer type differently, LONG versus int.
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "ALTER TABLE " + Tabellenname + " ADD COLUMN Spaltenposition LONG";
                     else
                         sql = "ALTER TABLE " + Tabellenname + " ADD COLUMN Spaltenposition int";
@@ -139,7 +139,7 @@ namespace PribeRel.KoRe
             string strSql = string.Empty;
 
             #region Statement für Table-Create erstellen
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 strSql = @"CREATE TABLE [" + Tabellenname + "] (" +
                        "[Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -174,7 +174,7 @@ namespace PribeRel.KoRe
         {
             // Only SQL Server rows are filtered by client here; a Jet table is queried with the
             // caller's filter unchanged.
-            if (Provider == cConnection.enProvider.SQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Filtern nach Mandanten
                 if (String.IsNullOrEmpty(where))

@@ -99,7 +99,7 @@ namespace PribeRel.KoRe
         public static string QueryBebuchteKostentraeger(cConnection.enProvider provider)
         {
             StringBuilder sbQuery = new StringBuilder();
-            if (provider == cConnection.enProvider.ACCESS)
+            if (provider == cConnection.enProvider.Access)
             {
                 sbQuery.Append("SELECT Kosten_Buchungen.Nr, Kosten_Buchungen.Manuell, Kosten_Buchungen.BuchungNr, Kosten_Buchungen.SplitNr, Kosten_Buchungen.Stapel, Kosten_Buchungen.Belegkreis, Kosten_Buchungen.Belegnummer, ");
                 // Access needs the boolean literal False here, while the other branch uses 0. The
@@ -206,7 +206,7 @@ namespace PribeRel.KoRe
                     string strQuery = string.Empty;
                     // Access tables have no Mandant column, so there the number must be unique
                     // across the whole table. On SQL Server it only has to be unique per client.
-                    if (this.Provider == cConnection.enProvider.ACCESS)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         strQuery = "SELECT COUNT(Nr) FROM Kostentraeger WHERE Nummer=@Nummer";
                     }
@@ -218,7 +218,7 @@ namespace PribeRel.KoRe
                     using (cCommand cmd = new cCommand(strQuery, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Nummer", this.Nummer));
-                        if (this.Provider == cConnection.enProvider.SQLSERVER)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -258,7 +258,7 @@ namespace PribeRel.KoRe
 
             if (geladen)
             {
-                if (Provider == cConnection.enProvider.ACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
 
                     using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahreshaben, Soll, Haben, Stapelbuchung_Soll, Stapelbuchung_Haben FROM " + this.Tabellenname + " WHERE Nr=@Nr", conn))
@@ -321,7 +321,7 @@ namespace PribeRel.KoRe
         {
             string strCreate = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The Access table holds the balance columns directly. The SQL Server table omits
                 // them and adds a required Mandant column instead.
@@ -342,7 +342,7 @@ namespace PribeRel.KoRe
         {
             // On SQL Server every list is restricted to the current client. A non-empty where must
             // already start with WHERE, because the client condition is appended with AND.
-            if (this.Provider == cConnection.enProvider.SQLSERVER)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -359,7 +359,7 @@ namespace PribeRel.KoRe
         {
             // This applies the same client restriction as TableView, so the synchronous and
             // asynchronous lists return the same rows.
-            if (this.Provider == cConnection.enProvider.SQLSERVER)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -380,7 +380,7 @@ namespace PribeRel.KoRe
         /// </summary>
         public void KostentraegerSaldenNeuBerechnen()
         {
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 this.kostentraegersaldenBerechnenAccess();
             }

@@ -353,7 +353,7 @@ namespace PribeRel.SEPA
                     // Access databases hold a single client, so the name has to be unique across
                     // the whole table. On SQL Server it only has to be unique within the current
                     // Mandant.
-                    if (Provider == cConnection.enProvider.MSAccess)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         sqlcount = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }
@@ -409,7 +409,7 @@ namespace PribeRel.SEPA
         {
             StringBuilder sqlcreate = new StringBuilder();
             //Tabelle anlegen
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Nr is a plain primary key without auto-numbering; the value must be assigned
                 // before the insert.

@@ -183,7 +183,7 @@ namespace PribeRel.SEPA
         {
             StringBuilder sb = new StringBuilder();
 
-            if (Provider == cConnection.enProvider.msAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sb.Append("CREATE TABLE [EDIFACT_Ueberweisung_Positionen] ([Ueberweisungnr] Long, [Position] Short, [Empfaengernr] Long, [Betrag] Double, ");
                 sb.Append("[Referenznummer_Auftraggeber] VarChar(255), [Referenznummer_Empfaenger] VarChar(255), [Kundendaten] VarChar(50), [Buchungnr] Long, ");

@@ -169,7 +169,7 @@ namespace PribeRel.StatistikAustria
         {
             // This runs only at the one schema step that brings in KZS: Access step 2043 or MSSQL
             // step 44. Other steps leave the table as it is.
-            if ((Provider == cConnection.enProvider.ACCESS && version == 2043) || (Provider == cConnection.enProvider.MSSQL && version == 44))
+            if ((Provider == cConnection.enProvider.Access && version == 2043) || (Provider == cConnection.enProvider.SQLServer && version == 44))
             {
                 // Neuer Eintrag in 2.0.44 / 2.0.2043;
 
@@ -181,7 +181,7 @@ namespace PribeRel.StatistikAustria
                     // ColumnExist guards the change, so running this step twice adds nothing and
                     // does not fail.
                     string strSQL = string.Empty;
-                    if (Provider == cConnection.enProvider.ACCESS)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // Access wants ADD COLUMN and VarChar. MSSQL wants plain ADD and nvarchar,
                         // in the branch below.
@@ -208,7 +208,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Access has no Mandant column, and the new-table script has no KZS on either
                 // provider; KZS is added only by the upgrade step, so a newly made table stays

@@ -160,7 +160,7 @@ namespace PribeRel.StatistikAustria
             // Access counts mappings across all clients, since that table has no Mandant column;
             // only MSSQL filters by client.
             string sql = "SELECT COUNT(Nr) AS myCounter FROM StatAustriaKontenzuweisung WHERE Gliederung=@Gliederung";
-            if (conn.Provider == cConnection.enProvider.MSSQL)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 sql = $"{sql} AND Mandant=@Mandant";
             }
@@ -168,7 +168,7 @@ namespace PribeRel.StatistikAustria
             using (cCommand comm = new cCommand(sql, conn))
             {
                 comm.Parameters.Add(new cParameter("@Gliederung", kz));
-                if (conn.Provider == cConnection.enProvider.MSSQL)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     comm.Parameters.Add(new cParameter("@Mandant", mandantnr));
                 }

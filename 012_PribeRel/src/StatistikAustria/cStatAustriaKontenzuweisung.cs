@@ -86,7 +86,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Gliederung is limited to 30 characters and must match the code names in the XML
                 // structure.

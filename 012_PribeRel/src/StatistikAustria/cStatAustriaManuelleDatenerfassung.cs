@@ -96,7 +96,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Nr is filled by the database (IsAutoWertFeld), so INSERTs leave it out.
                 strSQL = "CREATE TABLE [" + Tabellenname + "] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Wert] Double, [Gliederung] VarChar(30) NOT NULL)";
@@ -131,7 +131,7 @@ namespace PribeRel.StatistikAustria
 
             // UPDATE first: if no row was hit, an INSERT follows. Two callers at once can both
             // insert, because there is no unique constraint.
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sql = $"UPDATE {Tabellenname} SET Wert=@Wert WHERE Gliederung=@Gliederung";
             }
@@ -145,7 +145,7 @@ namespace PribeRel.StatistikAustria
             {
                 comm.Parameters.Add(new cParameter("@Wert", Wert));
                 comm.Parameters.Add(new cParameter("@Gliederung", Gliederung));
-                if (Provider == cConnection.enProvider.MSSQL)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     // On MSSQL, Mandant and Wirtschaftsjahr must be set; .Value throws
                     // InvalidOperationException on null.
@@ -162,7 +162,7 @@ namespace PribeRel.StatistikAustria
                 // Insert
 
                 sql = string.Empty;
-                if (Provider == cConnection.enProvider.ACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = $"INSERT INTO {Tabellenname} (Wert, Gliederung) VALUES (@Wert, @Gliederung)";
                 }
@@ -175,7 +175,7 @@ namespace PribeRel.StatistikAustria
                 {
                     comm.Parameters.Add(new cParameter("@Wert", Wert));
                     comm.Parameters.Add(new cParameter("@Gliederung", Gliederung));
-                    if (Provider == cConnection.enProvider.MSSQL)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         comm.Parameters.Add(new cParameter("@Mandant", Mandant.Value));
                         comm.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr.Value));

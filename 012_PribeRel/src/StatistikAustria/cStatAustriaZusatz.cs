@@ -259,7 +259,7 @@ namespace PribeRel.StatistikAustria
         {
             // This runs only at the step that adds AllgemeineBemerkungen and KZZ: Access step 2042
             // or MSSQL step 43.
-            if ((Provider == cConnection.enProvider.ACCESS && version == 2042) || (Provider == cConnection.enProvider.MSSQL && version == 43))
+            if ((Provider == cConnection.enProvider.Access && version == 2042) || (Provider == cConnection.enProvider.SQLServer && version == 43))
             {
                 // Neuer Eintrag in 2.0.43 / 2.0.2042;
 
@@ -271,7 +271,7 @@ namespace PribeRel.StatistikAustria
                     && cHelper.ColumnExist(Tabellenname, "KZZ", conn, trans) == false)
                 {
                     string strSQL = string.Empty;
-                    if (Provider == cConnection.enProvider.ACCESS)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // Access accepts several columns after one ADD COLUMN, separated by
                         // commas.
@@ -297,7 +297,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Counts are Short on Access but int on MSSQL, so values above 32767 only fit on
                 // MSSQL. The two new columns come only through the upgrade step.

@@ -45,7 +45,7 @@ namespace PribeRel.Steuererklaerungen
 
             // The Access branch has no Mandant filter, so every account in Konten is read; only
             // the other providers restrict the accounts to mandantNr.
-            if (provider == cConnection.enProvider.MSAccess)
+            if (provider == cConnection.enProvider.Access)
                 strSQL = "SELECT Nr, " + kzFeld + ", Zahllastkonto, Eigenverbrauch, Kontonummer, Bezeichnung FROM Konten WHERE LEN(" + kzFeld + ") > 0 ORDER BY Kontonummer, " + kzFeld;
             else
                 strSQL = "SELECT Nr, " + kzFeld + ", Zahllastkonto, Eigenverbrauch, Kontonummer, Bezeichnung FROM Konten WHERE LEN(" + kzFeld + ") > 0 AND Mandant=" + mandantNr.ToString() + " ORDER BY Kontonummer, " + kzFeld;
@@ -223,14 +223,14 @@ namespace PribeRel.Steuererklaerungen
                     // On Access all adjustment rows are read without a client or business-year
                     // filter; on MSSQL they are limited to the client and the business year that
                     // contains bis.
-                    if (provider == cConnection.enProvider.MSAccess)
+                    if (provider == cConnection.enProvider.Access)
                         strSQL = "SELECT Betrag, Kennziffer, [Typ] FROM MehrWenigerRechnung";
                     else
                         strSQL = "SELECT Betrag, Kennziffer, [Typ] FROM MehrWenigerRechnung WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
 
                     using (cCommand cmd = new cCommand(strSQL, conn))
                     {
-                        if (provider == cConnection.enProvider.MSSQL)
+                        if (provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", cHelper.VarToInt(Steuererklaerungen.cDateFunctions.WirtschaftsjahrNrZuDatumSQLServer(bis, mandantNr, conn))));
@@ -275,13 +275,13 @@ namespace PribeRel.Steuererklaerungen
             DataTable dtbl = null;
 
             strSQL = "SELECT Nr FROM Konten WHERE Zahllastkonto=@Zahllastkonto";
-            if (conn.Provider == cConnection.enProvider.MSSQL)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
                 strSQL += " AND Mandant=@Mandant";
 
             using (cCommand cmd = new cCommand(strSQL, conn))
             {
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", true));
-                if (conn.Provider == cConnection.enProvider.MSSQL)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                     cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
                 DbDataReader reader = cmd.ExecuteReader();
                 dtbl = new DataTable();
@@ -326,13 +326,13 @@ namespace PribeRel.Steuererklaerungen
             habenbetrag = 0.00;
 
             string strSQL = "SELECT Nr FROM Konten WHERE AFAKonto=@AFAKonto";
-            if (conn.Provider == cConnection.enProvider.MSSQL)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
                 strSQL += " AND Mandant=@Mandant";
 
             using (cCommand cmd = new cCommand(strSQL, conn))
             {
                 cmd.Parameters.Add(new cParameter("@AFAKonto", true));
-                if (conn.Provider == cConnection.enProvider.MSSQL)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                     cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
                 DbDataReader reader = cmd.ExecuteReader();
                 dtbl = new DataTable();

@@ -63,7 +63,7 @@ namespace PribeRel.UVA
                 builder.Append("WHERE (Buchungen.Belegdatum >=@Von AND Buchungen.Belegdatum <=@Bis) ");
                 // Only SQL Server has a Mandant column. The matching parameter is added below
                 // under the same condition, so the query and its parameters stay in sync.
-                if (this._provider == cConnection.enProvider.SQlServer)
+                if (this._provider == cConnection.enProvider.SQLServer)
                 {
                     builder.Append("AND Buchungen.Mandant=@Mandant ");
                 }
@@ -78,7 +78,7 @@ namespace PribeRel.UVA
                 builder.Append("Konten.Bezeichnung AS Sollkontobezeichnung, Konten_1.Kontonummer AS Habenkontonummer, Konten_1.Bezeichnung AS Habenkontobezeichnung, Buchungen.UID, Dreiecksgeschaeft, auf_ZM_beruecksichtigen, SoLei ");
                 builder.Append("FROM (Buchungen LEFT JOIN Konten ON Buchungen.Sollkonto=Konten.Nr) LEFT JOIN Konten AS Konten_1 ON Buchungen.Habenkonto= Konten_1.Nr ");
                 builder.Append("WHERE (Buchungen.Belegdatum >=@Von AND Buchungen.Belegdatum <=@Bis) ");
-                if (this._provider == cConnection.enProvider.SQlServer)
+                if (this._provider == cConnection.enProvider.SQLServer)
                 {
                     builder.Append("AND Buchungen.Mandant=@Mandant ");
                 }
@@ -95,7 +95,7 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("Von", von));
                     command.Parameters.Add(new cParameter("Bis", bis));
-                    if (this._provider == cConnection.enProvider.SQlServer)
+                    if (this._provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", this._mandant));
                     }
@@ -234,7 +234,7 @@ namespace PribeRel.UVA
                         {
                             command.Parameters.Add(new cParameter("@Startdatum", von));
                             command.Parameters.Add(new cParameter("@Enddatum", bis));
-                            if (_provider == cConnection.enProvider.SQlServer)
+                            if (_provider == cConnection.enProvider.SQLServer)
                             {
                                 command.Parameters.Add(new cParameter("@Mandant", this._mandant));
                             }

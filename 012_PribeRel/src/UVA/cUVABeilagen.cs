@@ -165,7 +165,7 @@ namespace PribeRel.UVA
                 string strSQL = string.Empty;
                 // Access and SQL Server need their own type names, such as Long/VarChar/Double
                 // versus int/nvarchar/float.
-                if (Provider == cConnection.enProvider.MSAccess)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "CREATE TABLE [UVABeilagen] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [UVAZRVon] DateTime, [UVAZRBis] DateTime, [AS30FormularVerwenden] BIT, [AS30Abgabearten] VarChar(255), [AS30Monat] VarChar(6), [AS30Quartal] VarChar(8), " +
                         "[AS31AntragUebertragung] Bit, [AS31UebertragenAufSteuernummer] VarChar(9), [AS31UebertragenAufFinanzamt] VarChar(50), [AS31Betrag] Double, [AS31Monat] VarChar(6), [AS31Quartal] VarChar(8), " +
@@ -190,11 +190,11 @@ namespace PribeRel.UVA
             #region 2026
             // Access and SQL Server count schema versions separately, so the same step is keyed to
             // 2026 for one and 18 for the other.
-            if ((Provider == cConnection.enProvider.MSAccess && version == 2026) ||
+            if ((Provider == cConnection.enProvider.Access && version == 2026) ||
                 (Provider == cConnection.enProvider.SQLServer && version == 18))
             {
                 string strSQL = string.Empty;
-                if (Provider == cConnection.enProvider.MSAccess)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // AS32BIC is widened from 10 to 11 characters so a full 11-character BIC fits.
                     strSQL = $"ALTER TABLE [UVABeilagen] ALTER COLUMN [AS32BIC] VarChar(11)";
@@ -213,11 +213,11 @@ namespace PribeRel.UVA
 
             #region 2035
             // Access and SQL Server use different version numbers for this step: 2035 and 35.
-            if ((Provider == cConnection.enProvider.MSAccess && version == 2035) ||
+            if ((Provider == cConnection.enProvider.Access && version == 2035) ||
                 (Provider == cConnection.enProvider.SQLServer && version == 35))
             {
                 string strSQL = string.Empty;
-                if (Provider == cConnection.enProvider.MSAccess)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Access needs the COLUMN keyword in ADD, while T-SQL rejects it. This is why
                     // the statement differs per provider.

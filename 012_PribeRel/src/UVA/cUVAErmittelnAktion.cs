@@ -87,7 +87,7 @@ namespace PribeRel.UVA
                 string cmdtext = string.Empty;
                 if (istversteuerung == false)
                 {
-                    if (_provider == cConnection.enProvider.MSAccess)
+                    if (_provider == cConnection.enProvider.Access)
                     {
                         // Access has no Mandant column filter, so the client restriction is
                         // appended on SQL Server only.
@@ -123,7 +123,7 @@ namespace PribeRel.UVA
                 }
                 else
                 {
-                    if (_provider == cConnection.enProvider.MSAccess)
+                    if (_provider == cConnection.enProvider.Access)
                     {
                         cmdtext = "SELECT COUNT(Nr) FROM Stapel_Buchungen WHERE ";
                         cmdtext += "(Belegdatum>=@Startdatum AND Belegdatum<=@Enddatum)";
@@ -155,7 +155,7 @@ namespace PribeRel.UVA
             // debit revenue and credit revenue, are accepted.
             string sql = string.Empty;
 
-            if (_provider == cConnection.enProvider.MSAccess)
+            if (_provider == cConnection.enProvider.Access)
             {
                 // The LEFT JOINs are parenthesised because Access needs nested parentheses when
                 // one FROM clause holds more than one join.
@@ -238,7 +238,7 @@ namespace PribeRel.UVA
             cLand land = new cLand(connectionstring[0], _provider);
             ListDictionary wherefieldsandvalues = new ListDictionary();
             wherefieldsandvalues.Add("ISOCode", "AT");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
             {
                 // On SQL Server the country table is per client, so the client number is part of
                 // the key.
@@ -982,7 +982,7 @@ namespace PribeRel.UVA
             cLand land = new cLand(connectionstring[0], _provider);
             ListDictionary wherefieldsandvalues = new ListDictionary();
             wherefieldsandvalues.Add("ISOCode", "DE");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
             {
                 wherefieldsandvalues.Add("Mandant", _mandant);
             }
@@ -993,7 +993,7 @@ namespace PribeRel.UVA
             for (int i = 0; i <= conn.GetUpperBound(0); i++)
             {
                 string cmdtext = string.Empty;
-                if (_provider == cConnection.enProvider.MSAccess)
+                if (_provider == cConnection.enProvider.Access)
                 {
                     cmdtext = "SELECT COUNT(Nr) FROM Stapel_Buchungen WHERE ";
                     cmdtext += "(Belegdatum>=@Startdatum AND Belegdatum<=@Enddatum) AND ";
@@ -1417,7 +1417,7 @@ namespace PribeRel.UVA
                     sql.Append("Konten.Umsatzsteuerland=@Land");
                     if (kennziffer != null)
                         sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1470,7 +1470,7 @@ namespace PribeRel.UVA
                     sql.Append("Konten.Umsatzsteuerland=@Land");
                     if (kennziffer != null)
                         sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1535,7 +1535,7 @@ namespace PribeRel.UVA
                     // optional filters before it.
                     sql.Append(" Konten.Umsatzsteuerland=@Umsatzsteuerland AND ");
                     sql.Append("Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1564,7 +1564,7 @@ namespace PribeRel.UVA
                         sql.Append("SBBuchung = @SBBuchung AND ");
                     sql.Append(" Konten.Umsatzsteuerland = @Umsatzsteuerland AND ");
                     sql.Append("Konten.Umsatzsteuerkennzahl = @Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1618,7 +1618,7 @@ namespace PribeRel.UVA
                     if (steuersatz != null)
                         sql.Append("Umsatzsteuersatz=@Umsatzsteuersatz AND ");
                     sql.Append("Habenkonto_Typ<>Sollkonto_Typ AND SollUSt_Typ=@SollUStTyp AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1659,7 +1659,7 @@ namespace PribeRel.UVA
                     if (steuersatz != null)
                         sql.Append("Umsatzsteuersatz=@Umsatzsteuersatz AND ");
                     sql.Append("Sollkonto_Typ<>Habenkonto_Typ AND HabenUSt_Typ=@HabenUStTyp AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1702,7 +1702,7 @@ namespace PribeRel.UVA
                     // Catches single-sided bookings that have no credit account, which the
                     // type-comparison queries above miss.
                     sql.Append("(Habenbuchung=@Habenbuchung AND Habenkonto IS NULL) AND SollUSt_Typ=@SollUStTyp AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1744,7 +1744,7 @@ namespace PribeRel.UVA
                     if (steuersatz != null)
                         sql.Append(" Umsatzsteuersatz=@Umsatzsteuersatz AND ");
                     sql.Append("(Habenbuchung=@Habenbuchung AND Habenkonto IS NULL) AND HabenUSt_Typ=@HabenUStTyp AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1824,7 +1824,7 @@ namespace PribeRel.UVA
                             sql.Append(" AND EBBuchung=@EBBuchung");
                         if (abschlussbuchungenNICHTberuecksichtigen)
                             sql.Append(" AND SBBuchung=@SBBuchung");
-                        if (_provider == cConnection.enProvider.MSSQLServer)
+                        if (_provider == cConnection.enProvider.SQLServer)
                             sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                         using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1884,7 +1884,7 @@ namespace PribeRel.UVA
                             sql.Append(" AND EBBuchung=@EBBuchung");
                         if (abschlussbuchungenNICHTberuecksichtigen)
                             sql.Append(" AND SBBuchung=@SBBuchung");
-                        if (_provider == cConnection.enProvider.MSSQLServer)
+                        if (_provider == cConnection.enProvider.SQLServer)
                             sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                         using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -1949,7 +1949,7 @@ namespace PribeRel.UVA
             if (steuersatz != null)
                 sql.Append(" AND Umsatzsteuersatz=@Steuersatz");
             sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer("Konten"));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -1992,7 +1992,7 @@ namespace PribeRel.UVA
             sql.Append("Habenkonto_Sachkontoart=@SakoErtragskonto AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
             if (tabelle.Equals("Buchungen"))
                 sql.Append(" AND EBBuchung=@EBBuchung");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
             {
@@ -2040,7 +2040,7 @@ namespace PribeRel.UVA
             sql.Append("Habenkonto_Sachkontoart=@SakoErtragskonto AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
             if (tabelle.Equals("Buchungen"))
                 sql.Append(" AND EBBuchung=@EBBuchung");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
             {
@@ -2086,7 +2086,7 @@ namespace PribeRel.UVA
             sql.Append("(Habenkonto_Sachkontoart=@SakoBank OR Habenkonto_Sachkontoart=@SakoKassa) AND Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
             if (tabelle.Equals("Buchungen"))
                 sql.Append(" AND EBBuchung=@EBBuchung");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -2134,7 +2134,7 @@ namespace PribeRel.UVA
             sql.Append("Konten.Umsatzsteuerland=@Umsatzsteuerland AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
             if (tabelle.Equals("Buchungen"))
                 sql.Append(" AND Buchungen.EBBuchung=@EBBuchung");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -2220,7 +2220,7 @@ namespace PribeRel.UVA
                     if (kennziffer != null)
                         sql.Append("Konten_Haben.Umsatzsteuerkennzahl=@Kennziffer ");
                     sql.Append(addSql);
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2293,7 +2293,7 @@ namespace PribeRel.UVA
                     if (kennziffer != null)
                         sql.Append("Konten_Soll.Umsatzsteuerkennzahl=@Kennziffer ");
                     sql.Append(addSql);
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2375,7 +2375,7 @@ namespace PribeRel.UVA
                     if (kennziffer != null)
                         sql.Append("Konten.Umsatzsteuerkennzahl=@Kennziffer AND ");
                     sql.Append("Konten.Eigenverbrauch=@Eigenverbrauch AND Konten.Umsatzsteuerland=@Umsatzsteuerland");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2421,7 +2421,7 @@ namespace PribeRel.UVA
                     if (kennziffer != null)
                         sql.Append("Konten.Umsatzsteuerkennzahl=@Kennziffer AND ");
                     sql.Append("Konten.Eigenverbrauch=@Eigenverbrauch AND Konten.Umsatzsteuerland=@Umsatzsteuerland");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2493,7 +2493,7 @@ namespace PribeRel.UVA
 
                     if (kennziffer != null)
                         sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2548,7 +2548,7 @@ namespace PribeRel.UVA
 
                     if (kennziffer != null)
                         sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2632,7 +2632,7 @@ namespace PribeRel.UVA
                     sql.Append("Konten.Umsatzsteuerland=@Umsatzsteuerland");
                     if (kennziffer != null)
                         sql.Append(" AND Umsatzsteuerkennzahl=@Umsatzsteuerkennzahl");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2684,7 +2684,7 @@ namespace PribeRel.UVA
                     sql.Append("Konten.Umsatzsteuerland=@Umsatzsteuerland");
                     if (kennziffer != null)
                         sql.Append(" AND Umsatzsteuerkennzahl=@Umsatzsteuerkennzahl");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2764,7 +2764,7 @@ namespace PribeRel.UVA
                         sql.Append("Sollkonto_Typ=@SollkontoTypVorsteuer AND SollUSt_Typ<>@SollUstTypBauleistungen AND SollUSt_Typ<>@SollUStTypEGSteuersatz AND Konten.Umsatzsteuerland=@Umsatzsteuerland");
                         if (kennziffer != null)
                             sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                        if (_provider == cConnection.enProvider.MSSQLServer)
+                        if (_provider == cConnection.enProvider.SQLServer)
                             sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                         using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2814,7 +2814,7 @@ namespace PribeRel.UVA
                         sql.Append("Habenkonto_Typ=@HabenkontoTypVorsteuer AND HabenUSt_Typ<>@HabenUStTypBauleistungen AND HabenUSt_Typ<>@HabenUStTypEGSteuersatz AND Konten.Umsatzsteuerland=@Umsatzsteuerland");
                         if (kennziffer != null)
                             sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-                        if (_provider == cConnection.enProvider.MSSQLServer)
+                        if (_provider == cConnection.enProvider.SQLServer)
                             sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                         using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -2869,7 +2869,7 @@ namespace PribeRel.UVA
             sql.Append("Stapelbuchung=@Stapelbuchung");
             if (kennziffer != null)
                 sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer("Konten"));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -2910,7 +2910,7 @@ namespace PribeRel.UVA
             sql.Append("Konten.Umsatzsteuerland=@Umsatzsteuerland");
             if (kennziffer != null)
                 sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -2959,7 +2959,7 @@ namespace PribeRel.UVA
             sql.Append("Konten.Umsatzsteuerland=@Umsatzsteuerland");
             if (kennziffer != null)
                 sql.Append(" AND Konten.Umsatzsteuerkennzahl=@Kennziffer");
-            if (_provider == cConnection.enProvider.MSSQLServer)
+            if (_provider == cConnection.enProvider.SQLServer)
                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
             using (cCommand cmd = new cCommand(sql.ToString(), conn))
@@ -3036,7 +3036,7 @@ namespace PribeRel.UVA
 
                     if (kennziffer != null)
                         sql.Append(" AND Konten_Haben.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -3083,7 +3083,7 @@ namespace PribeRel.UVA
 
                     if (kennziffer != null)
                         sql.Append(" AND Konten_Soll.Umsatzsteuerkennzahl=@Kennziffer");
-                    if (_provider == cConnection.enProvider.MSSQLServer)
+                    if (_provider == cConnection.enProvider.SQLServer)
                         sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                     using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -3128,7 +3128,7 @@ namespace PribeRel.UVA
                 DataTable dt = new DataTable();
 
                 string cmdtext = string.Empty;
-                if (_provider == cConnection.enProvider.MSAccess)
+                if (_provider == cConnection.enProvider.Access)
                 {
                     cmdtext = "SELECT Nr FROM Konten WHERE Nicht_Abziehbar_ReverseCharge=@Nicht_Abziehbar_ReverseCharge";
                 }
@@ -3210,7 +3210,7 @@ namespace PribeRel.UVA
                             // account.
                             sql.Append(".SollVSt_verbuchen_auf_Konto=@Konto AND ");
                             sql.Append(kzSQL);
-                            if (_provider == cConnection.enProvider.MSSQLServer)
+                            if (_provider == cConnection.enProvider.SQLServer)
                                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                             using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))
@@ -3260,7 +3260,7 @@ namespace PribeRel.UVA
                             sql.Append(tabelle);
                             sql.Append(".SollVSt_verbuchen_auf_Konto=@Konto AND ");
                             sql.Append(kzSQL);
-                            if (_provider == cConnection.enProvider.MSSQLServer)
+                            if (_provider == cConnection.enProvider.SQLServer)
                                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
                             // The second part matches the credit-side posting account and
                             // contributes ABS(SUM). Its sign therefore never cancels the first
@@ -3283,7 +3283,7 @@ namespace PribeRel.UVA
                             sql.Append(tabelle);
                             sql.Append(".HabenVSt_verbuchen_auf_Konto=@Konto2 AND ");
                             sql.Append(kzSQL);
-                            if (_provider == cConnection.enProvider.MSSQLServer)
+                            if (_provider == cConnection.enProvider.SQLServer)
                                 sql.Append(" AND " + mandantenEinschraenkungSQLServer(tabelle));
 
                             using (cCommand cmd = new cCommand(sql.ToString(), conn[i]))

@@ -116,7 +116,7 @@ namespace PribeRel.UVA
 
                         command = new cCommand(abfrageUStKonten, db.Conn);
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -143,7 +143,7 @@ namespace PribeRel.UVA
 
                         command = new cCommand(abfrageUStKonten, db.Conn);
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -369,7 +369,7 @@ namespace PribeRel.UVA
                         command = new cCommand(abfrageVStKonten, db.Conn);
                     }
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -758,7 +758,7 @@ namespace PribeRel.UVA
                         {
                             if (Provider == cConnection.enProvider.Access)
                             {
-                                abfrageKKennziffern = "SELECT * FROM Konten WHERE (Umsatzsteuerkennzahl IS NOT NULL AND Sachkontoart<>@Ertragskonto OR (Umsatsteuerkennzahl IS NULL AND (USt_verbuchen_auf_Konto IS NOT NULL OR VSt_verbuchen_auf_Konto IS NOT NULL)) " + (Provider == cConnection.enProvider.SQL_Server ? " AND Mandant=@Mandant " : "") + "ORDER BY Umsatzsteuerkennzahl, Kontonummer";
+                                abfrageKKennziffern = "SELECT * FROM Konten WHERE (Umsatzsteuerkennzahl IS NOT NULL AND Sachkontoart<>@Ertragskonto OR (Umsatsteuerkennzahl IS NULL AND (USt_verbuchen_auf_Konto IS NOT NULL OR VSt_verbuchen_auf_Konto IS NOT NULL)) " + (Provider == cConnection.enProvider.SQLServer ? " AND Mandant=@Mandant " : "") + "ORDER BY Umsatzsteuerkennzahl, Kontonummer";
                             } 
                             else
                             {
@@ -799,7 +799,7 @@ namespace PribeRel.UVA
                         {
                             command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
 
-                            if (Provider == cConnection.enProvider.SQL_Server)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 command.Parameters.Add(new cParameter("@Mandant", Mandant));
                             }
@@ -810,7 +810,7 @@ namespace PribeRel.UVA
                             command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
                             command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
 
-                            if (Provider == cConnection.enProvider.SQL_Server)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 command.Parameters.Add(new cParameter("@Mandant", Mandant));
                             }
@@ -818,7 +818,7 @@ namespace PribeRel.UVA
                     }
                     else
                     {
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1293,7 +1293,7 @@ namespace PribeRel.UVA
                 // Kreditor, Bank, Kasse, Bestand an Debitor
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Kreditorenkonto,@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Debitorenkonto AND EBBuchung=@EBBuchung";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1309,7 +1309,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Debitorenkonto", SMSKontoart.Debitorenkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1328,7 +1328,7 @@ namespace PribeRel.UVA
                 // Bank, Kasse an Ertragskonto => positiver Betrag
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Ertragskonto AND EBBuchung=@EBBuchung";
                 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1343,7 +1343,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1362,7 +1362,7 @@ namespace PribeRel.UVA
                 // Bank, Kasse, Bestand an Ertragskonto: Umsatzsteuer
                 using (cCommand command = new cCommand("SELECT SUM(Umsatzsteuer) FROM Konten INNER JOIN " + tabellen[i] +
                     " ON Konten.Nr = " + tabellen[i] + ".HabenUSt_verbuchen_auf_Konto WHERE Belegdatum >= @Startdatum and Belegdatum <= @Enddatum AND sollkonto_sachkontoart IN (@Bank,@Kasse,@Bestandskonto) " +
-                    "AND habenkonto_sachkontoart=@Ertragskonto AND konten.sachkontoart=@UStkonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQL_Server ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
+                    "AND habenkonto_sachkontoart=@Ertragskonto AND konten.sachkontoart=@UStkonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQLServer ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
@@ -1373,7 +1373,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@UStkonto", SMSKontoart.Steuerkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1382,7 +1382,7 @@ namespace PribeRel.UVA
                 }
 
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto=@UstNichtfaellig AND Habenkonto_Sachkontoart=@Ustkonto";
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1394,7 +1394,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@UstNichtfaellig", IstversteuerungUStNichtFaellig));
                     command.Parameters.Add(new cParameter("@Ustkonto", SMSKontoart.Steuerkonto.GetHashCode()));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1409,7 +1409,7 @@ namespace PribeRel.UVA
                 // Debitor an Bank, Kasse => Minus
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Debitorenkonto AND Habenkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND EBBuchung=@EBBuchung";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1424,7 +1424,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1442,7 +1442,7 @@ namespace PribeRel.UVA
 
                 // Ertragskonto an Bank, Kasse => Minus
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Ertragskonto AND Habenkonto_Sachkontoart IN (@Bank,@Kasse)";
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1455,7 +1455,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1474,7 +1474,7 @@ namespace PribeRel.UVA
                 // Ertragskonto an Bank, Kasse, Bestand: Umsatzsteuer
                 using (cCommand command = new cCommand("SELECT SUM(Umsatzsteuer) FROM Konten INNER JOIN " + tabellen[i] +
                     " ON Konten.Nr = " + tabellen[i] + ".SollUSt_verbuchen_auf_Konto where Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum And sollkonto_sachkontoart=@Ertragskonto and habenkonto_sachkontoart in (@Bank,@Kasse,@Bestandskonto) " +
-                    "AND konten.sachkontoart=@USTKonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQL_Server ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
+                    "AND konten.sachkontoart=@USTKonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQLServer ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
@@ -1485,7 +1485,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1495,7 +1495,7 @@ namespace PribeRel.UVA
 
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart=@USTKonto AND Habenkonto= @USTNichtFaellig";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1507,7 +1507,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@USTNichtFaellig", IstversteuerungUStNichtFaellig));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1548,7 +1548,7 @@ namespace PribeRel.UVA
                     // Kreditor an Bank, Kasse, Bestand => Plus
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Kreditorenkonto AND Habenkonto_Sachkontoart IN (@Bank, @Kasse, @Bestandskonto) AND EBBuchung=@EBBuchung";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1563,7 +1563,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1574,7 +1574,7 @@ namespace PribeRel.UVA
                     // Aufwand an Bank, Kasse, Bestand => Plus
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND Sollkonto_Sachkontoart IN (@Aufwandskonto,@Bestandskonto) AND Habenkonto_Sachkontoart IN (@Bank, @Kasse, @Bestandskonto1) AND (Konten.Verrechnungskonto_FA=@VerrechnungskontoFA AND Konten.Zahllastkonto=@Zahllastkonto)" +
                         " AND (Konten_1.Verrechnungskonto_FA=@VerrechnungskontoFA1 AND Konten_1.Zahllastkonto=@Zahllastkonto1)";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1594,7 +1594,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA1", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto1", false));
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1605,7 +1605,7 @@ namespace PribeRel.UVA
                         ".SollVSt_verbuchen_auf_Konto WHERE " + tabellen[i] + ".Belegdatum >= @Startdatum AND " + tabellen[i] + ".Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND Habenkonto_sachkontoart in (@Bank,@Kasse,@Bestandskonto) and " +
                         tabellen[i] + ".Sollkonto_sachkontoart in (@Aufwandskonto, @Bestandskonto1) AND konten.sachkontoart=@VSTKonto";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1621,7 +1621,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1629,7 +1629,7 @@ namespace PribeRel.UVA
                     }
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart=@VSTKonto AND Habenkonto=@VSTNichtFaellig";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1641,7 +1641,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1650,7 +1650,7 @@ namespace PribeRel.UVA
                     }
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Kreditorenkonto AND EBBuchung=@EBBuchung";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1665,7 +1665,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1684,7 +1684,7 @@ namespace PribeRel.UVA
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Habenkonto_Sachkontoart IN (@Aufwandskonto,@Bestandskonto) AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto1) " +
                         "AND EBBuchung=@EBBuchung AND (Konten.Verrechnungskonto_FA=@VerrechnungskontoFA AND Konten_1.Verrechnungskonto_FA=@VerrechnungskontoFA1 AND Konten.Zahllastkonto=@Zahllastkonto AND Konten_1.Zahllastkonto=@Zahllastkonto1)";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1705,7 +1705,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto1", false));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1725,7 +1725,7 @@ namespace PribeRel.UVA
                         tabellen[i] + ".HabenVSt_verbuchen_auf_Konto WHERE Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND sollkonto_sachkontoart IN (@Bank, @Kasse, @Bestandskonto) AND habenkonto_sachkontoart in (@Aufwandskonto, @Bestandskonto1)" +
                         " AND konten.sachkontoart=@VSTKonto";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1742,7 +1742,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1752,7 +1752,7 @@ namespace PribeRel.UVA
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Habenkonto_Sachkontoart=@VSTKonto AND Sollkonto=@VSTNichtFaellig";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1764,7 +1764,7 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }

@@ -574,7 +574,7 @@ namespace PribeRel.VAT
                     // The client and year filter is added only for MsSQL. Its parameters are added
                     // under the same condition further down, so the SQL text and the parameter
                     // list always match.
-                    if (provider == cConnection.enProvider.MsSQL)
+                    if (provider == cConnection.enProvider.SQLServer)
                     {
                         strSQL += " AND Buchungen.Mandant=@Mandant AND Buchungen.Wirtschaftsjahr=@Wirtschaftsjahr";
                     }
@@ -586,7 +586,7 @@ namespace PribeRel.VAT
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Vorsteuer", 0));
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Sollbetrag", 0));
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Storniert", false));
-                        if (provider == cConnection.enProvider.MsSQL)
+                        if (provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", mandant.Value));
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahr.Value));
@@ -662,7 +662,7 @@ namespace PribeRel.VAT
                 {
                     conn.Open();
                     string strSQL = "SELECT Nr FROM VAT_Stammdaten";
-                    if (provider == cConnection.enProvider.MsSQL)
+                    if (provider == cConnection.enProvider.SQLServer)
                     {
                         strSQL += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                     }
@@ -672,7 +672,7 @@ namespace PribeRel.VAT
                     strSQL += " ORDER BY BuchungDatum, Land";  //Fortlaufende Nr analog FinanzOnline
                     using (RalvaFen.cCommand cmd = new RalvaFen.cCommand(strSQL, conn))
                     {
-                        if (provider == cConnection.enProvider.MsSQL)
+                        if (provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", mandant.Value));
                             cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahr.Value));

@@ -88,7 +88,7 @@ namespace PribeRel.VAT
         {
             string statement = string.Empty;
 
-            if (Provider == cConnection.enProvider.MSSQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 statement = $"CREATE TABLE [{Tabellenname}] ([Nr] int NOT NULL IDENTITY(1,1) PRIMARY KEY, [BuchungNr] int, [BuchungDatum] DateTime, [BuchungSplitNr] int, [Stapel] Bit NOT NULL, [Code] VarChar(10), [Subcode] VarChar(10), [Beschreibung] VarChar(100))";
             }
