@@ -66,8 +66,8 @@ namespace PribeRel
         public int Nr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex=0, SortOrder= cGridDisplayColumn.enSortOrder.Aufsteigend)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex=0, SortOrder= cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
@@ -110,7 +110,7 @@ namespace PribeRel
         /// Only the SQL Server table has a Mandant column, and TableView filters on it only for
         /// that provider.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         #endregion
 

@@ -95,13 +95,13 @@ namespace PribeRel
         [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.IsPrimaryKeyAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
 
-        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "Buchungstext", ColumnCaption = "Buchungstext", Visible = true, VisibleIndex = 2)]
         public string Buchungstext { get; set; }
 
-        [QuavoLix.Core.IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.Access_SQL)]
+        [QuavoLix.Core.IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         public cBuchungstextvorlage(string connectionstring, cConnection.enProvider provider)

@@ -33,8 +33,8 @@ namespace PribeRel
         public Guid AFAGuid { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Inventarnummer", ColumnCaption = "Inventarnummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
-        [DisplayInGrid(Columnname = "Inventarnummer", ColumnCaption = "Inventarnummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [DisplayInDropdown(Columnname = "Inventarnummer", ColumnCaption = "Inventarnummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Inventarnummer", ColumnCaption = "Inventarnummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Inventarnummer { get; set; }
 
         [IsFeld(true)]
@@ -43,59 +43,59 @@ namespace PribeRel
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Anschaffungsdatum", ColumnCaption = "Anschaffungsdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Anschaffungsdatum", ColumnCaption = "Anschaffungsdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Anschaffungsdatum { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Inbetriebnahme", ColumnCaption = "Inbetriebnahme", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Inbetriebnahme", ColumnCaption = "Inbetriebnahme", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Inbetriebnahme { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Nutzungsdauer", ColumnCaption = "Nutzungsdauer", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Nutzungsdauer", ColumnCaption = "Nutzungsdauer", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Nutzungsdauer { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "AFASatz", ColumnCaption = "AFA Satz", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "AFASatz", ColumnCaption = "AFA Satz", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double AFASatz{ get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Anschaffungskosten", ColumnCaption = "Anschaffungskosten", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Anschaffungskosten", ColumnCaption = "Anschaffungskosten", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Anschaffungskosten{ get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Ausgeschieden_am", ColumnCaption = "Ausgeschieden am", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Ausgeschieden_am", ColumnCaption = "Ausgeschieden am", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Ausgeschieden_am { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Beweglich", ColumnCaption = "Beweglich", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "Beweglich", ColumnCaption = "Beweglich", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Beweglich { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "GWG", ColumnCaption = "geringwertigtes Wirtschaftsgut", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "GWG", ColumnCaption = "geringwertigtes Wirtschaftsgut", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool GWG { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Buchwert_bei_Ausscheidung", ColumnCaption = "BW beim Ausscheiden", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Buchwert_bei_Ausscheidung", ColumnCaption = "BW beim Ausscheiden", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Buchwert_bei_Ausscheidung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "KMUFoerderung", ColumnCaption = "begünstigungsfähige Investition", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "KMUFoerderung", ColumnCaption = "begünstigungsfähige Investition", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool KMUFoerderung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "KMUFoerderungWertpapier", ColumnCaption = "begünstigungsfähige Investition Wertpapiere", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "KMUFoerderungWertpapier", ColumnCaption = "begünstigungsfähige Investition Wertpapiere", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool KMUFoerderungWertpapier { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "VorzeitigeAFA", ColumnCaption = "vorzeitige AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "VorzeitigeAFA", ColumnCaption = "vorzeitige AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public double VorzeitigeAFA { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "GemischteAFA", ColumnCaption = "gemischte AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Bool)]
+        [DisplayInGrid(Columnname = "GemischteAFA", ColumnCaption = "gemischte AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool GemischteAFA { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Erinnerungswert", ColumnCaption = "Erinnerungswert", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Erinnerungswert", ColumnCaption = "Erinnerungswert", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Erinnerungswert { get; set; }
 
         [IsFeld(true)]
@@ -105,11 +105,11 @@ namespace PribeRel
         public bool AFAAenderung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "NeueAFAAbJahr", ColumnCaption = "Änderung AfA Satz ab Jahr", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Ohne)]
+        [DisplayInGrid(Columnname = "NeueAFAAbJahr", ColumnCaption = "Änderung AfA Satz ab Jahr", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard)]
         public int? NeueAFAAbJahr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "NeuerAFASatz", ColumnCaption = "Geänderter AfA Satz", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Double, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "NeuerAFASatz", ColumnCaption = "Geänderter AfA Satz", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double? NeuerAFASatz { get; set; }
 
         [IsFeld(true)]
@@ -131,7 +131,7 @@ namespace PribeRel
         public bool Stapel { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Geaendert_am", ColumnCaption = "Geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datumzeit)]
+        [DisplayInGrid(Columnname = "Geaendert_am", ColumnCaption = "Geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 

@@ -27,7 +27,7 @@ namespace PribeRel
         [IsFeldAttribute(true)]
         public Boolean Standard { get; set; }
 
-        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.SQLServer)]
         public Int32? Mandant { get; set; }
 
 

@@ -42,7 +42,7 @@ namespace PribeRel
         [IsFeldAttribute(true)]
         public String Geaendert_von { get; set; }
 
-        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.SQLServer)]
         public Int32? Mandant { get; set; }
 
         #region Constructors

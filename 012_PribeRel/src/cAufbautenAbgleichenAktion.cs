@@ -112,8 +112,8 @@ namespace PribeRel
                                 // go to the current database through conn.
                                 using (cCommand cmd2 = new cCommand("SELECT * FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr AND GKZ_Auswertung_Typ=@AuswertungTyp", conn))
                                 {
-                                    cmd2.Parameters.Add(new cParameter("@GKZNr", cHelper.VarToInt(row["GKZNr"]), cParameter.enDataType.Integer));
-                                    cmd2.Parameters.Add(new cParameter("@AuswertungTyp", aufbau.Typ, cParameter.enDataType.Integer));
+                                    cmd2.Parameters.Add(new cParameter("@GKZNr", cHelper.VarToInt(row["GKZNr"]), cParameter.enDataType.Number));
+                                    cmd2.Parameters.Add(new cParameter("@AuswertungTyp", aufbau.Typ, cParameter.enDataType.Number));
                                     using (cDataAdapter da = new cDataAdapter(cmd2))
                                     {
                                         using (cCommandBuilder cb = new cCommandBuilder(da))

@@ -45,15 +45,15 @@ namespace PribeRel
         public int Nr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex=0, SortOrder=cGridDisplayColumn.enSortOrder.Aufsteigend)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex=0, SortOrder=cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Anmerkung", ColumnCaption = "Anmerkung", Visible = true, VisibleIndex = 2)]
         public string Anmerkung { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         #endregion
 

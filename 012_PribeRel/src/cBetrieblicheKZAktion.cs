@@ -497,10 +497,10 @@ namespace PribeRel
 		/// <summary>
 		/// Nullable so that an Access row, which has no such column, can load without a value.
 		/// </summary>
-		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.ODBC)]
+		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
 
-		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.ODBC)]
+		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Wirtschaftsjahr { get; set; }
 
 		#region cDatabaseObject Members

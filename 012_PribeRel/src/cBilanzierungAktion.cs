@@ -1898,9 +1898,9 @@ namespace PribeRel
                     sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
-                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Habenkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!AbschlussbuchungenBeruecksichtigen)
@@ -1912,9 +1912,9 @@ namespace PribeRel
                     sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
-                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Sollkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!AbschlussbuchungenBeruecksichtigen)
@@ -1926,9 +1926,9 @@ namespace PribeRel
                     sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
-                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Sollkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!AbschlussbuchungenBeruecksichtigen)
@@ -1940,9 +1940,9 @@ namespace PribeRel
                     sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
-                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Habenkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!AbschlussbuchungenBeruecksichtigen)
@@ -1956,9 +1956,9 @@ namespace PribeRel
                         sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                     using (var com = new cCommand(sql, datenbank.Conn))
                     {
-                        com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INTEGER));
+                        com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                         com.Parameters.Add(new cParameter("@Sollkonto", konto));
-                        com.Parameters.Add(new cParameter("@Zeilentyp", 1, cParameter.enDataType.INTEGER));
+                        com.Parameters.Add(new cParameter("@Zeilentyp", 1, cParameter.enDataType.Number));
                         com.Parameters.Add(new cParameter("@Startdatum", von));
                         com.Parameters.Add(new cParameter("@Endedatum", bis));
                         if (!AbschlussbuchungenBeruecksichtigen)
@@ -1970,9 +1970,9 @@ namespace PribeRel
                         sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                     using (var com = new cCommand(sql, datenbank.Conn))
                     {
-                        com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INTEGER));
+                        com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                         com.Parameters.Add(new cParameter("@Habenkonto", konto));
-                        com.Parameters.Add(new cParameter("@Zeilentyp", 1, cParameter.enDataType.INTEGER));
+                        com.Parameters.Add(new cParameter("@Zeilentyp", 1, cParameter.enDataType.Number));
                         com.Parameters.Add(new cParameter("@Startdatum", von));
                         com.Parameters.Add(new cParameter("@Endedatum", bis));
                         if (!AbschlussbuchungenBeruecksichtigen)
@@ -1989,9 +1989,9 @@ namespace PribeRel
                             sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                         using (var com = new cCommand(sql, datenbank.Conn))
                         {
-                            com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INTEGER));
+                            com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                             com.Parameters.Add(new cParameter("@Habenkonto", konto));
-                            com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                            com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                             com.Parameters.Add(new cParameter("@Startdatum", von));
                             com.Parameters.Add(new cParameter("@Endedatum", bis));
                             if (!AbschlussbuchungenBeruecksichtigen)
@@ -2003,9 +2003,9 @@ namespace PribeRel
                             sql += " AND " + tabellenname + ".SBBuchung=@SBBuchung";
                         using (var com = new cCommand(sql, datenbank.Conn))
                         {
-                            com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INTEGER));
+                            com.Parameters.Add(new cParameter("@Sachkontoart", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                             com.Parameters.Add(new cParameter("@Sollkonto", konto));
-                            com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                            com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                             com.Parameters.Add(new cParameter("@Startdatum", von));
                             com.Parameters.Add(new cParameter("@Endedatum", bis));
                             if (!AbschlussbuchungenBeruecksichtigen)
@@ -2050,7 +2050,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Habenkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!string.IsNullOrEmpty(ebbilanzquery))
@@ -2085,7 +2085,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Sollkonto", konto));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", von));
                     com.Parameters.Add(new cParameter("@Endedatum", bis));
                     if (!string.IsNullOrEmpty(ebbilanzquery))
@@ -2171,7 +2171,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Ertragskonto", 3));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", datenbank.EinstellungVon));
                     com.Parameters.Add(new cParameter("@Endedatum", datenbank.EinstellungBis));
                     com.Parameters.Add(new cParameter("@Verrechnungkonto", Verrechnungkonto));
@@ -2181,7 +2181,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Ertragskonto", 3));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", datenbank.EinstellungVon));
                     com.Parameters.Add(new cParameter("@Endedatum", datenbank.EinstellungBis));
                     com.Parameters.Add(new cParameter("@Verrechnungkonto", Verrechnungkonto));
@@ -2191,7 +2191,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Aufwandkonto", 4));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", datenbank.EinstellungVon));
                     com.Parameters.Add(new cParameter("@Endedatum", datenbank.EinstellungBis));
                     com.Parameters.Add(new cParameter("@Verrechnungkonto", Verrechnungkonto));
@@ -2201,7 +2201,7 @@ namespace PribeRel
                 using (var com = new cCommand(sql, datenbank.Conn))
                 {
                     com.Parameters.Add(new cParameter("@Aufwandkonto", 4));
-                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.INTEGER));
+                    com.Parameters.Add(new cParameter("@Zeilentyp", 0, cParameter.enDataType.Number));
                     com.Parameters.Add(new cParameter("@Startdatum", datenbank.EinstellungVon));
                     com.Parameters.Add(new cParameter("@Endedatum", datenbank.EinstellungBis));
                     com.Parameters.Add(new cParameter("@Verrechnungkonto", Verrechnungkonto));

@@ -207,7 +207,7 @@ public class cBuchungsschablone : cDatabaseObject
     /// Only mapped on SQL Server; the Access table has no Mandant column, so every Mandant filter
     /// is applied only for MSSQL.
     /// </summary>
-    [IsFeld(true, IsFeldAttribute.enDatabaseType.SQL)]
+    [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
     public int? Mandant { get; set; }
 
     public cBuchungsschablone(string connectionstring, cConnection.enProvider provider)

@@ -34,7 +34,7 @@ public class cBuchungstext : cDatabaseObject
     public string Buchungstext { get; set; }
 
 
-    [IsFeld(true, IsFeldAttribute.enDatabaseType.SQL)]
+    [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
     public int? Mandant { get; set; }
 
 

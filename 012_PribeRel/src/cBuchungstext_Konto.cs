@@ -31,7 +31,7 @@ namespace PribeRel
         /// Nullable in the class, but the SQL Server table declares Mandant NOT NULL, so a row
         /// saved there needs a value.
         /// </summary>
-        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.SQLServer)]
         public Int32? Mandant { get; set; }
 
 

@@ -46,7 +46,7 @@ namespace PribeRel
         [IsFeld(true)]
         public string Automatik { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion

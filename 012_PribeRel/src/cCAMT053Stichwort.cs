@@ -39,7 +39,7 @@ namespace PribeRel
         [IsFeld(true)]
         public string Buchungstext { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlProvider)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int Mandant { get; set; }
 
         public bool Veraendert { get; set; }

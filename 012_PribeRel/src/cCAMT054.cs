@@ -52,7 +52,7 @@ namespace PribeRel
         public DateTime ValueDate { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Amount", Visible = true, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Money, Nachkommastellen = 2, VisibleIndex = 6)]
+        [DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Amount", Visible = true, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = 6)]
         public double Amount { get; set; }
 
         [IsFeld(true)]
@@ -103,10 +103,10 @@ namespace PribeRel
         /// Mandant and Wirtschaftsjahr exist as columns only in the schema used by providers other
         /// than den_DevartODBC.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         #endregion
 

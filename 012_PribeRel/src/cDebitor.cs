@@ -86,8 +86,8 @@ namespace PribeRel
         ]
         public Int32 Nr { get; set; }
         [IsFeld(true),
-        DisplayInDropdown(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.asc),
-        DisplayInGrid(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.asc)]
+        DisplayInDropdown(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending),
+        DisplayInGrid(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public String Kontonummer { get; set; }
 
         [IsFeld(true),
@@ -234,11 +234,11 @@ namespace PribeRel
         public Int16 Einzug { get; set; }
 
         [IsFeld(true),
-        DisplayInGrid(Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.D, ColumnCaption = "geändert am", Visible = true, VisibleIndex = 15)]
+        DisplayInGrid(Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, ColumnCaption = "geändert am", Visible = true, VisibleIndex = 15)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true),
-        DisplayInGrid(Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, ColumnCaption = "geändert von", Visible = true, VisibleIndex = 16)]
+        DisplayInGrid(Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, ColumnCaption = "geändert von", Visible = true, VisibleIndex = 16)]
         public String Geaendert_von { get; set; }
 
         [IsFeld(true)]
@@ -823,7 +823,7 @@ namespace PribeRel
             using (cCommand cmd = new cCommand(strsql, conn, transaction))
             {
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer, cParameter.enDataType.Text, 50));
-                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.YesNo));
+                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.Bool));
 
                 using (cDataAdapter da = new cDataAdapter(cmd))
                 {

@@ -44,10 +44,10 @@ namespace PribeRel
         /// Stored with an explicit Integer database type; a null value cannot be written to the SQL
         /// Server table, where this column is NOT NULL.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
 

@@ -36,7 +36,7 @@ namespace PribeRel
         public int? Zahlungszielnr { get; set; }
         [IsFeld(true)]
         public short? Waehrungennr { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Belegdatum { get; set; }
         [IsFeld(true), DisplayInGrid(Columnname = "Belegkreis", ColumnCaption = "Belegkreis", Visible = true, VisibleIndex = 1)]
         public string Belegkreis { get; set; }
@@ -46,35 +46,35 @@ namespace PribeRel
         public string OPNummer { get; set; }
         [IsFeld(true), DisplayInGrid(Columnname = "Buchungstext", ColumnCaption = "Buchungstext", Visible = false, VisibleIndex = -1)]
         public string Buchungstext { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Sollbetrag { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Habenbetrag { get; set; }
-        [IsFeld(true), DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2), DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2), DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Ausstand { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 6, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 6, VisibleIndex = -1)]
         public double? Kurs { get; set; }
         public bool FremdwaehrungsOP { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage1 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto1 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage2 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto2 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int TageNetto { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0, Visible = true, VisibleIndex = 11)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = true, VisibleIndex = 11)]
         public short Mahnstufe { get; set; }
         [IsFeld(true), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Zuletzt_gemahnt { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, VisibleIndex = -1)]
         public bool Zahlungssperre { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "OPMahnsperre", ColumnCaption = "Mahnsperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "OPMahnsperre", ColumnCaption = "Mahnsperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, VisibleIndex = -1)]
         public bool OPMahnsperre { get; set; }
         [IsFeld(true)]
         public bool Ausgeziffert { get; set; }
@@ -107,17 +107,17 @@ namespace PribeRel
         [IsFeld(true)]
         public int? EARSachkonto { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Faelligkeit { get; set; }
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DatumZeit, Visible = true, VisibleIndex = 12), DataType(DataType = cParameter.enDataType.DateTime2)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime, Visible = true, VisibleIndex = 12), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 13)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 13)]
         public string Geaendert_von { get; set; }
 
         [IsFeld(true)]
         public bool Anzahlung { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Valutadatum { get; set; }
         [IsFeld(true)]
         public bool Sammelueberweisung { get; set; }
@@ -130,10 +130,10 @@ namespace PribeRel
         public List<cDebitoren_OP_Steuersatz> Steuersaetze { get; set; }
         public List<cDebitoren_OP_Historie> Historie { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Einzug erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true), DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Einzug erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool SEPA { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLAccess)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         [DisplayInDropdown(Columnname = "KontoKontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1), DisplayInGrid(Columnname = "KontoKontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 4)]
@@ -171,10 +171,10 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "AnmerkungDebitor", ColumnCaption = "Anmerkung (Debitor)", Visible = false, VisibleIndex = -1)]
         public string AnmerkungDebitor { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ1 { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ2 { get; set; }
 
         [DisplayInGrid(Columnname = "WaehrungISOCode", ColumnCaption = "Währung", Visible = false, VisibleIndex = -1)]
@@ -1606,7 +1606,7 @@ namespace PribeRel
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", this.Ausstand));
                 cmd.Parameters.Add(new cParameter("@Mahnstufe", this.Mahnstufe));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime2));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", this.Nr));
                 cmd.ExecuteNonQuery();
@@ -1624,7 +1624,7 @@ namespace PribeRel
             using (cCommand cmd = new cCommand("UPDATE " + this.Tabellenname + " SET Ausstand=@Ausstand, geaendert_am = @GeaendertAm, geaendert_von=@GeaendertVon WHERE Nr=@Nr", conn, trans))
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", 0));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime2));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", verrechnenMitOP.Nr));
                 cmd.ExecuteNonQuery();

@@ -63,14 +63,14 @@ namespace PribeRel
         /// Buchungsdatum bei dem die Änderung durchgeführt wurde
         /// </summary>
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.datetime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Buchung_Datum { get; set; }
 
         /// <summary>
         /// Zeitpunkt, wann OP geändert wurde.
         /// </summary>
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.datetime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Aenderung_Datum { get; set; }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace PribeRel
 
                 if (this.Buchung_Datum.HasValue)
                 {
-                    command.Parameters.Add(new cParameter("@Buchung_Datum", this.Buchung_Datum, cParameter.enDataType.datetime));
+                    command.Parameters.Add(new cParameter("@Buchung_Datum", this.Buchung_Datum, cParameter.enDataType.DateTime));
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace PribeRel
                 command.Parameters.Add(new cParameter("@Aenderung_Ausstand", this.Aenderung_Ausstand));
                 // Unlike the other nullable fields, this one is passed as it is even when it has
                 // no value, with no DBNull branch.
-                command.Parameters.Add(new cParameter("@Aenderung_Datum", this.Aenderung_Datum, cParameter.enDataType.datetime));
+                command.Parameters.Add(new cParameter("@Aenderung_Datum", this.Aenderung_Datum, cParameter.enDataType.DateTime));
                 command.Parameters.Add(new cParameter("@Bezeichnung", this.Bezeichnung));
 
                 if (this.KontoNr.HasValue)

@@ -45,10 +45,10 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
         public string Bezeichnung { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Aktiva { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Passiva { get; set; }
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 5, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date)]
@@ -66,7 +66,7 @@ namespace PribeRel
         /// <summary>
         /// Only stored on the Sql provider; the OleDb table has no Mandant column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.NumeroPlus)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         //************************************************************************************************************************

@@ -30,9 +30,9 @@ namespace PribeRel
         /// <summary>
         /// Written only for SQL Server, matching the columns present only in the SQL Server table.
         /// </summary>
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         public cJAB_Bilanzdaten(string connectionstring, cConnection.enProvider provider)
         {

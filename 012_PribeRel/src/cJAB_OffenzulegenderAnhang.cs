@@ -27,9 +27,9 @@ namespace PribeRel
         public double Wert { get; set; }
         [IsFeldAttribute(true)]
         public int Anzahl { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         public cJAB_OffenzulegenderAnhang(string connectionstring, cConnection.enProvider provider)
         {

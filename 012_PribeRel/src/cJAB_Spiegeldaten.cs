@@ -30,9 +30,9 @@ namespace PribeRel
         /// <summary>
         /// Must be set before TableView under SQL Server, because the filter is built from it.
         /// </summary>
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         public cJAB_Spiegeldaten(string connectionstring, cConnection.enProvider provider)
         {

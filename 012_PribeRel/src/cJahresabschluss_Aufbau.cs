@@ -34,21 +34,21 @@ namespace PribeRel
         public int Nr { get; set; }
         [QuavoLix.Core.IsFeldAttribute(true)]
         public int Typ { get; set; }
-        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Aufsteigend), QuavoLix.Core.DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending), QuavoLix.Core.DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
         [QuavoLix.Core.IsFeldAttribute(true)]
         public bool Unloeschbar { get; set; }
-        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Datum_Uhrzeit), QuavoLix.Core.DataTypeAttribute(DataType = RalvaFen.cParameter.enDataType.Datumswert)]
+        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime), QuavoLix.Core.DataTypeAttribute(DataType = RalvaFen.cParameter.enDataType.Date)]
         public DateTime Geaendert_am { get; set; }
         [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "Geändert von", Visible = true, VisibleIndex = 3)]
         public string Geaendert_von { get; set; }
-        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "AutoNummerierung", ColumnCaption = "automatische Nummerierung", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Ja_Nein, Visible = false, VisibleIndex = -1)]
+        [QuavoLix.Core.IsFeldAttribute(true), QuavoLix.Core.DisplayInGrid(Columnname = "AutoNummerierung", ColumnCaption = "automatische Nummerierung", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean, Visible = false, VisibleIndex = -1)]
         public bool AutoNummerierung { get; set; }
         /// <summary>
         /// This column exists only in the Access_SQL schema. The OleDb table has no Mandant, so
         /// every client filter below is applied only for Access_SQL.
         /// </summary>
-        [QuavoLix.Core.IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.Access_SQL)]
+        [QuavoLix.Core.IsFeldAttribute(true, QuavoLix.Core.IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         /// <summary>
         /// Positions are not columns of the layout table. LoadFromDB fills them and SaveToDB writes

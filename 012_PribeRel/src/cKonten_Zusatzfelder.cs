@@ -195,7 +195,7 @@ namespace PribeRel
                 {
                     cmd.Transaction = transaction;
                 }
-                cmd.Parameters.Add(new cParameter("@KontoNr", KontoNr, cParameter.enDataType.Integer));
+                cmd.Parameters.Add(new cParameter("@KontoNr", KontoNr, cParameter.enDataType.Number));
                 using (cDataAdapter da = new cDataAdapter(cmd))
                 using (cCommandBuilder cb = new cCommandBuilder(da))
                 using (DataSet ds = new DataSet())

@@ -142,23 +142,23 @@ namespace PribeRel
         public string WaehrungISOCode { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "ZZ1 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "ZZ1 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int Tage1 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "ZZ1 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "ZZ1 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Skonto1 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "ZZ2 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "ZZ2 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int Tage2 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "ZZ2 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "ZZ2 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Skonto2 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int TageNetto { get; set; }
 
         [IsFeldAttribute(true)]
@@ -194,13 +194,13 @@ namespace PribeRel
         public short Einzug { get; set; }
    
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, Visible = true, VisibleIndex = 15)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, Visible = true, VisibleIndex = 15)]
         // nur zur Deserialisierung Korrekt
-        [DataType(DataType = cParameter.enDataType.ftDateTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 16)]
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 16)]
         public string Geaendert_von { get; set; }
 
         [IsFeldAttribute(true)]
@@ -214,11 +214,11 @@ namespace PribeRel
 
         [IsFeldAttribute(true)]
         [DisplayInGrid(Columnname = "Einmalkonto", ColumnCaption = "Einmalkonto", Visible = false, VisibleIndex = -1,
-            DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+            DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Einmalkonto { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, Visible = false, VisibleIndex = -1)]
         public bool Buchungssperre { get; set; }
 
         [IsFeldAttribute(true)]
@@ -869,8 +869,8 @@ namespace PribeRel
             // aktuellen DS auf DSAktuell=0 setzen 
             using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM Debi_Kredi_Historie WHERE Kontonummer=@Kontonummer AND DSAktuell=@DSAktuell", conn, transaction))
             {
-                cmd.Parameters.Add(new cParameter("@Kontonummer", Kontonummer, cParameter.enDataType.ftString, 50));
-                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.ftBoolean));
+                cmd.Parameters.Add(new cParameter("@Kontonummer", Kontonummer, cParameter.enDataType.Text, 50));
+                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.Bool));
 
                 using (cDataAdapter adap = new cDataAdapter(cmd))
                 {

@@ -51,10 +51,10 @@ namespace PribeRel
         /// Nullable here, but the SQL Server table declares this column NOT NULL, so an insert
         /// there must set a value.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.NotForMSAccess)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.NotForMSAccess)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
 

@@ -43,8 +43,8 @@ namespace PribeRel
         public short? Waehrungennr { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.Datetime)]
-        [DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDate, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.SortOrderDescending)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
         public DateTime Belegdatum { get; set; }
 
         [IsFeld(true)]
@@ -65,47 +65,47 @@ namespace PribeRel
         public string Buchungstext { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Sollbetrag { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Habenbetrag { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2)]
-        [DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2)]
+        [DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Ausstand { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 6, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 6, VisibleIndex = -1)]
         public double? Kurs { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 0)]
+        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage1 { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto1 { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 0)]
+        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage2 { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto2 { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDecimal, Nachkommastellen = 0)]
+        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int TageNetto { get; set; }
 
         //nicht in Tabelle
         public List<cKreditoren_OP_Steuersatz> Steuersaetze { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridBoolean, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, VisibleIndex = -1)]
         public bool Zahlungssperre { get; set; }
 
         [IsFeld(true)]
@@ -148,25 +148,25 @@ namespace PribeRel
         public int? Z_StapelNr { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.Datetime)]
-        [DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDate)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Faelligkeit { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.DatetimeInclTime)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDateInclTime, Visible = true, VisibleIndex = 12)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime, Visible = true, VisibleIndex = 12)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridString, Visible = true, VisibleIndex = 13)]
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 13)]
         public string Geaendert_von { get; set; }
 
         [IsFeld(true)]
         public bool Anzahlung { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.Datetime)]
-        [DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDate)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Valutadatum { get; set; }
 
         [IsFeld(true)]
@@ -177,7 +177,7 @@ namespace PribeRel
         public string Anmerkung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Überweisung erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridBoolean)]
+        [DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Überweisung erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool SEPA { get; set; }
 
         #region EA-Mandant
@@ -185,7 +185,7 @@ namespace PribeRel
         public int? EARSachkonto { get; set; }
         #endregion
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.MDB)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #region nicht in Tabelle
@@ -227,10 +227,10 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "AnmerkungKreditor", ColumnCaption = "Anmerkung (Kreditor)", Visible = false, VisibleIndex = -1)]
         public string AnmerkungDebitor { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDate)]
+        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ1 { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.entGridDate)]
+        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ2 { get; set; }
 
         [DisplayInGrid(Columnname = "WaehrungISOCode", ColumnCaption = "Währung", Visible = false, VisibleIndex = -1)]
@@ -1912,7 +1912,7 @@ namespace PribeRel
                 + "WHERE Nr=@Nr", conn, trans))
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", this.Ausstand));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DatetimeInclTime));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", this.Nr));
 
@@ -1937,7 +1937,7 @@ namespace PribeRel
                 + "WHERE Nr=@Nr", conn, trans))
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", 0));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DatetimeInclTime));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", verrechnenMitOP.Nr));
 

@@ -24,13 +24,13 @@ namespace PribeRel
         [IsFeld(true), IsPrimaryKey(true), DisplayInDropdown(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true), DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true)]
         public int Nr { get; set; }
 
-        [IsFeld(true), DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending), DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending)]
+        [IsFeld(true), DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending), DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string ISOCode { get; set; }
 
         [IsFeld(true), DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2), DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
         public string Bezeichnung { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.date), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true), DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "Geändert von", Visible = true, VisibleIndex = 4)]
@@ -40,7 +40,7 @@ namespace PribeRel
         /// Mapped for all database types but flagged differently from other fields, since only the
         /// SQL Server table has this column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.all, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         private const string objectGUID = "{500C50BC-C79A-473C-BE38-F4C652436616}";

@@ -24,7 +24,7 @@ namespace PribeRel
         [IsFeld(true), IsPrimaryKey(true), DisplayInDropdown(ColumnCaption = "Nr", Columnname = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true), DisplayInGrid(ColumnCaption = "Nr", Columnname = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true)]
         public int Nr { get; set; }
 
-        [IsFeld(true), DisplayInDropdown(ColumnCaption = "Matchcode", Columnname = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending), DisplayInGrid(ColumnCaption = "Matchcode", Columnname = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending)]
+        [IsFeld(true), DisplayInDropdown(ColumnCaption = "Matchcode", Columnname = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending), DisplayInGrid(ColumnCaption = "Matchcode", Columnname = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Matchcode { get; set; }
 
         [IsFeld(true), DisplayInDropdown(ColumnCaption = "Firmenname", Columnname = "Firmenname", Visible = true, VisibleIndex = 2), DisplayInGrid(ColumnCaption = "Firmenname", Columnname = "Firmenname", Visible = true, VisibleIndex = 2)]
@@ -80,7 +80,7 @@ namespace PribeRel
         [IsFeld(true), DisplayInGrid(ColumnCaption = "Website", Columnname = "Homepage", Visible = false, VisibleIndex = -1)]
         public string Homepage { get; set; }
 
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.date, Visible = true, VisibleIndex = 13), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, Visible = true, VisibleIndex = 13), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", Visible = true, VisibleIndex = 14)]
@@ -90,7 +90,7 @@ namespace PribeRel
         /// Mapped for all databases but flagged differently, since only the SQL Server table has
         /// this column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.all, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         private const string objectGUID = "{C8008CA7-95BB-40CC-9677-45587E17C087}";

@@ -23,7 +23,7 @@ namespace PribeRel
         public int Mahnungennr {get;set;}
         public DateTime? Debitoren_OP_zuletzt_gemahnt {get;set;}
         public DateTime Mahnlauf_Datum {get;set;}
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.alle)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant {get;set;}
         public int ErsteMahnungNachTagen {get;set;}
         public int ZweiteMahnungNachTagen {get;set;}
@@ -712,7 +712,7 @@ namespace PribeRel
 
                         // The run is stored under _datumMahnung; undoing matches this exact value,
                         // so a second run on the same date and time gets undone with it.
-                        cmd.Parameters.Add(new cParameter("@Mahnlauf_Datum", this._datumMahnung, cParameter.enDataType.DbDateTime));
+                        cmd.Parameters.Add(new cParameter("@Mahnlauf_Datum", this._datumMahnung, cParameter.enDataType.DateTime));
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));

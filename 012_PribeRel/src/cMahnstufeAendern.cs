@@ -43,7 +43,7 @@ namespace PribeRel
                     {
                         using (var Command = new RalvaFen.cCommand("SELECT Nr, Mahnstufe, zuletzt_gemahnt, Belegdatum, OPNummer FROM Debitoren_OP WHERE Debitoren_OP.Nr=@Nr", c))
                         {
-                            Command.Parameters.Add(new RalvaFen.cParameter("@Nr", debitorenOPNr, RalvaFen.cParameter.enDataType.Integer));
+                            Command.Parameters.Add(new RalvaFen.cParameter("@Nr", debitorenOPNr, RalvaFen.cParameter.enDataType.Number));
                             using (var DataAdapter = new RalvaFen.cDataAdapter(Command))
                             {
                                 using (var builder = new RalvaFen.cCommandBuilder(DataAdapter))

@@ -34,8 +34,8 @@ namespace PribeRel {
         public short? Waehrungennr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDate)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Datum { get; set; }
 
         [IsFeld(true)]
@@ -87,29 +87,29 @@ namespace PribeRel {
         public string Ansprechpartner { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 0)]
-        [DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 0)]
+        [DisplayInDropdown(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
+        [DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Mahnstufe { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
-        [DisplayInGrid(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInDropdown(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Mahnbetrag { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Mahngebuehren", ColumnCaption = "Mahngebühren", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Mahngebuehren", ColumnCaption = "Mahngebühren", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Mahngebuehren { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Verzugszinsen", ColumnCaption = "Verzugszinsen", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Verzugszinsen", ColumnCaption = "Verzugszinsen", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Verzugszinsen { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "SonstGebuehren", ColumnCaption = "sonstige Gebühren", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "SonstGebuehren", ColumnCaption = "sonstige Gebühren", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double SonstGebuehren { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Gesamtbetrag { get; set; }
 
         [IsFeldAttribute(true)]
@@ -120,7 +120,7 @@ namespace PribeRel {
         public string Rechnungsnr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Rechnungsdatum", ColumnCaption = "Rechnungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDate)]
+        [DisplayInGrid(Columnname = "Rechnungsdatum", ColumnCaption = "Rechnungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Rechnungsdatum { get; set; }
 
         [IsFeld(true)]
@@ -130,16 +130,16 @@ namespace PribeRel {
         public bool Historisch { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Mahnlauf_Datum { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "gedruckt", ColumnCaption = "Gedruckt", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayCheckbox)]
+        [DisplayInGrid(Columnname = "gedruckt", ColumnCaption = "Gedruckt", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Gedruckt { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDateTime)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
@@ -147,15 +147,15 @@ namespace PribeRel {
         public string Geaendert_von { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ValutadatumEingabe { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ZahlbarBis { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ZahlungenBeruecksichtigtBis { get; set; }
 
         [IsFeld(true)]

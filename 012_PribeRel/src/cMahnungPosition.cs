@@ -24,19 +24,19 @@ namespace PribeRel
 		public int Position { get; set; }
 
 		[IsFeldAttribute(true)]
-		[DisplayInGrid(ColumnCaption = "Rechnungs.-Nr", Columnname = "Rechnungsnr", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+		[DisplayInGrid(ColumnCaption = "Rechnungs.-Nr", Columnname = "Rechnungsnr", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
 		public string Rechnungsnr {get; set;}
 
 		[IsFeldAttribute(true)]
-		[DisplayInGrid(ColumnCaption = "Rechnungsdatum", Columnname = "Rechnungsdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+		[DisplayInGrid(ColumnCaption = "Rechnungsdatum", Columnname = "Rechnungsdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
 		public DateTime Rechnungsdatum {get; set;}
 
 		[IsFeldAttribute(true)]
-		[DisplayInGrid(ColumnCaption = "Fälligkeitsdatum", Columnname = "Valutadatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+		[DisplayInGrid(ColumnCaption = "Fälligkeitsdatum", Columnname = "Valutadatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
 		public DateTime? Valutadatum {get; set;}
 
 		[IsFeldAttribute(true)]
-		[DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl, Nachkommastellen = 2)]
+		[DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
 		public double Betrag {get; set;}
 
 		[IsFeldAttribute(true)]
@@ -47,7 +47,7 @@ namespace PribeRel
 	   /// 100.
 	   /// </summary>
 	   [IsFeldAttribute(true)]
-		[DisplayInGrid(ColumnCaption = "Mahnstufe", Columnname = "Mahnstufe", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl, Nachkommastellen = 0)]
+		[DisplayInGrid(ColumnCaption = "Mahnstufe", Columnname = "Mahnstufe", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
 		public int Mahnstufe {get; set;}
 		/// <summary>
 		/// ZuletztGemahnt has no IsFeld attribute, and SaveToDB never writes it, so it is never

@@ -74,133 +74,133 @@ namespace PribeRel
         [DisplayInDropdown(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1), DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
 
-        [IsFeld()]
-        [DisplayInDropdown(Columnname = "Kurzbez", ColumnCaption = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.AufsteigendSortieren), DisplayInGrid(Columnname = "Kurzbez", ColumnCaption = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.AufsteigendSortieren)]
+        [IsFeld(true)]
+        [DisplayInDropdown(Columnname = "Kurzbez", ColumnCaption = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending), DisplayInGrid(Columnname = "Kurzbez", ColumnCaption = "Matchcode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public String Kurzbez { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Firmenname", ColumnCaption = "Firmenname", Visible = true, VisibleIndex = 2), DisplayInGrid(Columnname = "Firmenname", ColumnCaption = "Firmenname", Visible = true, VisibleIndex = 2)]
         public String Firmenname { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Zusatz", ColumnCaption = "Zusatz", Visible = true, VisibleIndex = 3)]
         public String Zusatz { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Strasse", ColumnCaption = "Straße", Visible = true, VisibleIndex = 4)]
         public String Strasse { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Land", ColumnCaption = "Land", Visible = true, VisibleIndex = 5)]
         public String Land { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "PLZ", ColumnCaption = "PLZ", Visible = true, VisibleIndex = 6)]
         public String PLZ { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Ort", ColumnCaption = "Ort", Visible = true, VisibleIndex = 7)]
         public String Ort { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "EMailadresse", ColumnCaption = "E-Mailadresse", Visible = false, VisibleIndex = -1)]
         public String EMailadresse { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Telefon", ColumnCaption = "Telefon", Visible = false, VisibleIndex = -1)]
         public String Telefon { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Mobil", ColumnCaption = "Mobil", Visible = false, VisibleIndex = -1)]
         public String Mobil { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Fax", ColumnCaption = "Fax", Visible = false, VisibleIndex = -1)]
         public String Fax { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public int Finanzamt { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "UID", ColumnCaption = "UID", Visible = true, VisibleIndex = 8)]
         public String UID { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Steuernummer", ColumnCaption = "Steuernummer", Visible = true, VisibleIndex = 9)]
         public String Steuernummer { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Anmerkung { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Umsatzsteuervoranmeldung_Text_Konto { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Bank { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String BLZ { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Bankkontonummer { get; set; }
 
-        [IsFeld()]
-        [DisplayInGrid(Columnname = "Mandant_Inaktiv", ColumnCaption = "Inaktiv", Visible = true, VisibleIndex = 10, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "Mandant_Inaktiv", ColumnCaption = "Inaktiv", Visible = true, VisibleIndex = 10, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Mandant_Inaktiv { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Firmenbuch { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public int Unternehmensform { get; set; }
 
-        [IsFeld()]
-        [DisplayInGrid(Columnname = "Istversteuerung", ColumnCaption = "Istversteuerung", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "Istversteuerung", ColumnCaption = "Istversteuerung", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Istversteuerung { get; set; }
 
-        [IsFeld()]
-        [DisplayInGrid(Columnname = "Steuerfrei", ColumnCaption = "Steuerfrei", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "Steuerfrei", ColumnCaption = "Steuerfrei", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Steuerfrei { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String IBAN { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String BIC { get; set; }
 
-        [IsFeld()]
-        [DisplayInGrid(Columnname = "Konsolidierungsmandant", ColumnCaption = "Konsolidierungsmandant", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "Konsolidierungsmandant", ColumnCaption = "Konsolidierungsmandant", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Konsolidierungsmandant { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Hausnummer", ColumnCaption = "Hausnummer", Visible = false, VisibleIndex = -1)]
         public String Hausnummer { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Stiege", ColumnCaption = "Stiege", Visible = false, VisibleIndex = -1)]
         public String Stiege { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(Columnname = "Tuernummer", ColumnCaption = "Türnummer", Visible = false, VisibleIndex = -1)]
         public String Tuernummer { get; set; }
 
-        [IsFeld, DataType(DataType = RalvaFen.cParameter.enDataType.Date)]
+        [IsFeld(true), DataType(DataType = RalvaFen.cParameter.enDataType.Date)]
         public DateTime? Gruendung { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public int Rechtsform { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Gesellschaftsgroesse { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String Vertretung { get; set; }
 
-        [IsFeld()]
-        [DisplayInGrid(Columnname = "EAMandant", ColumnCaption = "Einnahmen/Ausgaben Rechner", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "EAMandant", ColumnCaption = "Einnahmen/Ausgaben Rechner", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool EAMandant { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         public String DokumentenpfadGUID { get; set; }
 
         [SerializeToJson(true)]
@@ -502,7 +502,7 @@ namespace PribeRel
                         sql = "SELECT * FROM FOWebserviceDaten WHERE MandantNr=@Nr";
                         using (cCommand cmd = new cCommand(sql, conn, transaction))
                         {
-                            cmd.Parameters.Add(new cParameter("@Nr", Nr, cParameter.enDataType.Int));
+                            cmd.Parameters.Add(new cParameter("@Nr", Nr, cParameter.enDataType.Number));
                             using (cDataAdapter da = new cDataAdapter(cmd))
                             {
                                 using (cCommandBuilder builder = new cCommandBuilder(da))

@@ -58,7 +58,7 @@ namespace PribeRel
         ///     <para>IsPrimaryKey: False</para>
         ///     <para>Feldtyp: Long (Datenbank: int)</para>
         /// </summary>
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Required)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
 
@@ -67,7 +67,7 @@ namespace PribeRel
         ///     <para>IsPrimaryKey: False</para>
         ///     <para>Feldtyp: Long (Datenbank: int)</para>
         /// </summary>
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Required)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
 

@@ -79,10 +79,10 @@ namespace PribeRel
 		/// Mandant and Wirtschaftsjahr map to long integers; in the SQL Server table both are NOT
 		/// NULL int columns.
 		/// </summary>
-		[IsFeld(true, IsFeldAttribute.enDatabaseType.NumberLongInteger)]
+		[IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int Mandant { get; set; }
 
-		[IsFeld(true, IsFeldAttribute.enDatabaseType.NumberLongInteger)]
+		[IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int Wirtschaftsjahr { get; set; }
 
 		/// <summary>

@@ -32,8 +32,8 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
-        [DisplayInGrid(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
+        [DisplayInDropdown(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Kontonummer { get; set; }
         [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Bezeichnung", Tablename = "Konten", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
@@ -43,12 +43,12 @@ namespace PribeRel
         public string UStAnzeige { get; set; }
         [DisplayInGrid(ColumnCaption = "USt-Satz", Columnname = "Satz", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Prozent, Nachkommastellen = 3, Visible = true, VisibleIndex = 4)]
         public double UStSatz { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Typ", Columnname = "UStTyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 5)]
+        [DisplayInGrid(ColumnCaption = "USt-Typ", Columnname = "UStTyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 5)]
         public string UStTyp { get; set; }
-        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "Kontotyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 6)]
+        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "Kontotyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 6)]
         public string Kontotyp { get; set; }
-        [DisplayInDropdown(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 3)]
-        [DisplayInGrid(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 7)]
+        [DisplayInDropdown(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 3)]
+        [DisplayInGrid(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 7)]
         public string SachkontoartText { get; set; }
         [IsFeld(true)]
         public int? USt { get; set; }
@@ -58,15 +58,15 @@ namespace PribeRel
         public int Sachkontoart { get; set; }
         [IsFeld(true)]
         public int? VSt_verbuchen_auf_Konto { get; set; }
-        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string VSt_verbuchen_auf_Konto_Kontonummer { get; set; }
-        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string VSt_verbuchen_auf_Konto_Bezeichnung { get; set; }
         [IsFeld(true)]
         public int? USt_verbuchen_auf_Konto { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string USt_verbuchen_auf_Konto_Kontonummer { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string USt_verbuchen_auf_Konto_Bezeichnung { get; set; }
         /// <summary>
         /// The balance fields have no IsFeld attribute. LoadFromDB fills them by hand, from Konten
@@ -90,30 +90,30 @@ namespace PribeRel
         public double Stapelbuchung_Soll_2 { get; set; }
         [IsFeld(true)]
         public int? Umsatzsteuerland { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Land ISO-Code", Columnname = "ISOCode", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt-Land ISO-Code", Columnname = "ISOCode", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string UStLandISOCode { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Land", Columnname = "Bezeichnung", Tablename = "UStLand", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt-Land", Columnname = "Bezeichnung", Tablename = "UStLand", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string UStLandBezeichnung { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "USt-KZ", Columnname = "Umsatzsteuerkennzahl", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 8)]
+        [DisplayInGrid(ColumnCaption = "USt-KZ", Columnname = "Umsatzsteuerkennzahl", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 8)]
         public short? Umsatzsteuerkennzahl { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_Soll { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_Haben { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Soll", Columnname = "GKZNr", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 9)]
+        [DisplayInGrid(ColumnCaption = "GKZ Soll", Columnname = "GKZNr", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 9)]
         public int? GKZSoll { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Haben", Columnname = "GKZNr", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 10)]
+        [DisplayInGrid(ColumnCaption = "GKZ Haben", Columnname = "GKZNr", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 10)]
         public int? GKZHaben { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Soll-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 11)]
+        [DisplayInGrid(ColumnCaption = "GKZ Soll-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 11)]
         public string GKZSollBezeichnung { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Haben-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 12)]
+        [DisplayInGrid(ColumnCaption = "GKZ Haben-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 12)]
         public string GKZHabenBezeichnung { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_KER { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ KER", Columnname = "GKZNr", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 13)]
+        [DisplayInGrid(ColumnCaption = "GKZ KER", Columnname = "GKZNr", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 13)]
         public int? GKZKer { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ KER-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 14)]
+        [DisplayInGrid(ColumnCaption = "GKZ KER-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 14)]
         public string Gliederungskennzahl_KERBezeichnung { get; set; }
         [IsFeld(true)]
         public string Kontonummer_Schnittstelle { get; set; }
@@ -132,27 +132,27 @@ namespace PribeRel
         [IsFeld(true)]
         public bool Zahllastkonto { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1a", Columnname = "GKZ_E1a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1a", Columnname = "GKZ_E1a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1a { get; set; }
         [IsFeld(true)]
         public bool Verrechnungskonto_FA { get; set; }
         [IsFeld(true)]
         public bool Nicht_auf_ZM { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1b", Columnname = "GKZ_E1b", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1b", Columnname = "GKZ_E1b", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1b { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1c", Columnname = "GKZ_E1c", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1c", Columnname = "GKZ_E1c", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1c { get; set; }
         [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "Privatanteil", Columnname = "Privatanteil", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Prozent, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Privatanteil { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, Visible = true, VisibleIndex = 15)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, Visible = true, VisibleIndex = 15)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 16)]
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 16)]
         public string Geaendert_von { get; set; }
         [IsFeld(true)]
         public int? Banknr { get; set; }
@@ -177,13 +177,13 @@ namespace PribeRel
         [IsFeld(true)]
         public string Verteilungsgrundlage { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Ankreuzfeld, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, Visible = false, VisibleIndex = -1)]
         public bool Buchungssperre { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ K1", Columnname = "GKZ_K1", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ K1", Columnname = "GKZ_K1", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_K1 { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E6a", Columnname = "GKZ_E6a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E6a", Columnname = "GKZ_E6a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E6a { get; set; }
         [IsFeld(true)]
         public string AfaKostenstelleGuid { get; set; }
@@ -1211,7 +1211,7 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.Bezeichnung));
                 cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.Typ)));
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.Sachkontoart)));
-                cmd.Parameters.Add(new cParameter("@Privatanteil", this.Privatanteil, cParameter.enDataType.Double));
+                cmd.Parameters.Add(new cParameter("@Privatanteil", this.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.Verrechnungskonto_FA, cParameter.enDataType.Bool));
 
@@ -1354,7 +1354,7 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.sachkontoObjektGeladen.Bezeichnung));
                 cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.sachkontoObjektGeladen.Typ)));
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.sachkontoObjektGeladen.Sachkontoart)));
-                cmd.Parameters.Add(new cParameter("@Privatanteil", this.sachkontoObjektGeladen.Privatanteil, cParameter.enDataType.Double));
+                cmd.Parameters.Add(new cParameter("@Privatanteil", this.sachkontoObjektGeladen.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.sachkontoObjektGeladen.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.sachkontoObjektGeladen.Verrechnungskonto_FA, cParameter.enDataType.Bool));
 

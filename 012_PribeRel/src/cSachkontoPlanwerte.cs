@@ -111,7 +111,7 @@ namespace PribeRel
         /// <summary>
         /// Nur Für Jahr
         /// </summary>
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SqlServer)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public Int32? Wirtschaftsjahr { get; set; }
         #endregion
 
@@ -242,13 +242,13 @@ namespace PribeRel
                 }
                 // The account is passed as a 64-bit parameter although the column is a 32-bit
                 // integer; the values fit because Konto is an Int32.
-                myCommand.Parameters.Add(new RalvaFen.cParameter("@Konto", this.Konto, RalvaFen.cParameter.enDataType.typeInt64));
+                myCommand.Parameters.Add(new RalvaFen.cParameter("@Konto", this.Konto, RalvaFen.cParameter.enDataType.Number));
                 if (this.Provider == RalvaFen.cConnection.enProvider.SQLServer)
                 {
                     // On SQL Server the row key includes the fiscal year, so Wirtschaftsjahr must
                     // be set before saving; a null value makes .Value throw
                     // InvalidOperationException before any query runs.
-                    myCommand.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr.Value, RalvaFen.cParameter.enDataType.typeInt64));
+                    myCommand.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", this.Wirtschaftsjahr.Value, RalvaFen.cParameter.enDataType.Number));
                 }
                 using (RalvaFen.cDataAdapter myDataAdapter = new RalvaFen.cDataAdapter(myCommand))
                 {

@@ -363,24 +363,24 @@ namespace PribeRel
         /// <summary>
         /// The key is hidden in the grid. It identifies a row across all clients, not per client.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLDbTypeInt)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         [IsPrimaryKey(istPrimaryKey: true)]
         [DisplayInGrid(ColumnCaption = "Nr", Columnname = "Nr", PrimaryKeyField = true, Visible = false, VisibleIndex = -1)]
         public int Nr { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLDbTypeInt)]
-        [DisplayInGrid(ColumnCaption = "Von", Columnname = "Von", Visible = true, VisibleIndex = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
+        [DisplayInGrid(ColumnCaption = "Von", Columnname = "Von", Visible = true, VisibleIndex = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Von { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLDbTypeInt)]
-        [DisplayInGrid(ColumnCaption = "Bis", Columnname = "Bis", Visible = true, VisibleIndex = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
+        [DisplayInGrid(ColumnCaption = "Bis", Columnname = "Bis", Visible = true, VisibleIndex = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Bis { get; set; }
 
         /// <summary>
         /// Nullable here, but the table column is NOT NULL. The lookups and listings below filter
         /// on this value.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLDbTypeInt)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

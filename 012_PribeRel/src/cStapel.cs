@@ -58,8 +58,8 @@ namespace PribeRel
         public int Intervall_Wert { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.AccessDateTime)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.LongDateAndTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
@@ -75,7 +75,7 @@ namespace PribeRel
         [IsFeld(true)]
         public int? KontoBuchungsinfo { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlProvider)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #region Konstruktor

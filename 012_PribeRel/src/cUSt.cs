@@ -48,8 +48,8 @@ namespace PribeRel {
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.EditableItem, VisibleIndex = 2)]
-        [DisplayInGrid(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.EditableItem, VisibleIndex = 2)]
+        [DisplayInDropdown(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, VisibleIndex = 2)]
+        [DisplayInGrid(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, VisibleIndex = 2)]
         public double Satz { get; set; }
 
         [IsFeld(true)]
@@ -86,7 +86,7 @@ namespace PribeRel {
 
         [IsFeld(true)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTimeCell)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public System.DateTime Geaendert_am { get; set; }
 
         #endregion
@@ -108,7 +108,7 @@ namespace PribeRel {
         /// <summary>
         /// Stored only on MsSQL; TableView filters on it there.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.MsSQL)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion

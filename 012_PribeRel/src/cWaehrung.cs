@@ -63,8 +63,8 @@ namespace PribeRel
         ///     ISO Code der Währung (Beispiel EUR)
         /// </summary>
         [IsFeld(true),
-        DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Asc),
-        DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Asc)]
+        DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending),
+        DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string ISOCode { get; set; }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace PribeRel
         ///     Datum der letzten Änderung!
         /// </summary>
         [IsFeld(true),
-        DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum_Uhrzeit),
+        DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime),
         DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -105,7 +105,7 @@ namespace PribeRel
         /// <summary>
         /// Mandant dieser Währung!
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlServer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

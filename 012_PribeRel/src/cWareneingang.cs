@@ -81,7 +81,7 @@ namespace PribeRel
         /// Belegdatum
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Belegdatum { get; set; }
 
         /// <summary>
@@ -107,85 +107,85 @@ namespace PribeRel
         /// Tag des Erwerbes
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Tag_des_Erwerbes", ColumnCaption = "Tag des Erwerbes", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Tag_des_Erwerbes", ColumnCaption = "Tag des Erwerbes", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Tag_des_Erwerbes { get; set; }
 
         /// <summary>
         /// Bezeichnung der Ware
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung_der_Ware", ColumnCaption = "Bezeichnung der Ware", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
-        [DisplayInGrid(Columnname = "Bezeichnung_der_Ware", ColumnCaption = "Bezeichnung der Ware", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [DisplayInDropdown(Columnname = "Bezeichnung_der_Ware", ColumnCaption = "Bezeichnung der Ware", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung_der_Ware", ColumnCaption = "Bezeichnung der Ware", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung_der_Ware { get; set; }
 
         /// <summary>
         /// Bruttorechnungsbetrag
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Bruttorechnungsbetrag", ColumnCaption = "Bruttorechnungsbetrag", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Bruttorechnungsbetrag", ColumnCaption = "Bruttorechnungsbetrag", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Bruttorechnungsbetrag { get; set; }
 
         /// <summary>
         /// BGL ig. Erwerbe
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "BGL_ig_Erwerbe", ColumnCaption = "BGL ig. Erwerbe", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "BGL_ig_Erwerbe", ColumnCaption = "BGL ig. Erwerbe", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double BGL_ig_Erwerbe { get; set; }
 
         /// <summary>
         /// Erwerbssteuer
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Erwerbssteuer", ColumnCaption = "Erwerbssteuer", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Erwerbssteuer", ColumnCaption = "Erwerbssteuer", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Erwerbssteuer { get; set; }
 
         /// <summary>
         /// EUSt
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "EUSt", ColumnCaption = "EUSt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "EUSt", ColumnCaption = "EUSt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double EUSt { get; set; }
 
         /// <summary>
         /// Entgelt
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Entgelt", ColumnCaption = "Entgelt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Entgelt", ColumnCaption = "Entgelt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Entgelt { get; set; }
 
         /// <summary>
         /// Wert EKP 1 bis 10
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Reiner_Einkaufspreis_1", ColumnCaption = "Reiner EKP", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Reiner_Einkaufspreis_1", ColumnCaption = "Reiner EKP", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Reiner_Einkaufspreis_1 { get; set; }
 
         /// <summary>
         /// Warennebenkosten
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Warennebenkosten", ColumnCaption = "Warennebenkosten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Warennebenkosten", ColumnCaption = "Warennebenkosten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Warennebenkosten { get; set; }
 
         /// <summary>
         /// Skontisatz
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Skontisatz", ColumnCaption = "Skonti in %", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 3)]
+        [DisplayInGrid(Columnname = "Skontisatz", ColumnCaption = "Skonti in %", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 3)]
         public double Skontisatz { get; set; }
 
         /// <summary>
         /// Skonti
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Skonti", ColumnCaption = "Skonti", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Skonti", ColumnCaption = "Skonti", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonti { get; set; }
 
         /// <summary>
         /// Sonstige_Abzuege
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Sonstige_Abzuege", ColumnCaption = "Sonstige Abzüge", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Sonstige_Abzuege", ColumnCaption = "Sonstige Abzüge", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Sonstige_Abzuege { get; set; }
 
         /// <summary>
@@ -198,21 +198,21 @@ namespace PribeRel
         /// Zahlungsbetrag
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Zahlungsbetrag", ColumnCaption = "Zahlungsbetrag", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Zahlungsbetrag", ColumnCaption = "Zahlungsbetrag", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Zahlungsbetrag { get; set; }
 
         /// <summary>
         /// VSt_Prozent
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "VSt_Prozent", ColumnCaption = "VSt in %", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 3)]
+        [DisplayInGrid(Columnname = "VSt_Prozent", ColumnCaption = "VSt in %", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 3)]
         public double VSt_Prozent { get; set; }
 
         /// <summary>
         /// VSt_absolut
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "VSt_absolut", ColumnCaption = "VSt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "VSt_absolut", ColumnCaption = "VSt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double VSt_absolut { get; set; }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace PribeRel
         /// </summary>
         [DataType(DataType = cParameter.enDataType.DateTime)]
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum_Zeit)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace PribeRel
         /// WEB_Belegdatum
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "WebBelegdatum", ColumnCaption = "WEB Belegdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "WebBelegdatum", ColumnCaption = "WEB Belegdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? WebBelegdatum { get; set; }
         /// <summary>
         /// WEB_Belegnummer
@@ -247,7 +247,7 @@ namespace PribeRel
         /// Lieferdatum
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Lieferdatum", ColumnCaption = "Lieferdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "Lieferdatum", ColumnCaption = "Lieferdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Lieferdatum { get; set; }
 
         /// <summary>
@@ -265,18 +265,18 @@ namespace PribeRel
         /// Stapel
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Stapel", ColumnCaption = "Stapelbuchung", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CheckboxInRow)]
+        [DisplayInGrid(Columnname = "Stapel", ColumnCaption = "Stapelbuchung", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Stapel { get; set; }
 
         /// <summary>
         /// Mandant
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PostgreSQL)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         /// <summary>
         /// Wirtschaftsjahr
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PostgreSQL)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
         /// <summary>

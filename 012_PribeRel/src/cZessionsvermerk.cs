@@ -81,8 +81,8 @@ namespace PribeRel
         /// Bezeichnung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace PribeRel
         /// letzte Änderung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -119,7 +119,7 @@ namespace PribeRel
         /// <summary>
         /// Mandant für Datenbankversion 2
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.DBSQLServer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

@@ -112,21 +112,21 @@ namespace PribeRel.AFA
         /// Nutzungsdauer in Jahren
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Nutzungsdauer", ColumnCaption = "Nutzungsdauer", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Nutzungsdauer", ColumnCaption = "Nutzungsdauer", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double Nutzungsdauer { get; set; }
 
         /// <summary>
         /// AFA Satz in % pro Jahr
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "AFASatz", ColumnCaption = "AFA Satz", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "AFASatz", ColumnCaption = "AFA Satz", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double AFASatz { get; set; }
 
         /// <summary>
         /// Anschaffungskosten
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Anschaffungskosten", ColumnCaption = "Anschaffungskosten", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Anschaffungskosten", ColumnCaption = "Anschaffungskosten", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double Anschaffungskosten { get; set; }
 
         /// <summary>
@@ -140,42 +140,42 @@ namespace PribeRel.AFA
         /// Beweglich oder unbeweglich
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Beweglich", ColumnCaption = "Beweglich", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.YesNo)]
+        [DisplayInGrid(Columnname = "Beweglich", ColumnCaption = "Beweglich", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Beweglich { get; set; }
 
         /// <summary>
         /// Buchwert beim Ausscheiden
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Buchwert_bei_Ausscheidung", ColumnCaption = "BW beim Ausscheiden", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Buchwert_bei_Ausscheidung", ColumnCaption = "BW beim Ausscheiden", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double Buchwert_bei_Ausscheidung { get; set; }
 
         /// <summary>
         /// Begünstigungsfähige Investition
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "KMUFoerderung", ColumnCaption = "begünstigungsfähige Investition", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.YesNo)]
+        [DisplayInGrid(Columnname = "KMUFoerderung", ColumnCaption = "begünstigungsfähige Investition", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool KMUFoerderung { get; set; }
 
         /// <summary>
         ///  Begünstigungsfähige Investition Wertpapiere
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "KMUFoerderungWertpapier", ColumnCaption = "begünstigungsfähige Investition Wertpapiere", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.YesNo)]
+        [DisplayInGrid(Columnname = "KMUFoerderungWertpapier", ColumnCaption = "begünstigungsfähige Investition Wertpapiere", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool KMUFoerderungWertpapier { get; set; }
 
         /// <summary>
         /// Vorzeitige AFA in % im ersten Jahr
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "VorzeitigeAFA", ColumnCaption = "vorzeitige AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.YesNo)]
+        [DisplayInGrid(Columnname = "VorzeitigeAFA", ColumnCaption = "vorzeitige AFA", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Double VorzeitigeAFA { get; set; }
 
         /// <summary>
         /// Erinnerungswert
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Erinnerungswert", ColumnCaption = "Erinnerungswert", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Erinnerungswert", ColumnCaption = "Erinnerungswert", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double Erinnerungswert { get; set; }
 
         /// <summary>
@@ -194,14 +194,14 @@ namespace PribeRel.AFA
         /// Geplante AFAAenderung für dieses Jahr
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "NeueAFAAbJahr", ColumnCaption = "Änderung AfA Satz ab Jahr", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text)]
+        [DisplayInGrid(Columnname = "NeueAFAAbJahr", ColumnCaption = "Änderung AfA Satz ab Jahr", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard)]
         public Int32? NeueAFAAbJahr { get; set; }
 
         /// <summary>
         /// Wert um den AFA-Satz für das Jahr und alle Folgejahre zu ändern
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "NeuerAFASatz", ColumnCaption = "Geänderter AfA Satz", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "NeuerAFASatz", ColumnCaption = "Geänderter AfA Satz", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double? NeuerAFASatz { get; set; }
 
         [IsFeld(true)]
@@ -209,7 +209,7 @@ namespace PribeRel.AFA
         public string Anmerkung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "IFB", ColumnCaption = "IFB", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Euro, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "IFB", ColumnCaption = "IFB", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public Double IFB { get; set; }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace PribeRel.AFA
         /// <summary>
         /// Mandant: Nurfür Server-DB
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Server)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public Int32? Mandant { get; set; }
 
         /// <summary>

@@ -28,16 +28,16 @@ namespace PribeRel.AFA
         [IsFeld(true)]
         public int AFANr { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "DatumAenderung", ColumnCaption = "Datum der Änderung", Visible = true,VisibleIndex = 1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Datum, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Aufsteigend, SortIndex = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "DatumAenderung", ColumnCaption = "Datum der Änderung", Visible = true,VisibleIndex = 1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending, SortIndex = 0)]
         public DateTime DatumAenderung { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "AenderungWert", ColumnCaption = "Betrag", Visible = true, VisibleIndex = 2, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Waehrung, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(Columnname = "AenderungWert", ColumnCaption = "Betrag", Visible = true, VisibleIndex = 2, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double AenderungWert { get; set; }
 
         [IsFeld(true)]
         public enAFAAenderungTyp AenderungTyp { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Geaendert_am", ColumnCaption = "Geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DatumUhrzeit)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Geaendert_am", ColumnCaption = "Geändert am", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true), DisplayInGrid(Columnname = "Geaendert_von", ColumnCaption = "Geändert von", Visible = false, VisibleIndex = -1)]
@@ -49,7 +49,7 @@ namespace PribeRel.AFA
         /// <summary>
         /// Filled only by the table view from AenderungTyp, not stored in the table.
         /// </summary>
-        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "AenderungTypBezeichnung", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 3)]
+        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "AenderungTypBezeichnung", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 3)]
         public string AenderungTypBezeichnung { get; set; }
 
         #endregion

@@ -88,10 +88,10 @@ namespace PribeRel.AFA
         /// <summary>
         /// Only written and read on SQL Server; the Jet table has no such column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlServerOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlServerOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         #endregion
 

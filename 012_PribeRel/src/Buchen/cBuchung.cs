@@ -1928,7 +1928,7 @@ namespace PribeRel.Buchen
                 {
                     command.Parameters.Add(new cParameter("@Stapelbuchung", this.Stapelbuchung));
                     command.Parameters.Add(new cParameter("@BuchungNummer", this.Nr));
-                    command.Parameters.Add(new cParameter("@BuchungDatum", cHelper.VarToDate(Belegdatum), cParameter.enDataType.DateValue));
+                    command.Parameters.Add(new cParameter("@BuchungDatum", cHelper.VarToDate(Belegdatum), cParameter.enDataType.Date));
                     using (cDataAdapter dataAdapter = new cDataAdapter(command))
                     {
                         using (DataSet dataSet = new DataSet())

@@ -308,7 +308,7 @@ namespace PribeRel.Buchen
                 // builder can generate the INSERT used by da.Update.
                 using (cCommand cmd = new cCommand("SELECT * FROM Buchungen WHERE Nr=@Nr", conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", -1, cParameter.enDataType.LONG));
+                    cmd.Parameters.Add(new cParameter("@Nr", -1, cParameter.enDataType.Number));
 
                     using (cDataAdapter da = new cDataAdapter(cmd))
                     {
@@ -592,7 +592,7 @@ namespace PribeRel.Buchen
             // builder.
             using (cCommand cmd = new cCommand("SELECT * FROM WEB WHERE WEBGuid=@WEBGuid", conn, trans))
             {
-                cmd.Parameters.Add(new cParameter("@WEBGuid", Guid.Empty.ToString(), cParameter.enDataType.CHAR, 100));
+                cmd.Parameters.Add(new cParameter("@WEBGuid", Guid.Empty.ToString(), cParameter.enDataType.Text, 100));
 
                 using (cDataAdapter da = new cDataAdapter(cmd))
                 {

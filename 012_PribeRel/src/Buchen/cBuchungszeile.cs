@@ -2645,9 +2645,9 @@ namespace PribeRel.Buchen
                 // new row is always appended, and the row it fetches is never changed.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2770,9 +2770,9 @@ namespace PribeRel.Buchen
                 // Same shape and rules as durchbuchungspeichern; only the error label differs.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2889,9 +2889,9 @@ namespace PribeRel.Buchen
                 // Same shape as durchbuchungspeichern. Tax lines store no Buchungstext.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3008,9 +3008,9 @@ namespace PribeRel.Buchen
                 // same transaction.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3395,7 +3395,7 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmd = new cCommand("SELECT Nr, " + feld + ", " + feld_2 + " FROM Konten WHERE Nr=@Nr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3427,7 +3427,7 @@ namespace PribeRel.Buchen
                                                         WHERE KontoNr=@Nr
                                                         AND Wirtschaftsjahr=@Wirtschaftsjahr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
@@ -4354,7 +4354,7 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmd = new cCommand("SELECT * FROM " + tabkey3 + " WHERE OPNummer=@OPNummer", datenbank.Conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))

@@ -246,10 +246,10 @@ namespace PribeRel.Buchen
             {
                 using (cCommand opanpassung = new cCommand("UPDATE " + ausgleichoptabelle + " SET Ausstand=@Ausstand, geaendert_am=@geaendertam, geaendert_von=@geaendertvon WHERE Nr=@Nr", db.Conn, trans))
                 {
-                    opanpassung.Parameters.Add(new cParameter("@Ausstand", cHelper.VarToDbl(AusstandNeu), cParameter.enDataType.WaehrungEuro));
-                    opanpassung.Parameters.Add(new cParameter("@geaendertam", this.geaendertam, cParameter.enDataType.DatumUhrzeit));
+                    opanpassung.Parameters.Add(new cParameter("@Ausstand", cHelper.VarToDbl(AusstandNeu), cParameter.enDataType.FloatingPointNumber));
+                    opanpassung.Parameters.Add(new cParameter("@geaendertam", this.geaendertam, cParameter.enDataType.DateTime));
                     opanpassung.Parameters.Add(new cParameter("@geaendertvon", SystembenutzerBezeichnung));
-                    opanpassung.Parameters.Add(new cParameter("@Nr", OPNr, cParameter.enDataType.Ganzzahl));
+                    opanpassung.Parameters.Add(new cParameter("@Nr", OPNr, cParameter.enDataType.Number));
                     opanpassung.ExecuteNonQuery();
                 }
 
@@ -266,11 +266,11 @@ namespace PribeRel.Buchen
                         historie.Parameters.Add(new cParameter("@OPPos", hoechstePositionHistorie(db, ausgleichoptabellehistorie, trans)));
                         historie.Parameters.Add(new cParameter("@Stapelbuchung", Stapelbuchung));
                         historie.Parameters.Add(new cParameter("@Buchung_Nummer", BuchungNr));
-                        historie.Parameters.Add(new cParameter("@Buchung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Datum));
+                        historie.Parameters.Add(new cParameter("@Buchung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Date));
                         // Signed change of the outstanding amount. Example: 119.00 down to 0 gives
                         // -119.00.
-                        historie.Parameters.Add(new cParameter("@Aenderung_Ausstand", cHelper.Round(cHelper.VarToDbl(AusstandNeu) - cHelper.VarToDbl(AusstandAlt),2), cParameter.enDataType.WaehrungEuro));
-                        historie.Parameters.Add(new cParameter("@Aenderung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Datum));
+                        historie.Parameters.Add(new cParameter("@Aenderung_Ausstand", cHelper.Round(cHelper.VarToDbl(AusstandNeu) - cHelper.VarToDbl(AusstandAlt),2), cParameter.enDataType.FloatingPointNumber));
+                        historie.Parameters.Add(new cParameter("@Aenderung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Date));
                         if (Stapelbuchung)
                         {
                             historie.Parameters.Add(new cParameter("@Bezeichnung", "Stapelbuchung"));
@@ -367,9 +367,9 @@ namespace PribeRel.Buchen
                         historie.Parameters.Add(new cParameter("@OPPos", hoechstePositionHistorie(db, ausgleichoptabellehistorie, trans)));
                         historie.Parameters.Add(new cParameter("@Stapelbuchung", Stapelbuchung));
                         historie.Parameters.Add(new cParameter("@Buchung_Nummer", BuchungNr));
-                        historie.Parameters.Add(new cParameter("@Buchung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Datum));
-                        historie.Parameters.Add(new cParameter("@Aenderung_Ausstand", cHelper.Round(cHelper.VarToDbl(AusstandNeu) - cHelper.VarToDbl(AusstandAlt), 2), cParameter.enDataType.WaehrungEuro));
-                        historie.Parameters.Add(new cParameter("@Aenderung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Datum));
+                        historie.Parameters.Add(new cParameter("@Buchung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Date));
+                        historie.Parameters.Add(new cParameter("@Aenderung_Ausstand", cHelper.Round(cHelper.VarToDbl(AusstandNeu) - cHelper.VarToDbl(AusstandAlt), 2), cParameter.enDataType.FloatingPointNumber));
+                        historie.Parameters.Add(new cParameter("@Aenderung_Datum", BuchungBelegdatum.ToShortDateString(), cParameter.enDataType.Date));
                         if (Stapelbuchung)
                         {
                             historie.Parameters.Add(new cParameter("@Bezeichnung", "Stapelbuchung"));

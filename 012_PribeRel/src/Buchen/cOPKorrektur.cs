@@ -330,13 +330,13 @@ namespace PribeRel.Buchen
                         cmd.Parameters.Add(new cParameter("@Aenderung_Ausstand", cHelper.Round(corrObjekt.AusstandNeu - corrObjekt.AusstandAlt, 2)));
                         cmd.Parameters.Add(new cParameter("@Aenderung_Datum", this.BuchungDatumStorno.Value));
                         cmd.Parameters.Add(new cParameter("@Bezeichnung", "Stornobuchung"));
-                        cmd.Parameters.Add(new cParameter("@KontoNr", intKontoNr, cParameter.enDataType.Integer));
-                        cmd.Parameters.Add(new cParameter("@Nettobetrag", doubleNetto, cParameter.enDataType.Dezimal));
-                        cmd.Parameters.Add(new cParameter("@Steuerbetrag", doubleSteuer, cParameter.enDataType.Dezimal));
+                        cmd.Parameters.Add(new cParameter("@KontoNr", intKontoNr, cParameter.enDataType.Number));
+                        cmd.Parameters.Add(new cParameter("@Nettobetrag", doubleNetto, cParameter.enDataType.FloatingPointNumber));
+                        cmd.Parameters.Add(new cParameter("@Steuerbetrag", doubleSteuer, cParameter.enDataType.FloatingPointNumber));
                         // The cash discount is already taken out of the net, so the new row
                         // records it as 0.
-                        cmd.Parameters.Add(new cParameter("@Skontobetrag", 0, cParameter.enDataType.Dezimal));
-                        cmd.Parameters.Add(new cParameter("@Umsatzsteuersatz", doubleVST, cParameter.enDataType.Dezimal));
+                        cmd.Parameters.Add(new cParameter("@Skontobetrag", 0, cParameter.enDataType.FloatingPointNumber));
+                        cmd.Parameters.Add(new cParameter("@Umsatzsteuersatz", doubleVST, cParameter.enDataType.FloatingPointNumber));
                         cmd.Parameters.Add(new cParameter("@Zahlung", blnZahlung));
 
                         cmd.ExecuteNonQuery();

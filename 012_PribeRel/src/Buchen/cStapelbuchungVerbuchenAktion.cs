@@ -941,10 +941,10 @@ namespace PribeRel.Buchen
 
                     using (cCommand cmdOps = new cCommand("SELECT * FROM " + opTabelle + " WHERE " + sql, conn, trans))
                     {
-                        cmdOps.Parameters.Add(new cParameter("@PosNr", 1, cParameter.enDataType.INT_NUMBER));
+                        cmdOps.Parameters.Add(new cParameter("@PosNr", 1, cParameter.enDataType.Number));
                         cmdOps.Parameters.Add(new cParameter("@Stapelbuchung", true));
-                        cmdOps.Parameters.Add(new cParameter("@BuchungNr", this.StapelbuchungNr, cParameter.enDataType.INT_NUMBER));
-                        cmdOps.Parameters.Add(new cParameter("@Belegdatum", this.Belegdatum, cParameter.enDataType.DATETIME));
+                        cmdOps.Parameters.Add(new cParameter("@BuchungNr", this.StapelbuchungNr, cParameter.enDataType.Number));
+                        cmdOps.Parameters.Add(new cParameter("@Belegdatum", this.Belegdatum, cParameter.enDataType.DateTime));
                         cmdOps.Parameters.Add(new cParameter("@StapelOP", true));
                         using (cDataAdapter adapterOps = new cDataAdapter(cmdOps))
                         {
@@ -993,7 +993,7 @@ namespace PribeRel.Buchen
                                 }
                                 using (cCommand cmdOpsHistorieNeu = new cCommand("SELECT * FROM " + opHistorieTabelle + " WHERE OPNr=@OPNr", conn, trans))
                                 {
-                                    cmdOpsHistorieNeu.Parameters.Add(new cParameter("@OPNr", opnummer, cParameter.enDataType.INT_NUMBER));
+                                    cmdOpsHistorieNeu.Parameters.Add(new cParameter("@OPNr", opnummer, cParameter.enDataType.Number));
                                     using (cDataAdapter adapterOpsHistorieNeu = new cDataAdapter(cmdOpsHistorieNeu))
                                     {
                                         using (DataSet dsOpsHistorieNeu = new DataSet())
@@ -1136,10 +1136,10 @@ namespace PribeRel.Buchen
                     cmd.Parameters.Add(new cParameter("@BuchungsNr", buchungNr));
                     cmd.Parameters.Add(new cParameter("@Belegdatum", belegdatum));
                     cmd.Parameters.Add(new cParameter("@Stapel", false));
-                    cmd.Parameters.Add(new cParameter("@AufwandskontoSoll", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INT_NUMBER));
-                    cmd.Parameters.Add(new cParameter("@ErtragskontoSoll", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INT_NUMBER));
-                    cmd.Parameters.Add(new cParameter("@AufwandskontoHaben", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.INT_NUMBER));
-                    cmd.Parameters.Add(new cParameter("@ErtragskontoHaben", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.INT_NUMBER));
+                    cmd.Parameters.Add(new cParameter("@AufwandskontoSoll", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@ErtragskontoSoll", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@AufwandskontoHaben", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@ErtragskontoHaben", (int)EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
 
                     using (cDataAdapter adapter = new cDataAdapter(cmd))
                     {
@@ -1552,8 +1552,8 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmdAlt = new cCommand("SELECT * FROM WEB WHERE Belegdatum=@Belegdatum AND Belegnummer=@BuchungNr", conn, trans))
                 {
-                    cmdAlt.Parameters.Add(new cParameter("@Belegdatum", belegdatum, cParameter.enDataType.DATETIME));
-                    cmdAlt.Parameters.Add(new cParameter("@BuchungNr", buchungNr, cParameter.enDataType.INT_NUMBER));
+                    cmdAlt.Parameters.Add(new cParameter("@Belegdatum", belegdatum, cParameter.enDataType.DateTime));
+                    cmdAlt.Parameters.Add(new cParameter("@BuchungNr", buchungNr, cParameter.enDataType.Number));
 
                     using (cDataAdapter adapter = new cDataAdapter(cmdAlt))
                     {

@@ -355,8 +355,8 @@ namespace PribeRel.Datenbankmanagement {
 
                         // Debitoren- und Kreditorenkonten, Bilanzkonto umwandeln -> OPVerwaltung darf nicht auf 0 gesetzt werden!
                         using(cCommand dbCmd = new cCommand("SELECT * FROM Konten WHERE Sachkontoart IN (@Debitorenkonto, @Kreditorenkonto)", dbref)) {
-                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor, cParameter.enDataType.Integer));
-                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor, cParameter.enDataType.Integer));
+                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor, cParameter.enDataType.Number));
+                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor, cParameter.enDataType.Number));
 
                             using(cDataAdapter da = new cDataAdapter(dbCmd)) {
                                 using(new cCommandBuilder(da)) {

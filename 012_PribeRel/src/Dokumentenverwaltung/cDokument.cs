@@ -45,11 +45,11 @@ namespace PribeRel.Dokumentenverwaltung
         public string Anmerkung { get; set; }
         [IsFeldAttribute(true)]
         public bool Stapel { get; set; }
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.sqlserver)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int Mandant { get; set; }
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.sqlserver)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public bool Geloescht { get; set; }
-        [IsFeldAttribute(true), QuavoLix.Core.DataTypeAttribute(DataType = cParameter.enDataType.datetime)]
+        [IsFeldAttribute(true), QuavoLix.Core.DataTypeAttribute(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeldAttribute(true)]
         public string Geaendert_von { get; set; }
@@ -63,9 +63,9 @@ namespace PribeRel.Dokumentenverwaltung
         /// and to the stored copy after loading.
         /// </summary>
         public FileInfo Dokument { get; set; }
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.sqlserver), DataTypeAttribute(DataType = cParameter.enDataType.image)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer), DataTypeAttribute(DataType = cParameter.enDataType.Binary)]
         public Byte[] DokumentBLOB { get; set; }
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.sqlserver)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public string DokumentHash { get; set; }
 
         /// <summary>

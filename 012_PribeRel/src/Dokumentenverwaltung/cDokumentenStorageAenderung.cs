@@ -152,7 +152,7 @@ namespace PribeRel.Dokumentenverwaltung
                 using (cCommand command = new cCommand("UPDATE Dokumente SET DokumentBlob=@Blob WHERE Nr=@Nr", conn))
                 {
                     // This parameter name has no "@", unlike the one for Nr.
-                    command.Parameters.Add(new cParameter("Blob", dokumentblob, cParameter.enDataType.image, dokumentblob.Length));
+                    command.Parameters.Add(new cParameter("Blob", dokumentblob, cParameter.enDataType.Binary, dokumentblob.Length));
                     command.Parameters.Add(new cParameter("@Nr", cHelper.VarToInt(row["Nr"])));
                     command.ExecuteNonQuery();
                 }

@@ -31,7 +31,7 @@ namespace PribeRel.Dokumentenverwaltung
         public int DokumentNr { get; set; }
         [IsFeldAttribute(true), DisplayInGrid(Columnname = "ZugriffTyp", ColumnCaption = "Zugrifftyp", Visible = true, VisibleIndex = 1)]
         public string ZugriffTyp { get; set; }
-        [IsFeldAttribute(true), DisplayInGrid(Columnname = "ZugriffAm", ColumnCaption = "Zugriff am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.datetime), DataType(DataType = cParameter.enDataType.datetime)]
+        [IsFeldAttribute(true), DisplayInGrid(Columnname = "ZugriffAm", ColumnCaption = "Zugriff am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime ZugriffAm { get; set; }
         [IsFeldAttribute(true), DisplayInGrid(Columnname = "ZugriffVon", ColumnCaption = "Zugriff von", Visible = true, VisibleIndex = 4)]
         public string ZugriffVon { get; set; }

@@ -240,7 +240,7 @@ namespace PribeRel.Kammerumlage
             {
                 cmd.Parameters.Add(new cParameter("@Startdatum", von));
                 cmd.Parameters.Add(new cParameter("@Enddatum", bis));
-                cmd.Parameters.Add(new cParameter("@HabenkontoSachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Integer));
+                cmd.Parameters.Add(new cParameter("@HabenkontoSachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Eigenverbrauch", false));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", false));
                 if (Provider == cConnection.enProvider.SQLServer)
@@ -262,7 +262,7 @@ namespace PribeRel.Kammerumlage
             {
                 cmd.Parameters.Add(new cParameter("@Startdatum", von));
                 cmd.Parameters.Add(new cParameter("@Enddatum", bis));
-                cmd.Parameters.Add(new cParameter("@SollkontoSachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Integer));
+                cmd.Parameters.Add(new cParameter("@SollkontoSachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Eigenverbrauch", false));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", false));
                 if (Provider == cConnection.enProvider.SQLServer)
@@ -631,7 +631,7 @@ namespace PribeRel.Kammerumlage
                         if (!istStVStNichtFaellig)
                         {
                             cmdVStKonten.Parameters.Add(new cParameter("@Sollkonto", cHelper.VarToInt(row["Nr"])));
-                            cmdVStKonten.Parameters.Add(new cParameter("@EUSTKonto", 10, cParameter.enDataType.Integer));
+                            cmdVStKonten.Parameters.Add(new cParameter("@EUSTKonto", 10, cParameter.enDataType.Number));
                             cmdVStKonten.Parameters.Add(new cParameter("@Bestandskonto", 2));
                             cmdVStKonten.Parameters.Add(new cParameter("@Kreditorenkonto", 12));
                         }

@@ -29,18 +29,18 @@ namespace PribeRel.KoRe
         public string SchabloneGuid { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex= 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]        
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]               
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex= 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]        
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]               
         public string Bezeichnung { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInDropdown (ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible =true, VisibleIndex =2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumnBool)]
-        [DisplayInGrid(ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumnBool)]
+        [DisplayInDropdown (ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible =true, VisibleIndex =2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Automatik { get; set; }
 
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption="geändert am", Columnname="geaendert_am", Visible=false, VisibleIndex=-1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumndate)]
+        [DisplayInGrid(ColumnCaption="geändert am", Columnname="geaendert_am", Visible=false, VisibleIndex=-1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Geaendert_am { get; set; }
 
@@ -51,7 +51,7 @@ namespace PribeRel.KoRe
         /// <summary>
         /// Stored only on SQL Server, where one database holds several clients.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLserver)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
          
         #endregion
@@ -542,7 +542,7 @@ namespace PribeRel.KoRe
         [IsFeldAttribute(true)]
         public string Belegkreis { get; set; }
 
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLserver)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion

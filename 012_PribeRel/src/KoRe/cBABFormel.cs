@@ -29,15 +29,15 @@ namespace PribeRel.KoRe
 		public string Bezeichnung { get; set; }
 
 		[IsFeld(true)]
-		[DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
-		[DataType(DataType = cParameter.enDataType.Datetime)]
+		[DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
+		[DataType(DataType = cParameter.enDataType.DateTime)]
 		public DateTime Geaendert_am { get; set; }
 
 		[IsFeld(true)]
 		[DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "geändert von", Visible = false, VisibleIndex = 3)]
 		public string Geaendert_von { get; set; }
 
-		[IsFeld(true, IsFeldAttribute.enDatabaseType.OnlyPostgreSQL)]
+		[IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
 
 		public List<cBABFormel_Position> Positionen { get; set; }

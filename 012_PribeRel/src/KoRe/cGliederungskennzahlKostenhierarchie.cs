@@ -84,7 +84,7 @@ namespace PribeRel.KoRe
         /// Mandant is optional and marked for the JALROZAFiBu database only; on SQL Server it
         /// scopes lookups to one client.
         /// </summary>
-        [IsFeld(true, IsFeld.enDatabaseType.JALROZAFiBu, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion

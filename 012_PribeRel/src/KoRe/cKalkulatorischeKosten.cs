@@ -94,7 +94,7 @@ namespace PribeRel.KoRe
         [DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "Geändert von", Visible = true, VisibleIndex = 4)]
         public string Geaendert_von { get; set; }
 
-        [IsFeld(true, IsFeld.enDatabaseType.JALROZAFiBu, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

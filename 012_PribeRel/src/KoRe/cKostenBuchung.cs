@@ -53,9 +53,9 @@ namespace PribeRel.KoRe
 		public int? BuchungNr { get; set; }
 		[IsFeld(true)]
 		public int? SplitNr { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Belegdatum", Columnname = "Belegdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortOrder = cGridDisplayColumn.enSortOrder.ab, SortIndex = 0)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Belegdatum", Columnname = "Belegdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortOrder = cGridDisplayColumn.enSortOrder.Descending, SortIndex = 0)]
 		public DateTime? Belegdatum { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Stapelbuchung", Columnname = "Stapel", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Stapelbuchung", Columnname = "Stapel", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
 		public bool Stapel { get; set; }
 		[IsFeld(true)]
 		public int? SchabloneNr { get; set; }
@@ -85,23 +85,23 @@ namespace PribeRel.KoRe
 		public int? HabenkontoSachkontoart { get; set; }
 		[IsFeld(true)]
 		public int? HabenkontoGemeinkostenart { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Decimal, Nachkommastellen = 2)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
 		public double Betrag { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DatumUhrzeit), DataType(DataType = cParameter.enDataType.Text)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime), DataType(DataType = cParameter.enDataType.Text)]
 		public DateTime Geaendert_am { get; set; }
 		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", Visible = true, VisibleIndex = 11)]
 		public string Geaendert_von { get; set; }
 		[IsFeld(true)]
 		public string Anmerkung { get; set; }
-		[IsFeld(true), DisplayInGrid(Columnname = "KoReBelegdatum", ColumnCaption = "KoRe-Belegdatum", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortOrder = cGridDisplayColumn.enSortOrder.ab, SortIndex = 0, Visible = true, VisibleIndex = 2)]
+		[IsFeld(true), DisplayInGrid(Columnname = "KoReBelegdatum", ColumnCaption = "KoRe-Belegdatum", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortOrder = cGridDisplayColumn.enSortOrder.Descending, SortIndex = 0, Visible = true, VisibleIndex = 2)]
 		public DateTime? KoReBelegdatum { get; set; }
 		/// <summary>
 		/// Mandant and Wirtschaftsjahr exist only in the SQL Server table. The MDB schema has
 		/// neither column.
 		/// </summary>
-		[IsFeld(true, databaseType: IsFeldAttribute.enDatabaseType.IsSQL)]
+		[IsFeld(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
-		[IsFeld(true, databaseType: IsFeldAttribute.enDatabaseType.IsSQL)]
+		[IsFeld(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Wirtschaftsjahr { get; set; }
 		public List<cKostenBuchungPosition> Positionen { get; set; }
 
@@ -367,7 +367,7 @@ namespace PribeRel.KoRe
 			{
 				// The SELECT must return the key column Nr so the command builder can generate the
 				// UPDATE used by da.Update.
-				cmd.Parameters.Add(new cParameter("@Nr", kostenstelleNr, cParameter.enDataType.Decimal));
+				cmd.Parameters.Add(new cParameter("@Nr", kostenstelleNr, cParameter.enDataType.Number));
 
 				if (Provider == cConnection.enProvider.SQLServer)
 				{
@@ -461,7 +461,7 @@ namespace PribeRel.KoRe
 
 			using (cCommand cmd = new cCommand(sqlstring, conn, transaction))
 			{
-				cmd.Parameters.Add(new cParameter("@Nr", kostentraegerNr, cParameter.enDataType.Decimal));
+				cmd.Parameters.Add(new cParameter("@Nr", kostentraegerNr, cParameter.enDataType.Number));
 
 				if (Provider == cConnection.enProvider.SQLServer)
 				{

@@ -53,7 +53,7 @@ namespace PribeRel.KoRe
 		public double Gesamt { get; set; }
 
 		[IsFeld(true)] 
-		[DataType(DataType = cParameter.enDataType.DateTime), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, VisibleIndex = 2, Visible = false)]
+		[DataType(DataType = cParameter.enDataType.DateTime), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, VisibleIndex = 2, Visible = false)]
 		public DateTime Geaendert_am { get; set; }
 
 		[IsFeld(true)] [DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "geändert von", VisibleIndex = 3, Visible = false)]

@@ -32,7 +32,7 @@ namespace PribeRel.KoRe
 		/// two decimals.
 		/// </summary>
 		[IsFeld(true)]
-		[DisplayInGrid(Columnname = "Wert", ColumnCaption = "Wert", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, VisibleIndex = 2, Nachkommastellen = 2)]
+		[DisplayInGrid(Columnname = "Wert", ColumnCaption = "Wert", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, VisibleIndex = 2, Nachkommastellen = 2)]
 		public double Wert { get; set; }
 
 		/// <summary>

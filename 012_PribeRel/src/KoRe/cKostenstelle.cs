@@ -51,30 +51,30 @@ namespace PribeRel.KoRe
         /// Shown as DisplayMember and sorted ascending in lists. It must be unique, per Mandant on
         /// the server.
         /// </summary>
-        [IsFeld]
+        [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         [DisplayInGrid(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Nummer { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Kuerzel", ColumnCaption = "Kürzel", Visible = true, VisibleIndex = 2)]
         [DisplayInGrid(Columnname = "Kuerzel", ColumnCaption = "Kürzel", Visible = true, VisibleIndex = 2)]
         public string Kuerzel { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 3)]
         [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 3)]
         public string Bezeichnung { get; set; }
         
-        [IsFeld]
+        [IsFeld(true)]
         public int? GKZ { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public int? Art { get; set; }
 
 
-        [IsFeld]
-        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Saldo_beibehalten { get; set; }
 
         /// <summary>
@@ -93,43 +93,43 @@ namespace PribeRel.KoRe
 
         public double Stapelbuchung_Haben { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "Anmerkung", Columnname = "Anmerkung", Visible = false, VisibleIndex = -1)]
         public string Anmerkung { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public int? BAB_Position { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public bool BAB_Anzeigen { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public int? BAB_Breite { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public int BAB_Berechnungsart { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public string BAB_Bezeichnung { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public double BAB_Wert { get; set; }
 
-        [IsFeld]
+        [IsFeld(true)]
         public int BAB_Formel { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
-        [IsFeld()]
+        [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", Visible = false, VisibleIndex = -1)]
         public string Geaendert_von { get; set; }
 
-        [IsFeld()]
-        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
-        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true)]
+        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Inaktiv { get; set; }
 
         /// <summary>

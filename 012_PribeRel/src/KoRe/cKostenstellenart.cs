@@ -43,11 +43,11 @@ namespace PribeRel.KoRe
         /// places.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Spaltenposition", ColumnCaption = "Spaltenposition", Visible = true, VisibleIndex = 2, Nachkommastellen = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl)]
+        [DisplayInGrid(Columnname = "Spaltenposition", ColumnCaption = "Spaltenposition", Visible = true, VisibleIndex = 2, Nachkommastellen = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric)]
         public int Spaltenposition { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -55,7 +55,7 @@ namespace PribeRel.KoRe
         [DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "geändert von", Visible = true, VisibleIndex = 4)]
         public string Geaendert_von { get; set; }
 
-        [IsFeld(true, enDatabaseType.Beide)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

@@ -31,8 +31,8 @@ namespace PribeRel.KoRe
 
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
-        [DisplayInGrid(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
+        [DisplayInDropdown(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Nummer { get; set; }
 
         [IsFeld(true)]
@@ -49,7 +49,7 @@ namespace PribeRel.KoRe
         public int? GKZ { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
+        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Saldo_beibehalten { get; set; }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace PribeRel.KoRe
         public string Anmerkung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DATE)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -77,15 +77,15 @@ namespace PribeRel.KoRe
         public string Geaendert_von { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
-        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
+        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Inaktiv { get; set; }
 
         /// <summary>
         /// This column exists only in the SQL Server table, matching the CREATE TABLE statements
         /// below.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.ONLY_SQLSERVER)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         /// <summary>
         /// This is not a database field. It selects which fiscal year's balances are loaded and

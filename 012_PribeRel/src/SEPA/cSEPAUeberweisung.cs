@@ -42,7 +42,7 @@ namespace PribeRel.SEPA
         /// <summary>
         /// Buchungdatum
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Datum)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? Buchungdatum { get; set; }
 
         /// <summary>
@@ -61,8 +61,8 @@ namespace PribeRel.SEPA
         /// Bezeichnung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "SEPABezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.aufsteigend)]
-        [DisplayInGrid(Columnname = "SEPABezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.aufsteigend)]
+        [DisplayInDropdown(Columnname = "SEPABezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "SEPABezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace PribeRel.SEPA
         /// <summary>
         /// Gesamtbetrag
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Currency)]
-        [DisplayInDropdown(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl, Nachkommastellen = 2)]
-        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl, Nachkommastellen = 2)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.FloatingPointNumber)]
+        [DisplayInDropdown(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Gesamtbetrag { get; set; }
 
         /// <summary>
@@ -91,28 +91,28 @@ namespace PribeRel.SEPA
         /// Exportiert
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Exportiert", ColumnCaption = "Exportiert", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Check)]
+        [DisplayInGrid(Columnname = "Exportiert", ColumnCaption = "Exportiert", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Exportiert { get; set; }
 
         /// <summary>
         /// Durchfuehrungsdatum
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Datum)]
-        [DisplayInGrid(Columnname = "Durchfuehrungsdatum", ColumnCaption = "Durchführungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Date)]
+        [DisplayInGrid(Columnname = "Durchfuehrungsdatum", ColumnCaption = "Durchführungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime Durchfuehrungsdatum { get; set; }
 
         /// <summary>
         /// sofort_durchfuehren
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "sofort_durchfuehren", ColumnCaption = "sofort durchführen", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Check)]
+        [DisplayInGrid(Columnname = "sofort_durchfuehren", ColumnCaption = "sofort durchführen", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool sofort_durchfuehren { get; set; }
 
         /// <summary>
         /// Exportdatum
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Datum)]
-        [DisplayInGrid(Columnname = "Exportdatum", ColumnCaption = "Exportdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Date)]
+        [DisplayInGrid(Columnname = "Exportdatum", ColumnCaption = "Exportdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Exportdatum { get; set; }
 
         /// <summary>
@@ -145,14 +145,14 @@ namespace PribeRel.SEPA
         /// <summary>
         /// geaendert_am
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.DatumZeit)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DatumZeit)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         /// <summary>
         /// Einzug Fälligkeitsdatum
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Datum)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? Einzug_Faelligkeitsdatum { get; set; }
 
         /// <summary>
@@ -200,8 +200,8 @@ namespace PribeRel.SEPA
         /// <summary>
         /// AuftragsartBezeichnung
         /// </summary>
-        [DisplayInDropdown(Columnname = "AuftragsartBezeichnung", ColumnCaption = "Auftragsart", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.absteigend)]
-        [DisplayInGrid(Columnname = "AuftragsartBezeichnung", ColumnCaption = "Auftragsart", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.absteigend)]
+        [DisplayInDropdown(Columnname = "AuftragsartBezeichnung", ColumnCaption = "Auftragsart", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
+        [DisplayInGrid(Columnname = "AuftragsartBezeichnung", ColumnCaption = "Auftragsart", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
         public string AuftragsartBezeichnung { get; set; }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace PribeRel.SEPA
         /// <summary>
         /// Mandant
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLSERVER)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

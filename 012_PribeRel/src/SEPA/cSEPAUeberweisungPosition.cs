@@ -66,7 +66,7 @@ namespace PribeRel.SEPA
         /// Stored as float or Double, so amounts carry binary rounding; the grid shows them with 2
         /// decimals.
         /// </summary>
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Decimal, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Betrag { get; set; }
 
         [IsFeld(true)]
@@ -81,10 +81,10 @@ namespace PribeRel.SEPA
         /// <summary>
         /// The nullable booking fields are written as DBNULL when unset, not as 0.
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Int)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Number)]
         public int? Buchungnr { get; set; }
 
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Int)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Number)]
         public int? BuchungSplitnr { get; set; }
 
         [IsFeld(true), DataType(DataType = cParameter.enDataType.DateTime)]
@@ -94,7 +94,7 @@ namespace PribeRel.SEPA
         /// Any value, 0 included, marks the line as a direct debit and makes Mandatreferenz
         /// required in ValidateObject.
         /// </summary>
-        [IsFeld(true), DataType(DataType = cParameter.enDataType.Int)]
+        [IsFeld(true), DataType(DataType = cParameter.enDataType.Number)]
         public int? Einzugsart { get; set; }
 
         [IsFeld(true)]

@@ -393,9 +393,9 @@ namespace PribeRel.StatistikAustria
                                              "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Habenkonto=@Habenkonto " +
                                              "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 habenSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -404,9 +404,9 @@ namespace PribeRel.StatistikAustria
                                                          "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Sollkonto=@Sollkonto " +
                                                          "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 sollSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -415,9 +415,9 @@ namespace PribeRel.StatistikAustria
                                                           "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Sollkonto=@Sollkonto " +
                                                          "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 endSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -427,9 +427,9 @@ namespace PribeRel.StatistikAustria
                                          "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Habenkonto=@Habenkonto " +
                                          "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 // This sum of haben postings on an expense account is subtracted from the soll
@@ -445,9 +445,9 @@ namespace PribeRel.StatistikAustria
                                               "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Sollkonto=@Sollkonto " +
                                               "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     vstSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -456,9 +456,9 @@ namespace PribeRel.StatistikAustria
                                               "WHERE Konten.Sachkontoart=@Sachkontoart AND Buchungen.Habenkonto=@Habenkonto " +
                                               "AND Buchungen.Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     nichtAbzVSTSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -490,7 +490,7 @@ namespace PribeRel.StatistikAustria
                                           "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -517,7 +517,7 @@ namespace PribeRel.StatistikAustria
                              "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -573,7 +573,7 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 habenSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -595,7 +595,7 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 sollSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -1432,7 +1432,7 @@ namespace PribeRel.StatistikAustria
                                                  "WHERE Habenkonto=@Habenkonto AND Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Habenkonto", PflichtkontoErgebnisvortrag));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     habenSumme = cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -1441,7 +1441,7 @@ namespace PribeRel.StatistikAustria
                                                   "WHERE Sollkonto=@Sollkonto AND Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Sollkonto", PflichtkontoErgebnisvortrag));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.eInt));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     sollSumme = cHelper.VarToDbl(cmd.ExecuteScalar());

@@ -132,7 +132,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Mandant.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Mandant.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         public cStatAustriaKontenzuweisung(string connectionstring, cConnection.enProvider provider)

@@ -218,7 +218,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Mandant.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Wirtschaftsjahr.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
 

@@ -38,8 +38,8 @@ namespace PribeRel.UVA
 		public int Nr { get; set; }
 
 		[IsFeldAttribute(true)]
-		[DisplayInDropdown(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
-		[DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
+		[DisplayInDropdown(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
+		[DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending)]
 		public DateTime Datum { get; set; }
 
 		[IsFeldAttribute(true)]
@@ -79,7 +79,7 @@ namespace PribeRel.UVA
 		/// Declared as int for the database because of the nullable type. Only SQL Server has this
 		/// column, and there it is NOT NULL.
 		/// </summary>
-		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Int)]
+		[IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
 
 

@@ -102,7 +102,7 @@ namespace PribeRel.UVA
         /// <summary>
         /// Nullable in code, with the database type given explicitly as Int.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>

@@ -597,7 +597,7 @@ namespace PribeRel.UVA
                                         // Here the value is passed as an explicit integer so that
                                         // the comparison with the converted Sachkontoart column
                                         // matches.
-                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode(), cParameter.enDataType.DTInteger));
+                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode(), cParameter.enDataType.Number));
                                         command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
                                     }

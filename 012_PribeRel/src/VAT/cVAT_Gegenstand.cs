@@ -48,10 +48,10 @@ namespace PribeRel.VAT
         /// Mandant and Wirtschaftsjahr are nullable here, but only the non-MSSQL table has these
         /// columns, and there they are NOT NULL.
         /// </summary>
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
         public enum enValidation
