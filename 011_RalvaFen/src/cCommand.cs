@@ -192,6 +192,8 @@ namespace RalvaFen
                     return DbType.Date;
                 case cParameter.enDataType.DateTime:
                     return DbType.DateTime;
+                case cParameter.enDataType.DateOLEDB:
+                    return DbType.DateTime;
                 case cParameter.enDataType.FloatingPointNumber:
                     return DbType.Double;
                 case cParameter.enDataType.Memo:

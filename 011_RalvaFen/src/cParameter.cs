@@ -10,7 +10,7 @@ namespace RalvaFen
             /// <summary>
             /// Default means no DbType is set, leaving the provider to infer it from the value.
             /// </summary>
-            Default, Text, Bool, Date, DateTime, Memo, Number, FloatingPointNumber, Binary
+            Default, Text, Bool, Date, DateTime, Memo, Number, FloatingPointNumber, Binary, DateOLEDB
         }
         public string Parametername { get; set; }
         public object Parametervalue { get; set; }

@@ -29,8 +29,16 @@ namespace QuavoLix.Core
             this.Datenbanktyp = datenbanktyp;
         }
 
+        public IsFeldAttribute(bool isFeld = true, enDatabaseType databaseType = enDatabaseType.All, bool isAutoWert = false)
+        {
+            this.IsFeld = isFeld;
+            this.Datenbanktyp = databaseType;
+            this.IsAutoWert = isAutoWert;
+        }
+
         public bool IsFeld { get; set; }
         public enDatabaseType Datenbanktyp { get; set; }
+        public bool IsAutoWert { get; set; }
 
         /// <summary>
         /// All is the first member and so also the default value of this enum.
@@ -52,9 +60,9 @@ namespace QuavoLix.Core
         /// The flag is stored as given, so marking a property with false leaves IsPrimaryKey false
         /// even though the attribute is present.
         /// </summary>
-        public IsPrimaryKeyAttribute(bool isPrimaryKey)
+        public IsPrimaryKeyAttribute(bool istPrimaryKey)
         {
-            this.IsPrimaryKey = isPrimaryKey;
+            this.IsPrimaryKey = istPrimaryKey;
         }
 
         public bool IsPrimaryKey { get; set; }

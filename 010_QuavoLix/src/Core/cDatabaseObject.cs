@@ -1,5 +1,7 @@
+#if DEVEXPRESS
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
+#endif
 using Newtonsoft.Json;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -131,9 +133,60 @@ namespace QuavoLix.Core
 		#region Methoden
 		/// <param name="conn">Datenbankverbindung die verwendet werden soll</param>
 		/// <param name="trans">Transaktion in der diese Aktion ausgeführt wird</param>
-		public abstract bool UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version);
+		public virtual bool UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version)
+		{
+			return true;
+		}
 
-		public abstract object ValidateObject();
+		public virtual object ValidateObject()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Erstellt die Datenbanktabelle des Objektes aus seinen Feldern
+		/// </summary>
+		/// <param name="conn">Datenbankverbindung die verwendet werden soll</param>
+		public virtual void DatenbanktabelleErstellen(cConnection conn)
+		{
+			if (primaryKeys == null)
+			{
+				getPrimaryKeys();
+			}
+			StringBuilder query = new StringBuilder();
+			query.Append("CREATE TABLE [" + Tabellenname + "] (");
+			foreach (PropertyInfo property in properties)
+			{
+				object[] attribs = property.GetCustomAttributes(typeof(IsFeldAttribute), true);
+				if (attribs.Count() == 0 || !((IsFeldAttribute)attribs[0]).IsFeld)
+				{
+					continue;
+				}
+				IsFeldAttribute.enDatabaseType datenbanktyp = ((IsFeldAttribute)attribs[0]).Datenbanktyp;
+				if (datenbanktyp == IsFeldAttribute.enDatabaseType.Access && Provider != cConnection.enProvider.Access ||
+					datenbanktyp == IsFeldAttribute.enDatabaseType.SQLServer && Provider != cConnection.enProvider.SQLServer)
+				{
+					continue;
+				}
+				cDatabasePrimaryKey pk = primaryKeys.Where(x => x.PropertyName.Equals(property.Name)).FirstOrDefault();
+				query.Append("[" + property.Name + "] " + datenbankFeldtyp(property.PropertyType, pk != null && pk.AutoWert, Provider));
+				if (pk != null)
+				{
+					query.Append(" NOT NULL");
+				}
+				query.Append(", ");
+			}
+			if (primaryKeys.Count > 0)
+			{
+				query.Append("PRIMARY KEY (" + string.Join(", ", primaryKeys.Select(x => "[" + x.PropertyName + "]")) + "), ");
+			}
+			query = query.Remove(query.Length - 2, 2);
+			query.Append(")");
+			using (cCommand cmd = new cCommand(query.ToString(), conn))
+			{
+				cmd.ExecuteNonQuery();
+			}
+		}
 
 		public object Clone()
 		{
@@ -219,7 +272,7 @@ namespace QuavoLix.Core
 					// A field is read or written only if its attribute names no database type or
 					// names the provider in use. This same check is used for load, insert and
 					// update.
-					if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.None ||
+					if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.All ||
 						((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.Access &&
 						Provider == cConnection.enProvider.Access ||
 						((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.SQLServer &&
@@ -325,7 +378,7 @@ namespace QuavoLix.Core
 		/// <param name="transaction">Eine Transaction die verwendet werden soll / optional</param>
 		/// <param name="gridview">Wenn das GridView übergeben wird wird nach dem Speichern automatisch selektiert/aktualisiert</param>
 		/// <returns></returns>
-		public virtual bool SaveToDB(cConnection conn, DbTransaction transaction = null, object gridview = null)
+		public virtual bool SaveToDB(cConnection conn = null, DbTransaction transaction = null, object gridview = null)
 		{
 			List<PropertyInfo> felder = new List<PropertyInfo>();
 			// The primary keys are read again on every save, so the WHERE values match the current
@@ -390,7 +443,7 @@ namespace QuavoLix.Core
 						if (attribs.Count() > 0)
 						{
 							bool processFeld = false;
-							if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.None ||
+							if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.All ||
 								((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.Access && 
 								Provider == cConnection.enProvider.Access || 
 								((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.SQLServer && 
@@ -434,7 +487,7 @@ namespace QuavoLix.Core
 						if (attribs.Count() > 0)
 						{
 							bool processFeld = false;
-							if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.None || 
+							if (((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.All || 
 								((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.Access &&
 								Provider == cConnection.enProvider.Access || 
 								((IsFeldAttribute)attribs[0]).Datenbanktyp == IsFeldAttribute.enDatabaseType.SQLServer && 
@@ -488,7 +541,7 @@ namespace QuavoLix.Core
 					{
 						if (attribs.Count() > 0)
 						{
-							if (((DataTypeAttribute)attribs[0]).DataType == cParameter.enDataType.Blob)
+							if (((DataTypeAttribute)attribs[0]).DataType == cParameter.enDataType.Binary)
 							{
 								cmd.Parameters.Add(new cParameter(name, SqlBinary.Null));
 							}
@@ -593,6 +646,7 @@ namespace QuavoLix.Core
 		/// <param name="grid">Ein GridControl oder ein GridLookUpEdit welches dieses Objekt oder die Datenbanktabelle zum Objekt anzeigt</param>
 		public virtual void UpdateGridView(bool geladen, object grid = null)
 		{
+#if DEVEXPRESS
 			GridControl gridControl = null;
 			GridLookUpEdit gridLookUp = null;
 			ucDatabaseObjectListGridView gridView = null;
@@ -687,6 +741,7 @@ namespace QuavoLix.Core
 			}
 			// Scrolls the focused row into view in every branch.
 			gridView.MakeRowVisible(gridView.FocusedRowHandle, false);
+#endif
 		}
 
 		/// <summary>
@@ -971,7 +1026,7 @@ namespace QuavoLix.Core
 		/// <param name="orderby">Orderby Anweisung die Verwendet werden soll</param>
 		/// <param name="parameter">Parameter die im SQL benutzt werden sollen</param>
 		/// <returns>DataTable welche die entsprechenden Spalten des Objektes enthält (anzeigbar im GridView)</returns>
-		public virtual DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
+		public virtual DataTable TableView(string where = "", string orderby = "", List<cParameter> parameter = null)
 		{
 			return tableViewData(where, orderby, parameter);
 		}
@@ -1038,6 +1093,34 @@ namespace QuavoLix.Core
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Ermittelt den Spaltentyp zum Typ eines Properties für den angegebenen Datenbankprovider
+		/// </summary>
+		private static string datenbankFeldtyp(Type typ, bool autoWert, cConnection.enProvider provider)
+		{
+			typ = Nullable.GetUnderlyingType(typ) ?? typ;
+			bool access = provider == cConnection.enProvider.Access;
+			if (autoWert)
+				return access ? "COUNTER" : "int IDENTITY(1,1)";
+			if (typ == typeof(int))
+				return access ? "Long" : "int";
+			if (typ == typeof(short) || typ == typeof(byte))
+				return access ? "Short" : "smallint";
+			if (typ == typeof(long))
+				return access ? "Decimal(19,0)" : "bigint";
+			if (typ == typeof(bool))
+				return "Bit";
+			if (typ == typeof(double) || typ == typeof(float))
+				return access ? "Double" : "float";
+			if (typ == typeof(decimal))
+				return access ? "Currency" : "money";
+			if (typ == typeof(DateTime))
+				return "DateTime";
+			if (typ == typeof(byte[]))
+				return access ? "LongBinary" : "varbinary(max)";
+			return access ? "LongText" : "nvarchar(max)";
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using RalvaFen;
 using QuavoLix.UI.Grid;
-using DevExpress.Data.Filtering;
 
 namespace QuavoLix.Core
 {
