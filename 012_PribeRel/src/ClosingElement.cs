@@ -245,9 +245,9 @@ namespace PribeRel
             if (buchungstext.IndexOf("%Meldetra Firmenname%") >= 0)
             {
                 int? kontoNr = null;
-                if (zeile.Sollkonto_Sachkontoart == MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto || zeile.Sollkonto_Sachkontoart == MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
+                if (zeile.Sollkonto_Sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto || zeile.Sollkonto_Sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
                     kontoNr = zeile.Sollkonto_Nr;
-                else if (zeile.Habenkonto_Sachkontoart == MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto || zeile.Habenkonto_Sachkontoart == MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
+                else if (zeile.Habenkonto_Sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto || zeile.Habenkonto_Sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
                     kontoNr = zeile.Habenkonto_Nr;
                 if (kontoNr.HasValue)
                 {

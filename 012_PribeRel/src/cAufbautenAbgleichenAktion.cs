@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using QuavoLix;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel
 {

@@ -1,5 +1,5 @@
 using RalvaFen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using MiscFunc;
 
 namespace PribeRel
 {

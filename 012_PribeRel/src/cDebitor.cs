@@ -476,11 +476,11 @@ namespace PribeRel
             // appended with AND. orderby must likewise include its leading " ORDER BY ".
             if (!String.IsNullOrEmpty(where))
             {
-                strsql = strsql + where + " AND Konten.Sachkontoart = " + MIVIZA_Win1AFiBu.GetStringSachkontoart(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
+                strsql = strsql + where + " AND Konten.Sachkontoart = " + SMST_Win1AFiBu.GetStringSachkontoart(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
             }
             else
             {
-                strsql = strsql + " WHERE Konten.Sachkontoart=" + MIVIZA_Win1AFiBu.GetStringSachkontoart(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
+                strsql = strsql + " WHERE Konten.Sachkontoart=" + SMST_Win1AFiBu.GetStringSachkontoart(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
             }
             if (!String.IsNullOrEmpty(orderby))
             {

@@ -1,6 +1,6 @@
 using System;
 
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using QuavoLix.Core;
 

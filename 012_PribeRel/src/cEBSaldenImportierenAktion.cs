@@ -7,7 +7,7 @@ using System.IO;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using PribeRel;
 using PribeRel.Buchen;

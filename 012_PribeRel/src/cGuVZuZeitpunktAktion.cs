@@ -1,4 +1,3 @@
-using QuavoLix.Finanzbuchhaltung.Buchungen.Buchung;
 using RalvaFen;
 using QuavoLix.Core;
 using System;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Collections.Specialized;
-using RalvaFen.Infrastucture;
 using System.Data.Common;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,3 @@
-using QuavoLix.Base;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;

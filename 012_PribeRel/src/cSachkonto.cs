@@ -346,7 +346,7 @@ namespace PribeRel
 
                 // Only USt==0 is rejected. A null USt satisfies neither == 0 nor the checks
                 // further down that need a loaded rate.
-                if (this.USt == 0 && (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.EX || this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.IMP))
+                if (this.USt == 0 && (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.EX || this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.IMP))
                 {
                     return enValidation.KeineUSt;
                 }
@@ -364,7 +364,7 @@ namespace PribeRel
                     {
                         // An expense account may not use a rate of this type when its rate is
                         // zero.
-                        if (this.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.AUFWANDSKONTO && ust.Typ == (int)MIVIZA_Win1AFiBu.EnumUST_TYP.BAUTH_AUFW_KTO && ust.Satz == 0)
+                        if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.AUFWANDSKONTO && ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.BAUTH_AUFW_KTO && ust.Satz == 0)
                         {
                             return enValidation.AufwandKontoMitBauleistung;
                         }
@@ -373,21 +373,21 @@ namespace PribeRel
 
                 // An account of type IMP needs a VSt booking account unless its tax key is of type
                 // MATCH. Both null and 0 count as "not set" through VarToInt.
-                if (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.IMP && ust != null && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.MATCH && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.IMP && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.MATCH && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinVStKonto;
                 }
 
                 // An account of type EX needs a USt booking account unless its tax key is of type
                 // MATCH or NULLTARIF.
-                if (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.EX && ust != null && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.MATCH && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.NULLTARIF && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.EX && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.MATCH && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.NULLTARIF && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinUStKonto;
                 }
 
                 // Only Waehrungennr == 0 is rejected. A null currency number does not equal 0, so
                 // it passes this check.
-                if (this.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.BESTANDSKONTO && this.Fremdwaehrung == true && this.Waehrungennr == 0)
+                if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.BESTANDSKONTO && this.Fremdwaehrung == true && this.Waehrungennr == 0)
                 {
                     return enValidation.KeineWaehrung;
                 }
@@ -410,7 +410,7 @@ namespace PribeRel
                 {
                     // A collective account (either kind) may not change its type while personal
                     // accounts still point to it through DBKontoNr.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_D || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_K)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_D || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_K)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -429,7 +429,7 @@ namespace PribeRel
 
                     // A creditor account may not become another type while creditor open items
                     // still reference it.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO && this.Sachkontoart != (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO && this.Sachkontoart != (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO)
                     {
                         //OP prüfen
                         using (cCommand cmd = new cCommand("SELECT COUNT(Nr) FROM Kreditoren_OP WHERE Kontonummer=@KontoNr", conn))
@@ -449,7 +449,7 @@ namespace PribeRel
                     // A USt account may not change its type while other accounts still name it as
                     // their USt booking account. The VSt block below mirrors this for VSt
                     // accounts.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_3)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -466,7 +466,7 @@ namespace PribeRel
                         }
                     }
 
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_3)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -756,11 +756,11 @@ namespace PribeRel
                         cmd.Parameters.AddRange(parameter);
                     }
 
-                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.DEBITORENKONTO));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.DEBITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
                     // The same value is bound twice under two names, so the text stays valid on
                     // providers that bind by position.
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
                     cmd.Parameters.Add(new cParameter("@KrediSachkonto", true));
 
                     using (DataTable dt = new DataTable())
@@ -777,16 +777,16 @@ namespace PribeRel
 
                         foreach (DataRow dr in dt.Rows)
                         {
-                            dr["SachkontoartText"] = MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)cHelper.VarToInt(dr["Sachkontoart"]));
+                            dr["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)cHelper.VarToInt(dr["Sachkontoart"]));
                             // A null type or tax type is left empty rather than mapped, since
                             // VarToInt would turn it into 0 and show the text for value 0.
                             if (dr["Konten.Typ"] != DBNull.Value)
                             {
-                                dr["Kontotyp"] = MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)cHelper.VarToInt(dr["Konten.Typ"]));
+                                dr["Kontotyp"] = SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)cHelper.VarToInt(dr["Konten.Typ"]));
                             }
                             if (dr["USt.Typ"] != DBNull.Value)
                             {
-                                dr["UStTyp"] = MIVIZA_Win1AFiBu.GetUStTypBezeichnung((MIVIZA_Win1AFiBu.EnumUST_TYP)cHelper.VarToInt(dr["USt.Typ"]));
+                                dr["UStTyp"] = SMST_Win1AFiBu.GetUStTypBezeichnung((SMST_Win1AFiBu.EnumUST_TYP)cHelper.VarToInt(dr["USt.Typ"]));
                             }
                         }
                         return dt;
@@ -1209,8 +1209,8 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Rechnername", System.Environment.MachineName));
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer));
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.Bezeichnung));
-                cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.Typ)));
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.Sachkontoart)));
+                cmd.Parameters.Add(new cParameter("@Typ", SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)this.Typ)));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)this.Sachkontoart)));
                 cmd.Parameters.Add(new cParameter("@Privatanteil", this.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.Verrechnungskonto_FA, cParameter.enDataType.Bool));
@@ -1352,8 +1352,8 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Rechnername", System.Environment.MachineName));
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.sachkontoObjektGeladen.Kontonummer));
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.sachkontoObjektGeladen.Bezeichnung));
-                cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.sachkontoObjektGeladen.Typ)));
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.sachkontoObjektGeladen.Sachkontoart)));
+                cmd.Parameters.Add(new cParameter("@Typ", SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)this.sachkontoObjektGeladen.Typ)));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)this.sachkontoObjektGeladen.Sachkontoart)));
                 cmd.Parameters.Add(new cParameter("@Privatanteil", this.sachkontoObjektGeladen.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.sachkontoObjektGeladen.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.sachkontoObjektGeladen.Verrechnungskonto_FA, cParameter.enDataType.Bool));

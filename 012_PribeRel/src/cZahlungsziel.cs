@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using QuavoLix.Core;
 
@@ -378,7 +378,7 @@ namespace PribeRel
         /// Zahlungsziel bei allen Konten der entsprechenden Kontenart setzen
         /// </summary>
         /// <param name="sakoArt"></param>
-        public void SetzeZZInKonten(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART sakoArt)
+        public void SetzeZZInKonten(SMST_Win1AFiBu.EnumKONTO_SAKO_ART sakoArt)
         {
             // Writes this Nr into Zahlungszielnr of every account with the given Sachkontoart and
             // replaces any earlier assignment. On SQL Server only accounts of this Mandant change.

@@ -5,7 +5,7 @@ using System.Text;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using QuavoLix.Core;
 

@@ -4,10 +4,6 @@ using System.IO;
 using System.Collections.Specialized;
 
 using RalvaFen;
-using PribeRel.Konstanten;
-using PribeRel.Buchen.Abstimmung;
-using PribeRel.Buchen.Steuer.Umsatzsteuer;
-using PribeRel.Buchen.Steuer.Umsatzsteuer.Aktionen;
 using PribeRel.KoRe;
 
 namespace PribeRel.Buchen

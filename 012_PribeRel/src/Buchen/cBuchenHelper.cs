@@ -1,4 +1,4 @@
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

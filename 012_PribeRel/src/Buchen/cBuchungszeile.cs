@@ -6,7 +6,7 @@ using System.Data;
 using System.Data.Common;
 
 using RalvaFen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.Buchen
 {

@@ -1,6 +1,5 @@
 using RalvaFen;
 
-using ZaldeVel100;
 
 using System;
 using System.Collections.Generic;

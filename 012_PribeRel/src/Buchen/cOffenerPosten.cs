@@ -1,6 +1,6 @@
 using System;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using System.Collections.Generic;
 using System.Data.Common;
 

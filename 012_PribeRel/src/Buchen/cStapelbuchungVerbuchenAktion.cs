@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Collections.Specialized;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using PribeRel.KoRe;
 
 namespace PribeRel.Buchen

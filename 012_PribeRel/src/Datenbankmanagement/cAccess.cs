@@ -1,4 +1,3 @@
-using QuavoLix.Datenbankmanagement.DatabaseManagementMsSqlServerLocal;
 using RalvaFen;
 using System;
 using System.Data.Common;

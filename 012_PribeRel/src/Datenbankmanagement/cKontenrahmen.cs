@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using QuavoLix.DB_Savable;
 using RalvaFen;
 
 namespace PribeRel.Datenbankmanagement {

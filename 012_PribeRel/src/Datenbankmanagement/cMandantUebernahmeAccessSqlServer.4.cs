@@ -6,13 +6,9 @@ using RalvaFen;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using SMSAccountingExport;
 using System.Collections.Specialized;
-using ZaldeVel100.Domain;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using ZaldeVel100.Quero;
-using ZaldeVel100.Bankbuchungen;
 
 namespace PribeRel.Datenbankmanagement
 {

@@ -4,7 +4,6 @@ using System.Data.Common;
 using RalvaFen;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using SMSAccountingExport;
 using System.Linq;
 using System.Data.SqlClient;
 using PribeRel.KoRe;

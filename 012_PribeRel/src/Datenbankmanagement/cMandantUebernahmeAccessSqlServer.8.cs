@@ -1,6 +1,5 @@
 using QuavoLix;
 using RalvaFen;
-using PribeRel.Business_Logic;
 using System;
 using System.Collections.Concurrent;
 using System.Data;

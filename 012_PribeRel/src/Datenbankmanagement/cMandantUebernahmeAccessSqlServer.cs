@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using RALBETOAccountingExport;
 using QuavoLix;
 using RalvaFen;
-using SMSCFiBu;
 
 namespace PribeRel.Datenbankmanagement
 {

@@ -1,11 +1,8 @@
 using Newtonsoft.Json.Linq;
-using QuavoLix.FormRecognition;
 using RalvaFen;
 using PribeRel.AFA;
 using PribeRel.Dokumentenverwaltung;
-using PribeRel.FormRecognition;
 using PribeRel.StatistikAustria;
-using PribeRel.TabellenZugriff;
 using PribeRel.UVA;
 using PribeRel.VAT;
 using System;

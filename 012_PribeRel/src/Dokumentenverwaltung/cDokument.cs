@@ -1,8 +1,5 @@
 using Newtonsoft.Json.Linq;
 using QuavoLix.Core;
-using QuavoLix.defaultDialogs.UI;
-using QuavoLix.defaultForms.Dialog;
-using QuavoLix.UI.Flyout;
 using RalvaFen;
 using System;
 using System.Collections.Generic;

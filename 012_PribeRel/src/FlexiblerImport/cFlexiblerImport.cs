@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using PribeRel.Konstanten;
 using RalvaFen;
 using PribeRel.AFA;
-using JALROZAAccountingDLL;
-using PribeRel.Common;
 using System.Data.Common;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using JALROZAAccountingDLL;
 using RalvaFen;
 using PribeRel.AFA;
 using System;

@@ -1,5 +1,5 @@
 using PribeRel.Buchen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -4,8 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.ComponentModel;
 using RalvaFen;
-using RalvaFen.Interface;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 #endregion
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using RalvaFen;
 using PribeRel.Buchen;
-using SMSAccountingExport;
 
 namespace PribeRel.HOGAST
 {

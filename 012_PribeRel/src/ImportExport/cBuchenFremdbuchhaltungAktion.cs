@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using RALBETOAccountingExport.Export;
 using RALBETOAccountingExport.Schema;
 using RalvaFen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.ImportExport
 {

@@ -7,7 +7,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using SMSAccountingExport;
 
 namespace PribeRel.ImportExport
 {

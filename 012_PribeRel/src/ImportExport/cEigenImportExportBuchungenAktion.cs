@@ -6,11 +6,10 @@ using System.Data.Common;
 using System.Text;
 using System.ComponentModel;
 using System.IO;
-using QuavoLix.Drucken;
 using RalvaFen;
 using PribeRel.Buchen;
 using PribeRel.KoRe;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.ImportExport
 {

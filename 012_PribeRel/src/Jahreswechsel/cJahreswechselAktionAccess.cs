@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Data.Common;
 using RalvaFen;
-using SMSAccountingExport.Datenbank;
 using System.Collections.Specialized;
 using PribeRel.Buchen;
 using System.Data.OleDb;

@@ -256,7 +256,7 @@ namespace PribeRel.KoRe
                                 // A Gemeinkostenart value outside 1 to 3, including 0 from an
                                 // empty column, shows as "nicht definiert".
                                 row["GemeinkostenartText"] = GetGemeinkostenartBezeichnung((enKostenart)JALROZAFiBu_Helper.cHelper.VarToInt(row["Gemeinkostenart"]));
-                                row["SachkontoartText"] = MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)JALROZAFiBu_Helper.cHelper.VarToInt(row["Sachkontoart"]));
+                                row["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)JALROZAFiBu_Helper.cHelper.VarToInt(row["Sachkontoart"]));
                             }
 
                             return ds.Tables[0];

@@ -5,14 +5,13 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using QuavoLix.Core;
-using QuavoLix.Core.Forms;
 using QuavoLix.UI.Grid;
 using RalvaFen;
 using System.Threading.Tasks;
 using System.Data.Common;
 using System.Collections.Specialized;
 using PribeRel.Buchen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.KoRe
 {

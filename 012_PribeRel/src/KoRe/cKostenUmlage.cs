@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
-using QuavoLix.UserAdministration;
 using RalvaFen;
 
 namespace PribeRel.KoRe

@@ -1,6 +1,5 @@
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
-using QuavoLix.UserAdministration;
 using RalvaFen;
 using System;
 using System.Data.Common;

@@ -9,7 +9,7 @@ using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
 using PribeRel.Buchen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.SEPA
 {

@@ -10,10 +10,9 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using SolleMex;
 using Newtonsoft.Json;
 using RalvaFen;
-using static MIVIZA_Win1AFiBu;
+using static SMST_Win1AFiBu;
 
 namespace PribeRel.StatistikAustria
 {

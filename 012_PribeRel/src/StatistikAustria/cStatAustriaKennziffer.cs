@@ -4,7 +4,7 @@ namespace PribeRel.StatistikAustria
 
     using RalvaFen;
 
-    using SMST_Win1AFiBu;
+    using static PribeRel.SMST_Win1AFiBu;
 
     using System.Collections.Generic;
     using System.IO;

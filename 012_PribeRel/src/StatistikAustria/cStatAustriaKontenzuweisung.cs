@@ -4,7 +4,7 @@ namespace PribeRel.StatistikAustria
 
     using RalvaFen;
 
-    using SMST_Win1AFiBu;
+    using static PribeRel.SMST_Win1AFiBu;
 
     /// <summary>
     /// Mapping of one ledger account (Kontonr) to one report code (Gliederung). The uniqueness of a

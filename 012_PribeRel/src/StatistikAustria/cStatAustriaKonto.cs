@@ -1,6 +1,6 @@
 namespace PribeRel.StatistikAustria
 {
-    using SMST_Win1AFiBu;
+    using static PribeRel.SMST_Win1AFiBu;
 
     /// <summary>
     /// One ledger account row with its balances and the report code it falls under.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SMSAccountingExport;
 using System.Reflection;
 using System.Xml;
 using System.Security.AccessControl;

@@ -1,4 +1,3 @@
-using JALROZAAccounting;
 using System;
 using System.IO;
 using System.Linq;

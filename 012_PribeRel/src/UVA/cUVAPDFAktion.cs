@@ -1,4 +1,3 @@
-using JALROZA.Helper;
 using System;
 using System.Collections.Generic;
 
