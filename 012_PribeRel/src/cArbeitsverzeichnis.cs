@@ -1,3 +1,4 @@
+using QuavoLix;
 using Newtonsoft.Json;
 using RalvaFen;
 using System.IO;

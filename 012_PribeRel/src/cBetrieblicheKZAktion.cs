@@ -1,3 +1,4 @@
+using QuavoLix;
 using Newtonsoft.Json.Linq;
 using QuavoLix.Core;
 using RalvaFen;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using static PribeRel.SMST_Win1AFiBu;
 using System;

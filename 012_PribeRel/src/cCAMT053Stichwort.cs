@@ -1,3 +1,4 @@
+using QuavoLix;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;

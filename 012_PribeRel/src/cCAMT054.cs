@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -330,7 +331,7 @@ namespace PribeRel
         /// <param name="bankkonto">Bankkonto</param>
         /// <param name="db">Aktuelle Datenbankverbindung</param>
         /// <returns></returns>
-        public string Verbuchen(int stapelnr, string belegkreis, int bankkonto, bool istversteuerung, bool kleinunternehmer, string systembenutzer, RALBETODatenbank db)
+        public string Verbuchen(int stapelnr, string belegkreis, int bankkonto, bool istversteuerung, bool kleinunternehmer, string systembenutzer, SMSDatenbank db)
         {
             //Kontonummer zuordnen
             int kontonr = ermittleKontoNrAnhandIBAN(db.Conn);

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 
 using static PribeRel.SMST_Win1AFiBu;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using RalvaFen;
 using System;
@@ -37,16 +38,16 @@ namespace PribeRel
         [DisplayInGrid(ColumnCaption = "Nr", Columnname = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true)]
         public int Nr { set; get; }
         [IsFeld(true)]
-        [DisplayInDropdown(ColumnCaption = "Land", Columnname = "Land", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(ColumnCaption = "Land", Columnname = "Land", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(ColumnCaption = "Land", Columnname = "Land", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(ColumnCaption = "Land", Columnname = "Land", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Land { set; get; }
         [IsFeld(true)]
-        [DisplayInDropdown(ColumnCaption = "Nummer", Columnname = "Nummer", Visible = true, VisibleIndex = 2, SortIndex = 2, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(ColumnCaption = "Nummer", Columnname = "Nummer", Visible = true, VisibleIndex = 2, SortIndex = 2, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(ColumnCaption = "Nummer", Columnname = "Nummer", Visible = true, VisibleIndex = 2, SortIndex = 2, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(ColumnCaption = "Nummer", Columnname = "Nummer", Visible = true, VisibleIndex = 2, SortIndex = 2, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public int Nummer { set; get; }
         [IsFeld(true)]
-        [DisplayInDropdown(ColumnCaption = "Dienststelle", Columnname = "Finanzamt", Visible = true, VisibleIndex = 3, SortIndex = 1, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(ColumnCaption = "Dienststelle", Columnname = "Finanzamt", Visible = true, VisibleIndex = 3, SortIndex = 1, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(ColumnCaption = "Dienststelle", Columnname = "Finanzamt", Visible = true, VisibleIndex = 3, SortIndex = 1, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(ColumnCaption = "Dienststelle", Columnname = "Finanzamt", Visible = true, VisibleIndex = 3, SortIndex = 1, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Finanzamt { set; get; }
         [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "Straße", Columnname = "Strasse", Visible = true, VisibleIndex = 4)]

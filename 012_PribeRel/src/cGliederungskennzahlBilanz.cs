@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -35,8 +36,8 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public int GKZNr { get; set; }
         [IsFeld(true)]
         public int GKZ_Auswertung_Typ { get; set; }
@@ -45,13 +46,13 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
         public string Bezeichnung { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Aktiva { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Passiva { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 5, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 5, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true)]

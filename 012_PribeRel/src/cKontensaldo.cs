@@ -1,3 +1,4 @@
+using QuavoLix;
 using System.Data.Common;
 using RalvaFen;
 

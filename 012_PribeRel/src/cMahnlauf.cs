@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -238,24 +239,24 @@ namespace PribeRel
 
                         foreach (DataRow opRow in dtOPsZuMahnen.Rows)
                         {
-                            DateTime? zuletzt_gemahnt = QuavoLix.Core.cHelper.VarToDateNull(opRow["zuletzt_gemahnt"]);
+                            DateTime? zuletzt_gemahnt = QuavoLix.cHelper.VarToDateNull(opRow["zuletzt_gemahnt"]);
                             bool rowZuMahnen = false;
 
-                            switch (QuavoLix.Core.cHelper.VarToInt(opRow["Mahnstufe"]))
+                            switch (QuavoLix.cHelper.VarToInt(opRow["Mahnstufe"]))
                             {
                                 case 0:
                                     // Level 0: first notice only once the item is past due and the
                                     // first interval has run out, counted from due date or from
                                     // value or document date depending on the setting.
-                                    if (QuavoLix.Core.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
+                                    if (QuavoLix.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
                                     {
                                         // Strictly before the dunning date: an item due on the
                                         // dunning date itself is not yet overdue.
-                                        if (QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
+                                        if (QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
                                         {
                                             if (_nettoZahlungszielBeiMahnstufeNull)
                                             {
-                                                if (QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(ErsteMahnungNachTagen) <= datumMahnung)
+                                                if (QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(ErsteMahnungNachTagen) <= datumMahnung)
                                                 {
                                                     mahnungAnListeAnfuegen(opRow, 1);
                                                     rowZuMahnen = true;
@@ -266,16 +267,16 @@ namespace PribeRel
                                                 DateTime? valutaODERBelegdatum = null;
 
                                                 // Value date wins over document date when present.
-                                                if (QuavoLix.Core.cHelper.VarToDateNull(opRow["Valutadatum"]).HasValue)
+                                                if (QuavoLix.cHelper.VarToDateNull(opRow["Valutadatum"]).HasValue)
                                                 {
-                                                    valutaODERBelegdatum = QuavoLix.Core.cHelper.VarToDate(opRow["Valutadatum"]);
+                                                    valutaODERBelegdatum = QuavoLix.cHelper.VarToDate(opRow["Valutadatum"]);
                                                 }
                                                 else
                                                 {
-                                                    valutaODERBelegdatum = QuavoLix.Core.cHelper.VarToDate(opRow["Belegdatum"]);
+                                                    valutaODERBelegdatum = QuavoLix.cHelper.VarToDate(opRow["Belegdatum"]);
                                                 }
 
-                                                if (QuavoLix.Core.cHelper.VarToDate(valutaODERBelegdatum).AddDays(ErsteMahnungNachTagen) <= datumMahnung)
+                                                if (QuavoLix.cHelper.VarToDate(valutaODERBelegdatum).AddDays(ErsteMahnungNachTagen) <= datumMahnung)
                                                 {
                                                     mahnungAnListeAnfuegen(opRow, 1);
                                                     rowZuMahnen = true;
@@ -295,9 +296,9 @@ namespace PribeRel
                                 // Level 1: second notice after the second interval from the last
                                 // dunning date, or from the due date if there is none.
                                 case 1:
-                                    if (QuavoLix.Core.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
+                                    if (QuavoLix.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
                                     {
-                                        if (QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
+                                        if (QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
                                         {
                                             if (zuletzt_gemahnt.HasValue)
                                             {
@@ -307,7 +308,7 @@ namespace PribeRel
                                                     rowZuMahnen = true;
                                                 }
                                             }
-                                            else if (QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(ZweiteMahnungNachTagen) <= datumMahnung)
+                                            else if (QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(ZweiteMahnungNachTagen) <= datumMahnung)
                                             {
                                                 mahnungAnListeAnfuegen(opRow, 2);
                                                 rowZuMahnen = true;
@@ -324,21 +325,21 @@ namespace PribeRel
                                 // Level 2 and up: the next level after the further interval;
                                 // AbMahnstufeNichtMehrMahnen caps the highest level reached.
                                 default:
-                                    if (QuavoLix.Core.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
+                                    if (QuavoLix.cHelper.VarToDbl(opRow["Ausstand"]) > 0)
                                     {
-                                        if(QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
+                                        if(QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]) < datumMahnung)
                                         { 
                                             if (zuletzt_gemahnt.HasValue)
                                             {
                                                 if (zuletzt_gemahnt.Value.AddDays(WeitereMahnungNachTagen) <= datumMahnung)
                                                 {
-                                                    mahnungAnListeAnfuegen(opRow, QuavoLix.Core.cHelper.VarToInt(opRow["Mahnstufe"]) + 1);
+                                                    mahnungAnListeAnfuegen(opRow, QuavoLix.cHelper.VarToInt(opRow["Mahnstufe"]) + 1);
                                                     rowZuMahnen = true;
                                                 }
                                             }
-                                            else if (QuavoLix.Core.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(WeitereMahnungNachTagen) <= datumMahnung)
+                                            else if (QuavoLix.cHelper.VarToDate(opRow["Faelligkeit"]).AddDays(WeitereMahnungNachTagen) <= datumMahnung)
                                             {
-                                                mahnungAnListeAnfuegen(opRow, QuavoLix.Core.cHelper.VarToInt(opRow["Mahnstufe"]) + 1);
+                                                mahnungAnListeAnfuegen(opRow, QuavoLix.cHelper.VarToInt(opRow["Mahnstufe"]) + 1);
                                                 rowZuMahnen = true;
                                             }
                                         }
@@ -356,13 +357,13 @@ namespace PribeRel
                             {
                                 DateTime? buchungsOderValutadatum = null;
 
-                                if (QuavoLix.Core.cHelper.VarToDateNull(opRow["Valutadatum"]).HasValue)
+                                if (QuavoLix.cHelper.VarToDateNull(opRow["Valutadatum"]).HasValue)
                                 {
-                                    buchungsOderValutadatum = QuavoLix.Core.cHelper.VarToDate(opRow["Valutadatum"]);
+                                    buchungsOderValutadatum = QuavoLix.cHelper.VarToDate(opRow["Valutadatum"]);
                                 }
                                 else
                                 {
-                                    buchungsOderValutadatum = QuavoLix.Core.cHelper.VarToDate(opRow["Belegdatum"]);
+                                    buchungsOderValutadatum = QuavoLix.cHelper.VarToDate(opRow["Belegdatum"]);
                                 }
 
                                 // Only items already dated on or before the dunning date are
@@ -370,7 +371,7 @@ namespace PribeRel
                                 if (!rowZuMahnen && buchungsOderValutadatum.Value <= datumMahnung)
                                 {
                                     protokollNichtGemahnteOPs.Append("OP Nummer ");
-                                    protokollNichtGemahnteOPs.Append(QuavoLix.Core.cHelper.VarToString(opRow["OPNummer"]));
+                                    protokollNichtGemahnteOPs.Append(QuavoLix.cHelper.VarToString(opRow["OPNummer"]));
                                     protokollNichtGemahnteOPs.Append(System.Environment.NewLine);
                                 }
                             }
@@ -485,7 +486,7 @@ namespace PribeRel
                    
                     // The net method setting of the client and year is read once and used by every
                     // booking.
-                    datenbank.Nettomethode = QuavoLix.Core.cHelper.VarToBool(cmd.ExecuteScalar());
+                    datenbank.Nettomethode = QuavoLix.cHelper.VarToBool(cmd.ExecuteScalar());
                 }
 
                 foreach (cMahnung mahnung in mahnungen)
@@ -631,12 +632,12 @@ namespace PribeRel
                 {
                     // Runs older than MahnlaeufeAelterMonateLoeschen months before now are purged;
                     // with 0 this means everything before the current moment.
-                    delCmd.Parameters.Add(new cParameter("@MahnlaufDatum", QuavoLix.Core.cHelper.DateOLEDBCompliant(DateTime.Now.AddMonths(MahnlaeufeAelterMonateLoeschen * -1))));
+                    delCmd.Parameters.Add(new cParameter("@MahnlaufDatum", QuavoLix.cHelper.DateOLEDBCompliant(DateTime.Now.AddMonths(MahnlaeufeAelterMonateLoeschen * -1))));
                     delCmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                 }
                 else
                 {
-                    delCmd.Parameters.Add(new cParameter("@MahnlaufDatum", QuavoLix.Core.cHelper.DateOLEDBCompliant(DateTime.Now.AddMonths(MahnlaeufeAelterMonateLoeschen * -1))));
+                    delCmd.Parameters.Add(new cParameter("@MahnlaufDatum", QuavoLix.cHelper.DateOLEDBCompliant(DateTime.Now.AddMonths(MahnlaeufeAelterMonateLoeschen * -1))));
                 }
                 delCmd.ExecuteNonQuery();
             }
@@ -690,7 +691,7 @@ namespace PribeRel
                 // All positions of one notice share one Mahnlauf number; it is the table's current
                 // maximum plus one, read again for each notice, so entries before it must already
                 // be written.
-                int maxMahnlaufNr = QuavoLix.Core.cHelper.VarToInt(cFunction.ErmittleMaxNrZuTabelle(conn, "Mahnlauf", "Nr")) + 1;
+                int maxMahnlaufNr = QuavoLix.cHelper.VarToInt(cFunction.ErmittleMaxNrZuTabelle(conn, "Mahnlauf", "Nr")) + 1;
 
                 foreach (cMahnungPosition pos in mahnung.Positionen)
                 {
@@ -760,7 +761,7 @@ namespace PribeRel
                 // The notice takes the highest level among its positions; credit positions always
                 // carry level 0, so they never raise it.
                 int hoechsteMahnungKnr = (int)mahnung.Positionen.Max(x => x.Mahnstufe);
-                double summeMahnbetrag = QuavoLix.Core.cHelper.Round(mahnung.Positionen.Sum(x=>x.Betrag), 2);
+                double summeMahnbetrag = QuavoLix.cHelper.Round(mahnung.Positionen.Sum(x=>x.Betrag), 2);
 
                 mahnung.Mahnbetrag = summeMahnbetrag;
 
@@ -792,13 +793,13 @@ namespace PribeRel
                             // Each position is rounded to cents before it is summed, so the total
                             // interest can differ by a few cents from interest on the summed
                             // amount.
-                            double zinsen = QuavoLix.Core.cHelper.Round(pos.Betrag * zinssatzJeTag, 2);
+                            double zinsen = QuavoLix.cHelper.Round(pos.Betrag * zinssatzJeTag, 2);
 
-                            mahnung.Verzugszinsen = QuavoLix.Core.cHelper.Round(mahnung.Verzugszinsen + zinsen, 2);
+                            mahnung.Verzugszinsen = QuavoLix.cHelper.Round(mahnung.Verzugszinsen + zinsen, 2);
                         }
                     }
                 }
-                mahnung.Gesamtbetrag = QuavoLix.Core.cHelper.Round(summeMahnbetrag + mahnung.Mahngebuehren + mahnung.Verzugszinsen, 2);
+                mahnung.Gesamtbetrag = QuavoLix.cHelper.Round(summeMahnbetrag + mahnung.Mahngebuehren + mahnung.Verzugszinsen, 2);
                 mahnung.Mahnstufe = hoechsteMahnungKnr;
 
                 // Totals for the log are converted by dividing by the rate; a rate of 0 yields
@@ -892,7 +893,7 @@ namespace PribeRel
                 // With grouping on, all open items of one account go onto the first notice made
                 // for it; since rows come sorted by account and due date, that is the notice of
                 // the earliest due item.
-                mahnung = mahnungen.Find(x => x.Konto == QuavoLix.Core.cHelper.VarToInt(row["Kontonummer"]));
+                mahnung = mahnungen.Find(x => x.Konto == QuavoLix.cHelper.VarToInt(row["Kontonummer"]));
             }
 
             if (mahnung != null)
@@ -904,20 +905,20 @@ namespace PribeRel
             // noch nicht vorhanden - neues Objekt erstellen
             mahnung = new cMahnung(ConnectionString, Provider);
 
-            mahnung.Konto = QuavoLix.Core.cHelper.VarToInt(row["Kontonummer"]);
-            mahnung.Kontonummer = QuavoLix.Core.cHelper.VarToString(row["myKontonummer"]);
+            mahnung.Konto = QuavoLix.cHelper.VarToInt(row["Kontonummer"]);
+            mahnung.Kontonummer = QuavoLix.cHelper.VarToString(row["myKontonummer"]);
             mahnung.Datum = _datumMahnung;
-            mahnung.Firmenname = QuavoLix.Core.cHelper.VarToString(row["Firmenname"]);
-            mahnung.Zusatz = QuavoLix.Core.cHelper.VarToString(row["Zusatz"]);
-            mahnung.Strasse = QuavoLix.Core.cHelper.VarToString(row["Strasse"]);
-            mahnung.Land = QuavoLix.Core.cHelper.VarToString(row["Land"]);
-            mahnung.PLZ = QuavoLix.Core.cHelper.VarToString(row["PLZ"]);
-            mahnung.Ort = QuavoLix.Core.cHelper.VarToString(row["Ort"]);
-            mahnung.EMailadresse = QuavoLix.Core.cHelper.VarToString(row["EMailadresse"]);
-            mahnung.Telefon = QuavoLix.Core.cHelper.VarToString(row["Telefon"]);
-            mahnung.Mobil = QuavoLix.Core.cHelper.VarToString(row["Mobil"]);
-            mahnung.Fax = QuavoLix.Core.cHelper.VarToString(row["Fax"]);
-            string anmerkung = QuavoLix.Core.cHelper.VarToString(row["Anmerkung"]);
+            mahnung.Firmenname = QuavoLix.cHelper.VarToString(row["Firmenname"]);
+            mahnung.Zusatz = QuavoLix.cHelper.VarToString(row["Zusatz"]);
+            mahnung.Strasse = QuavoLix.cHelper.VarToString(row["Strasse"]);
+            mahnung.Land = QuavoLix.cHelper.VarToString(row["Land"]);
+            mahnung.PLZ = QuavoLix.cHelper.VarToString(row["PLZ"]);
+            mahnung.Ort = QuavoLix.cHelper.VarToString(row["Ort"]);
+            mahnung.EMailadresse = QuavoLix.cHelper.VarToString(row["EMailadresse"]);
+            mahnung.Telefon = QuavoLix.cHelper.VarToString(row["Telefon"]);
+            mahnung.Mobil = QuavoLix.cHelper.VarToString(row["Mobil"]);
+            mahnung.Fax = QuavoLix.cHelper.VarToString(row["Fax"]);
+            string anmerkung = QuavoLix.cHelper.VarToString(row["Anmerkung"]);
             if (!string.IsNullOrEmpty(anmerkung))
             {
                 // Notes are cut to 250 characters, presumably the column length in Mahnungen.
@@ -930,17 +931,17 @@ namespace PribeRel
                     mahnung.Anmerkung = anmerkung.Substring(0, 250);
                 }
             }
-            mahnung.Ansprechpartner = QuavoLix.Core.cHelper.VarToString(row["Ansprechpartner"]);
+            mahnung.Ansprechpartner = QuavoLix.cHelper.VarToString(row["Ansprechpartner"]);
             mahnung.Mahnstufe = mahnstufe;
             // Mahnbetrag is a first guess from the first item only; mahnungenDurchrechnen
             // overwrites it with the rounded sum of all positions.
-            mahnung.Mahnbetrag = QuavoLix.Core.cHelper.VarToDbl(row["Ausstand"]);
-            mahnung.Kurs = QuavoLix.Core.cHelper.VarToDbl(row["Kurs"]);
-            mahnung.Waehrungennr = QuavoLix.Core.cHelper.VarToShortNull(row["WaehrungenNr"]);
+            mahnung.Mahnbetrag = QuavoLix.cHelper.VarToDbl(row["Ausstand"]);
+            mahnung.Kurs = QuavoLix.cHelper.VarToDbl(row["Kurs"]);
+            mahnung.Waehrungennr = QuavoLix.cHelper.VarToShortNull(row["WaehrungenNr"]);
 
-            mahnung.Rechnungsnr = QuavoLix.Core.cHelper.VarToString(row["OPNummer"]);
-            mahnung.Rechnungsdatum = QuavoLix.Core.cHelper.VarToDate(row["Belegdatum"]);
-            mahnung.Valutadatum = QuavoLix.Core.cHelper.VarToDateNull(row["Valutadatum"]);
+            mahnung.Rechnungsnr = QuavoLix.cHelper.VarToString(row["OPNummer"]);
+            mahnung.Rechnungsdatum = QuavoLix.cHelper.VarToDate(row["Belegdatum"]);
+            mahnung.Valutadatum = QuavoLix.cHelper.VarToDateNull(row["Valutadatum"]);
 
             mahnung.ZahlungenBeruecksichtigtBis = _zahlungenBeruecksichtigtBis;
             // Payable-by date is set to the dunning date itself.
@@ -967,13 +968,13 @@ namespace PribeRel
             mahnung.Positionen.Add(
             new cMahnungPosition(ConnectionString, Provider)
             {
-                Rechnungsdatum = QuavoLix.Core.cHelper.VarToDate(row["Belegdatum"]),
-                Rechnungsnr = QuavoLix.Core.cHelper.VarToString(row["Belegnummer"]),
-                Valutadatum = QuavoLix.Core.cHelper.VarToDateNull(row["Faelligkeit"]),
-                Betrag = QuavoLix.Core.cHelper.VarToDbl(row["Ausstand"]),
-                Mahnstufe = QuavoLix.Core.cHelper.VarToDbl(row["Ausstand"]) < 0 ? 0 : mahnstufe,
-                Debitoren_OPNr = QuavoLix.Core.cHelper.VarToInt(row["Nr"]),
-                ZuletztGemahnt = QuavoLix.Core.cHelper.VarToDateNull(row["zuletzt_gemahnt"])
+                Rechnungsdatum = QuavoLix.cHelper.VarToDate(row["Belegdatum"]),
+                Rechnungsnr = QuavoLix.cHelper.VarToString(row["Belegnummer"]),
+                Valutadatum = QuavoLix.cHelper.VarToDateNull(row["Faelligkeit"]),
+                Betrag = QuavoLix.cHelper.VarToDbl(row["Ausstand"]),
+                Mahnstufe = QuavoLix.cHelper.VarToDbl(row["Ausstand"]) < 0 ? 0 : mahnstufe,
+                Debitoren_OPNr = QuavoLix.cHelper.VarToInt(row["Nr"]),
+                ZuletztGemahnt = QuavoLix.cHelper.VarToDateNull(row["zuletzt_gemahnt"])
             });
         }
 
@@ -1051,7 +1052,7 @@ namespace PribeRel
                         foreach (DataRow row in ds.Tables[0].Rows)
                         {
                             ListDictionary where = new ListDictionary();
-                            where.Add("Nr", QuavoLix.Core.cHelper.VarToInt(row["Nr"]));
+                            where.Add("Nr", QuavoLix.cHelper.VarToInt(row["Nr"]));
 
                             cMahnung mahnung = new cMahnung(ConnectionString, Provider);
                             mahnung.LoadFromDB(conn, where);
@@ -1109,7 +1110,7 @@ namespace PribeRel
 
                 using (cCommand cmdHistorischeWiederherstellen = new cCommand(sqlHistorischeWiederherstellen, conn))
                 {
-                    letzterMahnlaufDatum = QuavoLix.Core.cHelper.VarToDateNull(cmdHistorischeWiederherstellen.ExecuteScalar());
+                    letzterMahnlaufDatum = QuavoLix.cHelper.VarToDateNull(cmdHistorischeWiederherstellen.ExecuteScalar());
                 }
                 
                 if (letzterMahnlaufDatum != null)
@@ -1156,7 +1157,7 @@ namespace PribeRel
 
                         foreach (DataRow rowMahnlauf in dsMahnlauf.Tables[0].Rows)
                         {
-                            int mahnungenNr = QuavoLix.Core.cHelper.VarToInt(rowMahnlauf["Mahnungennr"]);
+                            int mahnungenNr = QuavoLix.cHelper.VarToInt(rowMahnlauf["Mahnungennr"]);
 
                             //2.te Abfrage in die Tabelle Mahnungenpositionen, mit der Mahnung Nr
                             sql = "SELECT [Position], Debitoren_OPNr, Rechnungsnr, Betrag FROM Mahnungen_Positionen WHERE Mahnungennr=@Mahnungennr";
@@ -1179,8 +1180,8 @@ namespace PribeRel
                                             //holt den Ausstand der op
                                             using (cCommand cmdAusstand = new cCommand(sql, conn))
                                             {
-                                                cmdAusstand.Parameters.Add(new cParameter("@Nr", QuavoLix.Core.cHelper.VarToInt(rowPosition["Debitoren_OPNr"])));
-                                                double ausstand = QuavoLix.Core.cHelper.VarToDbl(cmdAusstand.ExecuteScalar());
+                                                cmdAusstand.Parameters.Add(new cParameter("@Nr", QuavoLix.cHelper.VarToInt(rowPosition["Debitoren_OPNr"])));
+                                                double ausstand = QuavoLix.cHelper.VarToDbl(cmdAusstand.ExecuteScalar());
 
                                                 // Exact comparison: a float residue such as
                                                 // 0.0000001 counts as still open.
@@ -1198,27 +1199,27 @@ namespace PribeRel
 
                                                         if (ErstelleProtokollInhalt != null)
                                                         {
-                                                            ErstelleProtokollInhalt("OP " + QuavoLix.Core.cHelper.VarToString(rowPosition["Rechnungsnr"]) + " aus Mahnungen entfernt da der zugrundeliegende offene Posten ausgeziffert wurde!");
+                                                            ErstelleProtokollInhalt("OP " + QuavoLix.cHelper.VarToString(rowPosition["Rechnungsnr"]) + " aus Mahnungen entfernt da der zugrundeliegende offene Posten ausgeziffert wurde!");
                                                         }
                                                     }
                                                     else
                                                     {
                                                         // sollten mehrere Mahnungenpositionen vorhanden sein, lösche die Position mit der entsprechenden Nr
-                                                        cMahnungPosition position = mahnung.Positionen.Find(x => x.Position == QuavoLix.Core.cHelper.VarToInt(rowPosition["Position"]));
+                                                        cMahnungPosition position = mahnung.Positionen.Find(x => x.Position == QuavoLix.cHelper.VarToInt(rowPosition["Position"]));
                                                         mahnung.Positionen.Remove(position);
 
                                                         // Subtracts the removed amount from
                                                         // GesamtbetragAusstandPositionen; the total loses
                                                         // fees and interest and becomes the same as
                                                         // Mahnbetrag.
-                                                        mahnung.Gesamtbetrag = QuavoLix.Core.cHelper.Round(mahnung.GesamtbetragAusstandPositionen - position.Betrag, 2);
-                                                        mahnung.Mahnbetrag = QuavoLix.Core.cHelper.Round(mahnung.GesamtbetragAusstandPositionen - position.Betrag, 2);
+                                                        mahnung.Gesamtbetrag = QuavoLix.cHelper.Round(mahnung.GesamtbetragAusstandPositionen - position.Betrag, 2);
+                                                        mahnung.Mahnbetrag = QuavoLix.cHelper.Round(mahnung.GesamtbetragAusstandPositionen - position.Betrag, 2);
 
                                                         mahnung.SaveToDB(conn);
 
                                                         if (ErstelleProtokollInhalt != null)
                                                         {
-                                                            ErstelleProtokollInhalt("OP " + QuavoLix.Core.cHelper.VarToString(rowPosition["Rechnungsnr"]) + " aus Mahnungen entfernt da der zugrundeliegende offene Posten ausgeziffert wurde!");
+                                                            ErstelleProtokollInhalt("OP " + QuavoLix.cHelper.VarToString(rowPosition["Rechnungsnr"]) + " aus Mahnungen entfernt da der zugrundeliegende offene Posten ausgeziffert wurde!");
                                                         }
                                                     }
                                                 }

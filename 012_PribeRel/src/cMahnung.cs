@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using QuavoLix.Core;
 using System;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -107,8 +108,8 @@ namespace PribeRel
         /// Bezeichnung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         /// <summary>
@@ -116,7 +117,7 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = true, VisibleIndex = 2,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage1 { get; set; }
 
         /// <summary>
@@ -125,17 +126,17 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = true, VisibleIndex = 3,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto1 { get; set; }
 
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = true, VisibleIndex = 4,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage2 { get; set; }
 
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = true, VisibleIndex = 5,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto2 { get; set; }
 
         /// <summary>
@@ -143,20 +144,20 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = true, VisibleIndex = 6,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int TageNetto { get; set; }
 
         /// <summary>
         /// letzte Änderung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime,
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime,
             Visible = true, VisibleIndex = 7)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Standard,
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Standard,
             Visible = true, VisibleIndex = 8)]
         public string Geaendert_von { get; set; }
 
@@ -165,7 +166,7 @@ namespace PribeRel
         /// read from or written to the database.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Mahnsperre", ColumnCaption = "Mahnsperre", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(Columnname = "Mahnsperre", ColumnCaption = "Mahnsperre", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean Mahnsperre { get; set; }
 
         /// <summary>
@@ -173,11 +174,11 @@ namespace PribeRel
         /// so after a save at most this row carries a flag it has set.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "StandardDebitor", ColumnCaption = "Standard Debitor", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(Columnname = "StandardDebitor", ColumnCaption = "Standard Debitor", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean StandardDebitor { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "StandardKreditor", ColumnCaption = "Standard Kreditor", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(Columnname = "StandardKreditor", ColumnCaption = "Standard Kreditor", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean StandardKreditor { get; set; }
 
         /// <summary>

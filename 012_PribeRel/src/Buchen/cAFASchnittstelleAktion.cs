@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Data;
 using System.IO;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 
 namespace PribeRel.Buchen

@@ -1,4 +1,5 @@
 using static PribeRel.SMST_Win1AFiBu;
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

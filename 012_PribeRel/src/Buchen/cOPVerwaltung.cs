@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 
 
@@ -633,7 +634,7 @@ namespace PribeRel.Buchen
         /// If anything fails, for example the payment-terms query, the document date is returned as
         /// the due date.
         /// </summary>
-        private DateTime faelligkeitErrechnen(cOffenerPosten op, RALBETODatenbank db)
+        private DateTime faelligkeitErrechnen(cOffenerPosten op, SMSDatenbank db)
         {
             try
             {
@@ -663,7 +664,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int hoechsteOPNummer(string tabelle, RALBETODatenbank db)
+        private int hoechsteOPNummer(string tabelle, SMSDatenbank db)
         {
             int result = 0;
             using (cCommand cmd = new cCommand("SELECT MAX(Nr)+1 FROM " + tabelle, db.Conn, this.Transaction))
@@ -879,7 +880,7 @@ namespace PribeRel.Buchen
             offeneposten.Add(op);
         }
 
-        private void zahlungszielinformationenAusPersonenkonto(int personenkonto, RALBETODatenbank db, ref int tage1, ref double skonto1, ref int tage2, ref double skonto2, ref int tagenetto, ref int zahlungszielnr)
+        private void zahlungszielinformationenAusPersonenkonto(int personenkonto, SMSDatenbank db, ref int tage1, ref double skonto1, ref int tage2, ref double skonto2, ref int tagenetto, ref int zahlungszielnr)
         {
             using (cCommand cmd = new cCommand("SELECT Tage1, Skonto1, Tage2, Skonto2, TageNetto, Zahlungszielnr FROM Konten WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -900,7 +901,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private bool mahnsperreAusZahlungsziel(int kontonr, RALBETODatenbank db)
+        private bool mahnsperreAusZahlungsziel(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT Zahlungsziele.Mahnsperre FROM Zahlungsziele INNER JOIN Konten ON(Zahlungsziele.Nr = Konten.Zahlungszielnr) AND(Zahlungsziele.Nr = Konten.Zahlungszielnr) WHERE Konten.Nr=@KontoNr", db.Conn, this.Transaction))
             {
@@ -909,7 +910,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int waehrungenNrPersonenkonto(int kontonr, RALBETODatenbank db)
+        private int waehrungenNrPersonenkonto(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT Waehrungennr FROM Konten WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -917,7 +918,7 @@ namespace PribeRel.Buchen
                 return cHelper.VarToInt(cmd.ExecuteScalar());
             }
         }
-        private string waehrungISOCode(int waehrungennr, RALBETODatenbank db)
+        private string waehrungISOCode(int waehrungennr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT ISOCode FROM Waehrungen WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -926,7 +927,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int uStNummer(int kontonr, RALBETODatenbank db)
+        private int uStNummer(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT USt.Nr FROM USt, Konten where USt.nr = Konten.USt AND Konten.Nr = @KontoNr", db.Conn, this.Transaction))
             {

@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 
 namespace PribeRel.Buchen

@@ -1,6 +1,8 @@
 namespace PribeRel.Datenbankmanagement
 {
 
+    using QuavoLix;
+
     using System;
     //BEGIN cDatenbankUpdateVB6Access
     using System.Data.Common;

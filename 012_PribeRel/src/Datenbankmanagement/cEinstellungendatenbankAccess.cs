@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.IO;
 using System.Data.Common;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
 
-using RALBETOAccountingExport;
 using QuavoLix;
 using RalvaFen;
 
@@ -44,7 +43,6 @@ namespace PribeRel.Datenbankmanagement
         private DataTable tblAnzahlungsarten;
         private DataTable tblLieferanten;
 
-        private string _dokumentenpfadGUIDAccess;
 
         /// <summary>
         /// Connectionstring an die Access Mandantendatenbank
@@ -852,7 +850,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                QuavoLix.cSystembenutzer systembenutzer = new QuavoLix.cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.SQLServer);
+                cSystembenutzer systembenutzer = new cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.SQLServer);
 
                 System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                 fieldList.Add("Bezeichnung", Systembenutzerbezeichnung);
@@ -868,7 +866,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // Adds one client entry with Bearbeiten set, then saves the user together with its
                 // client list.
-                QuavoLix.cSystembenutzer_Mandanten newMandantLesen = new QuavoLix.cSystembenutzer_Mandanten();
+                cSystembenutzer_Mandanten newMandantLesen = new cSystembenutzer_Mandanten();
                 newMandantLesen.Bearbeiten = true;
                 newMandantLesen.Mandant = this._mandantNrSQLServer;
                 systembenutzer.Systembenutzer_Mandanten.Add(newMandantLesen);

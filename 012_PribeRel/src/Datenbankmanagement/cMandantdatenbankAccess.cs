@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using PribeRel.Datenbankmanagement;
 using PribeRel.Properties;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using PribeRel.Buchen;
 using static PribeRel.SMST_Win1AFiBu;
 using System;

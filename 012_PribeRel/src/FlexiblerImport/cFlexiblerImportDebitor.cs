@@ -1,4 +1,5 @@
 #region
+using QuavoLix;
 using System;
 using System.Collections.Specialized;
 using System.Data;

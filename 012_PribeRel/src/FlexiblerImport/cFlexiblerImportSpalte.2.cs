@@ -6,16 +6,8 @@ namespace PribeRel.FlexiblerImport
     /// <summary>
     /// Describes how one import source column maps onto a property of the import target.
     /// </summary>
-    public class cFlexiblerImportSpalte
+    public partial class cFlexiblerImportSpalte
     {
-        public string Zielspalte { get; set; }
-        public string Propertyname { get; set; }
-        public Type Datentyp { get; set; }
-        public int? MaxLength { get; set; }
-        public string Datenformat { get; set; }
-        public int? BeginneImportBeiZeichen { get; set; }
-        public int? SpaltenPosition { get; set; }
-        public bool Pflichtfeld { get; set; }
 
         public cFlexiblerImportSpalte()
         {

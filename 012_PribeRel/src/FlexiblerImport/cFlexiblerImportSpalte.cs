@@ -5,7 +5,7 @@ namespace PribeRel.FlexiblerImport
     /// <summary>
     /// One mappable column and how to read it from the file.
     /// </summary>
-    public class cFlexiblerImportSpalte
+    public partial class cFlexiblerImportSpalte
     {
         /// <summary>
         /// Zero-based field index after the split. Null means the column is not mapped.

@@ -171,7 +171,7 @@ namespace PribeRel.ImportExport
                         // Customer and supplier imports accept only accounts of exactly that type.
                         if (sakoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto)
                         {
-                            if (Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) != (int)sakoart)
+                            if (QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) != (int)sakoart)
                             {
                                 sb.Append(s1 + " die Sachkontoart stimmt nicht mit dem ausgewählten Importtyp überein");
                                 sb.Append(Environment.NewLine);
@@ -180,7 +180,7 @@ namespace PribeRel.ImportExport
                         }
                         else if (sakoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
                         {
-                            if (Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) != (int)sakoart)
+                            if (QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) != (int)sakoart)
                             {
                                 sb.Append(s1 + " die Sachkontoart stimmt nicht mit dem ausgewählten Importtyp überein");
                                 sb.Append(Environment.NewLine);
@@ -191,23 +191,23 @@ namespace PribeRel.ImportExport
                         {
                             // For the general balance import, customer, supplier, asset and
                             // cash/bank accounts are refused; all other account types pass.
-                            if (Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto ||
-                                Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ||
-                                Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Anlage_Konto ||
-                                Validation.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kassa_Bank_Konto)
+                            if (QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto ||
+                                QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ||
+                                QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Anlage_Konto ||
+                                QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kassa_Bank_Konto)
                             {
                                 sb.Append(s1 + " die Sachkontoart stimmt nicht mit dem ausgewählten Importtyp überein");
                                 sb.Append(Environment.NewLine);
                                 continue;
                             }
                         }
-                        sachkontonr = Validation.cHelper.VarToInt(dtSako.Rows[0]["Nr"]);
+                        sachkontonr = QuavoLix.cHelper.VarToInt(dtSako.Rows[0]["Nr"]);
                     }
 
                     // Balance = debit − credit, rounded to two places. Example: debit 1500.456,
                     // credit 200.10 gives 1300.36, which is booked to the debit side of the
                     // account.
-                    double saldo = Validation.cHelper.Round(Validation.cHelper.VarToDbl(split[1].Trim()) - Validation.cHelper.VarToDbl(split[2].Trim()), 2);
+                    double saldo = QuavoLix.cHelper.Round(QuavoLix.cHelper.VarToDbl(split[1].Trim()) - QuavoLix.cHelper.VarToDbl(split[2].Trim()), 2);
 
                     // A zero balance produces no posting and no result line.
                     if (saldo != 0)
@@ -242,7 +242,7 @@ namespace PribeRel.ImportExport
                                     cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
                                 }
 
-                                Einstellungen.Nettomethode = Validation.cHelper.VarToBool(cmd.ExecuteScalar());
+                                Einstellungen.Nettomethode = QuavoLix.cHelper.VarToBool(cmd.ExecuteScalar());
 
                             }
 
@@ -374,19 +374,19 @@ namespace PribeRel.ImportExport
             cDebitoren_OP op = new cDebitoren_OP(Connectionstring, Provider);
 
             // An unknown account number converts to 0, which is then rejected.
-            op.Kontonummer = Validation.cHelper.VarToInt(nrZuKontonummer(split[0].Trim()));
+            op.Kontonummer = QuavoLix.cHelper.VarToInt(nrZuKontonummer(split[0].Trim()));
 
             if (op.Kontonummer == 0)
                 return "OP " + split[2].Trim() + " das Konto " + split[0].Trim() + " ist nicht im Kontenrahmen vorhanden";
 
             op.Belegkreis = belegkreis;
             op.Belegnummer = split[2].Trim();
-            op.Belegdatum = Validation.cHelper.VarToDate(split[3].Trim());
-            op.Valutadatum = Validation.cHelper.VarToDate(split[19].Trim());
-            op.Faelligkeit = Validation.cHelper.VarToDate(split[4].Trim());
-            op.Mahnstufe = Validation.cHelper.VarToShort(split[15].Trim());
+            op.Belegdatum = QuavoLix.cHelper.VarToDate(split[3].Trim());
+            op.Valutadatum = QuavoLix.cHelper.VarToDate(split[19].Trim());
+            op.Faelligkeit = QuavoLix.cHelper.VarToDate(split[4].Trim());
+            op.Mahnstufe = QuavoLix.cHelper.VarToShort(split[15].Trim());
             // Any non-zero value in column 18 sets the payment block.
-            op.Zahlungssperre = Validation.cHelper.VarToInt(split[18].Trim()) == 0 ? false : true;
+            op.Zahlungssperre = QuavoLix.cHelper.VarToInt(split[18].Trim()) == 0 ? false : true;
 
             op.Buchungstext = split[13].Trim();
             op.OPNummer = split[20].Trim();
@@ -394,7 +394,7 @@ namespace PribeRel.ImportExport
             op.Kurs = 1;
 
 
-            double dblBetrag = Validation.cHelper.VarToDbl(split[7].Trim());
+            double dblBetrag = QuavoLix.cHelper.VarToDbl(split[7].Trim());
 
             // For customers a negative amount is a credit item and a positive amount a debit item.
             if (dblBetrag < 0)
@@ -407,28 +407,28 @@ namespace PribeRel.ImportExport
 
             }
 
-            op.Ausstand = Validation.cHelper.VarToDbl(split[10].Trim());
+            op.Ausstand = QuavoLix.cHelper.VarToDbl(split[10].Trim());
 
             // Discount is taken only when a percentage is given. Its days are counted from the
             // value date to the discount due date. Example: value date 1.3., discount date 15.3.
             // gives 14 days; zero or negative days drop the discount.
-            if (Validation.cHelper.VarToDbl(split[6].Trim()) != 0)
+            if (QuavoLix.cHelper.VarToDbl(split[6].Trim()) != 0)
             {
-                DateTime datFaellig = Validation.cHelper.VarToDate(split[5].Trim());
-                DateTime datValuta = Validation.cHelper.VarToDate(split[19].Trim());
+                DateTime datFaellig = QuavoLix.cHelper.VarToDate(split[5].Trim());
+                DateTime datValuta = QuavoLix.cHelper.VarToDate(split[19].Trim());
 
-                int skontotage = Validation.cHelper.VarToInt((datFaellig - datValuta).TotalDays);
+                int skontotage = QuavoLix.cHelper.VarToInt((datFaellig - datValuta).TotalDays);
 
                 if (skontotage > 0)
                 {
                     op.Tage1 = skontotage;
-                    op.Skonto1 = Validation.cHelper.VarToDbl(split[6].Trim());
+                    op.Skonto1 = QuavoLix.cHelper.VarToDbl(split[6].Trim());
                 }
             }
 
             // Net days are counted from the document date to the due date. Example: document 1.3.,
             // due 31.3. gives 30. The due date must convert to a value here.
-            int nettoTage = Validation.cHelper.VarToInt((op.Faelligkeit.Value - op.Belegdatum).TotalDays);
+            int nettoTage = QuavoLix.cHelper.VarToInt((op.Faelligkeit.Value - op.Belegdatum).TotalDays);
 
             op.TageNetto = nettoTage;
 
@@ -459,10 +459,10 @@ namespace PribeRel.ImportExport
                     Params.Add("Nr", gegenkontonr.Value);
                     using (DataTable dtSako = sako.ErmittleTabellenWerte(Params, new string[] { "USt" }))
                     {
-                        int? ustnr = Validation.cHelper.VartoIntNull(dtSako.Rows[0]["USt"]);
+                        int? ustnr = QuavoLix.cHelper.VartoIntNull(dtSako.Rows[0]["USt"]);
                         if (ustnr != null)
                         {
-                            OpSteuer.UStNummer = Validation.cHelper.VarToInt(ustnr);
+                            OpSteuer.UStNummer = QuavoLix.cHelper.VarToInt(ustnr);
                             op.Steuersaetze.Add(OpSteuer);
                         }
                     }
@@ -503,24 +503,24 @@ namespace PribeRel.ImportExport
 
             cKreditoren_OP op = new cKreditoren_OP(Connectionstring, Provider);
 
-            op.Kontonummer = Validation.cHelper.VarToInt(nrZuKontonummer(split[0].Trim()));
+            op.Kontonummer = QuavoLix.cHelper.VarToInt(nrZuKontonummer(split[0].Trim()));
 
             if (op.Kontonummer == 0)
                 return "OP " + split[2].Trim() + " das Konto " + split[0].Trim() + " ist nicht im Kontenrahmen vorhanden";
 
             op.Belegkreis = belegkreis;
             op.Belegnummer = split[2].Trim();
-            op.Belegdatum = Validation.cHelper.VarToDate(split[3].Trim());
-            op.Valutadatum = Validation.cHelper.VarToDate(split[19].Trim());
-            op.Faelligkeit = Validation.cHelper.VarToDate(split[4].Trim());
-            op.Zahlungssperre = Validation.cHelper.VarToInt(split[18].Trim()) == 0 ? false : true;
+            op.Belegdatum = QuavoLix.cHelper.VarToDate(split[3].Trim());
+            op.Valutadatum = QuavoLix.cHelper.VarToDate(split[19].Trim());
+            op.Faelligkeit = QuavoLix.cHelper.VarToDate(split[4].Trim());
+            op.Zahlungssperre = QuavoLix.cHelper.VarToInt(split[18].Trim()) == 0 ? false : true;
             op.Buchungstext = split[13].Trim();
             op.OPNummer = split[20].Trim();
             op.Anmerkung = split[14].Trim();
             op.Kurs = 1;
 
 
-            double dblBetrag = Validation.cHelper.VarToDbl(split[7].Trim());
+            double dblBetrag = QuavoLix.cHelper.VarToDbl(split[7].Trim());
 
             // For suppliers a negative amount is a debit item and a positive amount a credit item,
             // the mirror of the customer case.
@@ -533,25 +533,25 @@ namespace PribeRel.ImportExport
                 op.Habenbetrag = dblBetrag;
             }
 
-            op.Ausstand = Validation.cHelper.VarToDbl(split[10].Trim());
+            op.Ausstand = QuavoLix.cHelper.VarToDbl(split[10].Trim());
 
             // The discount days use the same rule as for customers: from the value date to the
             // discount due date, and only if positive.
-            if (Validation.cHelper.VarToDbl(split[6].Trim()) != 0)
+            if (QuavoLix.cHelper.VarToDbl(split[6].Trim()) != 0)
             {
-                DateTime datFaellig = Validation.cHelper.VarToDate(split[5].Trim());
-                DateTime datValuta = Validation.cHelper.VarToDate(split[19].Trim());
+                DateTime datFaellig = QuavoLix.cHelper.VarToDate(split[5].Trim());
+                DateTime datValuta = QuavoLix.cHelper.VarToDate(split[19].Trim());
 
-                int skontotage = Validation.cHelper.VarToInt((datFaellig - datValuta).TotalDays);
+                int skontotage = QuavoLix.cHelper.VarToInt((datFaellig - datValuta).TotalDays);
 
                 if (skontotage > 0)
                 {
                     op.Tage1 = skontotage;
-                    op.Skonto1 = Validation.cHelper.VarToDbl(split[6].Trim());
+                    op.Skonto1 = QuavoLix.cHelper.VarToDbl(split[6].Trim());
                 }
             }
 
-            int nettoTage = Validation.cHelper.VarToInt((op.Faelligkeit.Value - op.Belegdatum).TotalDays);
+            int nettoTage = QuavoLix.cHelper.VarToInt((op.Faelligkeit.Value - op.Belegdatum).TotalDays);
 
             op.TageNetto = nettoTage;
 
@@ -575,10 +575,10 @@ namespace PribeRel.ImportExport
                     Params.Add("Nr", gegenkontonr.Value);
                     using (DataTable dtSako = sako.ErmittleTabellenWerte(Params, new string[] { "USt" }))
                     {
-                        int? ustnr = Validation.cHelper.VartoIntNull(dtSako.Rows[0]["USt"]);
+                        int? ustnr = QuavoLix.cHelper.VartoIntNull(dtSako.Rows[0]["USt"]);
                         if (ustnr != null)
                         {
-                            OpSteuer.UStNummer = Validation.cHelper.VarToInt(ustnr);
+                            OpSteuer.UStNummer = QuavoLix.cHelper.VarToInt(ustnr);
                             op.Steuersaetze.Add(OpSteuer);
                         }
                     }
@@ -662,7 +662,7 @@ namespace PribeRel.ImportExport
                         cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
                     }
 
-                    Einstellungen.Nettomethode = Validation.cHelper.VarToBool(cmd.ExecuteScalar());
+                    Einstellungen.Nettomethode = QuavoLix.cHelper.VarToBool(cmd.ExecuteScalar());
 
                 }
 
@@ -746,7 +746,7 @@ namespace PribeRel.ImportExport
                             Buchungszeile.datenbank = Einstellungen;
 
 
-                            Buchungszeile.Belegdatum = Validation.cHelper.VarToDate(split[1].Trim());
+                            Buchungszeile.Belegdatum = QuavoLix.cHelper.VarToDate(split[1].Trim());
 
                             Buchungszeile.Belegkreis = belegkreis;
 
@@ -787,7 +787,7 @@ namespace PribeRel.ImportExport
 
                             // All whitespace is removed first, so thousands grouped with spaces,
                             // such as "1 234,50", still convert.
-                            Buchungszeile.Buchungsbetrag = Validation.cHelper.VarToDbl(Regex.Replace(split[6], @"\s", "").Trim());
+                            Buchungszeile.Buchungsbetrag = QuavoLix.cHelper.VarToDbl(Regex.Replace(split[6], @"\s", "").Trim());
 
                             //ab hier optional
 
@@ -807,9 +807,9 @@ namespace PribeRel.ImportExport
 
 
 
-                            double dblBetrag = Validation.cHelper.VarToDbl(Regex.Replace(split[6], @"\s", "").Trim());
-                            double dblMwst = Validation.cHelper.VarToDbl(Regex.Replace(split[7], @"\s", "").Trim());
-                            double dblVStGesamt = Validation.cHelper.VarToDbl(Regex.Replace(split[8], @"\s", "").Trim());
+                            double dblBetrag = QuavoLix.cHelper.VarToDbl(Regex.Replace(split[6], @"\s", "").Trim());
+                            double dblMwst = QuavoLix.cHelper.VarToDbl(Regex.Replace(split[7], @"\s", "").Trim());
+                            double dblVStGesamt = QuavoLix.cHelper.VarToDbl(Regex.Replace(split[8], @"\s", "").Trim());
 
 
                             // If a tax rate is given, input tax that differs by more than 0.01
@@ -818,12 +818,12 @@ namespace PribeRel.ImportExport
                             // error.
                             if (dblMwst != 0)
                             {
-                                if (Buchungszeile.Vorsteuer != 0 && Math.Abs(Validation.cHelper.Round(Math.Abs(Buchungszeile.Vorsteuer) - dblVStGesamt, 2)) > 0.01)
+                                if (Buchungszeile.Vorsteuer != 0 && Math.Abs(QuavoLix.cHelper.Round(Math.Abs(Buchungszeile.Vorsteuer) - dblVStGesamt, 2)) > 0.01)
                                 {
                                     Buchungszeile.VorsteuerManuell = true;
                                     Buchungszeile.Vorsteuer = dblVStGesamt;
                                 }
-                                if (Buchungszeile.Umsatzsteuer != 0 && (Validation.cHelper.Round(Buchungszeile.Umsatzsteuersatz - dblMwst, 2)) != 0)
+                                if (Buchungszeile.Umsatzsteuer != 0 && (QuavoLix.cHelper.Round(Buchungszeile.Umsatzsteuersatz - dblMwst, 2)) != 0)
                                 {
                                     sb.Append(split[2].Trim() + ", der Steuersatz des bebuchten Kontos weicht vom Steuersatz in der Buchungsdatei ab, Zeile: " + lineNr.ToString());
                                     sb.Append(Environment.NewLine);
@@ -834,7 +834,7 @@ namespace PribeRel.ImportExport
                             {
                                 // Without a tax rate, the file's input-tax total is forced only
                                 // for lines that post input tax and no output tax.
-                                if (Buchungszeile.SollVSt_verbuchen_auf_Konto != null && Buchungszeile.HabenUSt_verbuchen_auf_Konto == null && Math.Abs(Validation.cHelper.Round(Math.Abs(Buchungszeile.Vorsteuer) - dblVStGesamt, 2)) > 0.01)
+                                if (Buchungszeile.SollVSt_verbuchen_auf_Konto != null && Buchungszeile.HabenUSt_verbuchen_auf_Konto == null && Math.Abs(QuavoLix.cHelper.Round(Math.Abs(Buchungszeile.Vorsteuer) - dblVStGesamt, 2)) > 0.01)
                                 {
                                     Buchungszeile.VorsteuerManuell = true;
                                     Buchungszeile.Vorsteuer = dblVStGesamt;
@@ -929,7 +929,7 @@ namespace PribeRel.ImportExport
                 {
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", MandantNr));
                 }
-                return Validation.cHelper.VartoIntNull(cmd.ExecuteScalar());
+                return QuavoLix.cHelper.VartoIntNull(cmd.ExecuteScalar());
             }
         }
 
@@ -962,7 +962,7 @@ namespace PribeRel.ImportExport
                     }
 
 
-                    return Validation.cHelper.VartoIntNull(cmd.ExecuteScalar());
+                    return QuavoLix.cHelper.VartoIntNull(cmd.ExecuteScalar());
                 }
             }
         }
@@ -1037,12 +1037,12 @@ namespace PribeRel.ImportExport
                 {
                     cUSt ust = new cUSt(Connectionstring, Provider);
                     System.Collections.Specialized.ListDictionary Params = new System.Collections.Specialized.ListDictionary();
-                    Params.Add("Nr", Validation.cHelper.VarToInt(sachkonto.USt));
+                    Params.Add("Nr", QuavoLix.cHelper.VarToInt(sachkonto.USt));
                     using (DataTable dtUst = ust.ErmittleTabellenWerte(Params, new string[] { "Typ" }))
                     {
                         if (dtUst.Rows.Count > 0)
                         {
-                            SMST_Win1AFiBu.EnumUST_TYP typ = (SMST_Win1AFiBu.EnumUST_TYP)Validation.cHelper.VarToInt(dtUst.Rows[0]["Typ"]);
+                            SMST_Win1AFiBu.EnumUST_TYP typ = (SMST_Win1AFiBu.EnumUST_TYP)QuavoLix.cHelper.VarToInt(dtUst.Rows[0]["Typ"]);
                             if (typ == SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_EG_Steuersatz || typ == SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Bauleistungen)
                             {
                                 if (sachkonto.USt_verbuchen_auf_Konto == null || sachkonto.VSt_verbuchen_auf_Konto == null)
@@ -1079,13 +1079,13 @@ namespace PribeRel.ImportExport
 
                 obj.Kontonummer = sachkonto.Kontonummer;
                 obj.Bezeichnung = sachkonto.Bezeichnung;
-                obj.Typ = Validation.cHelper.VarToInt(sachkonto.Typ);
-                obj.Sachkontoart = Validation.cHelper.VarToInt(sachkonto.Sachkontoart);
+                obj.Typ = QuavoLix.cHelper.VarToInt(sachkonto.Typ);
+                obj.Sachkontoart = QuavoLix.cHelper.VarToInt(sachkonto.Sachkontoart);
                 obj.USt = sachkonto.USt;
                 obj.VSt_verbuchen_auf_Konto = sachkonto.VSt_verbuchen_auf_Konto;
                 obj.USt_verbuchen_auf_Konto = sachkonto.USt_verbuchen_auf_Konto;
                 obj.Umsatzsteuerland = sachkonto.Umsatzsteuerland;
-                obj.Umsatzsteuerkennzahl = Validation.cHelper.VarToShortNull(sachkonto.Umsatzsteuerkennzahl);
+                obj.Umsatzsteuerkennzahl = QuavoLix.cHelper.VarToShortNull(sachkonto.Umsatzsteuerkennzahl);
                 obj.Zahllastkonto = sachkonto.Zahllastkonto;
                 obj.Geaendert_am = DateTime.Now;
                 obj.Geaendert_von = Systembenutzer;
@@ -1325,7 +1325,7 @@ namespace PribeRel.ImportExport
                         }
 
 
-                        int nr = Validation.cHelper.VarToInt(cmd.ExecuteScalar());
+                        int nr = QuavoLix.cHelper.VarToInt(cmd.ExecuteScalar());
                         if (ueberschreiben == false && nr > 0)
                         {
                             return "Kontonummer " + split[0] + " in Zeile " + zeilennummer.ToString() + ", das Konto bereits vorhanden";
@@ -1368,9 +1368,9 @@ namespace PribeRel.ImportExport
                 konto.PLZ = split[5].Trim();
                 konto.Ort = split[6].Trim();
                 konto.Land = split[7].Trim();
-                konto.Tage1 = Validation.cHelper.VarToInt(split[13].Trim());
-                konto.Skonto1 = Validation.cHelper.VarToDbl(split[15].Trim());
-                konto.TageNetto = Validation.cHelper.VarToInt(split[14].Trim());
+                konto.Tage1 = QuavoLix.cHelper.VarToInt(split[13].Trim());
+                konto.Skonto1 = QuavoLix.cHelper.VarToDbl(split[15].Trim());
+                konto.TageNetto = QuavoLix.cHelper.VarToInt(split[14].Trim());
                 konto.UID = split[17].Trim();
                 konto.Waehrungennr = waehrungNr(split[18].Trim());
                 konto.Ansprechpartner = split[22].Trim();
@@ -1378,9 +1378,9 @@ namespace PribeRel.ImportExport
                 konto.Fax = split[25].Trim();
                 konto.EMailadresse = split[26].Trim();
                 konto.Anmerkung = split[27].Trim();
-                konto.Einmalkonto = Validation.cHelper.VarToBool(split[30]);
+                konto.Einmalkonto = QuavoLix.cHelper.VarToBool(split[30]);
                 konto.IBAN = split[36].Trim();
-                konto.Buchungssperre = Validation.cHelper.VarToBool(split[53]);
+                konto.Buchungssperre = QuavoLix.cHelper.VarToBool(split[53]);
                 konto.Kontoinhaber_Zeile1 = split[54].Trim();
 
                 // Direct debit is switched on only when both the creditor reference and the
@@ -1390,7 +1390,7 @@ namespace PribeRel.ImportExport
                     konto.Einzug = 1;
                     konto.EinzugVerfahren = 0;
                     konto.Konten_Zusatz.ReferenzZahlungsempfaenger = split[62].Trim();
-                    konto.Konten_Zusatz.ReferenzUnterzeichnungsdatum = Validation.cHelper.VarToDate(split[63].Trim());
+                    konto.Konten_Zusatz.ReferenzUnterzeichnungsdatum = QuavoLix.cHelper.VarToDate(split[63].Trim());
                 }
 
                 konto.Geaendert_von = Systembenutzer;
@@ -1436,7 +1436,7 @@ namespace PribeRel.ImportExport
                         }
 
 
-                        int nr = Validation.cHelper.VarToInt(cmd.ExecuteScalar());
+                        int nr = QuavoLix.cHelper.VarToInt(cmd.ExecuteScalar());
                         if (ueberschreiben == false && nr > 0)
                         {
                             return "Kontonummer " + split[0] + " in Zeile " + zeilennummer.ToString() + ", das Konto bereits vorhanden";
@@ -1478,9 +1478,9 @@ namespace PribeRel.ImportExport
                 konto.PLZ = split[5].Trim();
                 konto.Ort = split[6].Trim();
                 konto.Land = split[7].Trim();
-                konto.Tage1 = Validation.cHelper.VarToInt(split[13].Trim());
-                konto.Skonto1 = Validation.cHelper.VarToDbl(split[15].Trim());
-                konto.TageNetto = Validation.cHelper.VarToInt(split[14].Trim());
+                konto.Tage1 = QuavoLix.cHelper.VarToInt(split[13].Trim());
+                konto.Skonto1 = QuavoLix.cHelper.VarToDbl(split[15].Trim());
+                konto.TageNetto = QuavoLix.cHelper.VarToInt(split[14].Trim());
                 konto.UID = split[17].Trim();
                 konto.Waehrungennr = waehrungNr(split[18].Trim());
                 konto.Ansprechpartner = split[22].Trim();
@@ -1488,9 +1488,9 @@ namespace PribeRel.ImportExport
                 konto.Fax = split[25].Trim();
                 konto.EMailadresse = split[26].Trim();
                 konto.Anmerkung = split[27].Trim();
-                konto.Einmalkonto = Validation.cHelper.VarToBool(split[30]);
+                konto.Einmalkonto = QuavoLix.cHelper.VarToBool(split[30]);
                 konto.IBAN = split[36].Trim();
-                konto.Buchungssperre = Validation.cHelper.VarToBool(split[53]);
+                konto.Buchungssperre = QuavoLix.cHelper.VarToBool(split[53]);
                 konto.Kontoinhaber_Zeile1 = split[54].Trim();
 
 
@@ -1547,17 +1547,17 @@ namespace PribeRel.ImportExport
 
                         return new cEUFibuSachkontovorschlag()
                         {
-                            Kontonummer = Validation.cHelper.VarToString(dr["Kontonummer"]),
+                            Kontonummer = QuavoLix.cHelper.VarToString(dr["Kontonummer"]),
                             Bezeichnung = split[2].Trim(),
-                            Sachkontoart = Validation.cHelper.VarToInt(dr["Sachkontoart"]),
-                            USt = Validation.cHelper.VartoIntNull(dr["Ust"]),
-                            Typ = Validation.cHelper.VarToInt(dr["Typ"]),
-                            VSt_verbuchen_auf_Konto = Validation.cHelper.VartoIntNull(dr["VSt_verbuchen_auf_Konto"]),
-                            USt_verbuchen_auf_Konto = Validation.cHelper.VartoIntNull(dr["USt_verbuchen_auf_Konto"]),
-                            Zahllastkonto = Validation.cHelper.VarToBool(dr["Zahllastkonto"]),
-                            Verrechnungskonto_FA = Validation.cHelper.VarToBool(dr["Verrechnungskonto_FA"]),
-                            Umsatzsteuerkennzahl = Validation.cHelper.VartoIntNull(dr["Umsatzsteuerkennzahl"]),
-                            Umsatzsteuerland = Validation.cHelper.VartoIntNull(dr["Umsatzsteuerland"]),
+                            Sachkontoart = QuavoLix.cHelper.VarToInt(dr["Sachkontoart"]),
+                            USt = QuavoLix.cHelper.VartoIntNull(dr["Ust"]),
+                            Typ = QuavoLix.cHelper.VarToInt(dr["Typ"]),
+                            VSt_verbuchen_auf_Konto = QuavoLix.cHelper.VartoIntNull(dr["VSt_verbuchen_auf_Konto"]),
+                            USt_verbuchen_auf_Konto = QuavoLix.cHelper.VartoIntNull(dr["USt_verbuchen_auf_Konto"]),
+                            Zahllastkonto = QuavoLix.cHelper.VarToBool(dr["Zahllastkonto"]),
+                            Verrechnungskonto_FA = QuavoLix.cHelper.VarToBool(dr["Verrechnungskonto_FA"]),
+                            Umsatzsteuerkennzahl = QuavoLix.cHelper.VartoIntNull(dr["Umsatzsteuerkennzahl"]),
+                            Umsatzsteuerland = QuavoLix.cHelper.VartoIntNull(dr["Umsatzsteuerland"]),
                             Vorhanden = true
                         };
 
@@ -1592,7 +1592,7 @@ namespace PribeRel.ImportExport
                 
             
 
-            int kontoTyp = Validation.cHelper.VarToInt(split[5].Trim());
+            int kontoTyp = QuavoLix.cHelper.VarToInt(split[5].Trim());
             // Unlisted codes in column 5 leave the account kind unset.
             switch (kontoTyp)
             {
@@ -1637,7 +1637,7 @@ namespace PribeRel.ImportExport
             {
                 if (dt.Rows.Count > 0)
                 {
-                    return Validation.cHelper.VarToShortNull(dt.Rows[0]["Nr"]);
+                    return QuavoLix.cHelper.VarToShortNull(dt.Rows[0]["Nr"]);
                 }
             }
             return null;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -315,7 +316,7 @@ namespace PribeRel.ImportExport
             cBuchung buchung = null;
             List<cImportKostenbuchungPosition> kostenBuchungPositionen = null;
 
-            using (RALBETODatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
+            using (SMSDatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
             {
                 try
                 {
@@ -744,7 +745,7 @@ namespace PribeRel.ImportExport
             return importKostenbuchung;
         }
 
-        private cBuchungszeile importBuchungszeileKB(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeileKB(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegdatum = 0;
             int _iBelegnummer = 1;
@@ -826,7 +827,7 @@ namespace PribeRel.ImportExport
             return null;
         }
 
-        private cBuchungszeile importBuchungszeileEA(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeileEA(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegdatum = 0;
             int _iBelegnummer = 1;
@@ -895,7 +896,7 @@ namespace PribeRel.ImportExport
             return null;
         }
 
-        private cBuchungszeile importBuchungszeile(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeile(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegkreis = 0;
             int _iBelegdatum = 1;

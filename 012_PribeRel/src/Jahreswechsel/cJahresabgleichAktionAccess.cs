@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Collections.Generic;
@@ -628,7 +629,7 @@ namespace PribeRel.Jahreswechsel
             // Read before the current connection is opened, from the prior-year database.
             DataTable tblVorjahregkonten = this.vorjahreskontenErmitteln(vorjahresdatenbank);
 
-            using (RALBETODatenbank db = new RALBETODatenbank())
+            using (SMSDatenbank db = new SMSDatenbank())
             {
                 // One connection is used for all postings in this loop. The booking object
                 // receives it through db.
@@ -1160,9 +1161,9 @@ namespace PribeRel.Jahreswechsel
         /// </summary>
         /// <param name="vorjahresdatenbank">Vorjahresdatenbank</param>
         /// <param name="rowVorjahreskonto">Datenzeile des Vorjahreskontos</param>
-        /// <param name="db">RALBETODatenbank</param>
+        /// <param name="db">SMSDatenbank</param>
         /// <returns>true wenn erfolgreich, sonst false</returns>
-        private bool opAbgleich(string vorjahresdatenbank, DataRow rowVorjahreskonto, RALBETODatenbank db)
+        private bool opAbgleich(string vorjahresdatenbank, DataRow rowVorjahreskonto, SMSDatenbank db)
         {
             try
             {
@@ -1563,12 +1564,12 @@ namespace PribeRel.Jahreswechsel
         /// Erstellt die EB-Buchung eines aktuellen Kontos oder korrigiert dessen Saldo
         /// </summary>
         /// <param name="rowAktuellesKonto">Datenzeile des aktuellen Kontos</param>
-        /// <param name="db">RALBETODatenbank</param>
+        /// <param name="db">SMSDatenbank</param>
         /// <param name="ebTyp">Abgleich oder EB-Buchung</param>
         /// <param name="saldodifferenz">Saldodifferenz</param>
         /// <param name="saldodifferenzFW">Saldodifferenz in Fremdwährung</param>
         /// <returns></returns>
-        private bool saldokorrekturBuchungErstellen(DataRow rowAktuellesKonto, RALBETODatenbank db, enEBTyp ebTyp, double saldodifferenz, double saldodifferenzFW)
+        private bool saldokorrekturBuchungErstellen(DataRow rowAktuellesKonto, SMSDatenbank db, enEBTyp ebTyp, double saldodifferenz, double saldodifferenzFW)
         {
             PribeRel.Buchen.cBuchung neuebuchung = new PribeRel.Buchen.cBuchung(db);
             neuebuchung.Systembenutzer = this.Systembenutzer;

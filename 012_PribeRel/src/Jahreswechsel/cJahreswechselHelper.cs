@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Data;
@@ -324,7 +325,7 @@ namespace PribeRel.Jahreswechsel
                             using (cCommand upd = new cCommand("SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer", aktuell))
                             {
 
-                                upd.Parameters.Add(new cParameter("@Kontonummer", RalvaFen.cHelper.VarToString(konto["Kontonummer"])));
+                                upd.Parameters.Add(new cParameter("@Kontonummer", QuavoLix.cHelper.VarToString(konto["Kontonummer"])));
                                 kontoid = cHelper.VarToInt(upd.ExecuteScalar());
 
                             }

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;

@@ -136,7 +136,7 @@ namespace PribeRel.KoRe
 
                         // Any count above zero, e.g. 1 for GKZNr 10 already stored under type 4,
                         // rejects the save.
-                        if (JALROZAFiBu_Helper.cHelper.VarToInt(cmd.ExecuteScalar()) > 0)
+                        if (QuavoLix.cHelper.VarToInt(cmd.ExecuteScalar()) > 0)
                         {
                             return enValidation.NummerBereitsVorhanden;
                         }
@@ -179,7 +179,7 @@ namespace PribeRel.KoRe
             {
                 if (Mandant != null)
                 {
-                    sql.Append(" AND " + Tabellenname + ".Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant));
+                    sql.Append(" AND " + Tabellenname + ".Mandant=" + QuavoLix.cHelper.VarToInt(Mandant));
                 }
             }
 

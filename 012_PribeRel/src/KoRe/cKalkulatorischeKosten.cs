@@ -207,11 +207,11 @@ namespace PribeRel.KoRe
             {
                 if (string.IsNullOrEmpty(where))
                 {
-                    where = " WHERE Kosten.Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant);
+                    where = " WHERE Kosten.Mandant=" + QuavoLix.cHelper.VarToInt(Mandant);
                 }
                 else
                 {
-                    where += " AND Kosten.Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant);
+                    where += " AND Kosten.Mandant=" + QuavoLix.cHelper.VarToInt(Mandant);
                 }
             }
 
@@ -255,8 +255,8 @@ namespace PribeRel.KoRe
                             {
                                 // A Gemeinkostenart value outside 1 to 3, including 0 from an
                                 // empty column, shows as "nicht definiert".
-                                row["GemeinkostenartText"] = GetGemeinkostenartBezeichnung((enKostenart)JALROZAFiBu_Helper.cHelper.VarToInt(row["Gemeinkostenart"]));
-                                row["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)JALROZAFiBu_Helper.cHelper.VarToInt(row["Sachkontoart"]));
+                                row["GemeinkostenartText"] = GetGemeinkostenartBezeichnung((enKostenart)QuavoLix.cHelper.VarToInt(row["Gemeinkostenart"]));
+                                row["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)QuavoLix.cHelper.VarToInt(row["Sachkontoart"]));
                             }
 
                             return ds.Tables[0];

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Linq;
 using System.Collections.Specialized;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using ZaldeVel.SepaObjects;
 using System;
 using System.Linq;

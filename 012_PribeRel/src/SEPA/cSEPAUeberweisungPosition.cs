@@ -1,3 +1,4 @@
+using QuavoLix;
 using Newtonsoft.Json;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;

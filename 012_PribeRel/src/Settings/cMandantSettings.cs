@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Collections.Generic;

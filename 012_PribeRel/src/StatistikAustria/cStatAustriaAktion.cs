@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +13,7 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using Newtonsoft.Json;
 using RalvaFen;
-using static SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.StatistikAustria
 {

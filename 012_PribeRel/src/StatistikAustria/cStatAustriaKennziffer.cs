@@ -1,5 +1,6 @@
 namespace PribeRel.StatistikAustria
 {
+    using QuavoLix;
     using QuavoLix.Core;
 
     using RalvaFen;

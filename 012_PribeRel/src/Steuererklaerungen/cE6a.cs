@@ -1,4 +1,5 @@
 namespace PribeRel.Steuererklaerungen {
+    using QuavoLix;
     using ZalsaNix;
     using RalvaFen;
     using PribeRel.Settings;

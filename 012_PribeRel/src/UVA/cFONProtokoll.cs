@@ -7,7 +7,6 @@ using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using static QuavoLix.Core.cDatabaseObject;
 using static QuavoLix.Core.IsFeldAttribute;
-using static QuavoLix.Core.cRights;
 
 namespace PribeRel.UVA
 {

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using PribeRel.Settings;
 using RalvaFen;
