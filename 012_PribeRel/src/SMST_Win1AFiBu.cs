@@ -173,6 +173,17 @@ namespace PribeRel
         }
 
         /// <summary>
+        /// Zeilentyp einer Buchungszeile: 0 the entry line, 1 a tax line, 3 a pass-through line
+        /// (see cBuchungszeile.Speichern).
+        /// </summary>
+        public enum EnumZEILENTYP
+        {
+            ZEILENTYP_Buchung = 0,
+            ZEILENTYP_Steuer = 1,
+            ZEILENTYP_Durchbuchung = 3
+        }
+
+        /// <summary>
         /// Art des offenen Postens. Dies ist der entsprechende Nebenbuchtyp,
         /// der in den Bezug-Feldern abgelegt werden kann.
         /// </summary>

@@ -965,7 +965,7 @@ namespace PribeRel
 
                 // Only revenue lines are passed on.
                 if (koreAktiv)
-                    OPAusziffernKoreInfo?.Invoke(buchung.Buchungszeilen.FindAll(x => x.Zeilentyp == cBuchungszeile.enZeilentyp.Ertrag), stapel != 0);
+                    OPAusziffernKoreInfo?.Invoke(buchung.Buchungszeilen.FindAll(x => x.Zeilentyp == (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung), stapel != 0);
 
                 if (gridcontrol != null)
                     UpdateGridView(false, gridcontrol);

@@ -196,8 +196,8 @@ namespace PribeRel
                 cSachkonto konsolidierungsimtkonto = new cSachkonto(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), cConnection.enProvider.Access);
                 konsolidierungsimtkonto.Kontonummer = this.Konsolidierungskonto;
                 konsolidierungsimtkonto.Bezeichnung = "Konsolidierung";
-                konsolidierungsimtkonto.Sachkontoart = (int)cSachkonto.enSachkontoart.Aktivkonto;
-                konsolidierungsimtkonto.Typ = (int)cSachkonto.enTyp.EinzelkontoMitSaldo;
+                konsolidierungsimtkonto.Sachkontoart = (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto;
+                konsolidierungsimtkonto.Typ = (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar;
                 konsolidierungsimtkonto.Geaendert_am = DateTime.Now;
                 konsolidierungsimtkonto.Geaendert_von = this.Systembenutzername;
                 konsolidierungsimtkonto.SaveToDB(null, null, null);
@@ -246,8 +246,8 @@ namespace PribeRel
                             // accounts are carried over.
                             using (cCommand command = new cCommand(@"SELECT Nr, Kontonummer FROM Konten WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) ORDER BY Kontonummer", conn))
                             {
-                                command.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enSachkontoart.Debitorenkonto));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enSachkontoart.Kreditorenkonto));
+                                command.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                                 var reader = command.ExecuteReader();
                                 myTable.Load(reader);
                                 reader.Close();
@@ -586,7 +586,7 @@ namespace PribeRel
                     // Result and expense accounts use the profit-and-loss code class, and all
                     // other account types use the balance-sheet class. Both are looked up in the
                     // same Gliederungskennzahlen table by GKZNr.
-                    if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
+                    if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto)
                     {
                         cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);
@@ -644,7 +644,7 @@ namespace PribeRel
                 {
                     where = new ListDictionary();
                     where.Add("Nr", konto.GKZHaben.Value);
-                    if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
+                    if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto)
                     {
                         cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);

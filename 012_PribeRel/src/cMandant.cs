@@ -858,7 +858,7 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand("SELECT Nr FROM Konten WHERE Mandant=@Mandant AND Sachkontoart=@Debitorenkonto", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Nr));
-                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.cKontenart.Debitorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                     DbDataReader dbDebitoren = cmd.ExecuteReader();
                     debitorenkonten.Load(dbDebitoren);
                     dbDebitoren.Close();
@@ -878,7 +878,7 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand("SELECT Nr FROM Konten WHERE Mandant=@Mandant AND Sachkontoart=@Kreditorenkonto AND KrediSachkonto=@KrediSachkonto", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Nr));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.cKontenart.Kreditorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     cmd.Parameters.Add(new cParameter("@KrediSachkonto", false));
                     DbDataReader dbKreditoren = cmd.ExecuteReader();
                     kreditorenkonten.Load(dbKreditoren);
@@ -900,9 +900,9 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand("SELECT Nr, Sachkontoart FROM Konten WHERE Mandant=@Mandant AND (Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) OR (Sachkontoart=@Kreditorenkonto2 AND KrediSachkonto=@KrediSachkonto))", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Nr));
-                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.cKontenart.Debitorenkonto));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.cKontenart.Kreditorenkonto));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)cKonto.cKontenart.Kreditorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     cmd.Parameters.Add(new cParameter("@KrediSachkonto", true));
                     DbDataReader dbSachkonto = cmd.ExecuteReader();
                     sachkonten.Load(dbSachkonto);

@@ -347,7 +347,7 @@ namespace PribeRel
 
                 // Only USt==0 is rejected. A null USt satisfies neither == 0 nor the checks
                 // further down that need a loaded rate.
-                if (this.USt == 0 && (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.EX || this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.IMP))
+                if (this.USt == 0 && (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer))
                 {
                     return enValidation.KeineUSt;
                 }
@@ -365,7 +365,7 @@ namespace PribeRel
                     {
                         // An expense account may not use a rate of this type when its rate is
                         // zero.
-                        if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.AUFWANDSKONTO && ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.BAUTH_AUFW_KTO && ust.Satz == 0)
+                        if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto && ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Bauleistungen && ust.Satz == 0)
                         {
                             return enValidation.AufwandKontoMitBauleistung;
                         }
@@ -374,21 +374,21 @@ namespace PribeRel
 
                 // An account of type IMP needs a VSt booking account unless its tax key is of type
                 // MATCH. Both null and 0 count as "not set" through VarToInt.
-                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.IMP && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.MATCH && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_EG_Steuersatz && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinVStKonto;
                 }
 
                 // An account of type EX needs a USt booking account unless its tax key is of type
                 // MATCH or NULLTARIF.
-                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.EX && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.MATCH && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.NULLTARIF && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_EG_Steuersatz && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Nullsteuersatz && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinUStKonto;
                 }
 
                 // Only Waehrungennr == 0 is rejected. A null currency number does not equal 0, so
                 // it passes this check.
-                if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.BESTANDSKONTO && this.Fremdwaehrung == true && this.Waehrungennr == 0)
+                if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto && this.Fremdwaehrung == true && this.Waehrungennr == 0)
                 {
                     return enValidation.KeineWaehrung;
                 }
@@ -411,7 +411,7 @@ namespace PribeRel
                 {
                     // A collective account (either kind) may not change its type while personal
                     // accounts still point to it through DBKontoNr.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_D || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_K)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorensammelkonto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorensammelkonto)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -430,7 +430,7 @@ namespace PribeRel
 
                     // A creditor account may not become another type while creditor open items
                     // still reference it.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO && this.Sachkontoart != (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto && this.Sachkontoart != (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
                     {
                         //OP prüfen
                         using (cCommand cmd = new cCommand("SELECT COUNT(Nr) FROM Kreditoren_OP WHERE Kontonummer=@KontoNr", conn))
@@ -450,7 +450,7 @@ namespace PribeRel
                     // A USt account may not change its type while other accounts still name it as
                     // their USt booking account. The VSt block below mirrors this for VSt
                     // accounts.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -467,7 +467,7 @@ namespace PribeRel
                         }
                     }
 
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -757,11 +757,11 @@ namespace PribeRel
                         cmd.Parameters.AddRange(parameter);
                     }
 
-                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.DEBITORENKONTO));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     // The same value is bound twice under two names, so the text stays valid on
                     // providers that bind by position.
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     cmd.Parameters.Add(new cParameter("@KrediSachkonto", true));
 
                     using (DataTable dt = new DataTable())

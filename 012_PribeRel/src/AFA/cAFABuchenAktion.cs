@@ -313,7 +313,7 @@ namespace PribeRel.AFA
                 }
 
                 koreBuchung.Positionen.Add(koreBuchungPosition);
-                koreBuchung.SaveToDB();
+                koreBuchung.SaveToDB(null);
                 #endregion
             }
             catch (Exception ex)

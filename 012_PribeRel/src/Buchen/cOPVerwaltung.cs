@@ -851,7 +851,7 @@ namespace PribeRel.Buchen
             {
                 // A tax rate entry is recorded only when the counter account is a sales tax
                 // account, a no-tax account or a partly deductible input tax account.
-                if (buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Ohne_Steuer ||
+                if (buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar ||
                     buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer_teilabzugsfaehig)
                 {
                     ss = new cOffenerPostenSteuersatz();
@@ -862,7 +862,7 @@ namespace PribeRel.Buchen
             }
             else
             {
-                if (buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Ohne_Steuer ||
+                if (buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar ||
                     buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer_teilabzugsfaehig)
                 {
                     ss = new cOffenerPostenSteuersatz();

@@ -1617,7 +1617,7 @@ namespace PribeRel.Buchen
                 kostenbuchung.SplitNr = splitNr;
                 kostenbuchung.KoReBelegdatum = neuesBelegdatum;
                 kostenbuchung.Geaendert_am = DateTime.Now;
-                kostenbuchung.SaveToDB();
+                kostenbuchung.SaveToDB(null);
                 return true;
             }
             catch (Exception ex)

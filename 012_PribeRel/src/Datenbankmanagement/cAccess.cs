@@ -17,7 +17,7 @@ namespace PribeRel.Datenbankmanagement
         {
             // The client is saved before any folder or database exists, so a failure below leaves
             // a saved client without its files.
-            mandant.SaveToDB();
+            mandant.SaveToDB(null);
             try
             {
                 // Client numbers are padded to eight digits, e.g. Nr 42 becomes
@@ -130,7 +130,7 @@ namespace PribeRel.Datenbankmanagement
             administratorBenutzer.Bezeichnung = "Administrator";
             administratorBenutzer.Systemadministrator = true;
             // A fresh database gets exactly one system administrator named "Administrator".
-            administratorBenutzer.SaveToDB();
+            administratorBenutzer.SaveToDB(null);
 
         }
     }

@@ -317,8 +317,8 @@ namespace PribeRel.Datenbankmanagement {
                     sqlsbKonten.Append(erg);
                     sqlsbKonten.Append(" FROM Konten WHERE (VSt_verbuchen_auf_Konto IS NULL AND USt_verbuchen_auf_Konto IS NULL) AND Sachkontoart NOT IN (@Kreditorenkonto, @Debitorenkonto)");
                     using(cCommand dbCmd = new cCommand(sqlsbKonten.ToString(), dbquelle)) {
-                        dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
-                        dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
+                        dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
+                        dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                         dbCmd.ExecuteNonQuery();
                     }
 
@@ -334,8 +334,8 @@ namespace PribeRel.Datenbankmanagement {
                     sqlsbKonten2.Append(erg);
                     sqlsbKonten2.Append(" FROM Konten WHERE NOT (VSt_verbuchen_auf_Konto IS NULL AND USt_verbuchen_auf_Konto IS NULL) AND Sachkontoart NOT IN (@Kreditorenkonto, @Debitorenkonto)");
                     using(cCommand dbCmd = new cCommand(sqlsbKonten2.ToString(), dbquelle)) {
-                        dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
-                        dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
+                        dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
+                        dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                         dbCmd.ExecuteNonQuery();
                     }
 
@@ -345,8 +345,8 @@ namespace PribeRel.Datenbankmanagement {
                     if(personenkontenUebernehmen) {
                         DataSet ds = new DataSet();
                         using(cCommand dbCmd = new cCommand("SELECT * FROM Konten WHERE Sachkontoart IN (@Debitorenkonto, @Kreditorenkonto)", dbquelle)) {
-                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
-                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
+                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
 
                             using(cDataAdapter da = new cDataAdapter(dbCmd)) {
                                 da.Fill(ds);
@@ -355,8 +355,8 @@ namespace PribeRel.Datenbankmanagement {
 
                         // Debitoren- und Kreditorenkonten, Bilanzkonto umwandeln -> OPVerwaltung darf nicht auf 0 gesetzt werden!
                         using(cCommand dbCmd = new cCommand("SELECT * FROM Konten WHERE Sachkontoart IN (@Debitorenkonto, @Kreditorenkonto)", dbref)) {
-                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor, cParameter.enDataType.Number));
-                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor, cParameter.enDataType.Number));
+                            dbCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto, cParameter.enDataType.Number));
+                            dbCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto, cParameter.enDataType.Number));
 
                             using(cDataAdapter da = new cDataAdapter(dbCmd)) {
                                 using(new cCommandBuilder(da)) {
@@ -578,7 +578,7 @@ namespace PribeRel.Datenbankmanagement {
                         }
 
                         // Saves the layout together with its Positionen list.
-                        JAufbau.SaveToDB();
+                        JAufbau.SaveToDB(null);
                     }
 
                     // Länder
@@ -688,7 +688,7 @@ namespace PribeRel.Datenbankmanagement {
                                                                                        Geaendert_von = systembenutzerBezeichnung,
                                                                                        Mandant = mandant.Nr
                                                                                    };
-                        werA.SaveToDB();
+                        werA.SaveToDB(null);
                     }
                     else {
                         DataTable dtbl = new DataTable();
@@ -714,7 +714,7 @@ namespace PribeRel.Datenbankmanagement {
                             wae.Mandant = mandant.Nr;
                             wae.Geaendert_am = DateTime.Now;
                             wae.Geaendert_von = systembenutzerBezeichnung;
-                            wae.SaveToDB();
+                            wae.SaveToDB(null);
                         }
                     }
 
@@ -799,8 +799,8 @@ namespace PribeRel.Datenbankmanagement {
                     using(cCommand dbquellCmd = new cCommand(cmd, dbquelle)) {
                         if(db == cConnection.enProvider.SQLServer) {
                             dbquellCmd.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
-                            dbquellCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
-                            dbquellCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
+                            dbquellCmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                            dbquellCmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         }
 
                         using(DbDataReader dbSchritt1 = dbquellCmd.ExecuteReader()) {
@@ -988,7 +988,7 @@ namespace PribeRel.Datenbankmanagement {
                                         // the GuV type. All other account kinds take it from the
                                         // Bilanz type, because the same GKZNr can exist under
                                         // several evaluation types.
-                                        if(cHelper.VarToInt(dtr["Sachkontoart"]) == (int)cSachkonto.enKontoart.Aufwand || cHelper.VarToInt(dtr["Sachkontoart"]) == (int)cSachkonto.enKontoart.Erloeskonto) {
+                                        if(cHelper.VarToInt(dtr["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto || cHelper.VarToInt(dtr["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto) {
                                             cGliederungskennzahlGuV gkz = new cGliederungskennzahlGuV(connectionstring, provider);
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["SollGKZ"]));
@@ -1026,7 +1026,7 @@ namespace PribeRel.Datenbankmanagement {
                                     }
 
                                     if(cHelper.VarToString(dtr["HabenGKZ"]).Length > 0) {
-                                        if(cHelper.VarToInt(dtr["Sachkontoart"]) == (int)cSachkonto.enKontoart.Aufwand || cHelper.VarToInt(dtr["Sachkontoart"]) == (int)cSachkonto.enKontoart.Erloeskonto) {
+                                        if(cHelper.VarToInt(dtr["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto || cHelper.VarToInt(dtr["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto) {
                                             cGliederungskennzahlGuV gkz = new cGliederungskennzahlGuV(connectionstring, provider);
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["HabenGKZ"]));
@@ -1108,8 +1108,8 @@ namespace PribeRel.Datenbankmanagement {
                     // Personenkonten übernehmen
                     DataTable dtPK = new DataTable();
                     using(cCommand cmdPK = new cCommand("SELECT * FROM Konten WHERE Sachkontoart IN (@Debitorenkonto, @Kreditorenkonto) AND Mandant=@Mandant", dbquelle)) {
-                        cmdPK.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enKontoart.Debitor));
-                        cmdPK.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enKontoart.Kreditor));
+                        cmdPK.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                        cmdPK.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         cmdPK.Parameters.Add(new cParameter("@Mandant", mandantKontenrahmenuebernahme));
 
                         using(cDataAdapter daPK = new cDataAdapter(cmdPK)) {
@@ -1379,7 +1379,7 @@ namespace PribeRel.Datenbankmanagement {
                                         // the chart. Any other chart choice, including a client
                                         // copy, changes no tax key here.
                                         if(kontenrahmenAuswahl == enKontenrahmen.SKR_03) {
-                                            if(cHelper.VarToInt(dataRow["Typ"]) != (int)cSachkonto.enKontotyp.Sachkonto) {
+                                            if(cHelper.VarToInt(dataRow["Typ"]) != (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar) {
                                                 switch(cHelper.VarToInt(dataRow["USt"])) {
                                                     case 2:
                                                     case 3:
@@ -1395,7 +1395,7 @@ namespace PribeRel.Datenbankmanagement {
                                             }
                                         }
                                         else if(kontenrahmenAuswahl == enKontenrahmen.SKR_04) {
-                                            if(cHelper.VarToInt(dataRow["Typ"]) != (int)cSachkonto.enKontotyp.Sachkonto) {
+                                            if(cHelper.VarToInt(dataRow["Typ"]) != (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar) {
                                                 switch(cHelper.VarToInt(dataRow["USt"])) {
                                                     case 1:
                                                     case 2:

@@ -99,7 +99,7 @@ namespace PribeRel.Datenbankmanagement
                     afa.BuchungNr = null;
                     afa.Splitnr = null;
                     afa.Geladen = false;
-                    afa.SaveToDB();
+                    afa.SaveToDB(null);
                 }
                 return true;
             }
@@ -571,7 +571,7 @@ namespace PribeRel.Datenbankmanagement
                             position.Empfaengernr = newPositionNumber.Value;
                         }
 
-                        su.SaveToDB();
+                        su.SaveToDB(null);
                     }
                 }
                 return true;

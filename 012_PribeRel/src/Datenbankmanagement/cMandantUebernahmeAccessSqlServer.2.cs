@@ -660,7 +660,7 @@ namespace PribeRel.Datenbankmanagement
                         accessAbslussAufbau.Mandant = _mandantNrSQLServer;
                         accessAbslussAufbau.Geaendert_am = DateTime.Now;
                         accessAbslussAufbau.Geaendert_von = Systembenutzerbezeichnung;
-                        accessAbslussAufbau.SaveToDB();
+                        accessAbslussAufbau.SaveToDB(null);
                     }
                 }
 
@@ -717,7 +717,7 @@ namespace PribeRel.Datenbankmanagement
                     // they are the same.
                     a.ConnectionString = SQLServerConnectionstring;
                     a.Provider = cConnection.enProvider.SQLServer;
-                    a.SaveToDB();
+                    a.SaveToDB(null);
 
                     r["NrNeu"] = a.Nr;
                 }
@@ -824,7 +824,7 @@ namespace PribeRel.Datenbankmanagement
                     a.Geaendert_von = Systembenutzerbezeichnung;
                     a.Geladen = false;
                     a.ConnectionString = SQLServerConnectionstring;
-                    a.SaveToDB();
+                    a.SaveToDB(null);
 
                     r["NrNeu"] = a.Nr;
                 }

@@ -190,11 +190,11 @@ namespace PribeRel.Datenbankmanagement
                     // creation order stable.
                     using (cCommand cmd = new cCommand("SELECT Nr, USt, USt_verbuchen_auf_Konto, VSt_verbuchen_auf_Konto, Gliederungskennzahl_Soll, Gliederungskennzahl_Haben, Gliederungskennzahl_KER, Waehrungennr, Banknr, Umsatzsteuerland FROM Konten WHERE (Sachkontoart<>@Debitorenkonto AND Sachkontoart<>@Kreditorenkonto) OR (Sachkontoart=@Kreditorenkonto2 AND KrediSachkonto=@KrediSachkonto) ORDER BY Kontonummer", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.enSachkontenart.Debitorenkonto));
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         // The creditor type is bound a second time under its own name because the
                         // statement uses it in two places.
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         cmd.Parameters.Add(new cParameter("@Kredisachkonto", true));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblSachkonten = new DataTable(); tblSachkonten.Load(dr); dr.Close();
@@ -312,13 +312,13 @@ namespace PribeRel.Datenbankmanagement
                     }
                     // Currency and bank are only carried over for bank accounts; for any other
                     // account type they stay as the first pass saved them.
-                    if (MySachkonto.Sachkontoart == (int)cKonto.enSachkontenart.Bankkonto && cHelper.VarToShort(row["Waehrungennr"]) != 0)
+                    if (MySachkonto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank && cHelper.VarToShort(row["Waehrungennr"]) != 0)
                     {
                         DataRow[] rows = tblWaehrungen.Select("Nr=" + cHelper.VarToShort(row["Waehrungennr"]).ToString());
                         if (rows.Length != 0)
                             MySachkonto.Waehrungennr = cHelper.VarToShortNull(rows[0]["NrNeu"]);
                     }
-                    if (MySachkonto.Sachkontoart == (int)cKonto.enSachkontenart.Bankkonto && cHelper.VarToInt(row["Banknr"]) != 0)
+                    if (MySachkonto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank && cHelper.VarToInt(row["Banknr"]) != 0)
                     {
                         DataRow[] rows = tblBanken.Select("Nr=" + cHelper.VarToInt(row["Banknr"]).ToString());
                         if (rows.Length != 0)
@@ -396,7 +396,7 @@ namespace PribeRel.Datenbankmanagement
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr FROM Konten WHERE Sachkontoart=@Debitorenkonto", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.enSachkontenart.Debitorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblDebitoren = new DataTable(); tblDebitoren.Load(dr); dr.Close();
                     }
@@ -511,7 +511,7 @@ namespace PribeRel.Datenbankmanagement
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr, KrediSachkonto FROM Konten WHERE Sachkontoart=@Kreditorenkonto", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblKreditoren = new DataTable(); tblKreditoren.Load(dr); dr.Close();
                     }

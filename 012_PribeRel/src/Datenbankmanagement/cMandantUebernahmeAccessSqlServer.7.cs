@@ -449,7 +449,7 @@ namespace PribeRel.Datenbankmanagement
                             s.KostentraegerNr = cHelper.VarToInt(rw[0]["NrNeu"]);
                         }
                     }
-                    schema.SaveToDB();
+                    schema.SaveToDB(null);
                 }
                 #endregion
 
@@ -608,7 +608,7 @@ namespace PribeRel.Datenbankmanagement
                         }
                     }
 
-                    kb.SaveToDB();
+                    kb.SaveToDB(null);
                 }
 
                 return true;
@@ -667,7 +667,7 @@ namespace PribeRel.Datenbankmanagement
                         zeileAccess.Systembenutzer_Fibu.Provider = cConnection.enProvider.SQLServer;
                         zeileAccess.Systembenutzer_Fibu.Geladen = false;
                         zeileAccess.Systembenutzer_Mandanten.Clear();
-                        zeileAccess.SaveToDB();
+                        zeileAccess.SaveToDB(null);
 
                         // Settings are copied twice, first with client 0 and then with this
                         // client, followed by both grid setting tables, keyed from the Access user

@@ -385,7 +385,7 @@ namespace PribeRel.Dokumentenverwaltung
             else
             {
                 Geloescht = true;
-                SaveToDB();
+                SaveToDB(null);
                 cDokumentenZugriffHistorie zhistorie = new cDokumentenZugriffHistorie(ConnectionString, Provider)
                 {
                     DokumentNr = this.Nr,

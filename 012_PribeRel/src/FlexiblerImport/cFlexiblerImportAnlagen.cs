@@ -227,7 +227,7 @@ namespace PribeRel.FlexiblerImport
                 {
                     anlage.Mandant = mandant;
                 }
-                anlage.SaveToDB();
+                anlage.SaveToDB(null);
                 retVal = this.Inventarnummer + " wurde erfolgreich importiert";
             }
             catch (Exception ex)

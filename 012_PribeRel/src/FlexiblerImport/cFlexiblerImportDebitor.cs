@@ -205,7 +205,7 @@ namespace PribeRel.FlexiblerImport
                 // throwing, and the success message below is still returned.
                 switch ((cDebitor.enValidation)deb.ValidateObject())
                 {
-                    case cDebitor.enValidation.Validation_Ok:
+                    case cDebitor.enValidation.OK:
                         deb.SaveToDB(conn, null, null);
                         break;
                     case cDebitor.enValidation.KontonummerAlphanummerisch:

@@ -298,7 +298,7 @@ namespace PribeRel.FlexiblerImport
                 // A validation result not listed in the switch below neither saves nor throws, so
                 // the row is still reported as successfully imported.
                 cSachkonto.enValidation validierungsergebnis = (cSachkonto.enValidation)sachkonto.ValidateObject();
-                if (validierungsergebnis == cSachkonto.enValidation.Passed)
+                if (validierungsergebnis == cSachkonto.enValidation.OK)
                 {
                     sachkonto.SaveToDB(conn, null, null);
                 }

@@ -401,14 +401,14 @@ namespace PribeRel.HOGAST
                                     // already used the line's rate. If the counter account is an
                                     // expense/revenue account, only the stored rate is then reset
                                     // to 0.
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
@@ -609,14 +609,14 @@ namespace PribeRel.HOGAST
 
                                 if (umdrehen)
                                 {
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }

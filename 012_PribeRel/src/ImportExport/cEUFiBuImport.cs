@@ -701,7 +701,7 @@ namespace PribeRel.ImportExport
                                 bool xok = true;
                                 foreach (var item in Buchung.Buchungszeilen)
                                 {
-                                    if (item.Validate(ref meldung, true) != Buchen.cBuchungszeile.enValidation.Ok)
+                                    if (item.Validate(ref meldung, true) != Buchen.cBuchungszeile.enBuchungszeileFehlermeldungen.OK)
                                     {
                                         xok = false;
                                         sbMeldung.Append(item.Belegnummer + " Fehler: " + meldung + ", Zeile: " + lineNr.ToString());
@@ -875,7 +875,7 @@ namespace PribeRel.ImportExport
                         bool xok = true;
                         foreach (var item in Buchung.Buchungszeilen)
                         {
-                            if (item.Validate(ref meldung, true) != Buchen.cBuchungszeile.enValidation.Ok)
+                            if (item.Validate(ref meldung, true) != Buchen.cBuchungszeile.enBuchungszeileFehlermeldungen.OK)
                             {
                                 xok = false;
                                 sbMeldung.Append(item.Belegnummer + " Fehler: " + meldung + ", Zeile: " + lineNr.ToString());

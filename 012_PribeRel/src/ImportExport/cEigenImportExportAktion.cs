@@ -3184,7 +3184,7 @@ namespace PribeRel.ImportExport
 
                                 // Accounts of type GuV or Bilanz are searched among the GuV keys,
                                 // and all other account types among the Bilanz keys.
-                                if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.GuV || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Bilanz)
+                                if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)
                                 {
                                     cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV));
                                 }
@@ -3227,7 +3227,7 @@ namespace PribeRel.ImportExport
                             {
                                 cmd.Parameters.Add(new cParameter("@Bezeichnung", cHelper.VarToString(konto.GKZHabenBezeichnung)));
 
-                                if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.GuV || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Bilanz)
+                                if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)
                                 {
                                     cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV));
                                 }

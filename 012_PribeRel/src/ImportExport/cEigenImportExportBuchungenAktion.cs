@@ -555,7 +555,7 @@ namespace PribeRel.ImportExport
                 // booking, so nothing of it is posted.
                 foreach (cBuchungszeile bz in buchung.Buchungszeilen)
                 {
-                    if (bz.Validate(ref meldung, this.NegativenKassensaldoErlauben) != cBuchungszeile.enErrors.NoError)
+                    if (bz.Validate(ref meldung, this.NegativenKassensaldoErlauben) != cBuchungszeile.enBuchungszeileFehlermeldungen.OK)
                     {
                         this.fehlerAufgetreten = true;
                         this.anzahlFehler++;

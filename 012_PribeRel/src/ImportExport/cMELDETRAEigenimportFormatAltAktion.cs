@@ -171,7 +171,7 @@ namespace PribeRel.ImportExport
                                             cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
                                             switch (_validierung)
                                             {
-                                                case cKreditor.enValidation.Ok:
+                                                case cKreditor.enValidation.OK:
                                                     _aktuellerkreditor.SaveToDB(null, null);
                                                     // Geladen is true only when kreditorAnlegen loaded
                                                     // an existing account, which happens when
@@ -326,7 +326,7 @@ namespace PribeRel.ImportExport
                             cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
                             switch (_validierung)
                             {
-                                case cKreditor.enValidation.Ok:
+                                case cKreditor.enValidation.OK:
                                     _aktuellerkreditor.SaveToDB(null, null);
                                     if (!_aktuellerkreditor.Geladen)
                                         _protokoll.Append(_aktuellerkreditor.Kontonummer + " neu angelegt");
@@ -497,7 +497,7 @@ namespace PribeRel.ImportExport
                                             cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
                                             switch (_validierung)
                                             {
-                                                case cDebitor.enValidation.Ok:
+                                                case cDebitor.enValidation.OK:
                                                     _aktuellerDebitor.SaveToDB(null, null);
                                                     if (!_aktuellerDebitor.Geladen)
                                                         _protokoll.Append(_aktuellerDebitor.Kontonummer + " neu angelegt");
@@ -645,7 +645,7 @@ namespace PribeRel.ImportExport
                             cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
                             switch (_validierung)
                             {
-                                case cDebitor.enValidation.Ok:
+                                case cDebitor.enValidation.OK:
                                     _aktuellerDebitor.SaveToDB(null, null);
                                     if (!_aktuellerDebitor.Geladen)
                                         _protokoll.Append(_aktuellerDebitor.Kontonummer + " neu angelegt");

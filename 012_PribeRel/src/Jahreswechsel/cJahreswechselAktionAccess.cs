@@ -440,30 +440,30 @@ namespace PribeRel.Jahreswechsel
                     {
                         if (!NurZahlungsmittelkontenEroeffnen)
                         {
-                            cmd.Parameters.Add(new cParameter("@Bestandskonto", enSachkontoart.Bestandskonto));
-                            cmd.Parameters.Add(new cParameter("@Bank", enSachkontoart.Bank));
-                            cmd.Parameters.Add(new cParameter("@Kasse", enSachkontoart.Kasse));
-                            cmd.Parameters.Add(new cParameter("@Vorsteuer", enSachkontoart.Vorsteuer));
-                            cmd.Parameters.Add(new cParameter("@Umsatzsteuer", enSachkontoart.Umsatzsteuer));
-                            cmd.Parameters.Add(new cParameter("@VorsteuerEU", enSachkontoart.VorsteuerEU));
-                            cmd.Parameters.Add(new cParameter("@UmsatzsteuerEU", enSachkontoart.UmsatzsteuerEU));
-                            cmd.Parameters.Add(new cParameter("@VorsteuerBauleistungen", enSachkontoart.Bauleistungen_VORSTEUER));
-                            cmd.Parameters.Add(new cParameter("@UmsatzsteuerBauleistungen", enSachkontoart.Bauleistungen_UMSATZSTEUER));
-                            cmd.Parameters.Add(new cParameter("@Einfuhrumsatzsteuer", enSachkontoart.EinfuhrUmsatzsteuer));
+                            cmd.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto));
+                            cmd.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank));
+                            cmd.Parameters.Add(new cParameter("@Kasse", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse));
+                            cmd.Parameters.Add(new cParameter("@Vorsteuer", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto));
+                            cmd.Parameters.Add(new cParameter("@Umsatzsteuer", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto));
+                            cmd.Parameters.Add(new cParameter("@VorsteuerEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU));
+                            cmd.Parameters.Add(new cParameter("@UmsatzsteuerEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU));
+                            cmd.Parameters.Add(new cParameter("@VorsteuerBauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen));
+                            cmd.Parameters.Add(new cParameter("@UmsatzsteuerBauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen));
+                            cmd.Parameters.Add(new cParameter("@Einfuhrumsatzsteuer", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto));
                         }
                         else
                         {
-                            cmd.Parameters.Add(new cParameter("@Bank", enSachkontoart.Bank));
-                            cmd.Parameters.Add(new cParameter("@Bank", enSachkontoart.Kasse));
+                            cmd.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank));
+                            cmd.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse));
                         }
                     }
                     if (DebitorenEroeffnen)
                     {
-                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", enSachkontoart.Debitor));
+                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                     }
                     if (KreditorenEroeffnen)
                     {
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", enSachkontoart.Kreditor));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     }
                     DbDataReader readKonten = cmd.ExecuteReader();
                     dtKonten.Load(readKonten);
@@ -521,10 +521,10 @@ namespace PribeRel.Jahreswechsel
                         {
                             switch (cHelper.VarToInt(dr["Sachkontoart"]))
                             {
-                                case enSachkontoart.Debitor:
+                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeile1.Sollkonto_Nr = PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case enSachkontoart.Kreditor:
+                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeile1.Sollkonto_Nr = PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -539,10 +539,10 @@ namespace PribeRel.Jahreswechsel
                             buchungszeile1.Sollkonto_Nr = (cHelper.VarToInt(dr["Nr"]));
                             switch (cHelper.VarToInt(dr["Sachkontoart"]))
                             {
-                                case enSachkontoart.Debitor:
+                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeile1.Habenkonto_Nr = PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case enSachkontoart.Kreditor:
+                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeile1.Habenkonto_Nr = PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -646,8 +646,8 @@ namespace PribeRel.Jahreswechsel
                 using (cCommand cmd = new cCommand("SELECT SUM(Anfangshaben) AS sumAnfangshaben, SUM(Haben) AS sumHaben, SUM(Anfangssoll) AS sumAnfangssoll, SUM(Soll) AS sumSoll FROM Konten " +
                                                     "WHERE Sachkontoart=@Ertragskonto OR Sachkontoart=@Aufwandskonto", conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@Ertragskonto", enSachkontoart.Ertrag));
-                    cmd.Parameters.Add(new cParameter("@Aufwandskonto", enSachkontoart.Aufwand));
+                    cmd.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto));
+                    cmd.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto));
                     DbDataReader read = cmd.ExecuteReader();
                     if (read.HasRows)
                     {
@@ -1097,7 +1097,7 @@ namespace PribeRel.Jahreswechsel
                     }
                     if (nurVortrag)
                     {
-                        if (cHelper.VarToInt(dr["Sachkontoart"]) == enSachkontoart.Debitor)
+                        if (cHelper.VarToInt(dr["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto)
                         {
                             using (cCommand cmdOP = new cCommand("DELETE * FROM Debitoren_OP WHERE Kontonummer=@Nr", connNeu))
                             {

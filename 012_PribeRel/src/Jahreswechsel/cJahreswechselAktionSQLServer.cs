@@ -538,30 +538,30 @@ namespace PribeRel.Jahreswechsel
                         {
                             if (!NurZahlungsmittelkontenEroeffnen)
                             {
-                                cmd.Parameters.Add(new cParameter("@Bestandskonto", (Int32)cSachkonto.SachkontoArtKey.Bestandskonto));
-                                cmd.Parameters.Add(new cParameter("@Bank", (Int32)cSachkonto.SachkontoArtKey.Bank));
-                                cmd.Parameters.Add(new cParameter("@Kasse", (Int32)cSachkonto.SachkontoArtKey.Kasse));
-                                cmd.Parameters.Add(new cParameter("@Vorsteuer", (Int32)cSachkonto.SachkontoArtKey.Vorsteuer));
-                                cmd.Parameters.Add(new cParameter("@Umsatzsteuer", (Int32)cSachkonto.SachkontoArtKey.Umsatzsteuer));
-                                cmd.Parameters.Add(new cParameter("@VorsteuerEU", (Int32)cSachkonto.SachkontoArtKey.Vorsteuer_EU));
-                                cmd.Parameters.Add(new cParameter("@UmsatzsteuerEU", (Int32)cSachkonto.SachkontoArtKey.Umsatzsteuer_EU));
-                                cmd.Parameters.Add(new cParameter("@VorsteuerBauleistungen", (Int32)cSachkonto.SachkontoArtKey.Vorsteuer_Bauleistungen));
-                                cmd.Parameters.Add(new cParameter("@UmsatzsteuerBauleistungen", (Int32)cSachkonto.SachkontoArtKey.Umsatzsteuer_Bauleistungen));
-                                cmd.Parameters.Add(new cParameter("@Einfuhrumsatzsteuer", (Int32)cSachkonto.SachkontoArtKey.Einfuhrumsatzsteuer));
+                                cmd.Parameters.Add(new cParameter("@Bestandskonto", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto));
+                                cmd.Parameters.Add(new cParameter("@Bank", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank));
+                                cmd.Parameters.Add(new cParameter("@Kasse", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse));
+                                cmd.Parameters.Add(new cParameter("@Vorsteuer", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto));
+                                cmd.Parameters.Add(new cParameter("@Umsatzsteuer", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto));
+                                cmd.Parameters.Add(new cParameter("@VorsteuerEU", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU));
+                                cmd.Parameters.Add(new cParameter("@UmsatzsteuerEU", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU));
+                                cmd.Parameters.Add(new cParameter("@VorsteuerBauleistungen", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen));
+                                cmd.Parameters.Add(new cParameter("@UmsatzsteuerBauleistungen", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen));
+                                cmd.Parameters.Add(new cParameter("@Einfuhrumsatzsteuer", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto));
                             }
                             else
                             {
-                                cmd.Parameters.Add(new cParameter("@Bank", (Int32)cSachkonto.SachkontoArtKey.Bank));
-                                cmd.Parameters.Add(new cParameter("@Kasse", (Int32)cSachkonto.SachkontoArtKey.Kasse));
+                                cmd.Parameters.Add(new cParameter("@Bank", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank));
+                                cmd.Parameters.Add(new cParameter("@Kasse", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse));
                             }
                         }
                         if (DebitorenEroeffnen)
                         {
-                            cmd.Parameters.Add(new cParameter("@Debitorenkonto", (Int32)cSachkonto.SachkontoArtKey.Debitorenkonto));
+                            cmd.Parameters.Add(new cParameter("@Debitorenkonto", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                         }
                         if (KreditorenEroeffnen)
                         {
-                            cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (Int32)cSachkonto.SachkontoArtKey.Kreditorenkonto));
+                            cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         }
                         cmd.Parameters.Add(new cParameter("@Mandant", Mandant.Nr));
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -774,10 +774,10 @@ namespace PribeRel.Jahreswechsel
                         {
                             switch (cHelper.VarToInt(Row["Sachkontoart"]))
                             {
-                                case (Int32)cSachkonto.SachkontoArtKey.Debitorenkonto:
+                                case (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeileNeu.Sollkonto_Nr = this.PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case (Int32)cSachkonto.SachkontoArtKey.Kreditorenkonto:
+                                case (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeileNeu.Sollkonto_Nr = this.PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -791,10 +791,10 @@ namespace PribeRel.Jahreswechsel
                             buchungszeileNeu.Sollkonto_Nr = cHelper.VarToInt(Row["Nr"]);
                             switch (cHelper.VarToInt(Row["Sachkontoart"]))
                             {
-                                case (Int32)cSachkonto.SachkontoArtKey.Debitorenkonto:
+                                case (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeileNeu.Habenkonto_Nr = this.PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case (Int32)cSachkonto.SachkontoArtKey.Kreditorenkonto:
+                                case (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeileNeu.Habenkonto_Nr = this.PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -858,8 +858,8 @@ namespace PribeRel.Jahreswechsel
                 conn.Open();
                 using (cCommand command = new cCommand("SELECT SUM(Anfangshaben) AS sumAnfangshaben, SUM(Haben) AS sumHaben, SUM(Anfangssoll) AS sumAnfangssoll, SUM(Soll) AS sumSoll FROM Kontensalden INNER JOIN Konten ON Kontensalden.KontoNr = Konten.Nr WHERE (Konten.Sachkontoart=@Ertragskonto OR Konten.Sachkontoart=@Aufwandskonto) AND Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr", conn))
                 {
-                    command.Parameters.Add(new cParameter("@Ertragskonto", (Int32)cSachkonto.SachkontoArtKey.Ertragskonto));
-                    command.Parameters.Add(new cParameter("@Aufwandskonto", (Int32)cSachkonto.SachkontoArtKey.Aufwandskonto));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto));
+                    command.Parameters.Add(new cParameter("@Aufwandskonto", (Int32)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto));
                     command.Parameters.Add(new cParameter("@Mandant", Mandant.Nr));
                     command.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
 

@@ -39,8 +39,8 @@ namespace PribeRel.Jahreswechsel
 
                     using (cCommand cmd = new cCommand("SELECT Nr, Kontonummer, Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, Haben, Haben_2, Stapelbuchung_Haben, Stapelbuchung_Haben_2, Soll, Soll_2, Stapelbuchung_Soll, Stapelbuchung_Soll_2 FROM Konten WHERE Sachkontoart NOT IN (@Ertragskonto, @Aufwandskonto) ORDER BY Kontonummer", conn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Ertragskonto", (int)Kontoart.Ertragskonto));
-                        cmd.Parameters.Add(new cParameter("@Aufwandskonto", (int)Kontoart.Aufwandskonto));
+                        cmd.Parameters.Add(new cParameter("@Ertragskonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto));
+                        cmd.Parameters.Add(new cParameter("@Aufwandskonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto));
 
                         System.Data.Common.DbDataReader rdr = cmd.ExecuteReader();
 
@@ -270,8 +270,8 @@ namespace PribeRel.Jahreswechsel
                     using (RalvaFen.cCommand cmd = new RalvaFen.cCommand("SELECT Nr, Kontonummer, Sachkontoart, Haben, Soll FROM Konten WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) AND (Haben<>0 OR Soll<>0)", vorjahr))
                     {
 
-                        cmd.Parameters.Add(new RalvaFen.cParameter("@Debitorenkonto", (int)Kontoart.Debitorenkonto));
-                        cmd.Parameters.Add(new RalvaFen.cParameter("@Kreditorenkonto", (int)Kontoart.Kreditorenkonto));
+                        cmd.Parameters.Add(new RalvaFen.cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                        cmd.Parameters.Add(new RalvaFen.cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
 
                         System.Data.Common.DbDataReader rdr = cmd.ExecuteReader();
                         tblKonten.Load(rdr);
@@ -458,8 +458,8 @@ namespace PribeRel.Jahreswechsel
                 using (RalvaFen.cCommand cmd = new RalvaFen.cCommand("SELECT Konten.Nr, Kontonummer, Sachkontoart, Haben, Soll FROM Kontensalden INNER JOIN Konten ON Kontensalden.KontoNr = Konten.Nr WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) AND (Haben<>0 OR Soll<>0) AND Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr ORDER BY Konten.Kontonummer", conn))
                 {
 
-                    cmd.Parameters.Add(new RalvaFen.cParameter("@Debitorenkonto", (int)Kontoart.Debitorenkonto));
-                    cmd.Parameters.Add(new RalvaFen.cParameter("@Kreditorenkonto", (int)Kontoart.Kreditorenkonto));
+                    cmd.Parameters.Add(new RalvaFen.cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                    cmd.Parameters.Add(new RalvaFen.cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Mandant", mandant));
                     cmd.Parameters.Add(new RalvaFen.cParameter("@Wirtschaftsjahr", wirtschaftsjahrAlt));
 

@@ -395,7 +395,7 @@ namespace PribeRel.StatistikAustria
             {
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 habenSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -406,7 +406,7 @@ namespace PribeRel.StatistikAustria
             {
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 sollSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -417,7 +417,7 @@ namespace PribeRel.StatistikAustria
             {
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 endSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -429,7 +429,7 @@ namespace PribeRel.StatistikAustria
             {
                 cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 // This sum of haben postings on an expense account is subtracted from the soll
@@ -447,7 +447,7 @@ namespace PribeRel.StatistikAustria
                 {
                     cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     vstSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -458,7 +458,7 @@ namespace PribeRel.StatistikAustria
                 {
                     cmd.Parameters.Add(new cParameter("@Sachkontoart", EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     nichtAbzVSTSumme += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -490,7 +490,7 @@ namespace PribeRel.StatistikAustria
                                           "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -504,8 +504,8 @@ namespace PribeRel.StatistikAustria
                                           "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_DURCHBUCHUNG));
-                cmd.Parameters.Add(new cParameter("@UST", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST));
+                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Durchbuchung));
+                cmd.Parameters.Add(new cParameter("@UST", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -517,7 +517,7 @@ namespace PribeRel.StatistikAustria
                              "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -529,8 +529,8 @@ namespace PribeRel.StatistikAustria
                                           "AND EBBuchung=@EBBuchung", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_DURCHBUCHUNG));
-                cmd.Parameters.Add(new cParameter("@UST", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST));
+                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Durchbuchung));
+                cmd.Parameters.Add(new cParameter("@UST", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 cmd.Parameters.Add(new cParameter("@EBBuchung", true));
@@ -573,7 +573,7 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 habenSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -584,8 +584,8 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Habenkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_DURCHBUCHUNG));
-                cmd.Parameters.Add(new cParameter("@UST", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST));
+                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Durchbuchung));
+                cmd.Parameters.Add(new cParameter("@UST", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 habenSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -595,7 +595,7 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 sollSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -606,8 +606,8 @@ namespace PribeRel.StatistikAustria
                                           "AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
             {
                 cmd.Parameters.Add(new cParameter("@Sollkonto", konto));
-                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_DURCHBUCHUNG));
-                cmd.Parameters.Add(new cParameter("@UST", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_UST));
+                cmd.Parameters.Add(new cParameter("@Durchbuchung", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Durchbuchung));
+                cmd.Parameters.Add(new cParameter("@UST", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer));
                 cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                 cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                 sollSummeGesamt += cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -1432,7 +1432,7 @@ namespace PribeRel.StatistikAustria
                                                  "WHERE Habenkonto=@Habenkonto AND Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Habenkonto", PflichtkontoErgebnisvortrag));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     habenSumme = cHelper.VarToDbl(cmd.ExecuteScalar());
@@ -1441,7 +1441,7 @@ namespace PribeRel.StatistikAustria
                                                   "WHERE Sollkonto=@Sollkonto AND Zeilentyp=@Zeilentyp AND Belegdatum>=@Startdatum AND Belegdatum<=@Endedatum", conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Sollkonto", PflichtkontoErgebnisvortrag));
-                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)EnumBUCH_ZEILENTYP.BUCH_ZEILENTYP_NORMAL, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@Zeilentyp", (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Startdatum", Von));
                     cmd.Parameters.Add(new cParameter("@Endedatum", Bis));
                     sollSumme = cHelper.VarToDbl(cmd.ExecuteScalar());

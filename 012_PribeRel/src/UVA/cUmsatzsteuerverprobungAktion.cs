@@ -124,10 +124,10 @@ namespace PribeRel.UVA
 
                         // GetHashCode on these enums yields their numeric value, which is what
                         // Sachkontoart stores.
-                        command.Parameters.Add(new cParameter("@UStKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@UStKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@UStNichtfaellig", IstversteuerungUStNichtFaellig));
-                        command.Parameters.Add(new cParameter("@Bauleistung", SMSKontoart.Bauleistungen.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@EU", SMSKontoart.USt_Zahllast_aus_IG_Erwerb.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bauleistung", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@EU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU.GetHashCode()));
                     }
                     else
                     {
@@ -149,9 +149,9 @@ namespace PribeRel.UVA
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
 
-                        command.Parameters.Add(new cParameter("@UStKonto", SMSKontoart.Steuerkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bauleistung", SMSKontoart.Bauleistungen.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@EU", SMSKontoart.USt_Zahllast_aus_IG_Erwerb.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@UStKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bauleistung", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@EU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU.GetHashCode()));
                     }
 
                     DataSet dsKontoArt = new DataSet();
@@ -230,8 +230,8 @@ namespace PribeRel.UVA
                                     if (!ustnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Habenkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -281,8 +281,8 @@ namespace PribeRel.UVA
                                     if (!ustnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Sollkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -375,16 +375,16 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
 
-                    command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                     if (Istversteuerung)
                     {
                         command.Parameters.Add(new cParameter("@KontoVStNichtFaellig", IstversteuerungVStNichtfaellig));
                     }
 
-                    command.Parameters.Add(new cParameter("@Bauleistungen", SMSKontoart.Bauleistungen_abziehbar.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@VStEU", SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@EUST", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@VStEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@EUST", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                     DataSet dsVStKontoArt = new DataSet();
                     dataAdapter = new cDataAdapter(command);
@@ -448,9 +448,9 @@ namespace PribeRel.UVA
                                     if (!vstnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Habenkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@EUST", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@EUST", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -478,7 +478,7 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     // Type 3 is the marker for partly deductible postings. This
                                     // query takes the others and the next one takes the type 3
                                     // postings.
@@ -502,15 +502,15 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     // For IG acquisition and deductible construction accounts the
                                     // full Vorsteuer counts. For other accounts it is scaled by
                                     // the rate and rounded to cents. Example: 200 at 50 gives
                                     // 100.00.
-                                    if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode() ||
-                                        cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Bauleistungen_abziehbar.GetHashCode())
+                                    if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode() ||
+                                        cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode())
                                     {
                                         sumVSt = sumVSt + cHelper.VarToDbl(command.ExecuteScalar());
                                     }
@@ -542,11 +542,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@HabenNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 sumVSt = sumVSt + cHelper.VarToDbl(command.ExecuteScalar());
@@ -598,9 +598,9 @@ namespace PribeRel.UVA
                                         // Here the value is passed as an explicit integer so that
                                         // the comparison with the converted Sachkontoart column
                                         // matches.
-                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode(), cParameter.enDataType.Number));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode(), cParameter.enDataType.Number));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                     }
                                     else
                                     {
@@ -626,7 +626,7 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
@@ -646,12 +646,12 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     int sachkontoart = cHelper.VarToInt(row["Sachkontoart"]);
-                                    if (sachkontoart == SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode() ||
-                                        sachkontoart == SMSKontoart.Bauleistungen_abziehbar.GetHashCode())
+                                    if (sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode() ||
+                                        sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode())
                                     {
                                         sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
                                     }
@@ -683,11 +683,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@Sollkonto", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
@@ -798,7 +798,7 @@ namespace PribeRel.UVA
                     {
                         if (Bis.Year <= 2012)
                         {
-                            command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
 
                             if (Provider == cConnection.enProvider.SQLServer)
                             {
@@ -807,9 +807,9 @@ namespace PribeRel.UVA
                         }
                         else
                         {
-                            command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                            command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                            command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
 
                             if (Provider == cConnection.enProvider.SQLServer)
                             {
@@ -861,7 +861,7 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontenNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                                 DbDataReader dr = command.ExecuteReader();
                                 if (dr.HasRows)
@@ -874,7 +874,7 @@ namespace PribeRel.UVA
                                         // For an expense account with code 60, the tax is the net
                                         // tax scaled by steuersatz, rounded to cents. This applies
                                         // only when the rate is non-zero.
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -902,7 +902,7 @@ namespace PribeRel.UVA
                                     else
                                     {
                                         habenBrutto = habenBrutto + cHelper.VarToDbl(dr["SumHabenbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -942,7 +942,7 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                                 DbDataReader dr = command.ExecuteReader();
                                 if (dr.HasRows)
@@ -951,7 +951,7 @@ namespace PribeRel.UVA
                                     if (db.Nettomethode)
                                     {
                                         haben = haben - cHelper.VarToDbl(dr["SumSollbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -976,7 +976,7 @@ namespace PribeRel.UVA
                                     else
                                     {
                                         habenBrutto = habenBrutto - cHelper.VarToDbl(dr["SumSollbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -1038,11 +1038,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 steuer = steuer + cHelper.VarToDbl(command.ExecuteScalar());
@@ -1067,11 +1067,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
 
                                 steuer = steuer - cHelper.VarToDbl(command.ExecuteScalar());
                             }
@@ -1082,7 +1082,7 @@ namespace PribeRel.UVA
                             // For input-tax accounts with code 60 or 62, the correction is the
                             // Haben minus the Soll of postings whose counter account is neither
                             // Zahllast nor FA-Verrechnung.
-                            if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Vorsteuerkonto.GetHashCode())
+                            if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode())
                             {
                                 if (cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 || cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 62)
                                 {
@@ -1095,7 +1095,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
 
@@ -1113,7 +1113,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
 
@@ -1130,7 +1130,7 @@ namespace PribeRel.UVA
                             // Zahllast.
                             if (!Oesterreich)
                             {
-                                if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Vorsteuerkonto.GetHashCode() && cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 63)
+                                if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode() && cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 63)
                                 {
                                     where = tabellen[i] + ".Belegdatum >= @Startdatum AND " + tabellen[i] + ".Belegdatum <= @Enddatum AND Konten.Nr = " + tabellen[i] + ".Habenkonto AND Konten.Nr = @KontoNr AND Konten_1.Nr = " + tabellen[i] + ".Sollkonto AND " + tabellen[i] + ".Habenkonto_Sachkontoart = @VSTKonto AND Konten_1.Zahllastkonto = " + (Provider == cConnection.enProvider.Access ? "FALSE" : "0");
                                     where = where + " AND " + tabellen[i] + ".EBBuchung=" + (Provider == cConnection.enProvider.Access ? "FALSE" : "0");
@@ -1140,7 +1140,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                                         double sumReVst = cHelper.VarToDbl(command.ExecuteScalar());
                                         sonstigeSteuerkorrektur = sonstigeSteuerkorrektur + sumReVst;
@@ -1155,7 +1155,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                                         sumKoVst = cHelper.VarToDbl(command.ExecuteScalar());
                                         sonstigeSteuerkorrektur = sonstigeSteuerkorrektur - sumKoVst;
@@ -1303,11 +1303,11 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMSKontoart.Debitorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1338,10 +1338,10 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1367,11 +1367,11 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@UStkonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@UStkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1393,7 +1393,7 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                     command.Parameters.Add(new cParameter("@UstNichtfaellig", IstversteuerungUStNichtFaellig));
-                    command.Parameters.Add(new cParameter("@Ustkonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ustkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
 
                     if (Provider == cConnection.enProvider.SQLServer)
                     {
@@ -1419,10 +1419,10 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMSKontoart.Debitorenkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1452,9 +1452,9 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
 
                     if (Provider == cConnection.enProvider.SQLServer)
                     {
@@ -1479,11 +1479,11 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@USTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1505,7 +1505,7 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@USTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@USTNichtFaellig", IstversteuerungUStNichtFaellig));
 
                     if (Provider == cConnection.enProvider.SQLServer)
@@ -1558,10 +1558,10 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                         if (Provider == cConnection.enProvider.SQLServer)
@@ -1586,11 +1586,11 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA1", false));
@@ -1616,12 +1616,12 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
@@ -1639,7 +1639,7 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
                         if (Provider == cConnection.enProvider.SQLServer)
@@ -1660,10 +1660,10 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
                         if (Provider == cConnection.enProvider.SQLServer)
@@ -1695,11 +1695,11 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", Convert.ToInt32(SMSKontoart.Bestandskonto)));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA1", false));
@@ -1736,12 +1736,12 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
@@ -1762,7 +1762,7 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
                         if (Provider == cConnection.enProvider.SQLServer)
