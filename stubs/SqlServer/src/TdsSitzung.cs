@@ -1,0 +1,395 @@
+// Stand-in for Microsoft SQL Server: one client connection speaking TDS 7.4 (prelogin without
+// encryption, login7 for any user, SQL batches, sp_executesql RPCs, transaction manager requests),
+// each statement executed on the SQLite file of the current database.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
+
+namespace SqlServer
+{
+    internal sealed class TdsSitzung
+    {
+        readonly TcpClient client;
+        readonly Stream netz;
+        int paketGroesse = 4096;
+        string datenbank, loginDatenbank;
+        SqliteConnection sqlite;
+        bool fmtOnly, browse, transaktion;
+        long transaktionsNr;
+        static long naechsteTransaktion;
+
+        const RegexOptions Ri = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+        static readonly Regex Set = new Regex(@"^\s*SET\s+(\w+)\s*(.*)$", Ri);
+        static readonly Regex Use = new Regex(@"^\s*USE\s+\[?([^\]\s;]+)\]?\s*$", Ri);
+        static readonly Regex CreateDatabase = new Regex(@"^\s*CREATE\s+DATABASE\s+\[?([^\]\s;]+)\]?", Ri);
+        static readonly Regex DropDatabase = new Regex(@"^\s*DROP\s+DATABASE\s+\[?([^\]\s;]+)\]?\s*$", Ri);
+        static readonly Regex SetOptionen = new Regex(@"\s+(?=SET\s+(FMTONLY|NO_BROWSETABLE)\b)", Ri);
+        static readonly Regex Dml = new Regex(@"^\s*(INSERT|UPDATE|DELETE|REPLACE)\b", Ri);
+        static readonly Regex Abfrage = new Regex(@"^\s*(SELECT|WITH|PRAGMA|VALUES)\b", Ri);
+
+        /// <summary>SQLite messages as SQL Server numbers and texts, which callers may look for.</summary>
+        static readonly KeyValuePair<Regex, KeyValuePair<int, string>>[] Fehlertexte =
+        {
+            F(@"no such table: (?:main\.)?(\S+)", 208, "Invalid object name '$1'."),
+            F(@"no such column: (\S+)", 207, "Invalid column name '$1'."),
+            F(@"table (\S+) already exists", 2714, "There is already an object named '$1' in the database."),
+            F(@"UNIQUE constraint failed: (.*)", 2627, "Violation of PRIMARY KEY constraint. Cannot insert duplicate key ($1)."),
+            F(@"NOT NULL constraint failed: (\S+)", 515, "Cannot insert the value NULL into column '$1'; column does not allow nulls."),
+            F(@"(near .*: syntax error)", 102, "Incorrect syntax: $1."),
+        };
+
+        static KeyValuePair<Regex, KeyValuePair<int, string>> F(string muster, int nr, string text)
+        {
+            return new KeyValuePair<Regex, KeyValuePair<int, string>>(new Regex(muster, RegexOptions.Singleline), new KeyValuePair<int, string>(nr, text));
+        }
+
+        public TdsSitzung(TcpClient client)
+        {
+            this.client = client;
+            netz = client.GetStream();
+        }
+
+        public void Ausfuehren()
+        {
+            try
+            {
+                byte typ, status;
+                byte[] daten;
+                while ((daten = Lesen(out typ, out status)) != null)
+                {
+                    if ((status & 0x08) != 0) Zuruecksetzen();
+                    TdsAntwort a = new TdsAntwort();
+                    switch (typ)
+                    {
+                        case 0x12: PreLogin(a); break;
+                        case 0x10: Login(daten, a); break;
+                        case 0x01: Batch(Encoding.Unicode.GetString(daten, KopfUeberspringen(daten), daten.Length - KopfUeberspringen(daten)), null, a, false); break;
+                        case 0x03: Rpc(daten, a); break;
+                        case 0x0E: Transaktion(daten, a); break;
+                        case 0x06: a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneAttn, 0, 0); break;
+                        default: a.Fehler(50000, "TDS packet type " + typ + " is not supported by the stand-in."); a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneError, 0, 0); break;
+                    }
+                    a.Senden(netz, paketGroesse);
+                }
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
+            finally
+            {
+                Zuruecksetzen();
+                if (sqlite != null) sqlite.Dispose();
+                client.Close();
+            }
+        }
+
+        /// <summary>Reads one message (all packets up to end-of-message); null when the client closed.</summary>
+        byte[] Lesen(out byte typ, out byte status)
+        {
+            MemoryStream ms = new MemoryStream();
+            typ = 0; status = 0;
+            byte[] kopf = new byte[8];
+            bool erstes = true;
+            while (true)
+            {
+                if (!Fuellen(kopf, 8)) return null;
+                if (erstes) { typ = kopf[0]; status = kopf[1]; erstes = false; }
+                int laenge = (kopf[2] << 8) | kopf[3];
+                byte[] teil = new byte[laenge - 8];
+                if (!Fuellen(teil, teil.Length)) return null;
+                ms.Write(teil, 0, teil.Length);
+                if ((kopf[1] & 0x01) != 0) return ms.ToArray();
+            }
+        }
+
+        bool Fuellen(byte[] puffer, int n)
+        {
+            int pos = 0;
+            while (pos < n)
+            {
+                int k = netz.Read(puffer, pos, n - pos);
+                if (k <= 0) return false;
+                pos += k;
+            }
+            return true;
+        }
+
+        static int KopfUeberspringen(byte[] d)
+        {
+            // ALL_HEADERS: a DWORD total length in front of the request (TDS 7.2 and later)
+            int laenge = d.Length >= 4 ? BitConverter.ToInt32(d, 0) : 0;
+            return laenge >= 4 && laenge <= d.Length ? laenge : 0;
+        }
+
+        void Zuruecksetzen()
+        {
+            if (transaktion) { try { Sql("ROLLBACK"); } catch (SqliteException) { } transaktion = false; }
+            fmtOnly = browse = false;
+            if (loginDatenbank != null && !string.Equals(datenbank, loginDatenbank, StringComparison.OrdinalIgnoreCase)) Oeffnen(loginDatenbank);
+        }
+
+        void PreLogin(TdsAntwort a)
+        {
+            // VERSION 11.0, ENCRYPTION = 2 (not supported), INSTOPT = 0, MARS = 0
+            byte[][] werte = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0 } };
+            byte[] token = { 0, 1, 2, 4 };
+            int offset = werte.Length * 5 + 1;
+            for (int i = 0; i < werte.Length; i++)
+            {
+                a.W.Write(token[i]);
+                a.W.Write((byte)(offset >> 8)); a.W.Write((byte)offset);
+                a.W.Write((byte)0); a.W.Write((byte)werte[i].Length);
+                offset += werte[i].Length;
+            }
+            a.W.Write((byte)0xFF);
+            foreach (byte[] w in werte) a.W.Write(w);
+        }
+
+        void Login(byte[] d, TdsAntwort a)
+        {
+            int wunsch = BitConverter.ToInt32(d, 8);
+            int ib = BitConverter.ToUInt16(d, 68), cch = BitConverter.ToUInt16(d, 70);
+            string name = cch > 0 ? Encoding.Unicode.GetString(d, ib, cch * 2) : "master";
+            if (Program.DateiZu(name) == null && !name.Equals("master", StringComparison.OrdinalIgnoreCase))
+            {
+                a.Fehler(4060, "Cannot open database \"" + name + "\" requested by the login. The login failed.");
+                a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneError, 0, 0);
+                return;
+            }
+            Oeffnen(name);
+            loginDatenbank = datenbank;
+            a.EnvChange(1, datenbank, "master");
+            a.EnvChangeBytes(7, TdsAntwort.Collation, new byte[0]);
+            a.LoginAck();
+            if (wunsch >= 512 && wunsch <= 32767) paketGroesse = wunsch;
+            a.EnvChange(4, paketGroesse.ToString(), paketGroesse.ToString());
+            a.DoneToken(TdsAntwort.Done, 0, 0, 0);
+        }
+
+        void Oeffnen(string name)
+        {
+            string datei = Program.DateiZu(name) ?? Program.DateiAnlegen(name);
+            if (sqlite != null) sqlite.Dispose();
+            sqlite = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10");
+            sqlite.Open();
+            Sql("PRAGMA journal_mode=WAL");
+            datenbank = Path.GetFileNameWithoutExtension(datei);
+            transaktion = false;
+        }
+
+        void Sql(string text)
+        {
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = text;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        void Rpc(byte[] d, TdsAntwort a)
+        {
+            int p = KopfUeberspringen(d);
+            int nameLaenge = BitConverter.ToUInt16(d, p); p += 2;
+            string proc;
+            if (nameLaenge == 0xFFFF) { proc = BitConverter.ToUInt16(d, p) == 10 ? "sp_executesql" : "procid " + BitConverter.ToUInt16(d, p); p += 2; }
+            else { proc = Encoding.Unicode.GetString(d, p, nameLaenge * 2); p += nameLaenge * 2; }
+            p += 2;   // option flags
+            List<KeyValuePair<string, object>> parameter = new List<KeyValuePair<string, object>>();
+            try
+            {
+                while (p < d.Length && d[p] != 0x80 && d[p] != 0xFF)
+                {
+                    int n = d[p++];
+                    string name = Encoding.Unicode.GetString(d, p, n * 2); p += n * 2;
+                    p++;   // status flags
+                    parameter.Add(new KeyValuePair<string, object>(name, TdsWerte.Lesen(d, ref p)));
+                }
+            }
+            catch (NotSupportedException ex)
+            {
+                a.Fehler(50000, ex.Message);
+                a.DoneToken(TdsAntwort.DoneProc, TdsAntwort.DoneError, 0, 0);
+                return;
+            }
+            if (!proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameter.Count == 0)
+            {
+                a.Fehler(2812, "Could not find stored procedure '" + proc + "'.");
+                a.DoneToken(TdsAntwort.DoneProc, TdsAntwort.DoneError, 0, 0);
+                return;
+            }
+            // sp_executesql: statement, parameter declarations, then the values by name
+            Batch(Convert.ToString(parameter[0].Value), parameter.GetRange(Math.Min(2, parameter.Count), Math.Max(0, parameter.Count - 2)), a, true);
+        }
+
+        void Batch(string text, List<KeyValuePair<string, object>> parameter, TdsAntwort a, bool rpc)
+        {
+            byte done = rpc ? TdsAntwort.DoneInProc : TdsAntwort.Done;
+            try
+            {
+                // SqlClient appends its SET options to the statement without a semicolon
+                text = SetOptionen.Replace(text, ";");
+                foreach (string anweisung in SqlUmschreiber.TopLevelTeilen(text, ';'))
+                    Anweisung(anweisung.Trim(), parameter, a, done);
+            }
+            catch (Exception ex) when (ex is SqliteException || ex is InvalidOperationException || ex is FormatException || ex is IOException || ex is NotSupportedException)
+            {
+                Fehler(a, ex, text);
+            }
+            if (rpc)
+            {
+                a.ReturnStatus(a.HatFehler ? -6 : 0);
+                a.DoneToken(TdsAntwort.DoneProc, (ushort)(a.HatFehler ? TdsAntwort.DoneError : 0), 0, 0);
+            }
+            else a.DoneToken(TdsAntwort.Done, (ushort)(a.HatFehler ? TdsAntwort.DoneError : 0), 0, 0);
+        }
+
+        void Fehler(TdsAntwort a, Exception ex, string text)
+        {
+            string meldung = Regex.Replace(ex.Message, @"^SQLite error\s*", "").Trim();
+            int nummer = 50000;
+            foreach (var f in Fehlertexte)
+            {
+                if (!f.Key.IsMatch(meldung)) continue;
+                nummer = f.Value.Key;
+                meldung = f.Key.Match(meldung).Result(f.Value.Value);
+                break;
+            }
+            Console.Error.WriteLine("[" + datenbank + "] error " + nummer + ": " + meldung + "\n    in: " + text);
+            a.Fehler(nummer, meldung);
+        }
+
+        void Anweisung(string sql, List<KeyValuePair<string, object>> parameter, TdsAntwort a, byte done)
+        {
+            Match m;
+            if ((m = Set.Match(sql)).Success)
+            {
+                string option = m.Groups[1].Value.ToUpperInvariant();
+                bool an = m.Groups[2].Value.Trim().ToUpperInvariant().StartsWith("ON");
+                if (option == "FMTONLY") fmtOnly = an;
+                if (option == "NO_BROWSETABLE") browse = an;
+            }
+            else if ((m = Use.Match(sql)).Success)
+            {
+                if (Program.DateiZu(m.Groups[1].Value) == null) throw new InvalidOperationException("Database '" + m.Groups[1].Value + "' does not exist. Make sure that the name is entered correctly.");
+                string alt = datenbank;
+                Oeffnen(m.Groups[1].Value);
+                a.EnvChange(1, datenbank, alt);
+            }
+            else if ((m = CreateDatabase.Match(sql)).Success)
+            {
+                if (Program.DateiZu(m.Groups[1].Value) != null) throw new InvalidOperationException("Database '" + m.Groups[1].Value + "' already exists. Choose a different database name.");
+                Program.DateiAnlegen(m.Groups[1].Value);
+            }
+            else if ((m = DropDatabase.Match(sql)).Success)
+            {
+                string datei = Program.DateiZu(m.Groups[1].Value);
+                if (datei == null) throw new InvalidOperationException("Cannot drop the database '" + m.Groups[1].Value + "', because it does not exist.");
+                SqliteConnection.ClearAllPools();
+                File.Delete(datei);
+            }
+            else if (!SqlUmschreiber.IstIgnoriert(sql))
+            {
+                foreach (string teil in SqlUmschreiber.TopLevelTeilen(SqlUmschreiber.Umschreiben(sql), ';'))
+                    SqliteAusfuehren(teil.Trim(), parameter, a, done);
+                return;
+            }
+            a.DoneToken(done, TdsAntwort.DoneMore, 0, 0);
+        }
+
+        void SqliteAusfuehren(string sql, List<KeyValuePair<string, object>> parameter, TdsAntwort a, byte done)
+        {
+            bool dml = Dml.IsMatch(sql), abfrage = Abfrage.IsMatch(sql);
+            if (fmtOnly && !abfrage) { a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                if (parameter != null)
+                {
+                    foreach (KeyValuePair<string, object> p in parameter)
+                    {
+                        // bound under the spelling the statement uses: T-SQL names ignore case, SQLite's don't
+                        Match m = Regex.Match(sql, Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
+                        if (m.Success && !cmd.Parameters.Contains(m.Value)) cmd.Parameters.Add(new SqliteParameter(m.Value, SqliteWert(p.Value)));
+                    }
+                }
+                CommandBehavior verhalten = fmtOnly ? CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo : browse ? CommandBehavior.KeyInfo : CommandBehavior.Default;
+                using (SqliteDataReader r = cmd.ExecuteReader(verhalten))
+                {
+                    if (r.FieldCount > 0)
+                    {
+                        long zeilen = TdsErgebnis.Schreiben(r, a, fmtOnly, browse || fmtOnly);
+                        a.DoneToken(done, (ushort)(TdsAntwort.DoneMore | (fmtOnly ? 0 : TdsAntwort.DoneCount)), 0xC1, zeilen);
+                    }
+                    else
+                    {
+                        int anzahl = r.RecordsAffected;
+                        a.DoneToken(done, (ushort)(TdsAntwort.DoneMore | (dml ? TdsAntwort.DoneCount : 0)), (ushort)(dml ? 0xC3 : 0), dml ? anzahl : 0);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Values as SQLite stores them: dates as sortable text, Guids as text, decimals as REAL.</summary>
+        static object SqliteWert(object wert)
+        {
+            if (wert == null) return DBNull.Value;
+            if (wert is DateTime)
+            {
+                DateTime dt = (DateTime)wert;
+                return dt.ToString(dt.Millisecond != 0 ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            }
+            if (wert is Guid) return wert.ToString();
+            if (wert is decimal) return (double)(decimal)wert;
+            if (wert is bool) return (bool)wert ? 1L : 0L;
+            if (wert is TimeSpan) return wert.ToString();
+            return wert;
+        }
+
+        void Transaktion(byte[] d, TdsAntwort a)
+        {
+            int p = KopfUeberspringen(d);
+            int art = BitConverter.ToUInt16(d, p); p += 2;
+            if (art == 5) p++;   // isolation level
+            string name = p < d.Length && d[p] > 0 ? Encoding.Unicode.GetString(d, p + 1, d[p]) : "";
+            try
+            {
+                byte[] nr = BitConverter.GetBytes(transaktionsNr);
+                switch (art)
+                {
+                    case 5:
+                        Sql("BEGIN");
+                        transaktion = true;
+                        transaktionsNr = System.Threading.Interlocked.Increment(ref naechsteTransaktion);
+                        a.EnvChangeBytes(8, BitConverter.GetBytes(transaktionsNr), new byte[0]);
+                        break;
+                    case 7:
+                        Sql("COMMIT");
+                        transaktion = false;
+                        a.EnvChangeBytes(9, new byte[0], nr);
+                        break;
+                    case 8:
+                        if (name.Length > 0) { Sql("ROLLBACK TO SAVEPOINT \"" + name + "\""); break; }
+                        Sql("ROLLBACK");
+                        transaktion = false;
+                        a.EnvChangeBytes(10, new byte[0], nr);
+                        break;
+                    case 9:
+                        Sql("SAVEPOINT \"" + name + "\"");
+                        break;
+                    default:
+                        throw new NotSupportedException("Transaction manager request " + art + " is not supported by the stand-in.");
+                }
+            }
+            catch (Exception ex) when (ex is SqliteException || ex is NotSupportedException)
+            {
+                Fehler(a, ex, "transaction request " + art);
+            }
+            a.DoneToken(TdsAntwort.Done, (ushort)(a.HatFehler ? TdsAntwort.DoneError : 0), 0, 0);
+        }
+    }
+}
