@@ -1,7 +1,5 @@
-#if DEVEXPRESS
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
-#endif
 using Newtonsoft.Json;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -646,7 +644,6 @@ namespace QuavoLix.Core
 		/// <param name="grid">Ein GridControl oder ein GridLookUpEdit welches dieses Objekt oder die Datenbanktabelle zum Objekt anzeigt</param>
 		public virtual void UpdateGridView(bool geladen, object grid = null)
 		{
-#if DEVEXPRESS
 			GridControl gridControl = null;
 			GridLookUpEdit gridLookUp = null;
 			ucDatabaseObjectListGridView gridView = null;
@@ -741,7 +738,6 @@ namespace QuavoLix.Core
 			}
 			// Scrolls the focused row into view in every branch.
 			gridView.MakeRowVisible(gridView.FocusedRowHandle, false);
-#endif
 		}
 
 		/// <summary>

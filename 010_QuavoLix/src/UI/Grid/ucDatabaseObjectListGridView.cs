@@ -848,7 +848,7 @@ namespace QuavoLix.UI.Grid
                     // Erstsortierung
                     // ----------------------------------------------------------------
                     column.SortIndex = gridcol.SortIndex;
-                    column.SortOrder = gridcol.SortOrder;
+                    column.SortOrder = (ColumnSortOrder)gridcol.SortOrder;
                 }
 
                 column.Caption = gridcol.ColumnCaption;
