@@ -1061,7 +1061,7 @@ namespace PribeRel
                             // For the USt and USt_Ermaessigt types the base is taken as stored.
                             // For every other type it is grossed up by the rate, so both kinds are
                             // weighted on the same footing in skonttotal.
-                            if ((ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 skonttotal = cHelper.Round(skonttotal + d.Bemessungsgrundlage, 2);
                             else
                                 skonttotal = cHelper.Round(skonttotal + (d.Bemessungsgrundlage * (1 + ust.Satz / 100)), 2);
@@ -1079,7 +1079,7 @@ namespace PribeRel
                             z1.Habenkonto_Nr = this.Kontonummer;
                             if (this.FremdwaehrungsOP)
                                 z1.Kurs = kurs;
-                            if ((ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 z1.Buchungsbetrag = d.Bemessungsgrundlage;
                             else
                                 z1.Buchungsbetrag = cHelper.Round(d.Bemessungsgrundlage * (1 + ust.Satz / 100), 2);
@@ -1204,7 +1204,7 @@ namespace PribeRel
 
                             // A zero rate, or a rate of the USt or USt_Ermaessigt type, needs no
                             // transfer.
-                            if ((ust.Satz == 0) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Satz == 0) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 continue;
 
                             int ertragskonto = 0;

@@ -72,7 +72,7 @@ namespace PribeRel
                 // Ertraege Habenkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Unterbilanzkonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
 				// Only SQL Server filters by client. On other providers every Konten row is used
 				// whatever mandant is passed.
@@ -105,7 +105,7 @@ namespace PribeRel
                 // Ertraege Sollkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Unterbilanzkonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
 				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
@@ -132,7 +132,7 @@ namespace PribeRel
 				// Aufwaende Habenkonto
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
 				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
@@ -160,7 +160,7 @@ namespace PribeRel
                 // Aufwaende Sollkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
 				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
@@ -185,7 +185,7 @@ namespace PribeRel
 				// Aufwaende Sollkonto Nicht Abziehbar Reverse Charge
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
 				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
@@ -211,7 +211,7 @@ namespace PribeRel
 				// Ertraege Habenkonto Nicht Abziehbar Reverse Charge
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
 				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{

@@ -294,7 +294,7 @@ namespace PribeRel
                // The consolidation database is taken from programmdatenbankKonsolidierungsmandant.
                // That field must already be set, either by creating the company or by looking up
                // an existing one, before this method runs.
-               SMSDatenbank konsolidierungDb = cHelper.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+               SMSDatenbank konsolidierungDb = SMSDatenbank.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                
                using (cCommand command = new cCommand(@"SELECT Nr, Kontonummer, Bezeichnung FROM Konten ORDER BY Kontonummer", konsolidierungDb.Conn))
                {
@@ -321,7 +321,7 @@ namespace PribeRel
                List<SMSDatenbank> datenbanken = new List<SMSDatenbank>();
 
                // datenbank erstellen zum Abrufen der Salden im EBMandant
-               SMSDatenbank basismandantDatenbank = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+               SMSDatenbank basismandantDatenbank = SMSDatenbank.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                // The base company's balances are added in as well, even though it is not part of
                // ZuKonsolidierendeMandanten.
                datenbanken.Add(basismandantDatenbank);
@@ -329,7 +329,7 @@ namespace PribeRel
                // datenbanken erstellen zum Abrufen der Salden im zu konsolidierenden Mandanten
                foreach (cMandant mandant in this.ZuKonsolidierendeMandanten)
                {
-                   SMSDatenbank c = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+                   SMSDatenbank c = SMSDatenbank.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                    datenbanken.Add(c);
                }
 

@@ -691,7 +691,7 @@ namespace PribeRel
                 // All positions of one notice share one Mahnlauf number; it is the table's current
                 // maximum plus one, read again for each notice, so entries before it must already
                 // be written.
-                int maxMahnlaufNr = QuavoLix.cHelper.VarToInt(cFunction.ErmittleMaxNrZuTabelle(conn, "Mahnlauf", "Nr")) + 1;
+                int maxMahnlaufNr = QuavoLix.cHelper.VarToInt(cFunction.ErmittleMaxNrZuTabelle(conn, "Mahnlauf", "Nr", null)) + 1;
 
                 foreach (cMahnungPosition pos in mahnung.Positionen)
                 {

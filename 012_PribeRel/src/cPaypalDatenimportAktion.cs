@@ -86,7 +86,7 @@ namespace PribeRel
                 {
                     // A fresh database context is opened per transaction and released afterwards,
                     // also after an exception.
-                    using (SMSDatenbank datenbank = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoreConnectionstring, this.Provider, this.Mandant.Nr, this.Wirtschaftsjahr, true))
+                    using (SMSDatenbank datenbank = SMSDatenbank.AktuelleDBVorbereiten(this.Connectionstring, this.KoreConnectionstring, this.Provider, this.Mandant.Nr, this.Wirtschaftsjahr, true))
                     {
                         //Buchung 
                         int? erloeskonto_Nr = null;

@@ -289,7 +289,7 @@ namespace PribeRel.Buchen
                             {
                                 var ausgleich = new cOPAusgleich();
                                 ausgleich.Verbuchen = true;
-                                ausgleich.OPAusgleichTyp = op.PersonenkontoSachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ? cOPAusgleich.enOPAusgleichTyp.posKreditorVerbucht : cOPAusgleich.enOPAusgleichTyp.posDebitorVerbucht;
+                                ausgleich.OPAusgleichTyp = op.PersonenkontoSachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ? cOPAusgleich.enOPAusgleichTyp.Kreditoren : cOPAusgleich.enOPAusgleichTyp.Debitoren;
                                 ausgleich.Stapelbuchung = Buchung.Stapelbuchung;
                                 ausgleich.OPNr = cHelper.VarToInt(dr["Nr"]);
                                 ausgleich.OPNummer = cHelper.VarToString(dr["OPNummer"]);

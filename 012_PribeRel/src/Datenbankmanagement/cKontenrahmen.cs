@@ -993,7 +993,7 @@ namespace PribeRel.Datenbankmanagement {
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["SollGKZ"]));
                                             keysgkz.Add("Mandant", mandant.Nr);
-                                            keysgkz.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahl.enGKZ_Auswertung_Typ.GuV);
+                                            keysgkz.Add("GKZ_Auswertung_Typ", cGliederungskennzahlGuV.GKZAuswertungTypGuV);
 
                                             DataTable dtgkz = gkz.ErmittleTabellenWerte(keysgkz, new string[] {"Nr"});
 
@@ -1009,7 +1009,7 @@ namespace PribeRel.Datenbankmanagement {
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["SollGKZ"]));
                                             keysgkz.Add("Mandant", mandant.Nr);
-                                            keysgkz.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahl.enGKZ_Auswertung_Typ.Bilanz);
+                                            keysgkz.Add("GKZ_Auswertung_Typ", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz);
 
                                             DataTable dtgkz = gkz.ErmittleTabellenWerte(keysgkz, new string[] {"Nr"});
 
@@ -1031,7 +1031,7 @@ namespace PribeRel.Datenbankmanagement {
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["HabenGKZ"]));
                                             keysgkz.Add("Mandant", mandant.Nr);
-                                            keysgkz.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahl.enGKZ_Auswertung_Typ.GuV);
+                                            keysgkz.Add("GKZ_Auswertung_Typ", cGliederungskennzahlGuV.GKZAuswertungTypGuV);
 
                                             DataTable dtgkz = gkz.ErmittleTabellenWerte(keysgkz, new string[] {"Nr"});
 
@@ -1047,7 +1047,7 @@ namespace PribeRel.Datenbankmanagement {
                                             ListDictionary keysgkz = new ListDictionary();
                                             keysgkz.Add("GKZNr", cHelper.VarToString(dtr["HabenGKZ"]));
                                             keysgkz.Add("Mandant", mandant.Nr);
-                                            keysgkz.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahl.enGKZ_Auswertung_Typ.Bilanz);
+                                            keysgkz.Add("GKZ_Auswertung_Typ", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz);
 
                                             DataTable dtgkz = gkz.ErmittleTabellenWerte(keysgkz, new string[] {"Nr"});
 
@@ -1070,7 +1070,7 @@ namespace PribeRel.Datenbankmanagement {
                                         ListDictionary keysgkz = new ListDictionary();
                                         keysgkz.Add("GKZNr", cHelper.VarToString(dtr["KERGKZ"]));
                                         keysgkz.Add("Mandant", mandant.Nr);
-                                        keysgkz.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahl.enGKZ_Auswertung_Typ.KER);
+                                        keysgkz.Add("GKZ_Auswertung_Typ", cGliederungskennzahlKER.GKZAuswertungTypKER);
 
                                         DataTable dtgkz = gkz.ErmittleTabellenWerte(keysgkz, new string[] {"Nr"});
 

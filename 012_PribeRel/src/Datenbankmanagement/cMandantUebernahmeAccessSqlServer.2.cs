@@ -490,7 +490,7 @@ namespace PribeRel.Datenbankmanagement
                         if (cHelper.VarToInt(r["GKZ_Auswertung_Typ"]) == gliederungstyp)
                             switch (gliederungstyp)
                             {
-                                case (int)cGliederungskennzahl.gkzTyp.Jahresergebnis:
+                                case cGliederungskennzahlBilanz.GKZAuswertungTypBilanz:
 
                                     // Jahresergebnis-Objekt aus der Accessdatenbank einlesen
                                     var g = new cGliederungskennzahlBilanz(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
@@ -513,7 +513,7 @@ namespace PribeRel.Datenbankmanagement
                                     r["NrNeu"] = g.Nr;
                                     break;
 
-                                case (int)cGliederungskennzahl.gkzTyp.Erfolgsrechnung:
+                                case cGliederungskennzahlGuV.GKZAuswertungTypGuV:
 
                                     // GuVObjekt aus der Accessdatenbank einlesen
                                     var j = new cGliederungskennzahlGuV(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
@@ -533,7 +533,7 @@ namespace PribeRel.Datenbankmanagement
                                     r["NrNeu"] = j.Nr;
                                     break;
 
-                                case (int)cGliederungskennzahl.gkzTyp.KER:
+                                case cGliederungskennzahlKER.GKZAuswertungTypKER:
 
                                     // KER-Objekt aus der Accessdatenbank einlesen
                                     var ker = new cGliederungskennzahlKER(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
@@ -553,7 +553,7 @@ namespace PribeRel.Datenbankmanagement
                                     r["NrNeu"] = ker.Nr;
                                     break;
 
-                                case (int)cGliederungskennzahl.gkzTyp.Kostenhierarchie:
+                                case PribeRel.KoRe.cGliederungskennzahlKostenhierarchie.GKZAuswertungTypKostenhierarchie:
 
                                     // Kostenhierarchie-Objekt aus der Accessdatenbank einlesen
                                     var k = new PribeRel.KoRe.cGliederungskennzahlKostenhierarchie(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);

@@ -91,7 +91,7 @@ namespace PribeRel.FlexiblerImport
         {
             try
             {
-                using (var datenbank = cHelper.AktuelleDBVorbereiten(conn.Connection.ConnectionString, KoReConnectionstring, conn.Provider, Mandant, Wirtschaftsjahr, true))
+                using (var datenbank = SMSDatenbank.AktuelleDBVorbereiten(conn.Connection.ConnectionString, KoReConnectionstring, conn.Provider, Mandant, Wirtschaftsjahr, true))
                 {
                     var buchung = new PribeRel.Buchen.cBuchung(datenbank);
                     buchung.Istversteuerung = false;

@@ -186,7 +186,7 @@ namespace PribeRel.HOGAST
             {
                 // A single database connection serves the whole import, including all lookups and
                 // postings.
-                using (SMSDatenbank datenbank = cHelper.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
+                using (SMSDatenbank datenbank = SMSDatenbank.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
                 {
                     // Converts the configured internal account Nr into the account number string
                     // that appears in the file lines.

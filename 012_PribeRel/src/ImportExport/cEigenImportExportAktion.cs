@@ -357,7 +357,7 @@ namespace PribeRel.ImportExport
                     using (cCommand cmd = new cCommand(sql, cnn))
                     {
                         cmd.Parameters.Add(new cParameter("@GKZNr", gkz.GKZNr));
-                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.Kostenhierarchie));
+                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", PribeRel.KoRe.cGliederungskennzahlKostenhierarchie.GKZAuswertungTypKostenhierarchie));
 
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
@@ -1741,14 +1741,14 @@ namespace PribeRel.ImportExport
                         // because the numeric keys differ between databases.
                         switch (aufbau.Typ)
                         {
-                            case (int)cGliederungskennzahlObj.enAuswertungstypen.Bilanz:
+                            case cGliederungskennzahlBilanz.GKZAuswertungTypBilanz:
 
                                 // The lookup object receives the connection string and opens its
                                 // own access. It does not use cnn.
                                 cGliederungskennzahlBilanz gbil = new cGliederungskennzahlBilanz(Connectionstring, Provider);
                                 param = new ListDictionary();
                                 param.Add("GKZNr", pos.GKZNr);
-                                param.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahlObj.enAuswertungstypen.Bilanz);
+                                param.Add("GKZ_Auswertung_Typ", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz);
                                 if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     param.Add("Mandant", Mandant);
@@ -1765,12 +1765,12 @@ namespace PribeRel.ImportExport
                                     pos.GliederungskennzahlNr = cHelper.VarToInt(dtbil.Rows[0]["Nr"]);
                                 }
                                 break;
-                            case (int)cGliederungskennzahlObj.enAuswertungstypen.GuV:
+                            case cGliederungskennzahlGuV.GKZAuswertungTypGuV:
 
                                 cGliederungskennzahlGuV ggu = new cGliederungskennzahlGuV(Connectionstring,Provider);
                                 param = new ListDictionary();
                                 param.Add("GKZNr", pos.GKZNr);
-                                param.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV);
+                                param.Add("GKZ_Auswertung_Typ", cGliederungskennzahlGuV.GKZAuswertungTypGuV);
                                 if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     param.Add("Mandant", Mandant);
@@ -1786,12 +1786,12 @@ namespace PribeRel.ImportExport
                                 }
 
                                 break;
-                            case (int)cGliederungskennzahlObj.enAuswertungstypen.KapitalerhaltungKapitalaufbringung:
+                            case cGliederungskennzahlKER.GKZAuswertungTypKER:
 
                                 cGliederungskennzahlKER gker = new cGliederungskennzahlKER(Connectionstring,Provider);
                                 param = new ListDictionary();
                                 param.Add("GKZNr", pos.GKZNr);
-                                param.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahlObj.enAuswertungstypen.KapitalerhaltungKapitalaufbringung);
+                                param.Add("GKZ_Auswertung_Typ", cGliederungskennzahlKER.GKZAuswertungTypKER);
                                 if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     param.Add("Mandant", Mandant);
@@ -1806,12 +1806,12 @@ namespace PribeRel.ImportExport
                                     pos.GliederungskennzahlNr = cHelper.VarToInt(dtker.Rows[0]["Nr"]);
                                 }
                                 break;
-                            case (int)cGliederungskennzahlObj.enAuswertungstypen.Kostenhierarchie:
+                            case PribeRel.KoRe.cGliederungskennzahlKostenhierarchie.GKZAuswertungTypKostenhierarchie:
 
                                 PribeRel.KoRe.cGliederungskennzahlKostenhierarchie gkzh = new KoRe.cGliederungskennzahlKostenhierarchie(Connectionstring, Provider);
                                 param = new ListDictionary();
                                 param.Add("GKZNr", pos.GKZNr);
-                                param.Add("GKZ_Auswertung_Typ", (int)cGliederungskennzahlObj.enAuswertungstypen.Kostenhierarchie);
+                                param.Add("GKZ_Auswertung_Typ", PribeRel.KoRe.cGliederungskennzahlKostenhierarchie.GKZAuswertungTypKostenhierarchie);
                                 if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     param.Add("Mandant", Mandant);
@@ -1911,7 +1911,7 @@ namespace PribeRel.ImportExport
                     using (cCommand cmd = new cCommand(sql, cnn))
                     {
                         cmd.Parameters.Add(new cParameter("@GKZNr", gkz.GKZNr));
-                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV));
+                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlGuV.GKZAuswertungTypGuV));
 
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
@@ -2021,7 +2021,7 @@ namespace PribeRel.ImportExport
                     using (cCommand cmd = new cCommand(sql, cnn))
                     {
                         cmd.Parameters.Add(new cParameter("@GKZNr", gkz.GKZNr));
-                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.Bilanz));
+                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz));
 
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
@@ -2132,7 +2132,7 @@ namespace PribeRel.ImportExport
                     using (cCommand cmd = new cCommand(sql, cnn))
                     {
                         cmd.Parameters.Add(new cParameter("@GKZNr", gkz.GKZNr));
-                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.KapitalerhaltungKapitalaufbringung));
+                        cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlKER.GKZAuswertungTypKER));
 
                         if (Provider == cConnection.enProvider.SQLServer)
                         {
@@ -3186,11 +3186,11 @@ namespace PribeRel.ImportExport
                                 // and all other account types among the Bilanz keys.
                                 if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)
                                 {
-                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV));
+                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlGuV.GKZAuswertungTypGuV));
                                 }
                                 else
                                 {
-                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.Bilanz));
+                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz));
                                 }
 
                                 if (Provider == cConnection.enProvider.SQLServer)
@@ -3229,11 +3229,11 @@ namespace PribeRel.ImportExport
 
                                 if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)
                                 {
-                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.GuV));
+                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlGuV.GKZAuswertungTypGuV));
                                 }
                                 else
                                 {
-                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.Bilanz));
+                                    cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlBilanz.GKZAuswertungTypBilanz));
                                 }
 
                                 if (Provider == cConnection.enProvider.SQLServer)
@@ -3269,7 +3269,7 @@ namespace PribeRel.ImportExport
                             using (cCommand cmd = new cCommand(sql, cnn))
                             {
                                 cmd.Parameters.Add(new cParameter("@Bezeichnung", cHelper.VarToString(konto.Gliederungskennzahl_KERBezeichnung)));
-                                cmd.Parameters.Add(new cParameter("@AuswertungTyp", (int)cGliederungskennzahlObj.enAuswertungstypen.KapitalerhaltungKapitalaufbringung));
+                                cmd.Parameters.Add(new cParameter("@AuswertungTyp", cGliederungskennzahlKER.GKZAuswertungTypKER));
 
 
                                 if (Provider == cConnection.enProvider.SQLServer)

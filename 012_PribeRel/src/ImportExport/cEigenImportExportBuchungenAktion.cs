@@ -316,7 +316,7 @@ namespace PribeRel.ImportExport
             cBuchung buchung = null;
             List<cImportKostenbuchungPosition> kostenBuchungPositionen = null;
 
-            using (SMSDatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
+            using (SMSDatenbank db = SMSDatenbank.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
             {
                 try
                 {

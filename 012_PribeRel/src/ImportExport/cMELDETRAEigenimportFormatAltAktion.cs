@@ -168,7 +168,7 @@ namespace PribeRel.ImportExport
                                         if (_aktuellerkreditor != null)
                                         {
                                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerkreditor.Kontonummer);
-                                            cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
+                                            cKreditor.enValidation _validierung = (cKreditor.enValidation)_aktuellerkreditor.ValidateObject();
                                             switch (_validierung)
                                             {
                                                 case cKreditor.enValidation.OK:
@@ -323,7 +323,7 @@ namespace PribeRel.ImportExport
                         try
                         {
                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerkreditor.Kontonummer);
-                            cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
+                            cKreditor.enValidation _validierung = (cKreditor.enValidation)_aktuellerkreditor.ValidateObject();
                             switch (_validierung)
                             {
                                 case cKreditor.enValidation.OK:
@@ -494,7 +494,7 @@ namespace PribeRel.ImportExport
                                         if (_aktuellerDebitor != null)
                                         {
                                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerDebitor.Kontonummer);
-                                            cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
+                                            cDebitor.enValidation _validierung = (cDebitor.enValidation)_aktuellerDebitor.ValidateObject();
                                             switch (_validierung)
                                             {
                                                 case cDebitor.enValidation.OK:
@@ -642,7 +642,7 @@ namespace PribeRel.ImportExport
                         try
                         {
                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerDebitor.Kontonummer);
-                            cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
+                            cDebitor.enValidation _validierung = (cDebitor.enValidation)_aktuellerDebitor.ValidateObject();
                             switch (_validierung)
                             {
                                 case cDebitor.enValidation.OK:

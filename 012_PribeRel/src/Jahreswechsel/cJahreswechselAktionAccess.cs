@@ -521,10 +521,10 @@ namespace PribeRel.Jahreswechsel
                         {
                             switch (cHelper.VarToInt(dr["Sachkontoart"]))
                             {
-                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
+                                case (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeile1.Sollkonto_Nr = PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
+                                case (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeile1.Sollkonto_Nr = PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -539,10 +539,10 @@ namespace PribeRel.Jahreswechsel
                             buchungszeile1.Sollkonto_Nr = (cHelper.VarToInt(dr["Nr"]));
                             switch (cHelper.VarToInt(dr["Sachkontoart"]))
                             {
-                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
+                                case (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto:
                                     buchungszeile1.Habenkonto_Nr = PflichtkontoSaldovortragDebitoren;
                                     break;
-                                case SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
+                                case (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto:
                                     buchungszeile1.Habenkonto_Nr = PflichtkontoSaldovortragKreditoren;
                                     break;
                                 default:
@@ -1097,7 +1097,7 @@ namespace PribeRel.Jahreswechsel
                     }
                     if (nurVortrag)
                     {
-                        if (cHelper.VarToInt(dr["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto)
+                        if (cHelper.VarToInt(dr["Sachkontoart"]) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto)
                         {
                             using (cCommand cmdOP = new cCommand("DELETE * FROM Debitoren_OP WHERE Kontonummer=@Nr", connNeu))
                             {

@@ -637,8 +637,8 @@ namespace PribeRel.Jahreswechsel
                         Double guv = this.gewinnVerlustAktuelleProgrammdatenbank();
                         this.gewinnVerlustSaldoVortragen(guv);
 
-                        cKontensaldo saldo = new cKontensaldo(Connectionstring, Provider);
-                        Double saldoBisherZuUebertragen = saldo.SaldoErmitteln(PflichtkontoErgebnisvortrag, this.Wirtschaftsjahr);
+                        cKontensaldo kontosaldo = new cKontensaldo(Connectionstring, Provider);
+                        Double saldoBisherZuUebertragen = kontosaldo.SaldoErmitteln(PflichtkontoErgebnisvortrag, this.Wirtschaftsjahr);
                         // The profit or loss is added to whatever balance the carry-forward
                         // account already had in the closing year, so only one entry opens it. For
                         // example, a profit of 1,000 plus an existing balance of -200 posts 800.

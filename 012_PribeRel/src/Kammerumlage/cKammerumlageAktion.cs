@@ -75,11 +75,11 @@ namespace PribeRel.Kammerumlage
                 // month.
                 if (Provider == cConnection.enProvider.Access)
                 {
-                    db = cHelper.ErmittleDatenbankZuDatum(Programmdatenbank, Provider, von, false);
+                    db = SMSDatenbank.ErmittleDatenbankZuDatum(Programmdatenbank, Provider, von, false);
                 }
                 else
                 {
-                    db = cHelper.AktuelleDBVorbereiten(Connectionstring, Connectionstring, Provider, Mandant, Wirtschaftsjahr, true);
+                    db = SMSDatenbank.AktuelleDBVorbereiten(Connectionstring, Connectionstring, Provider, Mandant, Wirtschaftsjahr, true);
                 }
                 // A null database drops the month from the result without raising an error.
                 if (db != null)

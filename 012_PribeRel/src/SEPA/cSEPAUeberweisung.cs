@@ -514,11 +514,11 @@ namespace PribeRel.SEPA
                         pos.Buchungdatum = cHelper.VarToDateNull(dr["Buchungdatum"]);
                         pos.Einzugsart = cHelper.VartoIntNull(dr["Einzugsart"]);
                         // A null procedure leaves EinzugVerfahren at its default. 0 maps to
-                        // KernLastschrift, and every other value maps to CoreLastschriftSperrung.
+                        // Core, and every other value maps to B2B.
                         int? einzugverfahren = cHelper.VartoIntNull(dr["Einzugverfahren"]);
                         if (einzugverfahren != null)
                         {
-                            pos.EinzugVerfahren = einzugverfahren == 0 ? cSEPAUeberweisungPosition.enEinzugVerfahren.KernLastschrift : cSEPAUeberweisungPosition.enEinzugVerfahren.CoreLastschriftSperrung;
+                            pos.EinzugVerfahren = einzugverfahren == 0 ? cSEPAUeberweisungPosition.enEinzugVerfahren.Core : cSEPAUeberweisungPosition.enEinzugVerfahren.B2B;
                         }
                         //Mandat
                         pos.Mandatreferenz = cHelper.VarToString(dr["Mandatreferenz"]);

@@ -77,7 +77,7 @@ namespace PribeRel.UVA
                 }
 
 
-                aktuelleDb = cHelper.AktuelleDBVorbereiten(ConnectionString,
+                aktuelleDb = SMSDatenbank.AktuelleDBVorbereiten(ConnectionString,
                                                                    string.Empty,
                                                                    Provider,
                                                                    Mandant,
@@ -88,7 +88,7 @@ namespace PribeRel.UVA
                 // current connection is used, and rows are separated by Mandant.
                 if (Provider == cConnection.enProvider.Access)
                 {
-                    datenbanken.Add(cHelper.ErmittleDatenbankZuPeriodeAccess(aktuelleDb, Von, Bis, Provider, false));
+                    datenbanken.Add(SMSDatenbank.ErmittleDatenbankZuPeriodeAccess(aktuelleDb, Von, Bis, Provider, false));
                 }
                 else
                 {
