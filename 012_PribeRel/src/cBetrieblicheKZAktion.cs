@@ -415,7 +415,7 @@ namespace PribeRel
 					{
 						command.Parameters.Add(new cParameter("@Konto", cHelper.VarToInt(row["KontoNr"])));
 						
-						// The fiscal-year parameter is added only for ODBC, while every non-Access
+						// The fiscal-year parameter is added only for SQL Server, while every non-Access
 						// query text references it. Order matters: parameters are added in the
 						// order the placeholders appear in the text.
 						if (db.Conn.Provider == cConnection.enProvider.SQLServer)
@@ -459,7 +459,7 @@ namespace PribeRel
 
 	/// <summary>
 	/// One row of supplementary figures per client and fiscal year, or the single row in Access.
-	/// Mandant and Wirtschaftsjahr are mapped only for ODBC.
+	/// Mandant and Wirtschaftsjahr are mapped only for SQL Server.
 	/// </summary>
 	public class cBetrieblicheKZZusatz : QuavoLix.Core.cDatabaseObject
 	{

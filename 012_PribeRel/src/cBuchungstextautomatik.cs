@@ -119,7 +119,7 @@ namespace PribeRel
 
                     //prüfen, ob der neue Name in einem bestehenden Datensatz verwendet wird, wenn ja Abbruch
                     string commandString = String.Empty;
-                    // With den_DevartODBC the table has no Mandant column, so the name must be
+                    // With Access the table has no Mandant column, so the name must be
                     // unique across the whole table. The other providers count only rows of the
                     // same Mandant.
                     if (this.Provider == cConnection.enProvider.Access)
@@ -133,8 +133,8 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(commandString, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Bezeichnung", Bezeichnung));
-                        // The @Mandant parameter is added only for den_SageDB. Any other provider
-                        // that is not den_DevartODBC gets a query that names @Mandant without a
+                        // The @Mandant parameter is added only for SQL Server. Any other provider
+                        // that is not Access gets a query that names @Mandant without a
                         // value being supplied.
                         if (this.Provider == cConnection.enProvider.SQLServer)
                         {
@@ -249,7 +249,7 @@ namespace PribeRel
         /// <param name="conn">Datenbankverbindung</param>
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
-            // The table and, for den_DevartODBC, the unique index are created in one transaction,
+            // The table and, for Access, the unique index are created in one transaction,
             // so if the index fails the table is rolled back as well.
             DbTransaction trans = conn.BeginTransaction();
             try
@@ -303,7 +303,7 @@ namespace PribeRel
         /// <returns></returns>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            // Only den_SageDB filters the grid by Mandant. Mandant is written into the SQL as
+            // Only SQL Server filters the grid by Mandant. Mandant is written into the SQL as
             // text, so a null Mandant gives "Mandant=" with nothing after it.
             if (this.Provider == cConnection.enProvider.SQLServer)
             {

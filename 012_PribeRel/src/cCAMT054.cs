@@ -102,7 +102,7 @@ namespace PribeRel
 
         /// <summary>
         /// Mandant and Wirtschaftsjahr exist as columns only in the schema used by providers other
-        /// than den_DevartODBC.
+        /// than Access.
         /// </summary>
         [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
@@ -438,7 +438,7 @@ namespace PribeRel
         /// <returns></returns>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            // Only den_SageDB filters by Mandant and Wirtschaftsjahr. Both are written into the
+            // Only SQL Server filters by Mandant and Wirtschaftsjahr. Both are written into the
             // SQL as text, so a null value leaves an incomplete condition.
             if (this.Provider == cConnection.enProvider.SQLServer)
             {

@@ -316,7 +316,7 @@ namespace PribeRel
                     conn.Open();
                     string sql = string.Empty;
 
-                    // SQLite holds a single client, so there is no Mandant filter; SQL Server
+                    // Access holds a single client, so there is no Mandant filter; SQL Server
                     // databases hold several clients and duplicates are checked only within the
                     // current one.
                     if (Provider == cConnection.enProvider.Access)
@@ -581,7 +581,7 @@ namespace PribeRel
                 // state for the change history.
                 kreditorGeladen = (cKreditor)Clone();
 
-                // SQLite keeps balances directly in Konten, while SQL Server keeps them per fiscal
+                // Access keeps balances directly in Konten, while SQL Server keeps them per fiscal
                 // year in Kontensalden.
                 if (Provider == cConnection.enProvider.Access)
                 {
@@ -1231,7 +1231,7 @@ namespace PribeRel
 
                     if (Provider == cConnection.enProvider.Access)
                     {
-                        // SQLite needs a different delete statement syntax from SQL Server here.
+                        // Access needs a different delete statement syntax from SQL Server here.
                         sql = "DELETE * FROM Konten_Zusatz WHERE KontoNr=@KontoNr";
                     }
                     else

@@ -9,7 +9,7 @@ using System.Data.Common;
 namespace PribeRel
 {
     /// <summary>
-    /// Country master data. Under SQL Server rows belong to a client (Mandant); under SQLite the
+    /// Country master data. Under SQL Server rows belong to a client (Mandant); under Access the
     /// table has no client column.
     /// </summary>
     public class cLand : cDatabaseObject
@@ -95,7 +95,7 @@ namespace PribeRel
 
                     string strCmd = string.Empty;
 
-                    // SQLite checks uniqueness across the whole table, SQL Server only within the
+                    // Access checks uniqueness across the whole table, SQL Server only within the
                     // client, matching the unique indexes created below.
                     if (Provider == cConnection.enProvider.Access)
                         strCmd = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode";
@@ -106,7 +106,7 @@ namespace PribeRel
                     {
                         cmd.Parameters.Add(new cParameter("@ISOCode", ISOCode));
 
-                        // Only SQL Server gets the client parameter; any other non-SQLite provider
+                        // Only SQL Server gets the client parameter; any other non-Access provider
                         // would run the client query without it.
                         if (Provider == cConnection.enProvider.SQLServer)
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));

@@ -10,7 +10,7 @@ using System.Data.Common;
 namespace PribeRel
 {
     /// <summary>
-    /// Supplier master data, per client under SQL Server, shared under SQLite.
+    /// Supplier master data, per client under SQL Server, shared under Access.
     /// </summary>
     public class cLieferant : cDatabaseObject
     {

@@ -393,7 +393,7 @@ namespace PribeRel
             // this twice fails on the second CREATE TABLE.
             string sql = string.Empty;
 
-            // The SQLite branch uses Long and VarChar types while the else branch uses SQL Server
+            // The Access branch uses Long and VarChar types while the else branch uses SQL Server
             // int and nvarchar; the column list and lengths in both must be kept in step with the
             // properties and with each other.
             if (this.Provider == cConnection.enProvider.Access)

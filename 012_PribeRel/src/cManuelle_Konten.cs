@@ -117,7 +117,7 @@ namespace PribeRel
             // second run fails.
             string sql = string.Empty;
 
-            // The SQLite table gets no Mandant or Wirtschaftsjahr columns, although both
+            // The Access table gets no Mandant or Wirtschaftsjahr columns, although both
             // properties are marked as required fields; TableView only filters on them for SQL
             // Server.
             if (this.Provider == cConnection.enProvider.Access)

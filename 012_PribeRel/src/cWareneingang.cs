@@ -49,7 +49,7 @@ namespace PribeRel
         private const string objectGUID = "{4F58DCAA-E132-4FD9-9CC8-33480B47AD12}";
 
         /// <summary>
-        /// Tabellenname "WEB" is used in the PostgreSQL filter and in ZuBuchungVorhanden.
+        /// Tabellenname "WEB" is used in the SQL Server filter and in ZuBuchungVorhanden.
         /// DisplayMember and ValueMember bind dropdowns to the description and the key Nr.
         /// </summary>
         public cWareneingang(string connectionstring, cConnection.enProvider provider)
@@ -395,10 +395,10 @@ namespace PribeRel
         private DataTable tableViewData(string where, string orderby, List<cParameter> parameter = null)
         {
             string sql = "SELECT WEB.Nr, WEB.Belegdatum, WEB.Belegnummer, WEB.SplitNr, WEB.Storniert, WEB.Tag_des_Erwerbes, WEB.Bezeichnung_der_Ware, WEB.Bruttorechnungsbetrag, WEB.BGL_ig_Erwerbe, WEB.Erwerbssteuer, WEB.EUSt, WEB.Entgelt, WEB.Reiner_Einkaufspreis_1, WEB.Warennebenkosten, WEB.Skontisatz, WEB.Skonti, WEB.Sonstige_Abzuege, WEB.LieferantenNr, WEB.Zahlungsbetrag, WEB.VSt_Prozent, WEB.VSt_absolut, WEB.geaendert_am, WEB.geaendert_von, WEB.WebBelegnummer, WEB.WebBelegdatum, WEB.Lieferdatum, WEB.LieferungBelegnummer, WEB.Stapel, Lieferanten.Firmenname AS LieferantFirmenname FROM WEB LEFT JOIN Lieferanten ON Lieferanten.Nr = WEB.LieferantenNr";
-            //WHERE Mandant + WirtschaftsJahr nur für PostgreSQL anhängen
+            //WHERE Mandant + WirtschaftsJahr nur für SQL Server anhängen
             if (Provider == cConnection.enProvider.SQLServer)
             {
-                // On PostgreSQL all clients and fiscal years share one table, so the client and
+                // On SQL Server all clients and fiscal years share one table, so the client and
                 // year filter is always added to the query. A where passed in by the caller must
                 // already start with " WHERE", because it is appended directly after the join.
                 if (string.IsNullOrEmpty(where))
@@ -449,7 +449,7 @@ namespace PribeRel
 
         public override DataTable RowView()
         {
-            // This goes through TableView, so on PostgreSQL the client and year filter also
+            // This goes through TableView, so on SQL Server the client and year filter also
             // applies to a single-row lookup.
             string where = " WHERE WEB.Nr=" + Nr.ToString();
             return TableView(where, string.Empty);

@@ -1583,7 +1583,7 @@ namespace PribeRel.AFA
         /// <returns></returns>
         public override Boolean UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version)
         {
-            // Each block runs for exactly one schema version. ODBC and SQL Server have their own
+            // Each block runs for exactly one schema version. Access and SQL Server have their own
             // version numbers for the same step.
             if (Provider == cConnection.enProvider.Access && version == 2039 || Provider==cConnection.enProvider.SQLServer && version==40)
             {
@@ -1591,7 +1591,7 @@ namespace PribeRel.AFA
                 String sql = String.Empty;
                 if (Provider == cConnection.enProvider.Access)
                 {
-                    // Under ODBC the column is added without a default. It is then filled row by
+                    // Under Access the column is added without a default. It is then filled row by
                     // row below, before the old flag columns are dropped.
                     sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN [AFATyp] LONG NOT NULL";
                 }

@@ -2716,7 +2716,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                // The MySQL schema keeps Mandant and fiscal year on each row, and
+                                // The SQL Server schema keeps Mandant and fiscal year on each row, and
                                 // the Habenbuchung column has to be filled there.
                                 if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {

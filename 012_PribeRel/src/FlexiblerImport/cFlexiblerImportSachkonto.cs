@@ -101,7 +101,7 @@ namespace PribeRel.FlexiblerImport
                 
                 cSachkonto sachkonto = new cSachkonto(conn.Connection.ConnectionString, conn.Provider);
                 sachkonto.Mandant = mandant;
-                // Only Oracle stores the fiscal year on the account; other providers leave it
+                // Only SQL Server stores the fiscal year on the account; other providers leave it
                 // unset.
                 if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
@@ -116,7 +116,7 @@ namespace PribeRel.FlexiblerImport
                     dic.Add("Mandant", mandant);
                 }
 
-                // Lookup by account number only; under Oracle the client is part of the key, so
+                // Lookup by account number only; under SQL Server the client is part of the key, so
                 // the same number may exist for other clients without counting as a duplicate.
                 if (sachkonto.ErmittleTabellenWerte(conn, dic, new string[] { "Nr" }).Rows.Count > 0)
                 {

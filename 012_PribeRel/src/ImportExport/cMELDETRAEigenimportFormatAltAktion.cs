@@ -227,7 +227,7 @@ namespace PribeRel.ImportExport
                                     cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                                     ListDictionary _where = new ListDictionary();
                                     _where.Add("Kontonummer", _werte[0]);
-                                    // The Mandant filter is added only for the Thomas provider.
+                                    // The Mandant filter is added only for the SQL Server provider.
                                     // Other providers look the account up across the whole
                                     // database.
                                     if (Provider == cConnection.enProvider.SQLServer)
@@ -698,7 +698,7 @@ namespace PribeRel.ImportExport
 
         /// <summary>
         /// Builds a customer from one data line without saving it. The line needs at least 29
-        /// fields (indices 0 to 28), 31 fields with the SMS provider, and 35 fields when Einzug is
+        /// fields (indices 0 to 28), 31 fields with the SQL Server provider, and 35 fields when Einzug is
         /// 1; shorter lines throw and the caller logs them. Indices 21, 22, 24, 27, 31 and 32 are
         /// not read.
         /// </summary>
@@ -772,7 +772,7 @@ namespace PribeRel.ImportExport
 
             // Normalised to 0 or 1. For example, "2" or "" becomes 0.
             _neuerDebitor.Einzug = (short)(cHelper.VarToInt(_werte[28]) == 1 ? 1 : 0);
-            // The one-time account flag at index 30 is read only for the SMS provider. All other
+            // The one-time account flag at index 30 is read only for the SQL Server provider. All other
             // providers always get false.
             if (Provider == cConnection.enProvider.SQLServer)
             {

@@ -292,7 +292,7 @@ namespace PribeRel.Jahreswechsel
                 {
                     conn.Open();
 
-                    // The prior-year document table is always opened with the SQLOLEDB provider,
+                    // The prior-year document table is always opened with the Access provider,
                     // regardless of this.Provider.
                     Dokumentenverwaltung.cDokument dokument = new Dokumentenverwaltung.cDokument(cHelper.BuildConnectionString(vorjahresdatenbank), cConnection.enProvider.Access);
                     ListDictionary fieldFilterList = new ListDictionary();

@@ -94,7 +94,7 @@ namespace PribeRel.KoRe
                 StringBuilder sb = new StringBuilder();
                 sb.Append("SELECT DISTINCT mygemeinkostenart, mykontonr, mykontobezeichnung, myKontonummer FROM qry_bebuchte_kostenstellen WHERE (myBelegdatum>=@Startdatum AND myBelegdatum<=@Enddatum) ");
                 sb.Append(" AND (myGemeinkostenart=@Einzelkosten OR myGemeinkostenart=@Gemeinkosten) AND mySachkontoart=@Aufwandskonto AND Stapel=@Stapelbuchungen ");
-                // The Mandant filter and its parameter are added only for the SQLOLEDB provider.
+                // The Mandant filter and its parameter are added only for the SQL Server provider.
                 // The SQL text and the parameter list must change together.
                 if (Provider == cConnection.enProvider.SQLServer)
                 {
@@ -160,7 +160,7 @@ namespace PribeRel.KoRe
                         sb.Append("AND myMandant=@Mandant ");
                     }
                     sb.Append("AND mySachkontoart=@Aufwandskonto)) ");
-                    // SQLOLEDB requires an alias for the derived table, and the other provider is
+                    // SQL Server requires an alias for the derived table, and the other provider is
                     // given none.
                     if (Provider == cConnection.enProvider.SQLServer)
                     {

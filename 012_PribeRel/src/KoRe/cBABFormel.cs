@@ -225,7 +225,7 @@ namespace PribeRel.KoRe
 
 		public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
 		{
-			// On PostgreSQL every list is limited to the current client; the filter is appended to
+			// On SQL Server every list is limited to the current client; the filter is appended to
 			// any given WHERE clause with AND. A null Mandant yields "Mandant=" with no value.
 			if (Provider == cConnection.enProvider.SQLServer)
 			{
