@@ -45,12 +45,12 @@ namespace SqlServer
             // catalog look-ups the code uses, as sub-selects over sqlite_master
             new Regel(null, @"\bsys\.databases\b", null, m => "(" + Datenbankliste() + ")"),
             new Regel(null, @"\bsys\.server_principals\b", "(SELECT 'sa' AS name, 'S' AS type, 1 AS principal_id)"),
-            new Regel(null, @"\bsys\.tables\b", "(SELECT name, rootpage AS object_id, 'U' AS type FROM sqlite_master WHERE type = 'table')"),
-            new Regel(null, @"\bsys\.objects\b", "(SELECT name, rootpage AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS type FROM sqlite_master)"),
-            new Regel(null, @"\bsysobjects\b", "(SELECT name, rootpage AS id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype FROM sqlite_master)"),
-            new Regel(null, @"\bsys\.columns\b", "(SELECT m.rootpage AS object_id, p.name AS name, p.cid + 1 AS column_id FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table')"),
-            new Regel(null, @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table', 'view'))"),
-            new Regel(null, @"\bINFORMATION_SCHEMA\.COLUMNS\b", "(SELECT 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.type AS DATA_TYPE, p.cid + 1 AS ORDINAL_POSITION, CASE p.\"notnull\" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table')"),
+            new Regel(null, @"\bsys\.tables\b", "(SELECT name COLLATE NOCASE AS name, rootpage AS object_id, 'U' AS type FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')"),
+            new Regel(null, @"\bsys\.objects\b", "(SELECT name COLLATE NOCASE AS name, rootpage AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS type FROM sqlite_master WHERE name NOT LIKE 'sqlite%')"),
+            new Regel(null, @"\bsysobjects\b", "(SELECT name COLLATE NOCASE AS name, rootpage AS id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype FROM sqlite_master WHERE name NOT LIKE 'sqlite%')"),
+            new Regel(null, @"\bsys\.columns\b", "(SELECT m.rootpage AS object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table')"),
+            new Regel(null, @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%')"),
+            new Regel(null, @"\bINFORMATION_SCHEMA\.COLUMNS\b", "(SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE, p.cid + 1 AS ORDINAL_POSITION, CASE p.\"notnull\" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE 'sqlite%')"),
             new Regel(null, @"\bOBJECT_ID\s*\(\s*N?'(?:\[?dbo\]?\.)?\[?([^'\]]+)\]?'\s*(,\s*N?'\w+'\s*)?\)", "(SELECT rootpage FROM sqlite_master WHERE name = '$1' COLLATE NOCASE)"),
             // SELECT TOP n ... -> SELECT ... LIMIT n (outermost select)
             new Regel(null, @"^\s*SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+|@\w+)\s*\)?\s+(.*)$", "SELECT $1$3 LIMIT $2"),
@@ -63,6 +63,9 @@ namespace SqlServer
             new Regel(null, @"\b(YEAR|MONTH|DAY)\s*\(\s*([^()]+?)\s*\)", null, m => "CAST(strftime('%" + (m.Groups[1].Value.ToUpper() == "YEAR" ? "Y" : m.Groups[1].Value.ToUpper() == "MONTH" ? "m" : "d") + "', " + m.Groups[2].Value + ") AS INTEGER)"),
             new Regel(null, @"\bCONVERT\s*\(\s*(\w+(?:\s*\(\s*\d+\s*\))?)\s*,\s*([^(),]+?)\s*\)", "CAST($2 AS $1)"),
             new Regel(null, @"(?<![\w'])N'", "'"),
+            // date literals stored the way parameters are: 'yyyy-MM-dd' at midnight, else 'yyyy-MM-dd HH:mm:ss'
+            new Regel(null, @"'(\d{4}-\d{2}-\d{2})[T ]00:00:00(\.0+)?'", "'$1'"),
+            new Regel(null, @"'(\d{4}-\d{2}-\d{2})T(\d{2}:\d{2}:\d{2}(\.\d+)?)'", "'$1 $2'"),
             new Regel(null, @"\b(NON)?CLUSTERED\b", ""),
             new Regel(null, @"\bWITH\s*\(\s*NOLOCK\s*\)", ""),
             new Regel(null, @"^\s*BEGIN\s+TRAN(SACTION)?\b", "BEGIN"),
@@ -71,9 +74,15 @@ namespace SqlServer
             new Regel(Tabellendefinition, @"\bn?varchar\s*\(\s*max\s*\)", "ntext"),
             new Regel(Tabellendefinition, @"\bvarbinary\s*\(\s*max\s*\)", "image"),
             new Regel(Tabellendefinition, @"(?<=[\]\w""]\s+)(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$1$2 COLLATE NOCASE"),
+            // SQL Server refuses text in a number column ('X' into an int); SQLite would store it
+            new Regel(Tabellendefinition, @"(\[[^\]]+\]|(?<![\w\]])\w+)\s+(tinyint|smallint|int|bigint|bit|float|real|money|smallmoney|decimal|numeric)\b(\s*\(\s*\d+\s*(,\s*\d+\s*)?\))?",
+                "$1 $2$3 CHECK (typeof($1) <> 'text')"),
+            new Regel(null, @"\bCAST\s*\(\s*'([^']*)'\s+AS\s+varbinary(\s*\(\s*(\d+|max)\s*\))?\s*\)", "CAST('$1' AS BLOB)"),
             // ALTER TABLE t ADD a ..., b ... -> one ALTER TABLE per column
             new Regel(null, @"^\s*ALTER\s+TABLE\s+(\S+)\s+ADD\s+(?!CONSTRAINT\b)(?:COLUMN\s+)?(.*)$", null,
                 m => string.Join("; ", TopLevelTeilen(m.Groups[2].Value, ',').Select(s => "ALTER TABLE " + m.Groups[1].Value + " ADD " + s.Trim()))),
+            new Regel(null, @"^\s*ALTER\s+TABLE\s+(\S+)\s+DROP\s+COLUMN\s+(.*)$", null,
+                m => string.Join("; ", TopLevelTeilen(m.Groups[2].Value, ',').Select(s => "ALTER TABLE " + m.Groups[1].Value + " DROP COLUMN " + s.Trim()))),
         };
 
         /// <summary>Set by Program: the names of the databases in the data folder.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: builds the TDS tokens of one server answer (login ack,
 // result sets with column metadata, DONE row counts, errors, environment changes).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -91,8 +92,9 @@ namespace SqlServer
         }
 
         /// <summary>Cuts the answer into packets of type 4 (tabular result) no bigger than paketGroesse.</summary>
-        public void Senden(Stream netz, int paketGroesse)
+        public List<byte[]> Pakete(int paketGroesse)
         {
+            List<byte[]> pakete = new List<byte[]>();
             byte[] daten = Bytes;
             int nutz = paketGroesse - 8, pos = 0;
             byte nr = 1;
@@ -107,10 +109,10 @@ namespace SqlServer
                 paket[3] = (byte)(n + 8);
                 paket[6] = nr++;
                 Buffer.BlockCopy(daten, pos, paket, 8, n);
-                netz.Write(paket, 0, paket.Length);
+                pakete.Add(paket);
                 pos += n;
             } while (pos < daten.Length);
-            netz.Flush();
+            return pakete;
         }
     }
 }

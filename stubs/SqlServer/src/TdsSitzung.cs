@@ -16,7 +16,7 @@ namespace SqlServer
     internal sealed class TdsSitzung
     {
         readonly TcpClient client;
-        readonly Stream netz;
+        readonly TdsVerbindung verbindung;
         int paketGroesse = 4096;
         string datenbank, loginDatenbank;
         SqliteConnection sqlite;
@@ -42,6 +42,7 @@ namespace SqlServer
             F(@"UNIQUE constraint failed: (.*)", 2627, "Violation of PRIMARY KEY constraint. Cannot insert duplicate key ($1)."),
             F(@"NOT NULL constraint failed: (\S+)", 515, "Cannot insert the value NULL into column '$1'; column does not allow nulls."),
             F(@"(near .*: syntax error)", 102, "Incorrect syntax: $1."),
+            F(@"CHECK constraint failed: typeof\((.*)\) <> 'text'", 245, "Conversion failed when converting a character string to the data type of column $1."),
         };
 
         static KeyValuePair<Regex, KeyValuePair<int, string>> F(string muster, int nr, string text)
@@ -52,7 +53,7 @@ namespace SqlServer
         public TdsSitzung(TcpClient client)
         {
             this.client = client;
-            netz = client.GetStream();
+            verbindung = new TdsVerbindung(client.GetStream());
         }
 
         public void Ausfuehren()
@@ -61,13 +62,13 @@ namespace SqlServer
             {
                 byte typ, status;
                 byte[] daten;
-                while ((daten = Lesen(out typ, out status)) != null)
+                while ((daten = verbindung.Lesen(out typ, out status)) != null)
                 {
                     if ((status & 0x08) != 0) Zuruecksetzen();
                     TdsAntwort a = new TdsAntwort();
                     switch (typ)
                     {
-                        case 0x12: PreLogin(a); break;
+                        case 0x12: PreLogin(daten, a); break;
                         case 0x10: Login(daten, a); break;
                         case 0x01: Batch(Encoding.Unicode.GetString(daten, KopfUeberspringen(daten), daten.Length - KopfUeberspringen(daten)), null, a, false); break;
                         case 0x03: Rpc(daten, a); break;
@@ -75,7 +76,7 @@ namespace SqlServer
                         case 0x06: a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneAttn, 0, 0); break;
                         default: a.Fehler(50000, "TDS packet type " + typ + " is not supported by the stand-in."); a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneError, 0, 0); break;
                     }
-                    a.Senden(netz, paketGroesse);
+                    verbindung.Schreiben(a.Pakete(paketGroesse));
                 }
             }
             catch (IOException) { }
@@ -86,37 +87,6 @@ namespace SqlServer
                 if (sqlite != null) sqlite.Dispose();
                 client.Close();
             }
-        }
-
-        /// <summary>Reads one message (all packets up to end-of-message); null when the client closed.</summary>
-        byte[] Lesen(out byte typ, out byte status)
-        {
-            MemoryStream ms = new MemoryStream();
-            typ = 0; status = 0;
-            byte[] kopf = new byte[8];
-            bool erstes = true;
-            while (true)
-            {
-                if (!Fuellen(kopf, 8)) return null;
-                if (erstes) { typ = kopf[0]; status = kopf[1]; erstes = false; }
-                int laenge = (kopf[2] << 8) | kopf[3];
-                byte[] teil = new byte[laenge - 8];
-                if (!Fuellen(teil, teil.Length)) return null;
-                ms.Write(teil, 0, teil.Length);
-                if ((kopf[1] & 0x01) != 0) return ms.ToArray();
-            }
-        }
-
-        bool Fuellen(byte[] puffer, int n)
-        {
-            int pos = 0;
-            while (pos < n)
-            {
-                int k = netz.Read(puffer, pos, n - pos);
-                if (k <= 0) return false;
-                pos += k;
-            }
-            return true;
         }
 
         static int KopfUeberspringen(byte[] d)
@@ -133,10 +103,14 @@ namespace SqlServer
             if (loginDatenbank != null && !string.Equals(datenbank, loginDatenbank, StringComparison.OrdinalIgnoreCase)) Oeffnen(loginDatenbank);
         }
 
-        void PreLogin(TdsAntwort a)
+        void PreLogin(byte[] d, TdsAntwort a)
         {
-            // VERSION 11.0, ENCRYPTION = 2 (not supported), INSTOPT = 0, MARS = 0
-            byte[][] werte = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0 } };
+            // MARS as the client asks for it (option 4)
+            byte mars = 0;
+            for (int i = 0; i + 4 < d.Length && d[i] != 0xFF; i += 5)
+                if (d[i] == 4 && d[i + 4] > 0) mars = d[(d[i + 1] << 8) | d[i + 2]];
+            // VERSION 11.0, ENCRYPTION = 2 (not supported), INSTOPT = 0, MARS
+            byte[][] werte = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { mars } };
             byte[] token = { 0, 1, 2, 4 };
             int offset = werte.Length * 5 + 1;
             for (int i = 0; i < werte.Length; i++)
@@ -340,8 +314,9 @@ namespace SqlServer
             if (wert == null) return DBNull.Value;
             if (wert is DateTime)
             {
+                // midnight as the bare date, so text comparison orders it like SQL Server (see the date literal rule)
                 DateTime dt = (DateTime)wert;
-                return dt.ToString(dt.Millisecond != 0 ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                return dt.ToString(dt.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : dt.Millisecond != 0 ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             }
             if (wert is Guid) return wert.ToString();
             if (wert is decimal) return (double)(decimal)wert;
