@@ -25,6 +25,7 @@ namespace SqlServer
         }
 
         static readonly DateTime Basis1900 = new DateTime(1900, 1, 1);
+        static readonly Regex Datum = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}:\d{2}(\.\d+)?)?$");
 
         /// <summary>Writes COLMETADATA (with TABNAME/COLINFO in browse mode) and the rows; returns the row count.</summary>
         public static long Schreiben(SqliteDataReader r, TdsAntwort a, bool nurSchema, bool browse)
@@ -60,6 +61,13 @@ namespace SqlServer
                 {
                     typ = typeof(string);
                     foreach (object[] z in zeilen) if (z[i] != null) { typ = z[i].GetType(); break; }
+                }
+                // an expression over a datetime column (MAX, MIN, ISNULL) comes back from SQLite as text
+                if (deklariert == "" && typ == typeof(string) && zeilen.Exists(z => z[i] != null)
+                    && zeilen.TrueForAll(z => z[i] == null || Datum.IsMatch(Convert.ToString(z[i]))))
+                {
+                    typ = typeof(DateTime);
+                    foreach (object[] z in zeilen) if (z[i] != null) z[i] = DateTime.Parse((string)z[i], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 ArtBestimmen(sp, typ, deklariert, zeilen, i);
                 spalten[i] = sp;

@@ -38,10 +38,11 @@ namespace SqlServer
         {
             F(@"no such table: (?:main\.)?(\S+)", 208, "Invalid object name '$1'."),
             F(@"no such column: (\S+)", 207, "Invalid column name '$1'."),
-            F(@"table (\S+) already exists", 2714, "There is already an object named '$1' in the database."),
+            F(@"(?:table|view|index) (\S+) already exists", 2714, "There is already an object named '$1' in the database."),
             F(@"UNIQUE constraint failed: (.*)", 2627, "Violation of PRIMARY KEY constraint. Cannot insert duplicate key ($1)."),
             F(@"NOT NULL constraint failed: (\S+)", 515, "Cannot insert the value NULL into column '$1'; column does not allow nulls."),
             F(@"(near .*: syntax error)", 102, "Incorrect syntax: $1."),
+            F(@"database (?:table )?is locked", 1222, "Lock request time out period exceeded (another connection holds a write transaction on this database)."),
             F(@"CHECK constraint failed: typeof\((.*)\) <> 'text'", 245, "Conversion failed when converting a character string to the data type of column $1."),
         };
 
