@@ -74,6 +74,32 @@ namespace Tests.RalvaFen
         }
 
         [Fact]
+        public void Command_sends_each_declared_data_type_as_its_provider_type()
+        {
+            using (cConnection conn = Verbinden("RalvaFen_Datentypen", "CREATE TABLE [Konten] ([Nr] int, [Datum] DateTime, [Betrag] float, [Anmerkung] nvarchar(max), [Dokument] varbinary(max))"))
+            {
+                cCommand insert = new cCommand("INSERT INTO Konten (Nr, Datum, Betrag, Anmerkung, Dokument) VALUES (@Nr, @Datum, @Betrag, @Anmerkung, @Dokument)", conn);
+                insert.Parameters.Add(new cParameter("@Nr", 7, cParameter.enDataType.Number));
+                insert.Parameters.Add(new cParameter("@Datum", new DateTime(2024, 12, 31, 18, 0, 0), cParameter.enDataType.Date));
+                insert.Parameters.Add(new cParameter("@Betrag", 0.1, cParameter.enDataType.FloatingPointNumber));
+                insert.Parameters.Add(new cParameter("@Anmerkung", new string('a', 5000), cParameter.enDataType.Memo));
+                insert.Parameters.Add(new cParameter("@Dokument", new byte[] { 1, 2, 3 }, cParameter.enDataType.Binary));
+                Assert.Equal(1, insert.ExecuteNonQuery());
+
+                using (DbDataReader reader = new cCommand("SELECT * FROM Konten", conn).ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(7, reader["Nr"]);
+                    // SqlClient sends DbType.Date as datetime, so the time of day is kept
+                    Assert.Equal(new DateTime(2024, 12, 31, 18, 0, 0), reader["Datum"]);
+                    Assert.Equal(0.1, reader["Betrag"]);
+                    Assert.Equal(5000, ((string)reader["Anmerkung"]).Length);
+                    Assert.Equal(new byte[] { 1, 2, 3 }, reader["Dokument"]);
+                }
+            }
+        }
+
+        [Fact]
         public void DataAdapter_fills_and_updates_through_the_command_builder()
         {
             using (cConnection conn = Verbinden("RalvaFen_Adapter", Konten))

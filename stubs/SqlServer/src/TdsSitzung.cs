@@ -181,8 +181,14 @@ namespace SqlServer
                 {
                     int n = d[p++];
                     string name = Encoding.Unicode.GetString(d, p, n * 2); p += n * 2;
-                    p++;   // status flags
+                    bool standardwert = (d[p++] & 0x02) != 0;   // status: "use the default" (a parameter whose Value is null)
                     parameter.Add(new KeyValuePair<string, object>(name, TdsWerte.Lesen(d, ref p)));
+                    if (standardwert && parameter.Count > 2)
+                    {
+                        a.Fehler(8178, "The parameterized query '(" + parameter[1].Value + ")" + parameter[0].Value + "' expects the parameter '" + name + "', which was not supplied.");
+                        a.DoneToken(TdsAntwort.DoneProc, TdsAntwort.DoneError, 0, 0);
+                        return;
+                    }
                 }
             }
             catch (NotSupportedException ex)
