@@ -21,6 +21,7 @@ namespace SqlServer
         string datenbank, loginDatenbank;
         SqliteConnection sqlite;
         bool fmtOnly, browse, transaktion;
+        readonly HashSet<string> identitaetEinfuegen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         long transaktionsNr;
         static long naechsteTransaktion;
 
@@ -30,6 +31,7 @@ namespace SqlServer
         static readonly Regex CreateDatabase = new Regex(@"^\s*CREATE\s+DATABASE\s+\[?([^\]\s;]+)\]?", Ri);
         static readonly Regex DropDatabase = new Regex(@"^\s*DROP\s+DATABASE\s+\[?([^\]\s;]+)\]?\s*$", Ri);
         static readonly Regex SetOptionen = new Regex(@"\s+(?=SET\s+(FMTONLY|NO_BROWSETABLE)\b)", Ri);
+        static readonly Regex Insert = new Regex(@"^\s*INSERT\s+INTO\s+(\[[^\]]+\]|[^\s(]+)\s*\(([^)]*)\)", Ri);
         static readonly Regex Dml = new Regex(@"^\s*(INSERT|UPDATE|DELETE|REPLACE)\b", Ri);
         static readonly Regex Abfrage = new Regex(@"^\s*(SELECT|WITH|PRAGMA|VALUES)\b", Ri);
 
@@ -42,6 +44,9 @@ namespace SqlServer
             F(@"UNIQUE constraint failed: (.*)", 2627, "Violation of PRIMARY KEY constraint. Cannot insert duplicate key ($1)."),
             F(@"NOT NULL constraint failed: (\S+)", 515, "Cannot insert the value NULL into column '$1'; column does not allow nulls."),
             F(@"(near .*: syntax error)", 102, "Incorrect syntax: $1."),
+            F(@"^(Cannot insert explicit value for identity column.*)", 544, "$1"),
+            F(@"^(Database '.*' already exists.*)", 1801, "$1"),
+            F(@"^(Database '.*' does not exist.*)", 911, "$1"),
             F(@"database (?:table )?is locked", 1222, "Lock request time out period exceeded (another connection holds a write transaction on this database)."),
             F(@"CHECK constraint failed: typeof\((.*)\) <> 'text'", 245, "Conversion failed when converting a character string to the data type of column $1."),
         };
@@ -101,6 +106,7 @@ namespace SqlServer
         {
             if (transaktion) { try { Sql("ROLLBACK"); } catch (SqliteException) { } transaktion = false; }
             fmtOnly = browse = false;
+            identitaetEinfuegen.Clear();
             if (loginDatenbank != null && !string.Equals(datenbank, loginDatenbank, StringComparison.OrdinalIgnoreCase)) Oeffnen(loginDatenbank);
         }
 
@@ -253,6 +259,11 @@ namespace SqlServer
                 bool an = m.Groups[2].Value.Trim().ToUpperInvariant().StartsWith("ON");
                 if (option == "FMTONLY") fmtOnly = an;
                 if (option == "NO_BROWSETABLE") browse = an;
+                if (option == "IDENTITY_INSERT")
+                {
+                    string tabelle = m.Groups[2].Value.Trim().Split(' ')[0].Trim('[', ']');
+                    if (Regex.IsMatch(m.Groups[2].Value, @"\bON\s*$", RegexOptions.IgnoreCase)) identitaetEinfuegen.Add(tabelle); else identitaetEinfuegen.Remove(tabelle);
+                }
             }
             else if ((m = Use.Match(sql)).Success)
             {
@@ -286,6 +297,14 @@ namespace SqlServer
         {
             bool dml = Dml.IsMatch(sql), abfrage = Abfrage.IsMatch(sql);
             if (fmtOnly && !abfrage) { a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
+            Match einfuegen = Insert.Match(sql);
+            if (einfuegen.Success)
+            {
+                string tabelle = einfuegen.Groups[1].Value.Trim('[', ']'), spalte = Identitaetsspalte(tabelle);
+                foreach (string s in einfuegen.Groups[2].Value.Split(','))
+                    if (spalte != null && s.Trim().Trim('[', ']').Equals(spalte, StringComparison.OrdinalIgnoreCase) && !identitaetEinfuegen.Contains(tabelle))
+                        throw new InvalidOperationException("Cannot insert explicit value for identity column in table '" + tabelle + "' when IDENTITY_INSERT is set to OFF.");
+            }
             using (SqliteCommand cmd = sqlite.CreateCommand())
             {
                 cmd.CommandText = sql;
@@ -312,6 +331,18 @@ namespace SqlServer
                         a.DoneToken(done, (ushort)(TdsAntwort.DoneMore | (dml ? TdsAntwort.DoneCount : 0)), (ushort)(dml ? 0xC3 : 0), dml ? anzahl : 0);
                     }
                 }
+            }
+        }
+
+        /// <summary>The identity column of a table (an INTEGER PRIMARY KEY AUTOINCREMENT), or null.</summary>
+        string Identitaetsspalte(string tabelle)
+        {
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @t COLLATE NOCASE";
+                cmd.Parameters.Add(new SqliteParameter("@t", tabelle));
+                Match m = Regex.Match(Convert.ToString(cmd.ExecuteScalar()), @"(\[[^\]]+\]|\w+)\s+INTEGER\s+PRIMARY\s+KEY\s+AUTOINCREMENT", RegexOptions.IgnoreCase);
+                return m.Success ? m.Groups[1].Value.Trim('[', ']') : null;
             }
         }
 
