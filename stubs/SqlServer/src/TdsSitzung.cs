@@ -175,7 +175,7 @@ namespace SqlServer
         {
             string datei = Program.DateiZu(name) ?? Program.DateiAnlegen(name);
             if (sqlite != null) sqlite.Dispose();
-            sqlite = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10");
+            sqlite = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10;Journal Mode=WAL");
             sqlite.Open();
             Sql("PRAGMA journal_mode=WAL");
             datenbank = Path.GetFileNameWithoutExtension(datei);
