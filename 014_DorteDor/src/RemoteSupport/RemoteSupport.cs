@@ -87,7 +87,7 @@ public class RemoteSupport
         }
     }
 
-    private static string getCustomerKey(string vendor)
+    internal static string getCustomerKey(string vendor)
     {
         try
         {

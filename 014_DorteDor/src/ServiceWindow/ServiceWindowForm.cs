@@ -233,7 +233,7 @@ namespace DorteDor.ServiceWindow
             #region Verbindung zu Datenbank
 
             System.Data.Common.DbConnection connection = null;
-            if (securityData.DatabaseType == ServiceDatabaseType.AccessGeneralJetOleDb40)
+            if (securityData.DatabaseType == ServiceDatabaseType.Access)
             {
                 connection = new OleDbConnection(securityData.DatabaseConnectionString);
                 try
@@ -303,7 +303,7 @@ namespace DorteDor.ServiceWindow
                         command.Transaction = transaction;
 
                         System.Data.Common.DbDataAdapter adapter;
-                        if (securityData.DatabaseType == ServiceDatabaseType.AccessGeneralJetOleDb40)
+                        if (securityData.DatabaseType == ServiceDatabaseType.Access)
                         {
                             adapter = new OleDbDataAdapter((OleDbCommand)command);
                         }
