@@ -22,33 +22,33 @@ namespace DorteDor.SMSUploadService {
         }
         
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/AddSupportRequestPackage", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        public string AddSupportRequestPackage([System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary")] byte[] buffer, string programKey, string customerKey, string supportID, int packageNumber) {
+        public string AddSupportRequestPackage([System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary")] byte[] data, string programKey, string customerKey, string supportId, int packageNumber) {
             object[] results = this.Invoke("AddSupportRequestPackage", new object[] {
-                        buffer,
+                        data,
                         programKey,
                         customerKey,
-                        supportID,
+                        supportId,
                         packageNumber});
             return ((string)(results[0]));
         }
         
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/FinishSupportRequestPackage", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        public string FinishSupportRequestPackage(string programKey, string customerKey, string supportID, string fileName, int packageCount) {
+        public string FinishSupportRequestPackage(string programKey, string customerKey, string supportId, string fileName, int packageCount) {
             object[] results = this.Invoke("FinishSupportRequestPackage", new object[] {
                         programKey,
                         customerKey,
-                        supportID,
+                        supportId,
                         fileName,
                         packageCount});
             return ((string)(results[0]));
         }
         
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SendMailAfterSupportRequest", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        public string SendMailAfterSupportRequest(string customerKey, string programKey, string supportID, string mailText, string subject, string recipients, string[] omitErrorsFrom) {
+        public string SendMailAfterSupportRequest(string customerKey, string programKey, string supportId, string mailText, string subject, string recipients, string[] omitErrorsFrom) {
             object[] results = this.Invoke("SendMailAfterSupportRequest", new object[] {
                         customerKey,
                         programKey,
-                        supportID,
+                        supportId,
                         mailText,
                         subject,
                         recipients,

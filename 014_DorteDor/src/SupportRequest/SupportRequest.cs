@@ -508,7 +508,7 @@ namespace DorteDor.SupportRequest
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "SupportRequest";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Supportanfrage";
             this.ResumeLayout(false);
             this.PerformLayout();
