@@ -29,6 +29,9 @@ namespace SqlServer
         static readonly Regex Use = new Regex(@"^\s*USE\s+\[?([^\]\s;]+)\]?\s*$", Ri);
         static readonly Regex CreateDatabase = new Regex(@"^\s*CREATE\s+DATABASE\s+\[?([^\]\s;]+)\]?", Ri);
         static readonly Regex DropDatabase = new Regex(@"^\s*DROP\s+DATABASE\s+\[?([^\]\s;]+)\]?\s*$", Ri);
+        static readonly Regex Backup = new Regex(@"^\s*BACKUP\s+DATABASE\s+(\S+)\s+TO\s+DISK\s*=\s*([^\s,]+)", Ri);
+        static readonly Regex RestoreFileList = new Regex(@"^\s*RESTORE\s+FILELISTONLY\s+FROM\s+DISK\s*=\s*([^\s,]+)", Ri);
+        static readonly Regex Restore = new Regex(@"^\s*RESTORE\s+DATABASE\s+(\S+)\s+FROM\s+DISK\s*=\s*([^\s,]+)", Ri);
         static readonly Regex SetOptionen = new Regex(@"\s+(?=SET\s+(FMTONLY|NO_BROWSETABLE)\b)", Ri);
         static readonly Regex Dml = new Regex(@"^\s*(INSERT|UPDATE|DELETE|REPLACE)\b", Ri);
         static readonly Regex Abfrage = new Regex(@"^\s*(SELECT|WITH|PRAGMA|VALUES)\b", Ri);
@@ -292,6 +295,26 @@ namespace SqlServer
                 SqliteConnection.ClearAllPools();
                 File.Delete(datei);
             }
+            else if ((m = Backup.Match(sql)).Success)
+            {
+                // a backup is a copy of the database's SQLite file
+                string datei = Program.DateiZu(Wert(m.Groups[1].Value, parameter));
+                if (datei == null) throw new InvalidOperationException("Database '" + Wert(m.Groups[1].Value, parameter) + "' does not exist. Make sure that the name is entered correctly.");
+                File.Copy(datei, Wert(m.Groups[2].Value, parameter), true);
+            }
+            else if ((m = RestoreFileList.Match(sql)).Success)
+            {
+                // the backup holds one data file (MOVE clauses of a RESTORE are not needed here)
+                List<KeyValuePair<string, object>> datei = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("@datei", Wert(m.Groups[1].Value, parameter)) };
+                SqliteAusfuehren("SELECT 'Daten' AS LogicalName, @datei AS PhysicalName, 'D' AS Type", datei, a, done);
+                return;
+            }
+            else if ((m = Restore.Match(sql)).Success)
+            {
+                string datei = Program.DateiAnlegen(Wert(m.Groups[1].Value, parameter));
+                SqliteConnection.ClearAllPools();
+                File.Copy(Wert(m.Groups[2].Value, parameter), datei, true);
+            }
             else if (!SqlUmschreiber.IstIgnoriert(sql))
             {
                 foreach (string teil in SqlUmschreiber.TopLevelTeilen(SqlUmschreiber.Umschreiben(sql), ';'))
@@ -299,6 +322,15 @@ namespace SqlServer
                 return;
             }
             a.DoneToken(done, TdsAntwort.DoneMore, 0, 0);
+        }
+
+        /// <summary>A name or file in BACKUP/RESTORE: a parameter's value, a quoted text or a [name].</summary>
+        static string Wert(string text, List<KeyValuePair<string, object>> parameter)
+        {
+            if (text.StartsWith("@") && parameter != null)
+                foreach (KeyValuePair<string, object> p in parameter)
+                    if (string.Equals(p.Key, text, StringComparison.OrdinalIgnoreCase)) return Convert.ToString(p.Value);
+            return Regex.Replace(text, @"^N?'(.*)'$|^\[(.*)\]$", "$1$2").Replace("''", "'");
         }
 
         void SqliteAusfuehren(string sql, List<KeyValuePair<string, object>> parameter, TdsAntwort a, byte done)
