@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -36,7 +37,7 @@ namespace PribeRel
         public int? Zahlungszielnr { get; set; }
         [IsFeld(true)]
         public short? Waehrungennr { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Belegdatum", ColumnCaption = "Belegdatum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Descending), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Belegdatum { get; set; }
         [IsFeld(true), DisplayInGrid(Columnname = "Belegkreis", ColumnCaption = "Belegkreis", Visible = true, VisibleIndex = 1)]
         public string Belegkreis { get; set; }
@@ -46,35 +47,35 @@ namespace PribeRel
         public string OPNummer { get; set; }
         [IsFeld(true), DisplayInGrid(Columnname = "Buchungstext", ColumnCaption = "Buchungstext", Visible = false, VisibleIndex = -1)]
         public string Buchungstext { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Sollbetrag", ColumnCaption = "Sollbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Sollbetrag { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Habenbetrag", ColumnCaption = "Habenbetrag", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = -1)]
         public double Habenbetrag { get; set; }
-        [IsFeld(true), DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2), DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInDropdown(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2), DisplayInGrid(Columnname = "Ausstand", ColumnCaption = "Ausstand", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Ausstand { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 6, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Kurs", ColumnCaption = "Kurs", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 6, VisibleIndex = -1)]
         public double? Kurs { get; set; }
         public bool FremdwaehrungsOP { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage1 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto1 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage2 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 2)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto2 { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0)]
+        [IsFeld(true), DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int TageNetto { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, Nachkommastellen = 0, Visible = true, VisibleIndex = 11)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = true, VisibleIndex = 11)]
         public short Mahnstufe { get; set; }
         [IsFeld(true), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Zuletzt_gemahnt { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Zahlungssperre", ColumnCaption = "Zahlungssperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, VisibleIndex = -1)]
         public bool Zahlungssperre { get; set; }
-        [IsFeld(true), DisplayInGrid(Columnname = "OPMahnsperre", ColumnCaption = "Mahnsperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, VisibleIndex = -1)]
+        [IsFeld(true), DisplayInGrid(Columnname = "OPMahnsperre", ColumnCaption = "Mahnsperre", Visible = false, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, VisibleIndex = -1)]
         public bool OPMahnsperre { get; set; }
         [IsFeld(true)]
         public bool Ausgeziffert { get; set; }
@@ -107,17 +108,17 @@ namespace PribeRel
         [IsFeld(true)]
         public int? EARSachkonto { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Faelligkeit", ColumnCaption = "Fälligkeit", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Faelligkeit { get; set; }
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DatumZeit, Visible = true, VisibleIndex = 12), DataType(DataType = cParameter.enDataType.DateTime2)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime, Visible = true, VisibleIndex = 12), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
-        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 13)]
+        [IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 13)]
         public string Geaendert_von { get; set; }
 
         [IsFeld(true)]
         public bool Anzahlung { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "Valutadatum", ColumnCaption = "Valutadatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime? Valutadatum { get; set; }
         [IsFeld(true)]
         public bool Sammelueberweisung { get; set; }
@@ -130,10 +131,10 @@ namespace PribeRel
         public List<cDebitoren_OP_Steuersatz> Steuersaetze { get; set; }
         public List<cDebitoren_OP_Historie> Historie { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Einzug erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+        [IsFeld(true), DisplayInGrid(Columnname = "SEPA", ColumnCaption = "SEPA Einzug erstellt", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool SEPA { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLAccess)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         [DisplayInDropdown(Columnname = "KontoKontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1), DisplayInGrid(Columnname = "KontoKontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 4)]
@@ -171,10 +172,10 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "AnmerkungDebitor", ColumnCaption = "Anmerkung (Debitor)", Visible = false, VisibleIndex = -1)]
         public string AnmerkungDebitor { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "DatumZZ1", ColumnCaption = "Datum ZZ 1", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ1 { get; set; }
 
-        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "DatumZZ2", ColumnCaption = "Datum ZZ 2", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime DatumZZ2 { get; set; }
 
         [DisplayInGrid(Columnname = "WaehrungISOCode", ColumnCaption = "Währung", Visible = false, VisibleIndex = -1)]
@@ -262,7 +263,7 @@ namespace PribeRel
                 if (!cHelper.ColumnExist(this.Tabellenname, "EARSachkonto", conn, trans))
                 {
                     string sql = String.Empty;
-                    if (Provider == cConnection.enProvider.OleDB)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "ALTER TABLE " + this.Tabellenname + " ADD COLUMN EARSachkonto LONG";
                     else
                         sql = "ALTER TABLE " + this.Tabellenname + " ADD EARSachkonto int";
@@ -283,7 +284,7 @@ namespace PribeRel
             try
             {
                 string sql = String.Empty;
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP] ([Nr] Long PRIMARY KEY" + //0
                     ", [NrVorjahr] Long" + //1
                     ", [MaxPosVorjahr] Long" + //2
@@ -385,7 +386,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP_Historie] ([OPNr] Long" + 
                     ", [Position] Long" +
                     ",[Stapelbuchung] Bit NOT NULL" +
@@ -422,7 +423,7 @@ namespace PribeRel
                 }
 
                 // Access takes the composite key of the history table through a separate index.
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     sql = "CREATE UNIQUE INDEX PrimaryKey ON Debitoren_OP_Historie (OPNr, [Position]) WITH PRIMARY";
                     using (cCommand cmd = new cCommand(sql, conn, transaction))
@@ -431,7 +432,7 @@ namespace PribeRel
                     }
                 }
 
-                if (this.Provider == cConnection.enProvider.OleDB)
+                if (this.Provider == cConnection.enProvider.Access)
                     sql = "CREATE TABLE [Debitoren_OP_Steuersaetze] ([Nr] Long PRIMARY KEY" + //0
                     ", [OPNummer] Long" + "" + //1
                     ", [UStNummer] Long" + //2
@@ -704,7 +705,7 @@ namespace PribeRel
                         string sql = String.Empty;
                         // Access needs "DELETE *". All rates of the item are deleted and
                         // reinserted from the in-memory list.
-                        if (Provider == cConnection.enProvider.OleDB)
+                        if (Provider == cConnection.enProvider.Access)
                             sql = "DELETE * FROM Debitoren_OP_Steuersaetze WHERE OPNummer=@OPNummer";
                         else
                             sql = "DELETE FROM Debitoren_OP_Steuersaetze WHERE OPNummer=@OPNummer";
@@ -964,7 +965,7 @@ namespace PribeRel
 
                 // Only revenue lines are passed on.
                 if (koreAktiv)
-                    OPAusziffernKoreInfo?.Invoke(buchung.Buchungszeilen.FindAll(x => x.Zeilentyp == cBuchungszeile.enZeilentyp.Ertrag), stapel != 0);
+                    OPAusziffernKoreInfo?.Invoke(buchung.Buchungszeilen.FindAll(x => x.Zeilentyp == (int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung), stapel != 0);
 
                 if (gridcontrol != null)
                     UpdateGridView(false, gridcontrol);
@@ -1060,7 +1061,7 @@ namespace PribeRel
                             // For the USt and USt_Ermaessigt types the base is taken as stored.
                             // For every other type it is grossed up by the rate, so both kinds are
                             // weighted on the same footing in skonttotal.
-                            if ((ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 skonttotal = cHelper.Round(skonttotal + d.Bemessungsgrundlage, 2);
                             else
                                 skonttotal = cHelper.Round(skonttotal + (d.Bemessungsgrundlage * (1 + ust.Satz / 100)), 2);
@@ -1078,7 +1079,7 @@ namespace PribeRel
                             z1.Habenkonto_Nr = this.Kontonummer;
                             if (this.FremdwaehrungsOP)
                                 z1.Kurs = kurs;
-                            if ((ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 z1.Buchungsbetrag = d.Bemessungsgrundlage;
                             else
                                 z1.Buchungsbetrag = cHelper.Round(d.Bemessungsgrundlage * (1 + ust.Satz / 100), 2);
@@ -1203,7 +1204,7 @@ namespace PribeRel
 
                             // A zero rate, or a rate of the USt or USt_Ermaessigt type, needs no
                             // transfer.
-                            if ((ust.Satz == 0) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt) || (ust.Typ == (int)cUSt.enUmsatzsteuertyp.USt_Ermaessigt))
+                            if ((ust.Satz == 0) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz) || (ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Steuersatz))
                                 continue;
 
                             int ertragskonto = 0;
@@ -1606,7 +1607,7 @@ namespace PribeRel
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", this.Ausstand));
                 cmd.Parameters.Add(new cParameter("@Mahnstufe", this.Mahnstufe));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime2));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", this.Nr));
                 cmd.ExecuteNonQuery();
@@ -1624,7 +1625,7 @@ namespace PribeRel
             using (cCommand cmd = new cCommand("UPDATE " + this.Tabellenname + " SET Ausstand=@Ausstand, geaendert_am = @GeaendertAm, geaendert_von=@GeaendertVon WHERE Nr=@Nr", conn, trans))
             {
                 cmd.Parameters.Add(new cParameter("@Ausstand", 0));
-                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime2));
+                cmd.Parameters.Add(new cParameter("@GeaendertAm", cHelper.DateOLEDBCompliant(DateTime.Now), cParameter.enDataType.DateTime));
                 cmd.Parameters.Add(new cParameter("@GeaendertVon", systembenutzer));
                 cmd.Parameters.Add(new cParameter("@Nr", verrechnenMitOP.Nr));
                 cmd.ExecuteNonQuery();

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -32,8 +33,8 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
-        [DisplayInGrid(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
+        [DisplayInDropdown(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Kontonummer", Tablename = "Konten", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Kontonummer { get; set; }
         [IsFeld(true)]
         [DisplayInDropdown(Columnname = "Bezeichnung", Tablename = "Konten", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
@@ -43,12 +44,12 @@ namespace PribeRel
         public string UStAnzeige { get; set; }
         [DisplayInGrid(ColumnCaption = "USt-Satz", Columnname = "Satz", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Prozent, Nachkommastellen = 3, Visible = true, VisibleIndex = 4)]
         public double UStSatz { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Typ", Columnname = "UStTyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 5)]
+        [DisplayInGrid(ColumnCaption = "USt-Typ", Columnname = "UStTyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 5)]
         public string UStTyp { get; set; }
-        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "Kontotyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 6)]
+        [DisplayInGrid(ColumnCaption = "Typ", Columnname = "Kontotyp", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 6)]
         public string Kontotyp { get; set; }
-        [DisplayInDropdown(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 3)]
-        [DisplayInGrid(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 7)]
+        [DisplayInDropdown(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 3)]
+        [DisplayInGrid(ColumnCaption = "Sachkontoart", Columnname = "SachkontoartText", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 7)]
         public string SachkontoartText { get; set; }
         [IsFeld(true)]
         public int? USt { get; set; }
@@ -58,15 +59,15 @@ namespace PribeRel
         public int Sachkontoart { get; set; }
         [IsFeld(true)]
         public int? VSt_verbuchen_auf_Konto { get; set; }
-        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string VSt_verbuchen_auf_Konto_Kontonummer { get; set; }
-        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "VSt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "VStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string VSt_verbuchen_auf_Konto_Bezeichnung { get; set; }
         [IsFeld(true)]
         public int? USt_verbuchen_auf_Konto { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Konto", Columnname = "Kontonummer", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string USt_verbuchen_auf_Konto_Kontonummer { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt verbuchen auf Kontobezeichnung", Columnname = "Bezeichnung", Tablename = "UStVerbuchenAufKonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string USt_verbuchen_auf_Konto_Bezeichnung { get; set; }
         /// <summary>
         /// The balance fields have no IsFeld attribute. LoadFromDB fills them by hand, from Konten
@@ -90,30 +91,30 @@ namespace PribeRel
         public double Stapelbuchung_Soll_2 { get; set; }
         [IsFeld(true)]
         public int? Umsatzsteuerland { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Land ISO-Code", Columnname = "ISOCode", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt-Land ISO-Code", Columnname = "ISOCode", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string UStLandISOCode { get; set; }
-        [DisplayInGrid(ColumnCaption = "USt-Land", Columnname = "Bezeichnung", Tablename = "UStLand", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "USt-Land", Columnname = "Bezeichnung", Tablename = "UStLand", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string UStLandBezeichnung { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "USt-KZ", Columnname = "Umsatzsteuerkennzahl", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 8)]
+        [DisplayInGrid(ColumnCaption = "USt-KZ", Columnname = "Umsatzsteuerkennzahl", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 8)]
         public short? Umsatzsteuerkennzahl { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_Soll { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_Haben { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Soll", Columnname = "GKZNr", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 9)]
+        [DisplayInGrid(ColumnCaption = "GKZ Soll", Columnname = "GKZNr", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 9)]
         public int? GKZSoll { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Haben", Columnname = "GKZNr", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 10)]
+        [DisplayInGrid(ColumnCaption = "GKZ Haben", Columnname = "GKZNr", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 10)]
         public int? GKZHaben { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Soll-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 11)]
+        [DisplayInGrid(ColumnCaption = "GKZ Soll-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenSoll", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 11)]
         public string GKZSollBezeichnung { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ Haben-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 12)]
+        [DisplayInGrid(ColumnCaption = "GKZ Haben-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenHaben", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 12)]
         public string GKZHabenBezeichnung { get; set; }
         [IsFeld(true)]
         public int? Gliederungskennzahl_KER { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ KER", Columnname = "GKZNr", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 13)]
+        [DisplayInGrid(ColumnCaption = "GKZ KER", Columnname = "GKZNr", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 13)]
         public int? GKZKer { get; set; }
-        [DisplayInGrid(ColumnCaption = "GKZ KER-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 14)]
+        [DisplayInGrid(ColumnCaption = "GKZ KER-Bezeichnung", Columnname = "Bezeichnung", Tablename = "GliederungskennzahlenKER", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 14)]
         public string Gliederungskennzahl_KERBezeichnung { get; set; }
         [IsFeld(true)]
         public string Kontonummer_Schnittstelle { get; set; }
@@ -132,27 +133,27 @@ namespace PribeRel
         [IsFeld(true)]
         public bool Zahllastkonto { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1a", Columnname = "GKZ_E1a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1a", Columnname = "GKZ_E1a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1a { get; set; }
         [IsFeld(true)]
         public bool Verrechnungskonto_FA { get; set; }
         [IsFeld(true)]
         public bool Nicht_auf_ZM { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1b", Columnname = "GKZ_E1b", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1b", Columnname = "GKZ_E1b", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1b { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E1c", Columnname = "GKZ_E1c", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E1c", Columnname = "GKZ_E1c", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E1c { get; set; }
         [IsFeld(true)]
         [DisplayInGrid(ColumnCaption = "Privatanteil", Columnname = "Privatanteil", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Prozent, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Privatanteil { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, Visible = true, VisibleIndex = 15)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, Visible = true, VisibleIndex = 15)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 16)]
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 16)]
         public string Geaendert_von { get; set; }
         [IsFeld(true)]
         public int? Banknr { get; set; }
@@ -177,13 +178,13 @@ namespace PribeRel
         [IsFeld(true)]
         public string Verteilungsgrundlage { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Ankreuzfeld, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, Visible = false, VisibleIndex = -1)]
         public bool Buchungssperre { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ K1", Columnname = "GKZ_K1", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ K1", Columnname = "GKZ_K1", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_K1 { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "GKZ E6a", Columnname = "GKZ_E6a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "GKZ E6a", Columnname = "GKZ_E6a", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = false, VisibleIndex = -1)]
         public string GKZ_E6a { get; set; }
         [IsFeld(true)]
         public string AfaKostenstelleGuid { get; set; }
@@ -308,7 +309,7 @@ namespace PribeRel
                     // On Jet the number must be unique across the whole table. On SQL Server it
                     // only has to be unique within the current Mandant, which matches the two
                     // index definitions below.
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         cmdtext = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }
@@ -346,7 +347,7 @@ namespace PribeRel
 
                 // Only USt==0 is rejected. A null USt satisfies neither == 0 nor the checks
                 // further down that need a loaded rate.
-                if (this.USt == 0 && (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.EX || this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.IMP))
+                if (this.USt == 0 && (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer))
                 {
                     return enValidation.KeineUSt;
                 }
@@ -364,7 +365,7 @@ namespace PribeRel
                     {
                         // An expense account may not use a rate of this type when its rate is
                         // zero.
-                        if (this.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.AUFWANDSKONTO && ust.Typ == (int)MIVIZA_Win1AFiBu.EnumUST_TYP.BAUTH_AUFW_KTO && ust.Satz == 0)
+                        if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto && ust.Typ == (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Bauleistungen && ust.Satz == 0)
                         {
                             return enValidation.AufwandKontoMitBauleistung;
                         }
@@ -373,21 +374,21 @@ namespace PribeRel
 
                 // An account of type IMP needs a VSt booking account unless its tax key is of type
                 // MATCH. Both null and 0 count as "not set" through VarToInt.
-                if (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.IMP && ust != null && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.MATCH && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_EG_Steuersatz && cHelper.VarToInt(this.VSt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinVStKonto;
                 }
 
                 // An account of type EX needs a USt booking account unless its tax key is of type
                 // MATCH or NULLTARIF.
-                if (this.Typ == (int)MIVIZA_Win1AFiBu.EnumKONTO_TYP.EX && ust != null && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.MATCH && ust.Typ != (int)MIVIZA_Win1AFiBu.EnumUST_TYP.NULLTARIF && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
+                if (this.Typ == (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer && ust != null && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_EG_Steuersatz && ust.Typ != (int)SMST_Win1AFiBu.EnumUST_TYP.UST_TYP_Nullsteuersatz && cHelper.VarToInt(this.USt_verbuchen_auf_Konto) == 0)
                 {
                     return enValidation.KeinUStKonto;
                 }
 
                 // Only Waehrungennr == 0 is rejected. A null currency number does not equal 0, so
                 // it passes this check.
-                if (this.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.BESTANDSKONTO && this.Fremdwaehrung == true && this.Waehrungennr == 0)
+                if (this.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto && this.Fremdwaehrung == true && this.Waehrungennr == 0)
                 {
                     return enValidation.KeineWaehrung;
                 }
@@ -410,7 +411,7 @@ namespace PribeRel
                 {
                     // A collective account (either kind) may not change its type while personal
                     // accounts still point to it through DBKontoNr.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_D || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.SAMMELKONTO_K)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorensammelkonto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorensammelkonto)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -429,7 +430,7 @@ namespace PribeRel
 
                     // A creditor account may not become another type while creditor open items
                     // still reference it.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO && this.Sachkontoart != (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto && this.Sachkontoart != (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto)
                     {
                         //OP prüfen
                         using (cCommand cmd = new cCommand("SELECT COUNT(Nr) FROM Kreditoren_OP WHERE Kontonummer=@KontoNr", conn))
@@ -449,7 +450,7 @@ namespace PribeRel
                     // A USt account may not change its type while other accounts still name it as
                     // their USt booking account. The VSt block below mirrors this for VSt
                     // accounts.
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.USTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -466,7 +467,7 @@ namespace PribeRel
                         }
                     }
 
-                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_1 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_2 || this.sachkontoObjektGeladen.Sachkontoart == (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.VSTKONTO_3)
+                    if (this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU || this.sachkontoObjektGeladen.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen)
                     {
                         //Wurde der Kontotyp verändert?
                         if (this.sachkontoObjektGeladen.Sachkontoart != this.Sachkontoart)
@@ -521,7 +522,7 @@ namespace PribeRel
                 trans = conn.BeginTransaction();
 
                 StringBuilder stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // The Konten table also carries columns for personal accounts (address,
                     // payment terms, dunning and so on) that this class does not map. The Jet
@@ -572,7 +573,7 @@ namespace PribeRel
                 }
 
                 string cmdtext = string.Empty;
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // On Jet the account number is unique across the whole table and may not be
                     // null.
@@ -590,7 +591,7 @@ namespace PribeRel
                 }
 
                 stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     stb.Append("CREATE TABLE [SachkontenHistorie] ([Nr] Long NOT NULL IDENTITY(1,1), [Datum] DateTime, [Systembenutzer] VarChar(255), [Rechnername] VarChar(255), [Kontonummer] VarChar(8), [Bezeichnung] VarChar(50), ");
                     stb.Append("[Typ] VarChar(50), [Sachkontoart] VarChar(100), [Privatanteil] Double, [Zahllastkonto] Bit NOT NULL, [Verrechnungskonto_FA] Bit NOT NULL, [USt] VarChar(100), [Vst_Verbuchen_auf_Konto] VarChar(50), ");
@@ -613,7 +614,7 @@ namespace PribeRel
                 }
 
                 stb = new StringBuilder();
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     stb.Append("CREATE TABLE [Debi_Kredi_Historie] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Datum] DateTime, [Systembenutzer] VarChar(255), [Rechnername] VarChar(255), [Kontonummer] VarChar(12), ");
                     stb.Append("[Bezeichnung] VarChar(50), [Firmenname] VarChar(50), [Zusatz] VarChar(50), [Strasse] VarChar(50), [Land] VarChar(2), [PLZ] VarChar(6), [Ort] VarChar(50), [EMailadresse] LongText, ");
@@ -635,7 +636,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (this.Provider == cConnection.enProvider.Jet)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     cmdtext = "CREATE TABLE [MaxAusstandDebitoren] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [DebitorenKonto] Long, [MaxAusstand] Double)";
                 }
@@ -684,7 +685,7 @@ namespace PribeRel
             // Jet returns joined columns named Table.Column, while SQL Server would return bare
             // names. The aliases give SQL Server the same names, because the code below and the
             // grid attributes read columns such as "Konten.Typ" and "USt.Typ".
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 cmdtext.Append("SELECT Konten.Nr, Konten.Kontonummer, Konten.Bezeichnung, USt.Bezeichnung, USt.Satz, Konten.Typ, USt.Typ, Konten.Sachkontoart, Konten.Umsatzsteuerkennzahl, GliederungskennzahlenSoll.GKZNr, ");
                 cmdtext.Append("GliederungskennzahlenHaben.GKZNr, GliederungskennzahlenSoll.Bezeichnung, GliederungskennzahlenHaben.Bezeichnung, GliederungskennzahlenKER.GKZNr, GliederungskennzahlenKER.Bezeichnung, ");
@@ -756,11 +757,11 @@ namespace PribeRel
                         cmd.Parameters.AddRange(parameter);
                     }
 
-                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.DEBITORENKONTO));
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     // The same value is bound twice under two names, so the text stays valid on
                     // providers that bind by position.
-                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KREDITORENKONTO));
+                    cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                     cmd.Parameters.Add(new cParameter("@KrediSachkonto", true));
 
                     using (DataTable dt = new DataTable())
@@ -777,16 +778,16 @@ namespace PribeRel
 
                         foreach (DataRow dr in dt.Rows)
                         {
-                            dr["SachkontoartText"] = MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)cHelper.VarToInt(dr["Sachkontoart"]));
+                            dr["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)cHelper.VarToInt(dr["Sachkontoart"]));
                             // A null type or tax type is left empty rather than mapped, since
                             // VarToInt would turn it into 0 and show the text for value 0.
                             if (dr["Konten.Typ"] != DBNull.Value)
                             {
-                                dr["Kontotyp"] = MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)cHelper.VarToInt(dr["Konten.Typ"]));
+                                dr["Kontotyp"] = SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)cHelper.VarToInt(dr["Konten.Typ"]));
                             }
                             if (dr["USt.Typ"] != DBNull.Value)
                             {
-                                dr["UStTyp"] = MIVIZA_Win1AFiBu.GetUStTypBezeichnung((MIVIZA_Win1AFiBu.EnumUST_TYP)cHelper.VarToInt(dr["USt.Typ"]));
+                                dr["UStTyp"] = SMST_Win1AFiBu.GetUStTypBezeichnung((SMST_Win1AFiBu.EnumUST_TYP)cHelper.VarToInt(dr["USt.Typ"]));
                             }
                         }
                         return dt;
@@ -851,7 +852,7 @@ namespace PribeRel
                     // read in, so the balance fields in it are not from this load.
                     this.sachkontoObjektGeladen = (cSachkonto)this.Clone();
 
-                    if (this.Provider == cConnection.enProvider.Jet)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2, Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, Haben, Haben_2, Stapelbuchung_Haben, Stapelbuchung_Haben_2, Soll, Soll_2, Stapelbuchung_Soll, Stapelbuchung_Soll_2 FROM Konten WHERE Nr=@Nr", conn))
                         {
@@ -1163,7 +1164,7 @@ namespace PribeRel
 
             string cmdtext = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.Jet)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The delete uses the new Kontonummer. When the number was just changed, the
                 // current row stored under the old number is not matched by this delete.
@@ -1190,7 +1191,7 @@ namespace PribeRel
             
             // The same INSERT text is reused for the second row below, which is why cmdtext must
             // still hold the INSERT when that command is built.
-            if (this.Provider == cConnection.enProvider.Jet)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 cmdtext = "INSERT INTO SachkontenHistorie (Datum, Systembenutzer, Rechnername, Kontonummer, Bezeichnung, Typ, Sachkontoart, Privatanteil, Zahllastkonto, Verrechnungskonto_FA, USt, Vst_Verbuchen_auf_Konto, Ust_Verbuchen_auf_Konto, Umsatzsteuerland, Umsatzsteuerkennzahl, DSAktuell, SoLei, Dreiecksgeschaeft, GKZ1, GKZ2, GKZ3) VALUES (@Datum, @Systembenutzer, @Rechnername, @Kontonummer, @Bezeichnung, @Typ, @Sachkontoart, @Privatanteil, @Zahllastkonto, @Verrechnungskonto_FA, @USt, @Vst_Verbuchen_auf_Konto, @Ust_Verbuchen_auf_Konto, @Umsatzsteuerland, @Umsatzsteuerkennzahl, @DSAktuell, @SoLei, @Dreiecksgeschaeft, @GKZ1, @GKZ2, @GKZ3)";
             }
@@ -1209,9 +1210,9 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Rechnername", System.Environment.MachineName));
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer));
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.Bezeichnung));
-                cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.Typ)));
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.Sachkontoart)));
-                cmd.Parameters.Add(new cParameter("@Privatanteil", this.Privatanteil, cParameter.enDataType.Double));
+                cmd.Parameters.Add(new cParameter("@Typ", SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)this.Typ)));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)this.Sachkontoart)));
+                cmd.Parameters.Add(new cParameter("@Privatanteil", this.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.Verrechnungskonto_FA, cParameter.enDataType.Bool));
 
@@ -1352,9 +1353,9 @@ namespace PribeRel
                 cmd.Parameters.Add(new cParameter("@Rechnername", System.Environment.MachineName));
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.sachkontoObjektGeladen.Kontonummer));
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", this.sachkontoObjektGeladen.Bezeichnung));
-                cmd.Parameters.Add(new cParameter("@Typ", MIVIZA_Win1AFiBu.GetKontoTypBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_TYP)this.sachkontoObjektGeladen.Typ)));
-                cmd.Parameters.Add(new cParameter("@Sachkontoart", MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)this.sachkontoObjektGeladen.Sachkontoart)));
-                cmd.Parameters.Add(new cParameter("@Privatanteil", this.sachkontoObjektGeladen.Privatanteil, cParameter.enDataType.Double));
+                cmd.Parameters.Add(new cParameter("@Typ", SMST_Win1AFiBu.GetKontoTypBezeichnung((SMST_Win1AFiBu.EnumKONTO_TYP)this.sachkontoObjektGeladen.Typ)));
+                cmd.Parameters.Add(new cParameter("@Sachkontoart", SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)this.sachkontoObjektGeladen.Sachkontoart)));
+                cmd.Parameters.Add(new cParameter("@Privatanteil", this.sachkontoObjektGeladen.Privatanteil, cParameter.enDataType.FloatingPointNumber));
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", this.sachkontoObjektGeladen.Zahllastkonto, cParameter.enDataType.Bool));
                 cmd.Parameters.Add(new cParameter("@Verrechnungskonto_FA", this.sachkontoObjektGeladen.Verrechnungskonto_FA, cParameter.enDataType.Bool));
 
@@ -1628,7 +1629,7 @@ namespace PribeRel
 
                     string cmdtext = string.Empty;
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         cmdtext = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }

@@ -1,10 +1,11 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using QuavoLix.Core;
 
@@ -107,8 +108,8 @@ namespace PribeRel
         /// Bezeichnung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         /// <summary>
@@ -116,7 +117,7 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "Tage 1", Visible = true, VisibleIndex = 2,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDecimal, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage1 { get; set; }
 
         /// <summary>
@@ -125,17 +126,17 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "Skonto 1", Visible = true, VisibleIndex = 3,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDecimal, Nachkommastellen = 2)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto1 { get; set; }
 
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "Tage 2", Visible = true, VisibleIndex = 4,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDecimal, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Tage2 { get; set; }
 
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "Skonto 2", Visible = true, VisibleIndex = 5,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDecimal, Nachkommastellen = 2)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Skonto2 { get; set; }
 
         /// <summary>
@@ -143,20 +144,20 @@ namespace PribeRel
         /// </summary>
         [IsFeld(true)]
         [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", Visible = true, VisibleIndex = 6,
-            DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDecimal, Nachkommastellen = 0)]
+            DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int TageNetto { get; set; }
 
         /// <summary>
         /// letzte Änderung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDateTime,
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime,
             Visible = true, VisibleIndex = 7)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSTextLinks,
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Standard,
             Visible = true, VisibleIndex = 8)]
         public string Geaendert_von { get; set; }
 
@@ -165,7 +166,7 @@ namespace PribeRel
         /// read from or written to the database.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Mahnsperre", ColumnCaption = "Mahnsperre", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSCheckbox)]
+        [DisplayInGrid(Columnname = "Mahnsperre", ColumnCaption = "Mahnsperre", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean Mahnsperre { get; set; }
 
         /// <summary>
@@ -173,17 +174,17 @@ namespace PribeRel
         /// so after a save at most this row carries a flag it has set.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "StandardDebitor", ColumnCaption = "Standard Debitor", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSCheckbox)]
+        [DisplayInGrid(Columnname = "StandardDebitor", ColumnCaption = "Standard Debitor", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean StandardDebitor { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "StandardKreditor", ColumnCaption = "Standard Kreditor", Visible = false, VisibleIndex = -1, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSCheckbox)]
+        [DisplayInGrid(Columnname = "StandardKreditor", ColumnCaption = "Standard Kreditor", Visible = false, VisibleIndex = -1, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public Boolean StandardKreditor { get; set; }
 
         /// <summary>
         /// Mandant für Datenbankversion 2
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.DBSQLServer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -287,7 +288,7 @@ namespace PribeRel
                 string sqlstr = string.Empty;
                 // The OLEDB dialect uses Long, Double and VarChar and has no Mandant column. The
                 // SQL Server table adds a Mandant int NOT NULL column.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sqlstr = "CREATE TABLE [Zahlungsziele] ([Nr] Long PRIMARY KEY, [Bezeichnung] VarChar(50), " +
                             "[Tage1] Long, [Skonto1] Double, [Tage2] Long, [Skonto2] Double,[TageNetto] Long, " +
@@ -305,7 +306,7 @@ namespace PribeRel
 
                 // Bezeichnung is unique. On OLEDB it may also not be null. On SQL Server
                 // uniqueness holds per Mandant, so two clients may use the same name.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zahlungsziele] ([Bezeichnung]) WITH DISALLOW NULL";
                 else
                     sqlstr = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zahlungsziele] ([Bezeichnung], [Mandant])";
@@ -378,7 +379,7 @@ namespace PribeRel
         /// Zahlungsziel bei allen Konten der entsprechenden Kontenart setzen
         /// </summary>
         /// <param name="sakoArt"></param>
-        public void SetzeZZInKonten(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART sakoArt)
+        public void SetzeZZInKonten(SMST_Win1AFiBu.EnumKONTO_SAKO_ART sakoArt)
         {
             // Writes this Nr into Zahlungszielnr of every account with the given Sachkontoart and
             // replaces any earlier assignment. On SQL Server only accounts of this Mandant change.
@@ -388,7 +389,7 @@ namespace PribeRel
 
                 string sqlstr = string.Empty;
 
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr = "UPDATE Konten SET Zahlungszielnr=@ZZ WHERE Sachkontoart=@Sachkontoart";
                 else
                     sqlstr = "UPDATE Konten SET Zahlungszielnr=@ZZ WHERE Sachkontoart=@Sachkontoart AND Mandant=@Mandant";
@@ -427,7 +428,7 @@ namespace PribeRel
                     conn.Open();
 
                     string sqlstr = string.Empty;
-                    if (this.Provider == cConnection.enProvider.OLEDB)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }

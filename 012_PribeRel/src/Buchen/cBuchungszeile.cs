@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +7,7 @@ using System.Data;
 using System.Data.Common;
 
 using RalvaFen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.Buchen
 {
@@ -2152,7 +2153,7 @@ namespace PribeRel.Buchen
             using (cCommand cmd = new cCommand(sqlstr, datenbank.Conn))
             {
                 cmd.Parameters.Add(new cParameter("@Nr", kontonr));
-                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                 }
@@ -2645,9 +2646,9 @@ namespace PribeRel.Buchen
                 // new row is always appended, and the row it fetches is never changed.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2717,7 +2718,7 @@ namespace PribeRel.Buchen
 
                                 // The MySQL schema keeps Mandant and fiscal year on each row, and
                                 // the Habenbuchung column has to be filled there.
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2770,9 +2771,9 @@ namespace PribeRel.Buchen
                 // Same shape and rules as durchbuchungspeichern; only the error label differs.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2837,7 +2838,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2889,9 +2890,9 @@ namespace PribeRel.Buchen
                 // Same shape as durchbuchungspeichern. Tax lines store no Buchungstext.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2954,7 +2955,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -3008,9 +3009,9 @@ namespace PribeRel.Buchen
                 // same transaction.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3278,7 +3279,7 @@ namespace PribeRel.Buchen
                                     dr["SBBuchung"] = SBBuchung;
                                 }
                                 dr["SoLei"] = SoLei;
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Mandant"] = datenbank.Mandant;
                                     dr["Wirtschaftsjahr"] = datenbank.Wirtschaftsjahr;
@@ -3395,7 +3396,7 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmd = new cCommand("SELECT Nr, " + feld + ", " + feld_2 + " FROM Konten WHERE Nr=@Nr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3427,7 +3428,7 @@ namespace PribeRel.Buchen
                                                         WHERE KontoNr=@Nr
                                                         AND Wirtschaftsjahr=@Wirtschaftsjahr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
@@ -3577,7 +3578,7 @@ namespace PribeRel.Buchen
                         cmd.Transaction = Transaction;
                     }
                     cmd.Parameters.Add(new cParameter("@KontoNr", kontonr));
-                    if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                    if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     }
@@ -4354,7 +4355,7 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmd = new cCommand("SELECT * FROM " + tabkey3 + " WHERE OPNummer=@OPNummer", datenbank.Conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))

@@ -23,7 +23,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Banken", cnn))
@@ -43,14 +43,14 @@ namespace PribeRel.Datenbankmanagement
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Übernehme Bank " + Count.ToString() + " von " + tblBanken.Rows.Count.ToString(), cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
         
-                    cBank MyBank = new cBank(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cBank MyBank = new cBank(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     // The entity is read through the legacy model so all of its fields come along,
                     // and only the provider, connection and bookkeeping fields are switched before
                     // saving.
                     MyBank.LoadFromDB(null, MyList);
-                    MyBank.Provider = cConnection.enProvider.MSSQL;
+                    MyBank.Provider = cConnection.enProvider.SQLServer;
                     MyBank.ConnectionString = SQLServerConnectionstring;
                     MyBank.Mandant = this._mandantNrSQLServer;
                     MyBank.Geaendert_am = DateTime.Now;
@@ -85,7 +85,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr FROM Waehrungen", cnn))
@@ -97,11 +97,11 @@ namespace PribeRel.Datenbankmanagement
                 tblWaehrungen.Columns.Add(new DataColumn() { ColumnName = "NrNeu", DataType = System.Type.GetType("System.Int32") });
                 foreach (DataRow row in tblWaehrungen.Rows)
                 {
-                    cWaehrung MyWaehrung = new cWaehrung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cWaehrung MyWaehrung = new cWaehrung(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyWaehrung.LoadFromDB(null, MyList);
-                    MyWaehrung.Provider = cConnection.enProvider.MSSQL;
+                    MyWaehrung.Provider = cConnection.enProvider.SQLServer;
                     MyWaehrung.ConnectionString = SQLServerConnectionstring;
                     MyWaehrung.Mandant = this._mandantNrSQLServer;
                     MyWaehrung.Geaendert_am = DateTime.Now;
@@ -128,7 +128,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, this.AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, this.AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     // Only the number and the three account references are read; the references
@@ -143,13 +143,13 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblUSt.Rows.Count;
                 foreach (DataRow row in tblUSt.Rows)
                 {
-                    cUSt MyUSt = new cUSt(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cUSt MyUSt = new cUSt(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyUSt.LoadFromDB(null, MyList);
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle USt-Satz " + MyUSt.Bezeichnung + " (" + Count.ToString() + " von " + AnzahlGesamt.ToString() + ")", cMandantenUebernahmeProgress.enProgressStep.Stammdaten));
-                    MyUSt.Provider = cConnection.enProvider.MSSQL;
+                    MyUSt.Provider = cConnection.enProvider.SQLServer;
                     MyUSt.ConnectionString = this.SQLServerConnectionstring;
                     MyUSt.Mandant = this._mandantNrSQLServer;
                     // These fields still hold legacy account numbers, which would be invalid in
@@ -181,7 +181,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     // Takes every account that is neither a debtor nor a creditor, plus creditor
@@ -190,11 +190,11 @@ namespace PribeRel.Datenbankmanagement
                     // creation order stable.
                     using (cCommand cmd = new cCommand("SELECT Nr, USt, USt_verbuchen_auf_Konto, VSt_verbuchen_auf_Konto, Gliederungskennzahl_Soll, Gliederungskennzahl_Haben, Gliederungskennzahl_KER, Waehrungennr, Banknr, Umsatzsteuerland FROM Konten WHERE (Sachkontoart<>@Debitorenkonto AND Sachkontoart<>@Kreditorenkonto) OR (Sachkontoart=@Kreditorenkonto2 AND KrediSachkonto=@KrediSachkonto) ORDER BY Kontonummer", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.enSachkontenart.Debitorenkonto));
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         // The creditor type is bound a second time under its own name because the
                         // statement uses it in two places.
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto2", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         cmd.Parameters.Add(new cParameter("@Kredisachkonto", true));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblSachkonten = new DataTable(); tblSachkonten.Load(dr); dr.Close();
@@ -205,13 +205,13 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblSachkonten.Rows.Count;
                 foreach (DataRow row in tblSachkonten.Rows)
                 {
-                    cSachkonto MySachkonto = new cSachkonto(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cSachkonto MySachkonto = new cSachkonto(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MySachkonto.LoadFromDB(null, MyList);
                     Count += 1;
                     progress.Report(new cMandantenUebernahmeProgress("Erstelle Sachkonto " + MySachkonto.Kontonummer + " (" + Count.ToString() + " von " + AnzahlGesamt.ToString() + ")", cMandantenUebernahmeProgress.enProgressStep.Sachkonten));
-                    MySachkonto.Provider = cConnection.enProvider.MSSQL;
+                    MySachkonto.Provider = cConnection.enProvider.SQLServer;
                     MySachkonto.ConnectionString = SQLServerConnectionstring;
                     MySachkonto.Mandant = this._mandantNrSQLServer;
                     MySachkonto.Wirtschaftsjahr = this._wirtschaftsjahrNr;
@@ -255,7 +255,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblSachkonten.Rows.Count;
                 foreach (DataRow row in tblSachkonten.Rows)
                 {
-                    cSachkonto MySachkonto = new cSachkonto(SQLServerConnectionstring, cConnection.enProvider.MSSQL);
+                    cSachkonto MySachkonto = new cSachkonto(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["NrNeu"]));
                     MySachkonto.LoadFromDB(null, MyList);
@@ -312,13 +312,13 @@ namespace PribeRel.Datenbankmanagement
                     }
                     // Currency and bank are only carried over for bank accounts; for any other
                     // account type they stay as the first pass saved them.
-                    if (MySachkonto.Sachkontoart == (int)cKonto.enSachkontenart.Bankkonto && cHelper.VarToShort(row["Waehrungennr"]) != 0)
+                    if (MySachkonto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank && cHelper.VarToShort(row["Waehrungennr"]) != 0)
                     {
                         DataRow[] rows = tblWaehrungen.Select("Nr=" + cHelper.VarToShort(row["Waehrungennr"]).ToString());
                         if (rows.Length != 0)
                             MySachkonto.Waehrungennr = cHelper.VarToShortNull(rows[0]["NrNeu"]);
                     }
-                    if (MySachkonto.Sachkontoart == (int)cKonto.enSachkontenart.Bankkonto && cHelper.VarToInt(row["Banknr"]) != 0)
+                    if (MySachkonto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank && cHelper.VarToInt(row["Banknr"]) != 0)
                     {
                         DataRow[] rows = tblBanken.Select("Nr=" + cHelper.VarToInt(row["Banknr"]).ToString());
                         if (rows.Length != 0)
@@ -348,7 +348,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblUSt.Rows.Count;
                 foreach (DataRow row in tblUSt.Rows)
                 {
-                    cUSt MyUSt = new cUSt(SQLServerConnectionstring, cConnection.enProvider.MSSQL);
+                    cUSt MyUSt = new cUSt(SQLServerConnectionstring, cConnection.enProvider.SQLServer);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["NrNeu"]));
                     MyUSt.LoadFromDB(null, MyList);
@@ -391,12 +391,12 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr FROM Konten WHERE Sachkontoart=@Debitorenkonto", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)cKonto.enSachkontenart.Debitorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblDebitoren = new DataTable(); tblDebitoren.Load(dr); dr.Close();
                     }
@@ -406,7 +406,7 @@ namespace PribeRel.Datenbankmanagement
                 int AnzahlGesamt = tblDebitoren.Rows.Count;
                 foreach (DataRow row in tblDebitoren.Rows)
                 {
-                    cDebitor MyDebitor = new cDebitor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                    cDebitor MyDebitor = new cDebitor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                     ListDictionary MyList = new ListDictionary();
                     MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                     MyDebitor.LoadFromDB(null, MyList);
@@ -457,7 +457,7 @@ namespace PribeRel.Datenbankmanagement
                         if(((DateTime)MyDebitor.Konten_Zusatz.ReferenzUnterzeichnungsdatum).ToShortDateString().Equals("01.01.0100")) MyDebitor.Konten_Zusatz.ReferenzUnterzeichnungsdatum = null;
                     }
 
-                    MyDebitor.Provider = cConnection.enProvider.MSSQL;
+                    MyDebitor.Provider = cConnection.enProvider.SQLServer;
                     MyDebitor.ConnectionString = SQLServerConnectionstring;
                     MyDebitor.Mandant = this._mandantNrSQLServer;
                     MyDebitor.Geladen = false;
@@ -506,12 +506,12 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                using (cConnection cnn = new cConnection(cConnection.enProvider.ACCESS, AccessProgrammdatenbankConnectionstring))
+                using (cConnection cnn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     cnn.Open();
                     using (cCommand cmd = new cCommand("SELECT Nr, DBKontoNr, Waehrungennr, Banknr, KrediSachkonto FROM Konten WHERE Sachkontoart=@Kreditorenkonto", cnn))
                     {
-                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cKonto.enSachkontenart.Kreditorenkonto));
+                        cmd.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                         DbDataReader dr = cmd.ExecuteReader();
                         tblKreditoren = new DataTable(); tblKreditoren.Load(dr); dr.Close();
                     }
@@ -535,7 +535,7 @@ namespace PribeRel.Datenbankmanagement
                     }
                     else
                     {
-                        cKreditor MyKreditor = new cKreditor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.ACCESS);
+                        cKreditor MyKreditor = new cKreditor(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
                         ListDictionary MyList = new ListDictionary();
                         MyList.Add("Nr", cHelper.VarToInt(row["Nr"]));
                         MyKreditor.LoadFromDB(null, MyList);
@@ -575,7 +575,7 @@ namespace PribeRel.Datenbankmanagement
                             if (((DateTime)MyKreditor.Konten_Zusatz.ReferenzUnterzeichnungsdatum).ToShortDateString().Equals("01.01.0100")) MyKreditor.Konten_Zusatz.ReferenzUnterzeichnungsdatum = null;
                         }
 
-                        MyKreditor.Provider = cConnection.enProvider.MSSQL;
+                        MyKreditor.Provider = cConnection.enProvider.SQLServer;
                         MyKreditor.ConnectionString = SQLServerConnectionstring;
                         MyKreditor.Mandant = this._mandantNrSQLServer;
                         MyKreditor.Geladen = false;

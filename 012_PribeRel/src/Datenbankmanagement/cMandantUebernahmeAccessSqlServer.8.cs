@@ -1,6 +1,5 @@
 using QuavoLix;
 using RalvaFen;
-using PribeRel.Business_Logic;
 using System;
 using System.Collections.Concurrent;
 using System.Data;
@@ -23,7 +22,7 @@ namespace PribeRel.Datenbankmanagement
             System.Data.DataTable dt = new System.Data.DataTable();
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enOleDb, this.AccessMandantdatenbankConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.Access, this.AccessMandantdatenbankConnectionstring))
             {
                 c.Open();
 
@@ -40,7 +39,7 @@ namespace PribeRel.Datenbankmanagement
 
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enSQLSERVER, this.SQLServerConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.SQLServer, this.SQLServerConnectionstring))
             {
                 c.Open();
 
@@ -72,7 +71,7 @@ namespace PribeRel.Datenbankmanagement
             System.Data.DataTable dt = new System.Data.DataTable();
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enOleDb, this.AccessEinstellungenConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.Access, this.AccessEinstellungenConnectionstring))
             {
                 c.Open();
 
@@ -104,7 +103,7 @@ namespace PribeRel.Datenbankmanagement
             }
 
 
-            using (cConnection c = new cConnection(cConnection.enProvider.enSQLSERVER, this.SQLServerConnectionstring))
+            using (cConnection c = new cConnection(cConnection.enProvider.SQLServer, this.SQLServerConnectionstring))
             {
                 c.Open();
 

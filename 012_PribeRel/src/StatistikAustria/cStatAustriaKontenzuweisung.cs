@@ -4,7 +4,7 @@ namespace PribeRel.StatistikAustria
 
     using RalvaFen;
 
-    using SMST_Win1AFiBu;
+    using static PribeRel.SMST_Win1AFiBu;
 
     /// <summary>
     /// Mapping of one ledger account (Kontonr) to one report code (Gliederung). The uniqueness of a
@@ -53,7 +53,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Mandant.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         public cStatAustriaKontenzuweisung(string connectionstring, cConnection.enProvider provider)
@@ -86,7 +86,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Gliederung is limited to 30 characters and must match the code names in the XML
                 // structure.

@@ -1,4 +1,4 @@
-using JALROZAAccounting;
+using QuavoLix;
 using System;
 using System.IO;
 using System.Linq;

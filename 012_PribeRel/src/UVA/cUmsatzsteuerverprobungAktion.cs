@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace PribeRel.UVA
                 }
 
 
-                aktuelleDb = cHelper.AktuelleDBVorbereiten(ConnectionString,
+                aktuelleDb = SMSDatenbank.AktuelleDBVorbereiten(ConnectionString,
                                                                    string.Empty,
                                                                    Provider,
                                                                    Mandant,
@@ -87,7 +88,7 @@ namespace PribeRel.UVA
                 // current connection is used, and rows are separated by Mandant.
                 if (Provider == cConnection.enProvider.Access)
                 {
-                    datenbanken.Add(cHelper.ErmittleDatenbankZuPeriodeAccess(aktuelleDb, Von, Bis, Provider, false));
+                    datenbanken.Add(SMSDatenbank.ErmittleDatenbankZuPeriodeAccess(aktuelleDb, Von, Bis, Provider, false));
                 }
                 else
                 {
@@ -116,17 +117,17 @@ namespace PribeRel.UVA
 
                         command = new cCommand(abfrageUStKonten, db.Conn);
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
 
                         // GetHashCode on these enums yields their numeric value, which is what
                         // Sachkontoart stores.
-                        command.Parameters.Add(new cParameter("@UStKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@UStKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@UStNichtfaellig", IstversteuerungUStNichtFaellig));
-                        command.Parameters.Add(new cParameter("@Bauleistung", SMSKontoart.Bauleistungen.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@EU", SMSKontoart.USt_Zahllast_aus_IG_Erwerb.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bauleistung", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@EU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU.GetHashCode()));
                     }
                     else
                     {
@@ -143,14 +144,14 @@ namespace PribeRel.UVA
 
                         command = new cCommand(abfrageUStKonten, db.Conn);
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
 
-                        command.Parameters.Add(new cParameter("@UStKonto", SMSKontoart.Steuerkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bauleistung", SMSKontoart.Bauleistungen.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@EU", SMSKontoart.USt_Zahllast_aus_IG_Erwerb.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@UStKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bauleistung", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@EU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU.GetHashCode()));
                     }
 
                     DataSet dsKontoArt = new DataSet();
@@ -229,8 +230,8 @@ namespace PribeRel.UVA
                                     if (!ustnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Habenkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -280,8 +281,8 @@ namespace PribeRel.UVA
                                     if (!ustnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Sollkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -369,21 +370,21 @@ namespace PribeRel.UVA
                         command = new cCommand(abfrageVStKonten, db.Conn);
                     }
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
 
-                    command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                     if (Istversteuerung)
                     {
                         command.Parameters.Add(new cParameter("@KontoVStNichtFaellig", IstversteuerungVStNichtfaellig));
                     }
 
-                    command.Parameters.Add(new cParameter("@Bauleistungen", SMSKontoart.Bauleistungen_abziehbar.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@VStEU", SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@EUST", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@VStEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@EUST", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                     DataSet dsVStKontoArt = new DataSet();
                     dataAdapter = new cDataAdapter(command);
@@ -447,9 +448,9 @@ namespace PribeRel.UVA
                                     if (!vstnichtfaellig)
                                     {
                                         command.Parameters.Add(new cParameter("@Habenkonto", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@EUST", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@EUST", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", true));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
                                     }
@@ -477,7 +478,7 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     // Type 3 is the marker for partly deductible postings. This
                                     // query takes the others and the next one takes the type 3
                                     // postings.
@@ -501,15 +502,15 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     // For IG acquisition and deductible construction accounts the
                                     // full Vorsteuer counts. For other accounts it is scaled by
                                     // the rate and rounded to cents. Example: 200 at 50 gives
                                     // 100.00.
-                                    if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode() ||
-                                        cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Bauleistungen_abziehbar.GetHashCode())
+                                    if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode() ||
+                                        cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode())
                                     {
                                         sumVSt = sumVSt + cHelper.VarToDbl(command.ExecuteScalar());
                                     }
@@ -541,11 +542,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@HabenNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 sumVSt = sumVSt + cHelper.VarToDbl(command.ExecuteScalar());
@@ -597,9 +598,9 @@ namespace PribeRel.UVA
                                         // Here the value is passed as an explicit integer so that
                                         // the comparison with the converted Sachkontoart column
                                         // matches.
-                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode(), cParameter.enDataType.DTInteger));
-                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode(), cParameter.enDataType.Number));
+                                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                                     }
                                     else
                                     {
@@ -625,7 +626,7 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
@@ -645,12 +646,12 @@ namespace PribeRel.UVA
                                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                     command.Parameters.Add(new cParameter("@Kontonr", cHelper.VarToInt(row["Nr"])));
-                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                    command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
                                     command.Parameters.Add(new cParameter("@VStTeilabzugsfaehig", 3));
 
                                     int sachkontoart = cHelper.VarToInt(row["Sachkontoart"]);
-                                    if (sachkontoart == SMSKontoart.VSt_Zahllast_aus_IG_Erwerb.GetHashCode() ||
-                                        sachkontoart == SMSKontoart.Bauleistungen_abziehbar.GetHashCode())
+                                    if (sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU.GetHashCode() ||
+                                        sachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen.GetHashCode())
                                     {
                                         sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
                                     }
@@ -682,11 +683,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@Sollkonto", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 sumVSt = sumVSt - cHelper.VarToDbl(command.ExecuteScalar());
@@ -758,7 +759,7 @@ namespace PribeRel.UVA
                         {
                             if (Provider == cConnection.enProvider.Access)
                             {
-                                abfrageKKennziffern = "SELECT * FROM Konten WHERE (Umsatzsteuerkennzahl IS NOT NULL AND Sachkontoart<>@Ertragskonto OR (Umsatsteuerkennzahl IS NULL AND (USt_verbuchen_auf_Konto IS NOT NULL OR VSt_verbuchen_auf_Konto IS NOT NULL)) " + (Provider == cConnection.enProvider.SQL_Server ? " AND Mandant=@Mandant " : "") + "ORDER BY Umsatzsteuerkennzahl, Kontonummer";
+                                abfrageKKennziffern = "SELECT * FROM Konten WHERE (Umsatzsteuerkennzahl IS NOT NULL AND Sachkontoart<>@Ertragskonto OR (Umsatsteuerkennzahl IS NULL AND (USt_verbuchen_auf_Konto IS NOT NULL OR VSt_verbuchen_auf_Konto IS NOT NULL)) " + (Provider == cConnection.enProvider.SQLServer ? " AND Mandant=@Mandant " : "") + "ORDER BY Umsatzsteuerkennzahl, Kontonummer";
                             } 
                             else
                             {
@@ -797,20 +798,20 @@ namespace PribeRel.UVA
                     {
                         if (Bis.Year <= 2012)
                         {
-                            command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
 
-                            if (Provider == cConnection.enProvider.SQL_Server)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 command.Parameters.Add(new cParameter("@Mandant", Mandant));
                             }
                         }
                         else
                         {
-                            command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                            command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                            command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                            command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
 
-                            if (Provider == cConnection.enProvider.SQL_Server)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 command.Parameters.Add(new cParameter("@Mandant", Mandant));
                             }
@@ -818,7 +819,7 @@ namespace PribeRel.UVA
                     }
                     else
                     {
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -860,7 +861,7 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontenNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                                 DbDataReader dr = command.ExecuteReader();
                                 if (dr.HasRows)
@@ -873,7 +874,7 @@ namespace PribeRel.UVA
                                         // For an expense account with code 60, the tax is the net
                                         // tax scaled by steuersatz, rounded to cents. This applies
                                         // only when the rate is non-zero.
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -901,7 +902,7 @@ namespace PribeRel.UVA
                                     else
                                     {
                                         habenBrutto = habenBrutto + cHelper.VarToDbl(dr["SumHabenbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -941,7 +942,7 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
 
                                 DbDataReader dr = command.ExecuteReader();
                                 if (dr.HasRows)
@@ -950,7 +951,7 @@ namespace PribeRel.UVA
                                     if (db.Nettomethode)
                                     {
                                         haben = haben - cHelper.VarToDbl(dr["SumSollbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -975,7 +976,7 @@ namespace PribeRel.UVA
                                     else
                                     {
                                         habenBrutto = habenBrutto - cHelper.VarToDbl(dr["SumSollbetrag"]);
-                                        if (cHelper.VarToInt(row["Typ"]) == SMSKontotyp.Aufwandskonto.GetHashCode() &&
+                                        if (cHelper.VarToInt(row["Typ"]) == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer.GetHashCode() &&
                                             cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 && steuersatz != 0)
                                         {
                                             steuer = steuer + cHelper.Round(cHelper.VarToDbl(dr["Steuerbetrag"]) * steuersatz / 100, 2);
@@ -1037,11 +1038,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                                 command.Parameters.Add(new cParameter("@VerrechnungskontoFA", true));
 
                                 steuer = steuer + cHelper.VarToDbl(command.ExecuteScalar());
@@ -1066,11 +1067,11 @@ namespace PribeRel.UVA
                                 command.Parameters.Add(new cParameter("@Startdatum", Von));
                                 command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                 command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                command.Parameters.Add(new cParameter("@EUSTKonto", SMSKontoart.zahlbare_EUST.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMSKontoart.Kasse)));
-                                command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bank.GetHashCode()));
-                                command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@EUSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_EUST_Konto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Kassa", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                                command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                                command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
 
                                 steuer = steuer - cHelper.VarToDbl(command.ExecuteScalar());
                             }
@@ -1081,7 +1082,7 @@ namespace PribeRel.UVA
                             // For input-tax accounts with code 60 or 62, the correction is the
                             // Haben minus the Soll of postings whose counter account is neither
                             // Zahllast nor FA-Verrechnung.
-                            if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Vorsteuerkonto.GetHashCode())
+                            if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode())
                             {
                                 if (cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 60 || cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 62)
                                 {
@@ -1094,7 +1095,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
 
@@ -1112,7 +1113,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
 
@@ -1129,7 +1130,7 @@ namespace PribeRel.UVA
                             // Zahllast.
                             if (!Oesterreich)
                             {
-                                if (cHelper.VarToInt(row["Sachkontoart"]) == SMSKontoart.Vorsteuerkonto.GetHashCode() && cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 63)
+                                if (cHelper.VarToInt(row["Sachkontoart"]) == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode() && cHelper.VarToInt(row["Umsatzsteuerkennzahl"]) == 63)
                                 {
                                     where = tabellen[i] + ".Belegdatum >= @Startdatum AND " + tabellen[i] + ".Belegdatum <= @Enddatum AND Konten.Nr = " + tabellen[i] + ".Habenkonto AND Konten.Nr = @KontoNr AND Konten_1.Nr = " + tabellen[i] + ".Sollkonto AND " + tabellen[i] + ".Habenkonto_Sachkontoart = @VSTKonto AND Konten_1.Zahllastkonto = " + (Provider == cConnection.enProvider.Access ? "FALSE" : "0");
                                     where = where + " AND " + tabellen[i] + ".EBBuchung=" + (Provider == cConnection.enProvider.Access ? "FALSE" : "0");
@@ -1139,7 +1140,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                                         double sumReVst = cHelper.VarToDbl(command.ExecuteScalar());
                                         sonstigeSteuerkorrektur = sonstigeSteuerkorrektur + sumReVst;
@@ -1154,7 +1155,7 @@ namespace PribeRel.UVA
                                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                                         command.Parameters.Add(new cParameter("@KontoNr", cHelper.VarToInt(row["Nr"])));
-                                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
                                         sumKoVst = cHelper.VarToDbl(command.ExecuteScalar());
                                         sonstigeSteuerkorrektur = sonstigeSteuerkorrektur - sumKoVst;
@@ -1293,7 +1294,7 @@ namespace PribeRel.UVA
                 // Kreditor, Bank, Kasse, Bestand an Debitor
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Kreditorenkonto,@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Debitorenkonto AND EBBuchung=@EBBuchung";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1302,14 +1303,14 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMSKontoart.Debitorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1328,7 +1329,7 @@ namespace PribeRel.UVA
                 // Bank, Kasse an Ertragskonto => positiver Betrag
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Ertragskonto AND EBBuchung=@EBBuchung";
                 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1337,13 +1338,13 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1362,18 +1363,18 @@ namespace PribeRel.UVA
                 // Bank, Kasse, Bestand an Ertragskonto: Umsatzsteuer
                 using (cCommand command = new cCommand("SELECT SUM(Umsatzsteuer) FROM Konten INNER JOIN " + tabellen[i] +
                     " ON Konten.Nr = " + tabellen[i] + ".HabenUSt_verbuchen_auf_Konto WHERE Belegdatum >= @Startdatum and Belegdatum <= @Enddatum AND sollkonto_sachkontoart IN (@Bank,@Kasse,@Bestandskonto) " +
-                    "AND habenkonto_sachkontoart=@Ertragskonto AND konten.sachkontoart=@UStkonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQL_Server ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
+                    "AND habenkonto_sachkontoart=@Ertragskonto AND konten.sachkontoart=@UStkonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQLServer ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@UStkonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@UStkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1382,7 +1383,7 @@ namespace PribeRel.UVA
                 }
 
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto=@UstNichtfaellig AND Habenkonto_Sachkontoart=@Ustkonto";
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1392,9 +1393,9 @@ namespace PribeRel.UVA
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
                     command.Parameters.Add(new cParameter("@UstNichtfaellig", IstversteuerungUStNichtFaellig));
-                    command.Parameters.Add(new cParameter("@Ustkonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ustkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1409,7 +1410,7 @@ namespace PribeRel.UVA
                 // Debitor an Bank, Kasse => Minus
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Debitorenkonto AND Habenkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND EBBuchung=@EBBuchung";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1418,13 +1419,13 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMSKontoart.Debitorenkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Debitorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1442,7 +1443,7 @@ namespace PribeRel.UVA
 
                 // Ertragskonto an Bank, Kasse => Minus
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Ertragskonto AND Habenkonto_Sachkontoart IN (@Bank,@Kasse)";
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1451,11 +1452,11 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1474,18 +1475,18 @@ namespace PribeRel.UVA
                 // Ertragskonto an Bank, Kasse, Bestand: Umsatzsteuer
                 using (cCommand command = new cCommand("SELECT SUM(Umsatzsteuer) FROM Konten INNER JOIN " + tabellen[i] +
                     " ON Konten.Nr = " + tabellen[i] + ".SollUSt_verbuchen_auf_Konto where Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum And sollkonto_sachkontoart=@Ertragskonto and habenkonto_sachkontoart in (@Bank,@Kasse,@Bestandskonto) " +
-                    "AND konten.sachkontoart=@USTKonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQL_Server ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
+                    "AND konten.sachkontoart=@USTKonto AND EBBuchung=@EBBuchung" + (Provider == cConnection.enProvider.SQLServer ? " AND Konten.Mandant=@Mandant" : ""), db.Conn))
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@Ertragskonto", SMSKontoart.Ertragskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                    command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                    command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                    command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@USTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1495,7 +1496,7 @@ namespace PribeRel.UVA
 
                 where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart=@USTKonto AND Habenkonto= @USTNichtFaellig";
 
-                if (Provider == cConnection.enProvider.SQL_Server)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     where += " AND Mandant=@Mandant";
                 }
@@ -1504,10 +1505,10 @@ namespace PribeRel.UVA
                 {
                     command.Parameters.Add(new cParameter("@Startdatum", Von));
                     command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                    command.Parameters.Add(new cParameter("@USTKonto", SMSKontoart.Steuerkonto.GetHashCode()));
+                    command.Parameters.Add(new cParameter("@USTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto.GetHashCode()));
                     command.Parameters.Add(new cParameter("@USTNichtFaellig", IstversteuerungUStNichtFaellig));
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         command.Parameters.Add(new cParameter("@Mandant", Mandant));
                     }
@@ -1548,7 +1549,7 @@ namespace PribeRel.UVA
                     // Kreditor an Bank, Kasse, Bestand => Plus
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart = @Kreditorenkonto AND Habenkonto_Sachkontoart IN (@Bank, @Kasse, @Bestandskonto) AND EBBuchung=@EBBuchung";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1557,13 +1558,13 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1574,7 +1575,7 @@ namespace PribeRel.UVA
                     // Aufwand an Bank, Kasse, Bestand => Plus
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND Sollkonto_Sachkontoart IN (@Aufwandskonto,@Bestandskonto) AND Habenkonto_Sachkontoart IN (@Bank, @Kasse, @Bestandskonto1) AND (Konten.Verrechnungskonto_FA=@VerrechnungskontoFA AND Konten.Zahllastkonto=@Zahllastkonto)" +
                         " AND (Konten_1.Verrechnungskonto_FA=@VerrechnungskontoFA1 AND Konten_1.Zahllastkonto=@Zahllastkonto1)";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1585,16 +1586,16 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA1", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto1", false));
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1605,7 +1606,7 @@ namespace PribeRel.UVA
                         ".SollVSt_verbuchen_auf_Konto WHERE " + tabellen[i] + ".Belegdatum >= @Startdatum AND " + tabellen[i] + ".Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND Habenkonto_sachkontoart in (@Bank,@Kasse,@Bestandskonto) and " +
                         tabellen[i] + ".Sollkonto_sachkontoart in (@Aufwandskonto, @Bestandskonto1) AND konten.sachkontoart=@VSTKonto";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1615,13 +1616,13 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1629,7 +1630,7 @@ namespace PribeRel.UVA
                     }
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart=@VSTKonto AND Habenkonto=@VSTNichtFaellig";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1638,10 +1639,10 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1650,7 +1651,7 @@ namespace PribeRel.UVA
                     }
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto) AND Habenkonto_Sachkontoart = @Kreditorenkonto AND EBBuchung=@EBBuchung";
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1659,13 +1660,13 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMSKontoart.Kreditorenkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kreditorenkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@EBBuchung", false)); // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1684,7 +1685,7 @@ namespace PribeRel.UVA
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Habenkonto_Sachkontoart IN (@Aufwandskonto,@Bestandskonto) AND Sollkonto_Sachkontoart IN (@Bank,@Kasse,@Bestandskonto1) " +
                         "AND EBBuchung=@EBBuchung AND (Konten.Verrechnungskonto_FA=@VerrechnungskontoFA AND Konten_1.Verrechnungskonto_FA=@VerrechnungskontoFA1 AND Konten.Zahllastkonto=@Zahllastkonto AND Konten_1.Zahllastkonto=@Zahllastkonto1)";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1694,18 +1695,18 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", Convert.ToInt32(SMSKontoart.Bestandskonto)));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto)));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));    // muss FALSE sein, damit EB-Buchungen ausgeschlossen werden
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA", false));
                         command.Parameters.Add(new cParameter("@VerrechnungskontoFA1", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto", false));
                         command.Parameters.Add(new cParameter("@Zahllastkonto1", false));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1725,7 +1726,7 @@ namespace PribeRel.UVA
                         tabellen[i] + ".HabenVSt_verbuchen_auf_Konto WHERE Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND EBBuchung=@EBBuchung AND sollkonto_sachkontoart IN (@Bank, @Kasse, @Bestandskonto) AND habenkonto_sachkontoart in (@Aufwandskonto, @Bestandskonto1)" +
                         " AND konten.sachkontoart=@VSTKonto";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Konten.Mandant=@Mandant";
                     }
@@ -1735,14 +1736,14 @@ namespace PribeRel.UVA
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
                         command.Parameters.Add(new cParameter("@EBBuchung", false));
-                        command.Parameters.Add(new cParameter("@Bank", SMSKontoart.Bankkonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMSKontoart.Kasse)));
-                        command.Parameters.Add(new cParameter("@Bestandskonto", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMSKontoart.Aufwandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMSKontoart.Bestandskonto.GetHashCode()));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Kasse", Convert.ToInt32(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse)));
+                        command.Parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Aufwandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@Bestandskonto1", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -1752,7 +1753,7 @@ namespace PribeRel.UVA
 
                     where = "Belegdatum >= @Startdatum AND Belegdatum <= @Enddatum AND Habenkonto_Sachkontoart=@VSTKonto AND Sollkonto=@VSTNichtFaellig";
 
-                    if (Provider == cConnection.enProvider.SQL_Server)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         where += " AND Mandant=@Mandant";
                     }
@@ -1761,10 +1762,10 @@ namespace PribeRel.UVA
                     {
                         command.Parameters.Add(new cParameter("@Startdatum", Von));
                         command.Parameters.Add(new cParameter("@Enddatum", Bis));
-                        command.Parameters.Add(new cParameter("@VSTKonto", SMSKontoart.Vorsteuerkonto.GetHashCode()));
+                        command.Parameters.Add(new cParameter("@VSTKonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto.GetHashCode()));
                         command.Parameters.Add(new cParameter("@VSTNichtFaellig", IstversteuerungVStNichtfaellig));
 
-                        if (Provider == cConnection.enProvider.SQL_Server)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
