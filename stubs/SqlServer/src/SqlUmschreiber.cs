@@ -78,6 +78,10 @@ namespace SqlServer
             new Regel(Tabellendefinition, @"(\[[^\]]+\]|(?<![\w\]])\w+)\s+(tinyint|smallint|int|bigint|bit|float|real|money|smallmoney|decimal|numeric)\b(\s*\(\s*\d+\s*(,\s*\d+\s*)?\))?",
                 "$1 $2$3 CHECK (typeof($1) <> 'text')"),
             new Regel(null, @"\bCAST\s*\(\s*'([^']*)'\s+AS\s+varbinary(\s*\(\s*(\d+|max)\s*\))?\s*\)", "CAST('$1' AS BLOB)"),
+            // a table constraint written after the last column without a comma (SQL Server takes it)
+            new Regel(Tabellendefinition, @"(?<=[\w\)\]])\s+(CONSTRAINT\s+\[?\w+\]?\s+(PRIMARY\s+KEY|UNIQUE|FOREIGN\s+KEY)\s*\()", ", $1"),
+            // index names belong to their table on SQL Server, to the whole database in SQLite
+            new Regel(null, @"^\s*CREATE\s+(UNIQUE\s+)?INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?", "CREATE $1INDEX [$3_$2] ON [$3]"),
             // ALTER TABLE t ADD a ..., b ... -> one ALTER TABLE per column
             new Regel(null, @"^\s*ALTER\s+TABLE\s+(\S+)\s+ADD\s+(?!CONSTRAINT\b)(?:COLUMN\s+)?(.*)$", null,
                 m => string.Join("; ", TopLevelTeilen(m.Groups[2].Value, ',').Select(s => "ALTER TABLE " + m.Groups[1].Value + " ADD " + s.Trim()))),

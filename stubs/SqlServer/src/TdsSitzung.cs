@@ -310,10 +310,31 @@ namespace SqlServer
             else if (!SqlUmschreiber.IstIgnoriert(sql))
             {
                 foreach (string teil in SqlUmschreiber.TopLevelTeilen(SqlUmschreiber.Umschreiben(sql), ';'))
-                    SqliteAusfuehren(teil.Trim(), parameter, a, done);
+                {
+                    // SQLite re-checks every view when a column is dropped and fails on views over
+                    // nested joins; SQL Server does not: the views are set aside meanwhile
+                    List<string> ansichten = DropColumn.IsMatch(teil) ? AnsichtenAbnehmen() : null;
+                    try { SqliteAusfuehren(teil.Trim(), parameter, a, done); }
+                    finally { if (ansichten != null) foreach (string ansicht in ansichten) Sql(ansicht); }
+                }
                 return;
             }
             a.DoneToken(done, TdsAntwort.DoneMore, 0, 0);
+        }
+
+        static readonly Regex DropColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+DROP\s+COLUMN\b", Ri);
+
+        List<string> AnsichtenAbnehmen()
+        {
+            List<KeyValuePair<string, string>> ansichten = new List<KeyValuePair<string, string>>();
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "SELECT name, sql FROM sqlite_master WHERE type = 'view'";
+                using (SqliteDataReader r = cmd.ExecuteReader())
+                    while (r.Read()) ansichten.Add(new KeyValuePair<string, string>(r.GetString(0), r.GetString(1)));
+            }
+            foreach (KeyValuePair<string, string> ansicht in ansichten) Sql("DROP VIEW [" + ansicht.Key + "]");
+            return ansichten.ConvertAll(x => x.Value);
         }
 
         /// <summary>A name or file in BACKUP/RESTORE: a parameter's value, a quoted text or a [name].</summary>
