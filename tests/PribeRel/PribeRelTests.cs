@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using PribeRel;
+using PribeRel.Datenbankmanagement;
 using RalvaFen;
 using Xunit;
 
@@ -40,6 +42,44 @@ namespace Tests.PribeRel
             Assert.False(geladen.Unloeschbar);
             Assert.Equal(new DateTime(2024, 5, 2, 10, 15, 0), geladen.Geaendert_am);
             Assert.Equal("USD", new cWaehrung(cs, cConnection.enProvider.SQLServer).ISOCodeErmitteln(usd.Nr));
+        }
+    
+
+        [Fact]
+        public void Company_database_created_upgraded_with_administrator_and_tax_offices()
+        {
+            SqlServerStandIn.ConnectionString("master");
+            string programmverzeichnis = Path.Combine(SqlServerStandIn.DataFolder, "Programm");
+            Directory.CreateDirectory(programmverzeichnis);
+            File.WriteAllText(Path.Combine(programmverzeichnis, "Finanzaemter.txt"),
+                "Land;Nummer;Finanzamt;Bezirk;Strasse;Plz;Ort;Telefon;Mobil;Fax;Mail;IBAN;BIC;Bank;Grossbetrieb\r\n" +
+                "AT;3;Wien 3/6/7/11/15 Schwechat Gerasdorf;Wien;Marxergasse 4;1030;Wien;;;;;;;;\r\n");
+
+            cSQLServer sqlServer = new cSQLServer();
+            sqlServer.Programmverzeichnis = programmverzeichnis;
+            sqlServer.CreateSQLDatabase("127.0.0.1," + SqlServerStandIn.Port, "sa", "sa", "PribeRel_Firma");
+
+            string cs = SqlServerStandIn.ConnectionString("PribeRel_Firma");
+            using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, cs))
+            {
+                conn.Open();
+                Assert.Equal(59, global::QuavoLix.cHelper.VarToInt(new cCommand("SELECT Nr FROM Version", conn).ExecuteScalar()));
+                Assert.True(global::QuavoLix.cHelper.TableExist("Konten", conn));
+                Assert.True(global::QuavoLix.cHelper.ColumnExist("Mandanten", "EAMandant", conn));
+            }
+
+            cSystembenutzer administrator = new cSystembenutzer(cs, cConnection.enProvider.SQLServer);
+            ListDictionary where = new ListDictionary();
+            where.Add("Bezeichnung", cSQLServer.LoginName);
+            administrator.LoadFromDB(null, where);
+            Assert.True(administrator.Systemadministrator);
+
+            cFinanzamt finanzamt = new cFinanzamt(cs, cConnection.enProvider.SQLServer);
+            where = new ListDictionary();
+            where.Add("Nummer", 3);
+            finanzamt.LoadFromDB(null, where);
+            Assert.Equal("Marxergasse 4", finanzamt.Strasse);
+            Assert.Equal("1030", finanzamt.Plz);
         }
     }
 }
