@@ -18,7 +18,6 @@ using Infragistics.Win.UltraWinSchedule;
 using Infragistics.Win.UltraWinMaskedEdit;
 using Infragistics.Win.UltraWinToolTip;
 
-using ControlDesign;
 
 
 namespace Dorririo.VelreNor.FrameWork.Komponenten

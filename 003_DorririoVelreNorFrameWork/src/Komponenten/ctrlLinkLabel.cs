@@ -1,4 +1,3 @@
-using ControlDesign;
 using System;
 using System.Windows.Forms;
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Infragistics.Win;
-using Dorririo.VelreNor.FrameWork.LinqToSql.AVIST;
 
 namespace Dorririo.VelreNor.FrameWork.Komponenten
 {

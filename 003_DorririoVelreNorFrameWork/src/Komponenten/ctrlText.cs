@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Dorririo.VelreNor.FrameWork.LinqToSql.AVIST;
 
 namespace Dorririo.VelreNor.FrameWork.Komponenten
 {

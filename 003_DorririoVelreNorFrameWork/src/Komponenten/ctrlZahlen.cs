@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinEditors;
-using Dorririo.VelreNor.FrameWork.LinqToSql.AVIST;
 
 namespace Dorririo.VelreNor.FrameWork.Komponenten
 {

@@ -157,7 +157,7 @@ namespace Dorririo.VelreNor.FrameWork.PDF
         // "Name" in the third insert becomes "Name_3".
         AnzElemente++;
         for (int Index = 0; Index < form.Fields.Count(); Index++)
-          form.Fields[Index].Name = form.Fields[Index].Name + "_" + AnzElemente;
+          form.Fields[Index].Elements.SetString(PdfAcroField.Keys.T, form.Fields[Index].Name + "_" + AnzElemente);
 
         // No page numbers means all pages. For a 3-page template, Seiten becomes {1, 2, 3}.
         if (Seiten.Length == 0)
@@ -294,8 +294,8 @@ namespace Dorririo.VelreNor.FrameWork.PDF
         {
           // Spaces and hyphens become underscores so that names can serve as C# field names, for
           // example "Kunden-Nr 1" becomes "Kunden_Nr_1". The file is overwritten in place.
-          if (pdfOut.AcroForm.Fields[Index].Name.Contains(" ")) pdfOut.AcroForm.Fields[Index].Name = pdfOut.AcroForm.Fields[Index].Name.Replace(" ", "_");
-          if (pdfOut.AcroForm.Fields[Index].Name.Contains("-")) pdfOut.AcroForm.Fields[Index].Name = pdfOut.AcroForm.Fields[Index].Name.Replace("-", "_");
+          if (pdfOut.AcroForm.Fields[Index].Name.Contains(" ")) pdfOut.AcroForm.Fields[Index].Elements.SetString(PdfAcroField.Keys.T, pdfOut.AcroForm.Fields[Index].Name.Replace(" ", "_"));
+          if (pdfOut.AcroForm.Fields[Index].Name.Contains("-")) pdfOut.AcroForm.Fields[Index].Elements.SetString(PdfAcroField.Keys.T, pdfOut.AcroForm.Fields[Index].Name.Replace("-", "_"));
         }
 
         pdfOut.Save(PDFDatei);              		

@@ -1,6 +1,4 @@
 using System;
-using Dorririo.VelreNor.FrameWork.TR_Classes.Classes.TMITKlasseWelt;
-using Dorririo.VelreNor.FrameWork.Protokoll;
 
 
 namespace Dorririo.VelreNor.FrameWork.Warten

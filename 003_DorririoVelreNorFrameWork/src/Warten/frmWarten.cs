@@ -1,4 +1,3 @@
-using Dorririo.VelreNor.FrameWorkLL.PDF;
 using System.Drawing;
 using System.Windows.Forms;
 

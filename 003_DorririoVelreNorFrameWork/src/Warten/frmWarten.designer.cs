@@ -1,4 +1,3 @@
-using Dorririo.VelreNor.FrameWorkLL.PDF;
 using System.ComponentModel;
 using System.Windows.Forms;
 namespace Dorririo.VelreNor.FrameWork.Warten
@@ -38,7 +37,7 @@ namespace Dorririo.VelreNor.FrameWork.Warten
 			this.lblTitel = new System.Windows.Forms.Label();
 			this.lblInfoText = new System.Windows.Forms.Label();
 			this.picImage = new Dorririo.VelreNor.FrameWork.Komponenten.cltrlBild();
-			this.prBar = new global::Dorririo.VelreNor.FrameWorkLL.PDF.TRFortschritt();
+			this.prBar = new global::Dorririo.VelreNor.FrameWork.TRFortschritt();
 			((System.ComponentModel.ISupportInitialize)(this.picImage)).BeginInit();
 			this.SuspendLayout();
 			// 
