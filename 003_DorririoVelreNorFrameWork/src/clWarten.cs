@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Infragistics.Win.UltraWinSchedule;
 
 namespace Dorririo.VelreNor.FrameWork
 {

@@ -223,7 +223,7 @@ namespace Dorririo.VelreNor.FrameWork
                 this._WartenTyp = value;
                 switch (value)
                 {
-                    case clWarten.ENUM_WartenTyp.Marquee:
+                    case clWarten.ENUM_WartenTyp.Prozent:
                         this.prgBarPercent.Style = ProgressBarStyle.Continuous;
                         break;
                     case clWarten.ENUM_WartenTyp.Balken:

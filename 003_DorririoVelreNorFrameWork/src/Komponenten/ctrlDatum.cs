@@ -13,10 +13,8 @@ using System.Drawing.Imaging;
 
 using Infragistics.Win;
 using Infragistics.Win.UltraWinEditors;
-using Infragistics.Shared;
 using Infragistics.Win.UltraWinSchedule;
 using Infragistics.Win.UltraWinMaskedEdit;
-using Infragistics.Win.UltraWinToolTip;
 
 
 

@@ -39,7 +39,7 @@ namespace Dorririo.VelreNor.FrameWork.Komponenten
             // Focus is hidden with new, not overridden: CheckTabControl only runs when called
             // through this type, a call through a Control reference goes straight to
             // Control.Focus.
-            Komponenten.cControlExtensions.CheckTabControl(this);
+            cControlExtensions.CheckTabControl(this);
             return base.Focus();
         }
     }

@@ -6,7 +6,7 @@ namespace Dorririo.VelreNor.FrameWork.Komponenten
     /// <summary>
     /// Diese Klasse orientiert sich am Label, um das darstellen von Daten zu erleichtern.
     /// </summary>
-    public class ctrlLabel : Label
+    public class ctrlLabel : System.Windows.Forms.Label
     {
         /// <summary>
         /// Die Label-Komponente wird überarbeitet, sodass die Schriftart, die Hintergrundfarbe dem Standard entspricht.

@@ -11,7 +11,7 @@ namespace Dorririo.VelreNor.FrameWork.Komponenten
 
 		private System.Windows.Forms.Form _LastForm = null;
 
-		private Infragistics.Win.Misc.UltraGroupBox _PanelFill;
+		private Infragistics.Win.Misc.UltraGroupBox _PanelFill = new Infragistics.Win.Misc.UltraGroupBox();
 
 		[System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Content)]
 		public Infragistics.Win.Misc.UltraGroupBox PanelFill {

@@ -51,7 +51,7 @@ namespace Dorririo.VelreNor.FrameWork.Komponenten.EingabeFelder
         /// </summary>
         public new bool Focus()
         {
-            Komponenten.cControlExtensions.CheckTabControl(this);
+            cControlExtensions.CheckTabControl(this);
             return base.Focus();
         }
         #endregion

@@ -228,7 +228,7 @@ namespace Dorririo.VelreNor.FrameWork.Komponenten.Label
         #region Methoden
         public new bool Focus()
         {
-            Komponenten.cControlExtensions.CheckTabControl(this);
+            cControlExtensions.CheckTabControl(this);
             return base.Focus();
         }
 
