@@ -1,4 +1,3 @@
-using System.ServiceModel;
 using System.Windows.Forms;
 
 namespace Dorririo.VelreNor.FrameWork.VB6
