@@ -54,7 +54,7 @@ namespace Dorririo.VelreNor.FrameWork.Upload
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     System.Net.WebRequest.DefaultCachePolicy = new RequestCachePolicy(RequestCacheLevel.Revalidate);
 
-                    string strAdresse = "http://www.nordwerk.example/download/AppNews/" + value + ".xml";
+                    string strAdresse = clsDaten.EinstellungenAdresse + value + ".xml";
 
                     doc.Load(strAdresse);
 
