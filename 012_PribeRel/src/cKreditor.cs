@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -142,23 +143,23 @@ namespace PribeRel
         public string WaehrungISOCode { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "ZZ1 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Tage1", ColumnCaption = "ZZ1 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int Tage1 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "ZZ1 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Skonto1", ColumnCaption = "ZZ1 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Skonto1 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "ZZ2 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Tage2", ColumnCaption = "ZZ2 Tage", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int Tage2 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "ZZ2 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "Skonto2", ColumnCaption = "ZZ2 Skonto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, Visible = false, VisibleIndex = -1)]
         public double Skonto2 { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Integer, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(Columnname = "TageNetto", ColumnCaption = "Tage Netto", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0, Visible = false, VisibleIndex = -1)]
         public int TageNetto { get; set; }
 
         [IsFeldAttribute(true)]
@@ -194,13 +195,13 @@ namespace PribeRel
         public short Einzug { get; set; }
    
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, Visible = true, VisibleIndex = 15)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, Visible = true, VisibleIndex = 15)]
         // nur zur Deserialisierung Korrekt
-        [DataType(DataType = cParameter.enDataType.ftDateTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, Visible = true, VisibleIndex = 16)]
+        [DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, Visible = true, VisibleIndex = 16)]
         public string Geaendert_von { get; set; }
 
         [IsFeldAttribute(true)]
@@ -214,11 +215,11 @@ namespace PribeRel
 
         [IsFeldAttribute(true)]
         [DisplayInGrid(Columnname = "Einmalkonto", ColumnCaption = "Einmalkonto", Visible = false, VisibleIndex = -1,
-            DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox)]
+            DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Einmalkonto { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Checkbox, Visible = false, VisibleIndex = -1)]
+        [DisplayInGrid(ColumnCaption = "Gesperrt", Columnname = "Buchungssperre", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean, Visible = false, VisibleIndex = -1)]
         public bool Buchungssperre { get; set; }
 
         [IsFeldAttribute(true)]
@@ -318,7 +319,7 @@ namespace PribeRel
                     // SQLite holds a single client, so there is no Mandant filter; SQL Server
                     // databases hold several clients and duplicates are checked only within the
                     // current one.
-                    if (Provider == cConnection.enProvider.SQLite)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
                     }
@@ -582,7 +583,7 @@ namespace PribeRel
 
                 // SQLite keeps balances directly in Konten, while SQL Server keeps them per fiscal
                 // year in Kontensalden.
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2," +
                                     "Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, " +
@@ -804,7 +805,7 @@ namespace PribeRel
             try
             {
                 string sql = string.Empty;
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // The number is cast to a number before MAX, so "9999" does not beat "30001"
                     // as it would in a text comparison.
@@ -869,8 +870,8 @@ namespace PribeRel
             // aktuellen DS auf DSAktuell=0 setzen 
             using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM Debi_Kredi_Historie WHERE Kontonummer=@Kontonummer AND DSAktuell=@DSAktuell", conn, transaction))
             {
-                cmd.Parameters.Add(new cParameter("@Kontonummer", Kontonummer, cParameter.enDataType.ftString, 50));
-                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.ftBoolean));
+                cmd.Parameters.Add(new cParameter("@Kontonummer", Kontonummer, cParameter.enDataType.Text, 50));
+                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.Bool));
 
                 using (cDataAdapter adap = new cDataAdapter(cmd))
                 {
@@ -1228,7 +1229,7 @@ namespace PribeRel
                     // here.
                     base.DeleteFromDB(conn, transaction);
 
-                    if (Provider == cConnection.enProvider.SQLite)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // SQLite needs a different delete statement syntax from SQL Server here.
                         sql = "DELETE * FROM Konten_Zusatz WHERE KontoNr=@KontoNr";
@@ -1394,7 +1395,7 @@ namespace PribeRel
 
                 // Takes the first account of type 13 as the customer's collective account; on SQL
                 // Server only within the same client.
-                if (Provider == cConnection.enProvider.SQLite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "SELECT TOP 1 Nr FROM Konten WHERE Sachkontoart=@Sachkontoart";
                 }

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -58,8 +59,8 @@ namespace PribeRel
         public int Intervall_Wert { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.AccessDateTime)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.LongDateAndTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
@@ -75,7 +76,7 @@ namespace PribeRel
         [IsFeld(true)]
         public int? KontoBuchungsinfo { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SqlProvider)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #region Konstruktor
@@ -151,12 +152,12 @@ namespace PribeRel
             // This upgrade step runs only at Access version 2047 or SQL Server version 57. Unlike
             // the keyword table, it does not check whether the column already exists, so running
             // it a second time would fail on the ALTER.
-            if ((conn.Provider == cConnection.enProvider.MicrosoftAccessOleDb && version == 2047)
-                || (conn.Provider == cConnection.enProvider.MicrosoftSqlServer && version == 57))
+            if ((conn.Provider == cConnection.enProvider.Access && version == 2047)
+                || (conn.Provider == cConnection.enProvider.SQLServer && version == 57))
             {
                 string strAlter = string.Empty;
 
-                if (conn.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (conn.Provider == cConnection.enProvider.Access)
                 {
                     strAlter = "ALTER TABLE [" + this.Tabellenname + "] ADD COLUMN [KontoBuchungsinfo] Long";
                 }
@@ -185,7 +186,7 @@ namespace PribeRel
             {
                 var strCreate = new System.Text.StringBuilder();
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // Nr is not an identity column, so whoever saves a record has to supply the
                     // key.
@@ -208,7 +209,7 @@ namespace PribeRel
 
                 string strIndex = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // On Access, Bezeichnung must be unique across the whole database and may not
                     // be NULL.
@@ -257,7 +258,7 @@ namespace PribeRel
             // numbering-range fields.
             string strSql = "SELECT Nr, Bezeichnung, Anmerkung, geaendert_am, geaendert_von FROM " + this.Tabellenname;
 
-            if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 // On SQL Server the client filter is always appended. If the caller passes a
                 // where, it must begin with " WHERE" so that the " AND" can follow it; for example
@@ -356,7 +357,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Nr FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung AND unloeschbar=@Unloeschbar";
                 }
@@ -372,7 +373,7 @@ namespace PribeRel
                     cmd.Parameters.Add(new cParameter("Bezeichnung", "Abschlussbuchungen"));
                     cmd.Parameters.Add(new cParameter("unloeschbar", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -395,7 +396,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     strSQL = "SELECT Nr FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung AND unloeschbar=@Unloeschbar";
                 }
@@ -409,7 +410,7 @@ namespace PribeRel
                     cmd.Parameters.Add(new cParameter("Bezeichnung", "Standardstapel"));
                     cmd.Parameters.Add(new cParameter("unloeschbar", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -418,7 +419,7 @@ namespace PribeRel
 
                     // If Access finds no standard batch, it falls back to Nr 1. SQL Server gets no
                     // such fallback.
-                    if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb && stapel == 0) stapel = 1;
+                    if (this.Provider == cConnection.enProvider.Access && stapel == 0) stapel = 1;
 
                     return stapel;
                 }
@@ -437,7 +438,7 @@ namespace PribeRel
 
                 string strSQL = string.Empty;
 
-                if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // This returns the Nr of the first row the database delivers among all
                     // recurring batches. The order is not defined when several exist.
@@ -452,7 +453,7 @@ namespace PribeRel
                 {
                     cmd.Parameters.Add(new cParameter("@Wiederkehrend", true));
 
-                    if (this.Provider == cConnection.enProvider.MicrosoftSqlServer)
+                    if (this.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -460,7 +461,7 @@ namespace PribeRel
                     int stapel = cHelper.VarToInt(cmd.ExecuteScalar());
 
                     // As with the standard batch, Access falls back to 1 when nothing is found.
-                    if (this.Provider == cConnection.enProvider.MicrosoftAccessOleDb && stapel == 0) stapel = 1;
+                    if (this.Provider == cConnection.enProvider.Access && stapel == 0) stapel = 1;
 
                     return stapel;
                 }

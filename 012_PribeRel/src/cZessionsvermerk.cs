@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,7 @@ using System.Text;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using QuavoLix.Core;
 
@@ -81,8 +82,8 @@ namespace PribeRel
         /// Bezeichnung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.ascending)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         /// <summary>
@@ -108,7 +109,7 @@ namespace PribeRel
         /// letzte Änderung
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.gDSDateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 2, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -119,7 +120,7 @@ namespace PribeRel
         /// <summary>
         /// Mandant für Datenbankversion 2
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.DBSQLServer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -147,7 +148,7 @@ namespace PribeRel
             try
             {
                 StringBuilder sqlstr = new StringBuilder();
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Bezeichnung allows 150 characters and each text line 75. Only the SQL Server
                     // variant has the Mandant column.
@@ -170,7 +171,7 @@ namespace PribeRel
 
                 // On OLEDB the name must be unique and not null. On SQL Server it is unique per
                 // Mandant.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                     sqlstr2 = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zessionsvermerke] ([Bezeichnung]) WITH DISALLOW NULL";
                 else
                     sqlstr2 = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Zessionsvermerke] ([Bezeichnung], [Mandant])";
@@ -232,7 +233,7 @@ namespace PribeRel
                     conn.Open();
 
                     string sqlstr = string.Empty;
-                    if (this.Provider == cConnection.enProvider.OLEDB)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }

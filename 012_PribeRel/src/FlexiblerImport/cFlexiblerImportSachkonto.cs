@@ -1,9 +1,10 @@
+using QuavoLix;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.FlexiblerImport
 {
@@ -102,7 +103,7 @@ namespace PribeRel.FlexiblerImport
                 sachkonto.Mandant = mandant;
                 // Only Oracle stores the fiscal year on the account; other providers leave it
                 // unset.
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     sachkonto.Wirtschaftsjahr = Wirtschaftsjahr;
                 }
@@ -110,7 +111,7 @@ namespace PribeRel.FlexiblerImport
 
                 dic = new ListDictionary();
                 dic.Add("Kontonummer", this.Kontonummer);
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     dic.Add("Mandant", mandant);
                 }
@@ -336,7 +337,7 @@ namespace PribeRel.FlexiblerImport
             gkzBilanz.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("GKZNr", gliederungskennzahl);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -364,7 +365,7 @@ namespace PribeRel.FlexiblerImport
             Land.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("ISOCode", landBezeichnung);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -390,7 +391,7 @@ namespace PribeRel.FlexiblerImport
             sachkonto1.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Kontonummer", kontonummer);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -414,7 +415,7 @@ namespace PribeRel.FlexiblerImport
             USt.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Bezeichnung", ustsatz);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }

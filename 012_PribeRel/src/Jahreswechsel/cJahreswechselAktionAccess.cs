@@ -1,8 +1,8 @@
+using QuavoLix;
 using System;
 using System.Text;
 using System.Data.Common;
 using RalvaFen;
-using SMSAccountingExport.Datenbank;
 using System.Collections.Specialized;
 using PribeRel.Buchen;
 using System.Data.OleDb;

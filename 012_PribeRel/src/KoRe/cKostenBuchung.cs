@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,14 +6,13 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using QuavoLix.Core;
-using QuavoLix.Core.Forms;
 using QuavoLix.UI.Grid;
 using RalvaFen;
 using System.Threading.Tasks;
 using System.Data.Common;
 using System.Collections.Specialized;
 using PribeRel.Buchen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.KoRe
 {
@@ -53,9 +53,9 @@ namespace PribeRel.KoRe
 		public int? BuchungNr { get; set; }
 		[IsFeld(true)]
 		public int? SplitNr { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Belegdatum", Columnname = "Belegdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortOrder = cGridDisplayColumn.enSortOrder.ab, SortIndex = 0)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Belegdatum", Columnname = "Belegdatum", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortOrder = cGridDisplayColumn.enSortOrder.Descending, SortIndex = 0)]
 		public DateTime? Belegdatum { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Stapelbuchung", Columnname = "Stapel", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Stapelbuchung", Columnname = "Stapel", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
 		public bool Stapel { get; set; }
 		[IsFeld(true)]
 		public int? SchabloneNr { get; set; }
@@ -85,23 +85,23 @@ namespace PribeRel.KoRe
 		public int? HabenkontoSachkontoart { get; set; }
 		[IsFeld(true)]
 		public int? HabenkontoGemeinkostenart { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Decimal, Nachkommastellen = 2)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Betrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
 		public double Betrag { get; set; }
-		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DatumUhrzeit), DataType(DataType = cParameter.enDataType.Text)]
+		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime), DataType(DataType = cParameter.enDataType.Text)]
 		public DateTime Geaendert_am { get; set; }
 		[IsFeld(true), DisplayInGrid(ColumnCaption = "geändert von", Columnname = "geaendert_von", Visible = true, VisibleIndex = 11)]
 		public string Geaendert_von { get; set; }
 		[IsFeld(true)]
 		public string Anmerkung { get; set; }
-		[IsFeld(true), DisplayInGrid(Columnname = "KoReBelegdatum", ColumnCaption = "KoRe-Belegdatum", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum, SortOrder = cGridDisplayColumn.enSortOrder.ab, SortIndex = 0, Visible = true, VisibleIndex = 2)]
+		[IsFeld(true), DisplayInGrid(Columnname = "KoReBelegdatum", ColumnCaption = "KoRe-Belegdatum", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, SortOrder = cGridDisplayColumn.enSortOrder.Descending, SortIndex = 0, Visible = true, VisibleIndex = 2)]
 		public DateTime? KoReBelegdatum { get; set; }
 		/// <summary>
 		/// Mandant and Wirtschaftsjahr exist only in the SQL Server table. The MDB schema has
 		/// neither column.
 		/// </summary>
-		[IsFeld(true, databaseType: IsFeldAttribute.enDatabaseType.IsSQL)]
+		[IsFeld(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
-		[IsFeld(true, databaseType: IsFeldAttribute.enDatabaseType.IsSQL)]
+		[IsFeld(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Wirtschaftsjahr { get; set; }
 		public List<cKostenBuchungPosition> Positionen { get; set; }
 
@@ -340,7 +340,7 @@ namespace PribeRel.KoRe
 		{
 			string sqlstring = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				if (Stapel)
 				{
@@ -367,9 +367,9 @@ namespace PribeRel.KoRe
 			{
 				// The SELECT must return the key column Nr so the command builder can generate the
 				// UPDATE used by da.Update.
-				cmd.Parameters.Add(new cParameter("@Nr", kostenstelleNr, cParameter.enDataType.Decimal));
+				cmd.Parameters.Add(new cParameter("@Nr", kostenstelleNr, cParameter.enDataType.Number));
 
-				if (Provider == cConnection.enProvider.SQL)
+				if (Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
 				}
@@ -384,7 +384,7 @@ namespace PribeRel.KoRe
 
 					// MDB expects the cost centre row to exist; an empty result throws, and the
 					// whole save rolls back.
-					if (Provider == cConnection.enProvider.MDB)
+					if (Provider == cConnection.enProvider.Access)
 					{
 						dr = ds.Tables[0].Rows[0];
 					}
@@ -413,7 +413,7 @@ namespace PribeRel.KoRe
 						dr["Haben"] = cHelper.Round(cHelper.VarToDbl(dr["Haben"]) + habenbetrag, 2);
 					}
 
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						// The new row is added only after its values are set. Rows.Count is still
 						// 0 at this point only for a row created by NewRow above.
@@ -436,7 +436,7 @@ namespace PribeRel.KoRe
 		{
 			string sqlstring = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				if (Stapel) 
 				{
@@ -461,9 +461,9 @@ namespace PribeRel.KoRe
 
 			using (cCommand cmd = new cCommand(sqlstring, conn, transaction))
 			{
-				cmd.Parameters.Add(new cParameter("@Nr", kostentraegerNr, cParameter.enDataType.Decimal));
+				cmd.Parameters.Add(new cParameter("@Nr", kostentraegerNr, cParameter.enDataType.Number));
 
-				if (Provider == cConnection.enProvider.SQL)
+				if (Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
 				}
@@ -476,7 +476,7 @@ namespace PribeRel.KoRe
 
 					DataRow dr = null;
 
-					if (Provider == cConnection.enProvider.MDB)
+					if (Provider == cConnection.enProvider.Access)
 					{
 						dr = ds.Tables[0].Rows[0];
 					}
@@ -505,7 +505,7 @@ namespace PribeRel.KoRe
 						dr["Haben"] = cHelper.Round(cHelper.VarToDbl(dr["Haben"]) + habenbetrag, 2);
 					}
 
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						if (ds.Tables[0].Rows.Count == 0)
 						{
@@ -658,7 +658,7 @@ namespace PribeRel.KoRe
 
 			// Client and fiscal year are set only for SQL Server. TableView and the balance tables
 			// filter by them.
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				Mandant = buchungszeile.datenbank.Mandant;
 				Wirtschaftsjahr = buchungszeile.datenbank.Wirtschaftsjahr;
@@ -803,7 +803,7 @@ namespace PribeRel.KoRe
 
 				string sql = string.Empty;
 
-				if (Provider == cConnection.enProvider.MDB)
+				if (Provider == cConnection.enProvider.Access)
 				{
 					sql = "SELECT DISTINCT Belegkreis FROM Kosten_Buchungen ORDER BY Belegkreis ASC";
 				}
@@ -814,7 +814,7 @@ namespace PribeRel.KoRe
 
 				using (cCommand cmd = new cCommand(sql, conn))
 				{
-					if (Provider == cConnection.enProvider.SQL)
+					if (Provider == cConnection.enProvider.SQLServer)
 					{
 						cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
 						cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));
@@ -963,7 +963,7 @@ namespace PribeRel.KoRe
 		{
 			string strSql = string.Empty;
 
-			if (Provider == cConnection.enProvider.MDB)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				strSql = "CREATE TABLE [Kosten_Buchungen] ([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, [Manuell] Bit NOT NULL, [BuchungNr] Long, [SplitNr] Long, [Belegdatum] DateTime, [Stapel] Bit NOT NULL, [SchabloneNr] Long, [Belegnummer] VarChar(20), [Buchungstext] VarChar(255), [SollkontoNr] Long, [Sollkontonummer] VarChar(10), [Sollkontobezeichnung] VarChar(100), [SollkontoSachkontoart] Long, [SollkontoGemeinkostenart] Long, [HabenkontoNr] Long, [Habenkontonummer] VarChar(10), [Habenkontobezeichnung] VarChar(100), [HabenkontoSachkontoart] Long, [HabenkontoGemeinkostenart] Long, [Betrag] Double, [geaendert_am] DateTime, [geaendert_von] VarChar(50), [Belegkreis] VarChar(10), [Anmerkung] VarChar(255), [KoReBelegdatum] DateTime)";
 			}
@@ -985,7 +985,7 @@ namespace PribeRel.KoRe
 		/// </summary>
 		public override System.Data.DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
 		{
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 				{
@@ -1002,7 +1002,7 @@ namespace PribeRel.KoRe
 
 		public override async Task<System.Data.DataTable> TableViewAsync(string where, string orderby, List<cParameter> parameter = null)
 		{
-			if (Provider == cConnection.enProvider.SQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 				{

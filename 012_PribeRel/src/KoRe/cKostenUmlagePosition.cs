@@ -1,6 +1,5 @@
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
-using QuavoLix.UserAdministration;
 using RalvaFen;
 using System;
 using System.Data.Common;
@@ -32,7 +31,7 @@ namespace PribeRel.KoRe
 		/// two decimals.
 		/// </summary>
 		[IsFeld(true)]
-		[DisplayInGrid(Columnname = "Wert", ColumnCaption = "Wert", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Betrag, VisibleIndex = 2, Nachkommastellen = 2)]
+		[DisplayInGrid(Columnname = "Wert", ColumnCaption = "Wert", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, VisibleIndex = 2, Nachkommastellen = 2)]
 		public double Wert { get; set; }
 
 		/// <summary>
