@@ -41,8 +41,10 @@ namespace ZalsaNix
         public static void PdfSchreiben(string datei, string titel, IEnumerable<string> zeilen)
         {
             WindowsFonts.FontResolver.Registrieren();
-            XFont schrift = new XFont("Arial", 9);
-            XFont titelSchrift = new XFont("Arial", 13, XFontStyleEx.Bold);
+            // WinAnsi keeps the text readable in the page content (no glyph ids)
+            XPdfFontOptions ansi = new XPdfFontOptions(PdfFontEncoding.WinAnsi);
+            XFont schrift = new XFont("Arial", 9, XFontStyleEx.Regular, ansi);
+            XFont titelSchrift = new XFont("Arial", 13, XFontStyleEx.Bold, ansi);
             PdfDocument dokument = new PdfDocument();
             dokument.Info.Title = titel;
             PdfPage seite = null;
