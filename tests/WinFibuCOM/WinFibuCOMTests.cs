@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using PribeRel;
 using PribeRel.Datenbankmanagement;
 using PribeRel.KoRe;
@@ -51,7 +52,61 @@ namespace Tests.WinFibuCOM
             wj.SaveToDB(null);
             wirtschaftsjahrNr = wj.Nr;
 
+            cWaehrung euro = new cWaehrung(cs, sql);
+            euro.ISOCode = "EUR";
+            euro.Bezeichnung = "Euro";
+            euro.Mandant = mandantNr;
+            euro.Geaendert_am = DateTime.Now;
+            euro.SaveToDB(null);
+
+            Konto(cs, "2700", "Kassa", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse);
+            Konto(cs, "4000", "Erlöse", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto);
+            Konto(cs, "7000", "Büromaterial", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto);
+            Konto(cs, "9800", "Eröffnungsbilanz", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto);
+            new cKontenrahmen().ProgrammdatenbankEinstellungen(cs, sql, wj.Von, wj.Bis, cKontenrahmen.enKontenrahmen.RLG_Klein, string.Empty, false, false, mandantNr, wirtschaftsjahrNr, null);
+
+            cStapel stapel = new cStapel(cs, sql);
+            stapel.Bezeichnung = "Standardstapel";
+            stapel.Unloeschbar = true;
+            stapel.Mandant = mandantNr;
+            stapel.Geaendert_am = DateTime.Now;
+            stapel.SaveToDB(null);
+            stapel = new cStapel(cs, sql);
+            stapel.Bezeichnung = "Miete monatlich";
+            stapel.Wiederkehrend = true;
+            stapel.Mandant = mandantNr;
+            stapel.Geaendert_am = DateTime.Now;
+            stapel.SaveToDB(null);
+
+            cKostenstelle kostenstelle = new cKostenstelle(cs, sql);
+            kostenstelle.Nummer = "100";
+            kostenstelle.Kuerzel = "VW";
+            kostenstelle.Bezeichnung = "Verwaltung";
+            kostenstelle.Mandant = mandantNr;
+            kostenstelle.Geaendert_am = DateTime.Now;
+            kostenstelle.SaveToDB(null);
+            cKostentraeger kostentraeger = new cKostentraeger(cs, sql);
+            kostentraeger.Nummer = "500";
+            kostentraeger.Kuerzel = "PRJ";
+            kostentraeger.Bezeichnung = "Projekt Nord";
+            kostentraeger.Mandant = mandantNr;
+            kostentraeger.Geaendert_am = DateTime.Now;
+            kostentraeger.SaveToDB(null);
+
             return cs;
+        }
+
+        static void Konto(string cs, string nummer, string bezeichnung, SMST_Win1AFiBu.EnumKONTO_SAKO_ART art)
+        {
+            cSachkonto konto = new cSachkonto(cs, cConnection.enProvider.SQLServer);
+            konto.Kontonummer = nummer;
+            konto.Bezeichnung = bezeichnung;
+            konto.Sachkontoart = (int)art;
+            konto.Typ = (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar;
+            konto.Mandant = mandantNr;
+            konto.Wirtschaftsjahr = wirtschaftsjahrNr;
+            konto.Geaendert_am = DateTime.Now;
+            konto.SaveToDB(null);
         }
 
         static cWinFibuCOM Host()
@@ -82,6 +137,25 @@ namespace Tests.WinFibuCOM
             cWirtschaftsjahrCOM wj = Assert.IsType<cWirtschaftsjahrCOM>(Assert.Single(com.WirtschaftsjahreErmitteln(mandantNr)));
             Assert.Equal(new DateTime(2024, 1, 1), wj.Von);
             Assert.Equal(wirtschaftsjahrNr, wj.SQLServerbetriebWirtschaftsjahrNr);
+        }
+    
+        [Fact]
+        public void Batches_cost_centres_cost_objects_and_accounts_listed()
+        {
+            cWinFibuCOM com = Host();
+
+            ArrayList stapel = com.StapelErmitteln(false);
+            cStapelCOM standard = Assert.IsType<cStapelCOM>(Assert.Single(stapel));
+            Assert.True(standard.Standardstapel);
+            Assert.Equal(2, com.StapelErmitteln(true).Count);
+
+            cKostenstelleCOM ks = Assert.IsType<cKostenstelleCOM>(Assert.Single(com.KostenstellenErmitteln()));
+            Assert.Equal("100", ks.Nummer);
+            cKostentraegerCOM kt = Assert.IsType<cKostentraegerCOM>(Assert.Single(com.KostentraegerErmitteln()));
+            Assert.Equal("Projekt Nord", kt.Bezeichnung);
+
+            ArrayList konten = com.KontenErmitteln(true, true, false, false, false, true, false);
+            Assert.Equal(new[] { "2700", "4000", "7000" }, konten.Cast<cSachkontoCOM>().Select(k => k.Kontonummer).ToArray());
         }
     }
 }
