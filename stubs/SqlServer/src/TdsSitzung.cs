@@ -366,8 +366,9 @@ namespace SqlServer
                     foreach (KeyValuePair<string, object> p in parameter)
                     {
                         // bound under the spelling the statement uses: T-SQL names ignore case, SQLite's don't
-                        Match m = Regex.Match(sql, Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
-                        if (m.Success && !cmd.Parameters.Contains(m.Value)) cmd.Parameters.Add(new SqliteParameter(m.Value, SqliteWert(p.Value)));
+                        // (every spelling the statement uses is brought to one before binding)
+                        Regex name = new Regex(Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
+                        if (name.IsMatch(cmd.CommandText) && !cmd.Parameters.Contains(p.Key)) { cmd.CommandText = name.Replace(cmd.CommandText, p.Key); cmd.Parameters.Add(new SqliteParameter(p.Key, SqliteWert(p.Value))); }
                     }
                 }
                 CommandBehavior verhalten = fmtOnly ? CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo : browse ? CommandBehavior.KeyInfo : CommandBehavior.Default;
