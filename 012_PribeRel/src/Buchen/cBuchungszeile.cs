@@ -1974,10 +1974,10 @@ namespace PribeRel.Buchen
                     }
                 }
 
-                // The fiscal year is passed only for providers other than SQL Server. SQL Server
+                // The fiscal year is passed only for providers other than Access. Access
                 // keeps balances on the Konten row, the others per year in Kontensalden (see
                 // kontensaldenaktualisieren).
-                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _sollkontonr, (datenbank.Conn.Provider != cConnection.enProvider.SQLServer ? (int?)datenbank.Wirtschaftsjahr : null));
+                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _sollkontonr, (datenbank.Conn.Provider != cConnection.enProvider.Access ? (int?)datenbank.Wirtschaftsjahr : null));
 
                 // The magnitude is shown with S for a positive balance and H otherwise, so a
                 // balance of -250.50 reads "250.50 H" (in culture format) and zero reads H.
@@ -2035,7 +2035,7 @@ namespace PribeRel.Buchen
                     }
                 }
 
-                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _habenkontonr, (datenbank.Conn.Provider != cConnection.enProvider.SQLServer ? (int?)datenbank.Wirtschaftsjahr : null));
+                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _habenkontonr, (datenbank.Conn.Provider != cConnection.enProvider.Access ? (int?)datenbank.Wirtschaftsjahr : null));
 
                 bz1.HabenSaldoAktuell = string.Format("{0:n2}", Math.Abs(saldo)) + (saldo > 0 ? " S" : " H");
                 // The Haben side subtracts: a balance of 100.00 S with Habenbetrag 30.00 becomes
@@ -2137,7 +2137,7 @@ namespace PribeRel.Buchen
 
             string sqlstr = string.Empty;
 
-            if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+            if (datenbank.Conn.Provider == cConnection.enProvider.Access)
             {
                 sqlstr = "SELECT Kontonummer, Bezeichnung, Anfangssoll, Anfangshaben, Soll, Haben, Stapelbuchung_Soll, Stapelbuchung_Haben FROM Konten WHERE Nr=@Nr";
             }
@@ -2492,11 +2492,11 @@ namespace PribeRel.Buchen
             try
             {
                 // Stores the last used document number, and the last OP number if one is present,
-                // per Belegkreis. On SQL Server the series is per Belegkreis only; other providers
-                // keep it per Mandant and fiscal year. The series is read by count and then
+                // per Belegkreis. On Access the series is per Belegkreis only; SQL Server keeps
+                // it per Mandant and fiscal year. The series is read by count and then
                 // inserted or updated inside trans.
                 int anzahl = 0;
-                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+                if (datenbank.Conn.Provider == cConnection.enProvider.Access)
                 {
                     using (cCommand cmd = new cCommand("SELECT COUNT(Belegkreis) FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis", datenbank.Conn, trans))
                     {
@@ -3392,7 +3392,7 @@ namespace PribeRel.Buchen
                 }
             }
 
-            if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+            if (datenbank.Conn.Provider == cConnection.enProvider.Access)
             {
                 using (cCommand cmd = new cCommand("SELECT Nr, " + feld + ", " + feld_2 + " FROM Konten WHERE Nr=@Nr", datenbank.Conn, trans))
                 {
@@ -3406,7 +3406,7 @@ namespace PribeRel.Buchen
                                 //Call the Fill method of the data adapter object to populate 
                                 //the DataSet
                                 adp.Fill(ds);
-                                // On SQL Server the balances live on the Konten row, so the
+                                // On Access the balances live on the Konten row, so the
                                 // account must exist, otherwise Rows[0] throws. The add is rounded
                                 // to 2 decimals: 1200.50 + 99.50 = 1300.00.
                                 DataRow dr = ds.Tables[0].Rows[0];
@@ -3438,7 +3438,7 @@ namespace PribeRel.Buchen
                             {
                                 DataRow dr = null;
                                 adp.Fill(ds);
-                                // Other providers keep balances per account and fiscal year; the
+                                // SQL Server keeps balances per account and fiscal year; the
                                 // first posting of a year creates the Kontensalden row.
                                 if (ds.Tables[0].Rows.Count == 0)
                                 {
@@ -3474,7 +3474,7 @@ namespace PribeRel.Buchen
             try
             {
                 // Loads one account row, with tax type, rate, currency, flags and current
-                // balances, in one of three shapes: non-EA on SQL Server, non-EA on other
+                // balances, in one of three shapes: non-EA on Access, non-EA on other
                 // providers, and EA. Returns null when there is no row or on error; the error is
                 // reported.
                 DataRow dr = null;
@@ -3483,7 +3483,7 @@ namespace PribeRel.Buchen
 
                 if (EARechnung == false)
                 {
-                    if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+                    if (datenbank.Conn.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = @"SELECT Konten.Kontonummer, 
                                           Konten.Bezeichnung AS Kontenbezeichnung, 
