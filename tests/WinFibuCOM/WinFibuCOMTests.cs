@@ -65,6 +65,16 @@ namespace Tests.WinFibuCOM
             Konto(cs, "9800", "Eröffnungsbilanz", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto);
             new cKontenrahmen().ProgrammdatenbankEinstellungen(cs, sql, wj.Von, wj.Bis, cKontenrahmen.enKontenrahmen.RLG_Klein, string.Empty, false, false, mandantNr, wirtschaftsjahrNr, null);
 
+            using (cConnection conn = new cConnection(sql, cs))
+            {
+                conn.Open();
+                cCommand kore = new cCommand("UPDATE Einstellungen SET KoReAktiv=@KoReAktiv WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr", conn);
+                kore.Parameters.Add(new cParameter("@KoReAktiv", true));
+                kore.Parameters.Add(new cParameter("@Mandant", mandantNr));
+                kore.Parameters.Add(new cParameter("@Wirtschaftsjahr", wirtschaftsjahrNr));
+                kore.ExecuteNonQuery();
+            }
+
             cStapel stapel = new cStapel(cs, sql);
             stapel.Bezeichnung = "Standardstapel";
             stapel.Unloeschbar = true;
@@ -156,6 +166,61 @@ namespace Tests.WinFibuCOM
 
             ArrayList konten = com.KontenErmitteln(true, true, false, false, false, true, false);
             Assert.Equal(new[] { "2700", "4000", "7000" }, konten.Cast<cSachkontoCOM>().Select(k => k.Kontonummer).ToArray());
+        }
+    
+        static cBuchungCOM Buchung(string sollkonto, string habenkonto, double betrag)
+        {
+            cBuchungCOM buchung = new cBuchungCOM();
+            cBuchungszeileCOM zeile = new cBuchungszeileCOM();
+            zeile.Belegdatum = new DateTime(2024, 3, 15);
+            zeile.Belegkreis = "KA";
+            zeile.Belegnummer = "17";
+            zeile.Buchungstext = "Büromaterial März";
+            zeile.Sollkonto = sollkonto;
+            zeile.Habenkonto = habenkonto;
+            zeile.Betrag = betrag;
+            buchung.Buchungszeilen.Add(zeile);
+            return buchung;
+        }
+
+        [Fact]
+        public void Batch_booking_posted_with_cost_accounting_lines_and_read_back()
+        {
+            cWinFibuCOM com = Host();
+            Assert.True(com.KoreAktiv);
+            cBuchungCOM buchung = Buchung("7000", "2700", 120);
+            cKostenaufteilungCOM aufteilung = new cKostenaufteilungCOM();
+            aufteilung.Kostenstelle = "100";
+            aufteilung.Kostentraeger = "500";
+            aufteilung.Betrag = 120;
+            aufteilung.Anmerkung = "Lohnlauf März";
+            buchung.Buchungszeilen[0].Kostenaufteilungen.Add(aufteilung);
+
+            cBuchenStatusCOM status = com.BuchungVerbuchen(buchung);
+
+            Assert.True(status.Verbucht, status.Fehlermeldung);
+            Assert.True(status.KoreVerbucht, status.FehlermeldungKoRe);
+            using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, datenbank.Value))
+            {
+                conn.Open();
+                using (System.Data.Common.DbDataReader dr = new cCommand("SELECT s.Kontonummer AS Soll, h.Kontonummer AS Haben, b.Sollbetrag, b.Belegnummer, b.Buchungstext FROM Stapel_Buchungen b JOIN Konten s ON s.Nr=b.Sollkonto JOIN Konten h ON h.Nr=b.Habenkonto WHERE b.Zeilentyp=0", conn).ExecuteReader())
+                {
+                    Assert.True(dr.Read());
+                    Assert.Equal("7000", dr["Soll"]);
+                    Assert.Equal("2700", dr["Haben"]);
+                    Assert.Equal(120.0, Convert.ToDouble(dr["Sollbetrag"]));
+                    Assert.Equal("Büromaterial März", dr["Buchungstext"]);
+                    Assert.False(dr.Read());
+                }
+                using (System.Data.Common.DbDataReader dr = new cCommand("SELECT ks.Nummer AS Kostenstelle, kt.Nummer AS Kostentraeger, p.Betrag, p.Anmerkung FROM Kosten_Buchungen_Positionen p JOIN Kostenstellen ks ON ks.Nr=p.KostenstelleNr JOIN Kostentraeger kt ON kt.Nr=p.KostentraegerNr", conn).ExecuteReader())
+                {
+                    Assert.True(dr.Read());
+                    Assert.Equal("100", dr["Kostenstelle"]);
+                    Assert.Equal("500", dr["Kostentraeger"]);
+                    Assert.Equal(120.0, Convert.ToDouble(dr["Betrag"]));
+                    Assert.Equal("Lohnlauf März", dr["Anmerkung"]);
+                }
+            }
         }
     }
 }
