@@ -61,7 +61,7 @@ namespace Tests.WinFibuCOM
 
             Konto(cs, "2700", "Kassa", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse);
             Konto(cs, "4000", "Erlöse", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto);
-            Konto(cs, "7000", "Büromaterial", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto);
+            Konto(cs, "7000", "Büromaterial", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, "A100");
             Konto(cs, "9800", "Eröffnungsbilanz", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto);
             new cKontenrahmen().ProgrammdatenbankEinstellungen(cs, sql, wj.Von, wj.Bis, cKontenrahmen.enKontenrahmen.RLG_Klein, string.Empty, false, false, mandantNr, wirtschaftsjahrNr, null);
 
@@ -106,7 +106,7 @@ namespace Tests.WinFibuCOM
             return cs;
         }
 
-        static void Konto(string cs, string nummer, string bezeichnung, SMST_Win1AFiBu.EnumKONTO_SAKO_ART art)
+        static void Konto(string cs, string nummer, string bezeichnung, SMST_Win1AFiBu.EnumKONTO_SAKO_ART art, string analyseKennzahl = null)
         {
             cSachkonto konto = new cSachkonto(cs, cConnection.enProvider.SQLServer);
             konto.Kontonummer = nummer;
@@ -115,6 +115,8 @@ namespace Tests.WinFibuCOM
             konto.Typ = (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar;
             konto.Mandant = mandantNr;
             konto.Wirtschaftsjahr = wirtschaftsjahrNr;
+            konto.Konten_Zusatzfelder.GKZ_Win1A_Analyse = analyseKennzahl;
+            konto.Konten_Zusatzfelder.GKZ_Win1A_Analyse_Haben = analyseKennzahl;
             konto.Geaendert_am = DateTime.Now;
             konto.SaveToDB(null);
         }
@@ -220,6 +222,95 @@ namespace Tests.WinFibuCOM
                     Assert.Equal(120.0, Convert.ToDouble(dr["Betrag"]));
                     Assert.Equal("Lohnlauf März", dr["Anmerkung"]);
                 }
+            }
+        }
+    
+        [Fact]
+        public void Booking_on_an_unknown_account_is_refused()
+        {
+            cBuchenStatusCOM status = Host().BuchungVerbuchen(Buchung("7999", "2700", 10));
+
+            Assert.False(status.Verbucht);
+            Assert.Equal("Das Sollkonto 7999 ist im ausgewählten Mandanten nicht vorhanden!", status.Fehlermeldung);
+        }
+
+        [Fact]
+        public void SchnittstelleSaldoHolen_sums_the_journal_of_the_accounts_with_the_key()
+        {
+            cWinFibuCOM com = Host();
+            using (SMSDatenbank db = SMSDatenbank.AktuelleDBVorbereiten(datenbank.Value, string.Empty, cConnection.enProvider.SQLServer, mandantNr, wirtschaftsjahrNr, true))
+            {
+                global::PribeRel.Buchen.cBuchung journal = new global::PribeRel.Buchen.cBuchung(db);
+                journal.Oesterreich = true;
+                journal.Belegdatum = new DateTime(2024, 4, 2);
+                journal.Systembenutzer = "Lohn";
+                journal.Buchungszeilen = new System.Collections.Generic.List<global::PribeRel.Buchen.cBuchungszeile>();
+                global::PribeRel.Buchen.cBuchungszeile zeile = new global::PribeRel.Buchen.cBuchungszeile();
+                zeile.datenbank = db;
+                zeile.oesterreich = true;
+                zeile.Belegdatum = new DateTime(2024, 4, 2);
+                zeile.Belegkreis = "KA";
+                zeile.Belegnummer = "18";
+                zeile.Buchungstext = "Toner";
+                zeile.Sollkonto_Nr = KontoNr("7000");
+                zeile.Habenkonto_Nr = KontoNr("2700");
+                zeile.Buchungsbetrag = 80;
+                journal.Buchungszeilen.Add(zeile);
+                string fehler = string.Empty;
+                Assert.True(journal.Verbuchen(true, false, ref fehler), fehler);
+            }
+
+            double soll = 0, haben = 0;
+            double saldo = com.SchnittstelleSaldoHolen("A100", WinFibuComEnums.EnumSchnittstellenProgramm.WinAnalyse, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31), ref soll, ref haben);
+
+            Assert.Equal(80, saldo);
+            Assert.Equal(80, soll);
+            Assert.Equal(0, haben);
+            soll = haben = 0;
+            Assert.Equal(0, com.SchnittstelleSaldoHolen("A100", WinFibuComEnums.EnumSchnittstellenProgramm.WinAnalyse, new DateTime(2024, 5, 1), new DateTime(2024, 12, 31), ref soll, ref haben));
+        }
+
+        static int KontoNr(string kontonummer)
+        {
+            using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, datenbank.Value))
+            {
+                conn.Open();
+                cCommand cmd = new cCommand("SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer AND Mandant=@Mandant", conn);
+                cmd.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
+                cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
+                return Convert.ToInt32(cmd.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void Company_database_on_SQL_Server_counts_as_NET_capable()
+        {
+            Assert.True(Host().MandantendatenbankVersionNETFaehig());
+        }
+
+        [Fact]
+        public void FibuStartInfoErmitteln_reads_the_stored_start_info()
+        {
+            string alt = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            string ordner = Path.Combine(Path.GetTempPath(), "fibu-start-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", ordner);
+            try
+            {
+                Assert.False(new cWinFibuCOM().FibuStartInfoErmitteln().Vorhanden);
+
+                Directory.CreateDirectory(Path.GetDirectoryName(cFibuStartinfoCOM.Datei));
+                File.WriteAllText(cFibuStartinfoCOM.Datei, "{ \"SQLServerBetrieb\": true, \"SQLServer\": \"127.0.0.1,1433\", \"SQLDatenbank\": \"WinFibu_Firma\", \"MandantNr\": 1, \"SQLWirtschaftsjahrNr\": 2 }");
+                cFibuStartinfoCOM info = new cWinFibuCOM().FibuStartInfoErmitteln();
+
+                Assert.True(info.Vorhanden);
+                Assert.True(info.SQLServerBetrieb);
+                Assert.Equal("WinFibu_Firma", info.SQLDatenbank);
+                Assert.Equal(2, info.SQLWirtschaftsjahrNr);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", alt);
+                if (Directory.Exists(ordner)) Directory.Delete(ordner, true);
             }
         }
     }
