@@ -74,6 +74,12 @@ namespace SqlServer
             new Regel(Tabellendefinition, @"\bn?varchar\s*\(\s*max\s*\)", "ntext"),
             new Regel(Tabellendefinition, @"\bvarbinary\s*\(\s*max\s*\)", "image"),
             new Regel(Tabellendefinition, @"(?<=[\]\w""]\s+)(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$1$2 COLLATE NOCASE"),
+            // index names belong to their table on SQL Server, to the whole database on SQLite
+            new Regel(null, @"^\s*CREATE\s+(UNIQUE\s+)?INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?", "CREATE $1INDEX [$3_$2] ON [$3]"),
+            new Regel(null, @"^\s*DROP\s+INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?\s*$", "DROP INDEX [$2_$1]"),
+            new Regel(null, @"^\s*DROP\s+INDEX\s+\[?(\w+)\]?\.\[?(\w+)\]?\s*$", "DROP INDEX [$1_$2]"),
+            // SQL Server takes a table constraint without the comma in front of it
+            new Regel(Tabellendefinition, @"(?<![,(\s])\s+(CONSTRAINT\s+\S+\s+(PRIMARY\s+KEY|UNIQUE|FOREIGN\s+KEY)\s*\()", ", $1"),
             // SQL Server refuses text in a number column ('X' into an int); SQLite would store it
             new Regel(Tabellendefinition, @"(\[[^\]]+\]|(?<![\w\]])\w+)\s+(tinyint|smallint|int|bigint|bit|float|real|money|smallmoney|decimal|numeric)\b(\s*\(\s*\d+\s*(,\s*\d+\s*)?\))?",
                 "$1 $2$3 CHECK (typeof($1) <> 'text')"),

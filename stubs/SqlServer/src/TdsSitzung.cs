@@ -35,6 +35,7 @@ namespace SqlServer
         static readonly Regex Restore = new Regex(@"^\s*RESTORE\s+DATABASE\s+(\S+)\s+FROM\s+DISK\s*=\s*([^\s,]+)", Ri);
         static readonly Regex SetOptionen = new Regex(@"\s+(?=SET\s+(FMTONLY|NO_BROWSETABLE)\b)", Ri);
         static readonly Regex Insert = new Regex(@"^\s*INSERT\s+INTO\s+(\[[^\]]+\]|[^\s(]+)\s*\(([^)]*)\)", Ri);
+        static readonly Regex AlterTable = new Regex(@"^\s*ALTER\s+TABLE\b", Ri);
         static readonly Regex Dml = new Regex(@"^\s*(INSERT|UPDATE|DELETE|REPLACE)\b", Ri);
         static readonly Regex Abfrage = new Regex(@"^\s*(SELECT|WITH|PRAGMA|VALUES)\b", Ri);
 
@@ -329,6 +330,7 @@ namespace SqlServer
         {
             bool dml = Dml.IsMatch(sql), abfrage = Abfrage.IsMatch(sql);
             if (fmtOnly && !abfrage) { a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
+            if (AlterTable.IsMatch(sql)) { OhneSichten(sql); a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
             Match einfuegen = Insert.Match(sql);
             if (einfuegen.Success)
             {
@@ -364,6 +366,27 @@ namespace SqlServer
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Runs an ALTER TABLE. SQLite checks every view again and trips over nested joins that it
+        /// reads fine otherwise; then the views are put aside and created again afterwards (SQL Server
+        /// too leaves a view that a change breaks in place).
+        /// </summary>
+        void OhneSichten(string sql)
+        {
+            try { Sql(sql); return; }
+            catch (SqliteException ex) when (ex.Message.Contains("error in view")) { }
+            List<string[]> sichten = new List<string[]>();
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "SELECT name, sql FROM sqlite_master WHERE type = 'view'";
+                using (SqliteDataReader r = cmd.ExecuteReader())
+                    while (r.Read()) sichten.Add(new[] { r.GetString(0), r.GetString(1) });
+            }
+            foreach (string[] v in sichten) Sql("DROP VIEW [" + v[0] + "]");
+            try { Sql(sql); }
+            finally { foreach (string[] v in sichten) Sql(v[1]); }
         }
 
         /// <summary>The identity column of a table (an INTEGER PRIMARY KEY AUTOINCREMENT), or null.</summary>
