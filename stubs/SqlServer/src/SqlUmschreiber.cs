@@ -52,6 +52,8 @@ namespace SqlServer
             new Regel(null, @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%')"),
             new Regel(null, @"\bINFORMATION_SCHEMA\.COLUMNS\b", "(SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE, p.cid + 1 AS ORDINAL_POSITION, CASE p.\"notnull\" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE 'sqlite%')"),
             new Regel(null, @"\bOBJECT_ID\s*\(\s*N?'(?:\[?dbo\]?\.)?\[?([^'\]]+)\]?'\s*(,\s*N?'\w+'\s*)?\)", "(SELECT rootpage FROM sqlite_master WHERE name = '$1' COLLATE NOCASE)"),
+            // (SELECT ...) UNION ALL (SELECT ...): SQLite takes the members of a compound select without parentheses
+            new Regel(@"^\s*\(\s*SELECT\b|\b(UNION(\s+ALL)?|EXCEPT|INTERSECT)\s*\(\s*SELECT\b", @"^.*$", null, m => OhneKlammern(m.Value)),
             // SELECT TOP n ... -> SELECT ... LIMIT n (outermost select)
             new Regel(null, @"^\s*SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+|@\w+)\s*\)?\s+(.*)$", "SELECT $1$3 LIMIT $2"),
             // an identity column becomes SQLite's own auto-numbered key
@@ -116,6 +118,32 @@ namespace SqlServer
                 sql = r.Auswerter != null ? r.Muster.Replace(sql, r.Auswerter) : r.Muster.Replace(sql, r.Ersatz);
             }
             return sql;
+        }
+
+        /// <summary>Drops the parentheses around each select of the statement's outermost level.</summary>
+        static string OhneKlammern(string sql)
+        {
+            StringBuilder sb = new StringBuilder();
+            int tiefe = 0;
+            Stack<bool> entfernt = new Stack<bool>();
+            for (int i = 0; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                if (c == '(')
+                {
+                    bool weg = tiefe == 0 && Regex.IsMatch(sql.Substring(i + 1), @"^\s*SELECT\b", RegexOptions.IgnoreCase);
+                    entfernt.Push(weg);
+                    tiefe++;
+                    if (weg) continue;
+                }
+                else if (c == ')' && entfernt.Count > 0)
+                {
+                    tiefe--;
+                    if (entfernt.Pop()) continue;
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>Splits at a separator outside of quotes, brackets, parentheses and comments.</summary>
