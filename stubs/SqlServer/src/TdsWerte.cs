@@ -66,7 +66,7 @@ namespace SqlServer
                     if (typ == 0x29) { p += n; return uhrzeit; }
                     int q = p + zeitLaenge;
                     DateTime w = DateTime.MinValue.AddDays(d[q] | d[q + 1] << 8 | d[q + 2] << 16).Add(uhrzeit);
-                    if (typ == 0x2B) w = w.AddMinutes(BitConverter.ToInt16(d, q + 3)).ToLocalTime();
+                    if (typ == 0x2B) w = DateTime.SpecifyKind(w, DateTimeKind.Utc).ToLocalTime();   // sent as UTC plus the offset
                     p += n;
                     return w;
                 }
