@@ -34,7 +34,6 @@ namespace SqlServer
             @"^\s*ALTER\s+DATABASE\b", @"^\s*(CREATE|ALTER|DROP)\s+(LOGIN|USER)\b", @"^\s*ALTER\s+ROLE\b", @"^\s*GRANT\b",
             @"^\s*EXEC(UTE)?\s+sp_addrolemember\b", @"^\s*DBCC\b", @"^\s*CHECKPOINT\b",
             @"^\s*ALTER\s+TABLE\s+\S+\s+(WITH\s+(NO)?CHECK\s+)?(ADD|DROP)\s+CONSTRAINT\b", @"^\s*ALTER\s+TABLE\s+\S+\s+(NO)?CHECK\s+CONSTRAINT\b",
-            @"^\s*ALTER\s+TABLE\s+\S+\s+ALTER\s+COLUMN\b",
         }.Select(m => new Regex(m, RegexOptions.IgnoreCase | RegexOptions.Singleline)).ToArray();
 
         static readonly Regel[] Regeln =
@@ -75,6 +74,8 @@ namespace SqlServer
             // SQL Server types in table definitions; text columns compare case-insensitively as on SQL Server
             new Regel(Tabellendefinition, @"\bn?varchar\s*\(\s*max\s*\)", "ntext"),
             new Regel(Tabellendefinition, @"\bvarbinary\s*\(\s*max\s*\)", "image"),
+            // SQL Server refuses a text longer than the column ("String or binary data would be truncated")
+            new Regel(Tabellendefinition, @"(\[[^\]]+\]|(?<![\w\]])\w+)\s+(n?varchar|n?char|varbinary|binary)\s*\(\s*(\d+)\s*\)", "$1 $2($3) CHECK (length($1) <= $3)"),
             new Regel(Tabellendefinition, @"(?<=[\]\w""]\s+)(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$1$2 COLLATE NOCASE"),
             // index names belong to their table on SQL Server, to the whole database on SQLite
             new Regel(null, @"^\s*CREATE\s+(UNIQUE\s+)?INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?", "CREATE $1INDEX [$3_$2] ON [$3]"),

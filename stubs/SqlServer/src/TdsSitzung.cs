@@ -35,6 +35,7 @@ namespace SqlServer
         static readonly Regex Restore = new Regex(@"^\s*RESTORE\s+DATABASE\s+(\S+)\s+FROM\s+DISK\s*=\s*([^\s,]+)", Ri);
         static readonly Regex SetOptionen = new Regex(@"\s+(?=SET\s+(FMTONLY|NO_BROWSETABLE)\b)", Ri);
         static readonly Regex Insert = new Regex(@"^\s*INSERT\s+INTO\s+(\[[^\]]+\]|[^\s(]+)\s*\(([^)]*)\)", Ri);
+        static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+(\S+)\s+ALTER\s+COLUMN\s+(\[[^\]]+\]|\w+)\s+(.*)$", Ri);
         static readonly Regex AlterTable = new Regex(@"^\s*ALTER\s+TABLE\b", Ri);
         static readonly Regex Dml = new Regex(@"^\s*(INSERT|UPDATE|DELETE|REPLACE)\b", Ri);
         static readonly Regex Abfrage = new Regex(@"^\s*(SELECT|WITH|PRAGMA|VALUES)\b", Ri);
@@ -52,6 +53,7 @@ namespace SqlServer
             F(@"^(Database '.*' already exists.*)", 1801, "$1"),
             F(@"^(Database '.*' does not exist.*)", 911, "$1"),
             F(@"database (?:table )?is locked", 1222, "Lock request time out period exceeded (another connection holds a write transaction on this database)."),
+            F(@"CHECK constraint failed: length\(", 8152, "String or binary data would be truncated."),
             F(@"CHECK constraint failed: typeof\((.*)\) <> 'text'", 245, "Conversion failed when converting a character string to the data type of column $1."),
         };
 
@@ -330,6 +332,8 @@ namespace SqlServer
         {
             bool dml = Dml.IsMatch(sql), abfrage = Abfrage.IsMatch(sql);
             if (fmtOnly && !abfrage) { a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
+            Match aendern = AlterColumn.Match(sql);
+            if (aendern.Success) { SpalteAendern(aendern.Groups[1].Value.Trim('[', ']'), aendern.Groups[2].Value.Trim('[', ']'), aendern.Groups[3].Value); a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
             if (AlterTable.IsMatch(sql)) { OhneSichten(sql); a.DoneToken(done, TdsAntwort.DoneMore, 0, 0); return; }
             Match einfuegen = Insert.Match(sql);
             if (einfuegen.Success)
@@ -387,6 +391,42 @@ namespace SqlServer
             foreach (string[] v in sichten) Sql("DROP VIEW [" + v[0] + "]");
             try { Sql(sql); }
             finally { foreach (string[] v in sichten) Sql(v[1]); }
+        }
+
+        /// <summary>
+        /// ALTER TABLE t ALTER COLUMN c type: SQLite has no such statement, so the column's definition
+        /// is changed in the stored CREATE TABLE text (the rows keep their values, as declared types
+        /// don't change how SQLite stores them).
+        /// </summary>
+        void SpalteAendern(string tabelle, string name, string definition)
+        {
+            string sql;
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @t COLLATE NOCASE";
+                cmd.Parameters.Add(new SqliteParameter("@t", tabelle));
+                sql = cmd.ExecuteScalar() as string;
+            }
+            if (sql == null) throw new InvalidOperationException("no such table: " + tabelle);
+            int auf = sql.IndexOf('('), zu = sql.LastIndexOf(')');
+            List<string> teile = SqlUmschreiber.TopLevelTeilen(sql.Substring(auf + 1, zu - auf - 1), ',');
+            string n = Regex.Escape(name);
+            int i = teile.FindIndex(t => Regex.IsMatch(t, @"^\s*(\[" + n + @"\]|""" + n + @"""|" + n + @")\s", RegexOptions.IgnoreCase));
+            if (i < 0) throw new InvalidOperationException("no such column: " + name);
+            Match standard = Regex.Match(teile[i], @"\bDEFAULT\s+(\([^)]*\)+|'[^']*'|\S+)", RegexOptions.IgnoreCase);
+            teile[i] = "[" + name + "] " + definition + (standard.Success ? " " + standard.Value : "");
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "PRAGMA schema_version";
+                long version = Convert.ToInt64(cmd.ExecuteScalar());
+                Sql("PRAGMA writable_schema = ON");
+                cmd.CommandText = "UPDATE sqlite_master SET sql = @s WHERE type = 'table' AND name = @t COLLATE NOCASE";
+                cmd.Parameters.Add(new SqliteParameter("@s", sql.Substring(0, auf + 1) + string.Join(", ", teile) + sql.Substring(zu)));
+                cmd.Parameters.Add(new SqliteParameter("@t", tabelle));
+                cmd.ExecuteNonQuery();
+                Sql("PRAGMA schema_version = " + (version + 1));
+                Sql("PRAGMA writable_schema = OFF");
+            }
         }
 
         /// <summary>The identity column of a table (an INTEGER PRIMARY KEY AUTOINCREMENT), or null.</summary>
