@@ -121,6 +121,29 @@ namespace SqlServer
             return sql;
         }
 
+        /// <summary>
+        /// SQL Server wants a name for every derived table ("FROM (SELECT ...) AS x"); SQLite doesn't.
+        /// Returns SQL Server's complaint for a derived table without one, else null.
+        /// </summary>
+        public static string DerivedTableOhneName(string sql)
+        {
+            foreach (Match m in Regex.Matches(sql, @"\b(FROM|JOIN)\s*\(\s*SELECT\b", RegexOptions.IgnoreCase))
+            {
+                int tiefe = 0, i = sql.IndexOf('(', m.Index);
+                for (; i < sql.Length; i++)
+                {
+                    if (sql[i] == '(') tiefe++;
+                    if (sql[i] == ')' && --tiefe == 0) break;
+                }
+                Match danach = Regex.Match(sql.Substring(Math.Min(i + 1, sql.Length)), @"^\s*(\w+|\S|$)");
+                string wort = danach.Groups[1].Value;
+                if (wort.Length == 0 || wort == ")" || wort == ";") return "Incorrect syntax near ')'.";
+                if (Regex.IsMatch(wort, @"^(WHERE|ORDER|GROUP|HAVING|UNION|EXCEPT|INTERSECT|INNER|LEFT|RIGHT|FULL|CROSS|JOIN|ON)$", RegexOptions.IgnoreCase))
+                    return "Incorrect syntax near the keyword '" + wort.ToUpperInvariant() + "'.";
+            }
+            return null;
+        }
+
         /// <summary>Drops the parentheses around each select of the statement's outermost level.</summary>
         static string OhneKlammern(string sql)
         {

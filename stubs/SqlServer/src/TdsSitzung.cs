@@ -49,6 +49,8 @@ namespace SqlServer
             F(@"UNIQUE constraint failed: (.*)", 2627, "Violation of PRIMARY KEY constraint. Cannot insert duplicate key ($1)."),
             F(@"NOT NULL constraint failed: (\S+)", 515, "Cannot insert the value NULL into column '$1'; column does not allow nulls."),
             F(@"(near .*: syntax error)", 102, "Incorrect syntax: $1."),
+            F(@"^(Incorrect syntax near the keyword .*)", 156, "$1"),
+            F(@"^(Incorrect syntax near .*)", 102, "$1"),
             F(@"^(Cannot insert explicit value for identity column.*)", 544, "$1"),
             F(@"^(Database '.*' already exists.*)", 1801, "$1"),
             F(@"^(Database '.*' does not exist.*)", 911, "$1"),
@@ -312,6 +314,8 @@ namespace SqlServer
             }
             else if (!SqlUmschreiber.IstIgnoriert(sql))
             {
+                string fehler = SqlUmschreiber.DerivedTableOhneName(sql);
+                if (fehler != null) throw new InvalidOperationException(fehler);
                 foreach (string teil in SqlUmschreiber.TopLevelTeilen(SqlUmschreiber.Umschreiben(sql), ';'))
                     SqliteAusfuehren(teil.Trim(), parameter, a, done);
                 return;
