@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using PribeRel;
 using PribeRel.Datenbankmanagement;
+using PribeRel.StatistikAustria;
 using RalvaFen;
 using Xunit;
 
@@ -80,6 +81,31 @@ namespace Tests.PribeRel
             finanzamt.LoadFromDB(null, where);
             Assert.Equal("Marxergasse 4", finanzamt.Strasse);
             Assert.Equal("1030", finanzamt.Plz);
+        }
+    
+        [Fact]
+        public void StatistikAustria_balance_list_layout_read_with_the_codes_that_have_accounts()
+        {
+            string cs = SqlServerStandIn.ConnectionString("PribeRel_StatAustria");
+            using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, cs))
+            {
+                conn.Open();
+                new cStatAustriaKontenzuweisung(cs, cConnection.enProvider.SQLServer).DatenbanktabelleErstellen(conn);
+            }
+            cStatAustriaKontenzuweisung zuweisung = new cStatAustriaKontenzuweisung(cs, cConnection.enProvider.SQLServer);
+            zuweisung.Kontonr = 12;
+            zuweisung.Gliederung = "EHBAU";
+            zuweisung.Mandant = 1;
+            zuweisung.SaveToDB(null);
+
+            var kennziffern = new cStatAustriaKennziffer().ErmittleKennziffernAusXML(cs, cConnection.enProvider.SQLServer, 1);
+
+            Assert.True(kennziffern.Find(k => k.Kennziffer == "EHBAU").KontenVorhanden);
+            Assert.Equal("Erträge", kennziffern.Find(k => k.Kennziffer == "EHBAU").Gruppe);
+            Assert.False(kennziffern.Find(k => k.Kennziffer == "ELAND").KontenVorhanden);
+            Assert.False(new cStatAustriaKennziffer().ErmittleKennziffernAusXML(cs, cConnection.enProvider.SQLServer, 2).Find(k => k.Kennziffer == "EHBAU").KontenVorhanden);
+            Assert.True(kennziffern.Find(k => k.Kennziffer == "UMSATZ").IsSumme);
+            Assert.Equal("Passiva", kennziffern.Find(k => k.Kennziffer == "EKPAI").Gruppe);
         }
     }
 }
