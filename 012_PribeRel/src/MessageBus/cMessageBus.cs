@@ -35,15 +35,6 @@ namespace PribeRel.MessageBus
             }
         }
 
-        public void Unsubscribe<T>(Action<T> handler)
-        {
-            lock (sync)
-            {
-                if (subscribers.TryGetValue(typeof(T), out List<Delegate> list))
-                    list.Remove(handler);
-            }
-        }
-
         public void PostEvent<T>(T message)
         {
             List<Delegate> handlers;
