@@ -234,7 +234,7 @@ namespace PribeRel.Steuererklaerungen
                         if (provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", mandantNr));
-                            cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", cHelper.VarToInt(Steuererklaerungen.cDateFunctions.WirtschaftsjahrNrZuDatumSQLServer(bis, mandantNr, conn))));
+                            cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", cHelper.VarToInt(cDateFunctions.WirtschaftsjahrNrZuDatumSQLServer(bis, mandantNr, conn))));
                         }
                         DbDataReader reader = cmd.ExecuteReader();
                         while (reader.Read())
