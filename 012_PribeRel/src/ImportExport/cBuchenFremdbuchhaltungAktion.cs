@@ -787,7 +787,7 @@ namespace PribeRel.ImportExport
 			// For reverse charge under section 19(1a) the amounts on debit bookings are made
 			// positive, e.g. an input tax of -20.00 becomes 20.00; credit bookings keep their
 			// sign.
-			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_19_Abs_1a_UStG || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_19_Abs_1a_UStG)
+			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_Bauleistungen || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_Bauleistungen)
 			{
 				if (!cHelper.VarToBool(row["Habenbuchung"]) && pl.InputTaxAmount < 0)
 					pl.InputTaxAmount = Math.Abs(pl.InputTaxAmount);
@@ -1225,17 +1225,17 @@ namespace PribeRel.ImportExport
 		{
 			if (cHelper.VarToBool(row["SollEigenverbrauch"]) || cHelper.VarToBool(row["HabenEigenverbrauch"]))
 				return "18";
-			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre && cHelper.VarToInt(row["SollUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Grundstuecksumsaetze)
+			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz && cHelper.VarToInt(row["SollUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Grundstuecksumsaetze)
 				return "26";
-			if (cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre && cHelper.VarToInt(row["HabenUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Grundstuecksumsaetze)
+			if (cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz && cHelper.VarToInt(row["HabenUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Grundstuecksumsaetze)
 				return "26";
-			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre)
+			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz)
 				return "05";
 
 			if (cHelper.VarToInt(row["SollUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Vereinigtes_Königreich_Immobilien || cHelper.VarToInt(row["HabenUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Vereinigtes_Königreich_Immobilien)
 				return "14";
 
-			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_19_Abs_1a_UStG || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_19_Abs_1a_UStG)
+			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_Bauleistungen || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_Bauleistungen)
 			{
 				int nichtabziehbar = 0;
 
@@ -1357,7 +1357,7 @@ namespace PribeRel.ImportExport
 			postingheader.UnpaidItemNumber = cHelper.VarToString(row["OPNummer"]);
 
 
-			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUMSATZSTEUERTYP.UMSTEUER_TYP_Steuerschuldumkehr_UStG_13b_EU_Aufbewahr_Dokum_übers_EU_Geschäfte_4_Jahre ||
+			if (cHelper.VarToInt(row["SollUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz || cHelper.VarToInt(row["HabenUSt_Typ"]) == (int)EnumUST_TYP.UST_TYP_EG_Steuersatz ||
 				cHelper.VarToInt(row["SollUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Vereinigtes_Königreich_Immobilien || cHelper.VarToInt(row["HabenUStKZ"]) == (int)EnumUMSATZSTEUERKENNZIFFER.KENNZIFFER_Vereinigtes_Königreich_Immobilien)
 				postingheader.ReverseCharge = true;
 
