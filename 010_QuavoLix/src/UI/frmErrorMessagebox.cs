@@ -18,8 +18,8 @@ namespace QuavoLix.UI
             Text = "Fehler";
             ClientSize = new Size(520, 300);
             StartPosition = FormStartPosition.CenterParent;
-            lblFehlermeldung.SetBounds(12, 12, 496, 40);
-            txtDetails.SetBounds(12, 58, 496, 196);
+            lblFehlermeldung.SetBounds(12, 12, 496, 60);
+            txtDetails.SetBounds(12, 78, 496, 176);
             txtDetails.Multiline = true;
             txtDetails.ReadOnly = true;
             txtDetails.ScrollBars = ScrollBars.Both;
@@ -27,7 +27,7 @@ namespace QuavoLix.UI
             cmdOK.Text = "OK";
             cmdOK.DialogResult = DialogResult.OK;
             AcceptButton = cmdOK;
-            Controls.AddRange(new Control[] { lblFehlermeldung, txtDetails, cmdOK });
+            Controls.AddRange(new Control[] { cmdOK, lblFehlermeldung, txtDetails });
         }
 
         /// <summary>

@@ -131,18 +131,24 @@ namespace DevExpress.XtraEditors
                 ShowPopup();
         }
 
-        protected override void OnKeyDown(KeyEventArgs e)
+        /// <summary>While the popup is open, Up/Down move in its rows, Enter takes the row, Escape cancels.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            base.OnKeyDown(e);
-            if (e.Handled || !IsPopupOpen)
-                return;
+            if (IsPopupOpen && PopupTaste(keyData))
+                return true;
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        internal bool PopupTaste(Keys keyData)
+        {
             GridView view = Properties.PopupView;
-            switch (e.KeyCode)
+            switch (keyData)
             {
-                case Keys.Return: ClosePopup(); e.Handled = true; break;
-                case Keys.Escape: CancelPopup(); e.Handled = true; break;
-                case Keys.Down: view.MoveNext(); e.Handled = true; break;
-                case Keys.Up: view.MovePrev(); e.Handled = true; break;
+                case Keys.Return: ClosePopup(); return true;
+                case Keys.Escape: CancelPopup(); return true;
+                case Keys.Down: view.MoveNext(); return true;
+                case Keys.Up: view.MovePrev(); return true;
+                default: return false;
             }
         }
 
@@ -182,8 +188,11 @@ namespace DevExpress.XtraEditors.Popup
     /// <summary>The borderless window below a GridLookUpEdit that holds the grid of rows.</summary>
     public class PopupGridLookUpEditForm : Form
     {
+        private readonly GridLookUpEdit owner;
+
         public PopupGridLookUpEditForm(GridLookUpEdit owner)
         {
+            this.owner = owner;
             FormBorderStyle = FormBorderStyle.SizableToolWindow;
             ControlBox = false;
             ShowInTaskbar = false;
@@ -193,6 +202,13 @@ namespace DevExpress.XtraEditors.Popup
         }
 
         public GridControl Grid { get; }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (owner.PopupTaste(keyData))
+                return true;
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
 
         protected override bool ShowWithoutActivation
         {
