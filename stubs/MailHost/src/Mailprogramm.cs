@@ -53,6 +53,8 @@ namespace MailHost
                     nachricht.Attachments.Add(attachment);
                 }
                 if (anzeigen) nachricht.Headers.Add("X-Unsent", "1");
+                // The file keeps the blind copies too, which the pickup folder would leave out.
+                if (nachricht.Bcc.Count > 0) nachricht.Headers.Add("Bcc", nachricht.Bcc.ToString());
 
                 Directory.CreateDirectory(ordner);
                 var client = new SmtpClient();
