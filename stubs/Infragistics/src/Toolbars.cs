@@ -546,7 +546,7 @@ namespace Infragistics.Win.UltraWinToolbars
             {
                 var combo = (ComboBoxTool)tool;
                 var box = new ToolStripComboBox { DropDownStyle = combo.DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown };
-                box.Items.AddRange(combo.ValueList.ValueListItems.ToArray());
+                box.DropDown += (s, e) => Einträge_übernehmen(combo, box);
                 box.SelectedIndexChanged += (s, e) => { if (box.SelectedIndex != combo.SelectedIndex) { combo.SelectedIndex = box.SelectedIndex; tool.Klick(); } };
                 item = box;
             }
@@ -602,12 +602,25 @@ namespace Infragistics.Win.UltraWinToolbars
             item.ToolTipText = props.ToolTipText + (ShowShortcutsInToolTips && props.Shortcut != Shortcut.None ? " (" + props.Shortcut + ")" : "");
             item.Visible = props.Visible && !(tool is ControlContainerTool && tool.Control == null);
             if (item is ToolStripTextBox) item.Text = tool.State.Text;
-            else if (item is ToolStripComboBox) ((ToolStripComboBox)item).SelectedIndex = ((ComboBoxTool)tool).SelectedIndex;
+            else if (item is ToolStripComboBox)
+            {
+                Einträge_übernehmen((ComboBoxTool)tool, (ToolStripComboBox)item);
+                ((ToolStripComboBox)item).SelectedIndex = ((ComboBoxTool)tool).SelectedIndex;
+                if (((ComboBoxTool)tool).SelectedIndex < 0) item.Text = tool.State.Text;
+            }
             else if (!(item is ToolStripControlHost)) item.Text = props.Caption;
             if (item is ToolStripButton) ((ToolStripButton)item).Checked = tool.State.Checked;
             if (item is ToolStripMenuItem) { ((ToolStripMenuItem)item).Checked = tool.State.Checked; ((ToolStripMenuItem)item).ShortcutKeys = (Keys)props.Shortcut; }
             item.DisplayStyle = props.DisplayStyle == ToolDisplayStyle.ImageOnlyOnToolbars ? ToolStripItemDisplayStyle.Image
                 : props.DisplayStyle == ToolDisplayStyle.TextOnlyAlways ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.ImageAndText;
+        }
+
+        /// <summary>Gives the shown combo the items of the tool's value list.</summary>
+        private static void Einträge_übernehmen(ComboBoxTool combo, ToolStripComboBox box)
+        {
+            if (box.Items.Cast<object>().SequenceEqual(combo.ValueList.ValueListItems)) return;
+            box.Items.Clear();
+            box.Items.AddRange(combo.ValueList.ValueListItems.ToArray());
         }
 
         /// <summary>The context menu of a dock area: one entry per toolbar to show or hide it, and the lock entry.</summary>
