@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -66,8 +67,8 @@ namespace PribeRel
         public int Nr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex=0, SortOrder= cGridDisplayColumn.enSortOrder.Aufsteigend)]
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Aufsteigend)]
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2, SortIndex=0, SortOrder= cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
@@ -110,7 +111,7 @@ namespace PribeRel
         /// Only the SQL Server table has a Mandant column, and TableView filters on it only for
         /// that provider.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Int)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         #endregion
 
@@ -138,7 +139,7 @@ namespace PribeRel
         {
             if (version == 2019)
             {
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     if (cHelper.ColumnExist("Banken", "FaelligkeitVorschlag_Reihung", conn, trans))
                     {
@@ -321,7 +322,7 @@ namespace PribeRel
 
                 string SQL = String.Empty;
                 // Access has no Mandant column; SQL Server requires one, with NOT NULL.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE TABLE [Banken] (" +
                             "[Nr] Long," +
@@ -368,7 +369,7 @@ namespace PribeRel
 
                 // On Access the primary key comes from this index with WITH PRIMARY, because the
                 // Nr column above has none.
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE UNIQUE INDEX PrimaryKey ON Banken(Nr) WITH PRIMARY";
                 }
@@ -381,7 +382,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.OLEDB)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     SQL = "CREATE TABLE [Banken_Konditionen] (" +
                                 "[Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY," +
@@ -427,7 +428,7 @@ namespace PribeRel
             // The tenant filter is added only for SQL Server; a given where must already start
             // with WHERE, since it is extended with AND. For Mandant 3 the result is " WHERE
             // Banken.Mandant=3".
-            if (Provider == cConnection.enProvider.SQLClient)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -443,7 +444,7 @@ namespace PribeRel
 
         public override async Task<DataTable> TableViewAsync(string where, string orderby, List<cParameter> parameter = null)
         {
-            if (Provider == cConnection.enProvider.SQLClient)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {

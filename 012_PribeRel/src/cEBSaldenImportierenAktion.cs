@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,7 +8,7 @@ using System.IO;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using RalvaFen;
 using PribeRel;
 using PribeRel.Buchen;
@@ -234,7 +235,7 @@ namespace PribeRel
             parameters.Add("Kontonummer", kontonummer);
             // With the Jet provider the data is shared per client and must be filtered by it;
             // other providers work without the client filter.
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 parameters.Add("Mandant", Mandant.Nr);
             }
@@ -278,7 +279,7 @@ namespace PribeRel
                     gd.Connectionstring = Connectionstring;
                     gd.Mandant = Mandant.Nr;
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         gd.Wirtschaftsjahr = Wirtschaftsjahr;
                     }
@@ -293,14 +294,14 @@ namespace PribeRel
                     #region Andere Daten lesen
                     string szeinstellungensql = "SELECT Nettomethode FROM Einstellungen";
 
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         szeinstellungensql += " WHERE Mandant=@Mandant AND Wirtschaftsjahr=@Wirtschaftsjahr";
                     }
 
                     using (cCommand command = new cCommand(szeinstellungensql, gd.Conn))
                     {
-                        if (Provider == cConnection.enProvider.Jet)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             command.Parameters.Add(new cParameter("@Mandant", Mandant.Nr));
                             command.Parameters.Add(new cParameter("@Wirtschaftsjahr", Wirtschaftsjahr));

@@ -30,9 +30,9 @@ namespace PribeRel
         /// <summary>
         /// Written only for SQL Server, matching the columns present only in the SQL Server table.
         /// </summary>
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         public cJAB_Bilanzdaten(string connectionstring, cConnection.enProvider provider)
         {
@@ -60,7 +60,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(RalvaFen.cConnection conn)
         {
             string strSQL = string.Empty;
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // The Access table gets no primary key here; the 2009 upgrade adds it over Nr.
                 strSQL = "CREATE TABLE [JAB_Bilanzdaten] ([Nr] Long, [UGBText] VarChar(50), [Wert] Double, [Vorjahreswert] Double, [EBilanz] Bit NOT NULL)";

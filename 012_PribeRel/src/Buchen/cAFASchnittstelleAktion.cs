@@ -1,13 +1,10 @@
+using QuavoLix;
 using System;
 using System.Data;
 using System.IO;
 using System.Collections.Specialized;
 
 using RalvaFen;
-using PribeRel.Konstanten;
-using PribeRel.Buchen.Abstimmung;
-using PribeRel.Buchen.Steuer.Umsatzsteuer;
-using PribeRel.Buchen.Steuer.Umsatzsteuer.Aktionen;
 using PribeRel.KoRe;
 
 namespace PribeRel.Buchen
@@ -121,7 +118,7 @@ namespace PribeRel.Buchen
                 throw new Exception("Das Anlagegut in der AfA konnte nicht gelöscht werden da die angegebene AfA Datei nicht gefunden werden konnte!");
             }
 
-            using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB_Jet4, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
             {
                 conn.Open();
 
@@ -152,7 +149,7 @@ namespace PribeRel.Buchen
         /// </summary>
         public void Anlegen()
         {
-            using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB_Jet4, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
+            using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(this.AfADatenbank)))
             {
                 conn.Open();
 

@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Data.Common;
@@ -283,7 +284,7 @@ namespace PribeRel.Buchen
 
             // With MS Access the maximum is taken over the whole table. With SQL Server it is
             // limited to the current Mandant and Wirtschaftsjahr.
-            if (this.Provider == cConnection.enProvider.MSAccess)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT MAX(Buchungsnummer) FROM Buchungen";
             }
@@ -308,7 +309,7 @@ namespace PribeRel.Buchen
                 // builder can generate the INSERT used by da.Update.
                 using (cCommand cmd = new cCommand("SELECT * FROM Buchungen WHERE Nr=@Nr", conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", -1, cParameter.enDataType.LONG));
+                    cmd.Parameters.Add(new cParameter("@Nr", -1, cParameter.enDataType.Number));
 
                     using (cDataAdapter da = new cDataAdapter(cmd))
                     {
@@ -548,7 +549,7 @@ namespace PribeRel.Buchen
             {
                 if (System.IO.File.Exists(AfaDatenbank))
                 {
-                    using (cConnection conn = new cConnection(cConnection.enProvider.MSAccess, cHelper.BuildConnectionStringWithoutPassword(AfaDatenbank)))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.BuildConnectionStringWithoutPassword(AfaDatenbank)))
                     {
                         conn.Open();
 
@@ -592,7 +593,7 @@ namespace PribeRel.Buchen
             // builder.
             using (cCommand cmd = new cCommand("SELECT * FROM WEB WHERE WEBGuid=@WEBGuid", conn, trans))
             {
-                cmd.Parameters.Add(new cParameter("@WEBGuid", Guid.Empty.ToString(), cParameter.enDataType.CHAR, 100));
+                cmd.Parameters.Add(new cParameter("@WEBGuid", Guid.Empty.ToString(), cParameter.enDataType.Text, 100));
 
                 using (cDataAdapter da = new cDataAdapter(cmd))
                 {
@@ -718,7 +719,7 @@ namespace PribeRel.Buchen
             String feld2 = feld + "_2";
             String sql = string.Empty;
 
-            if (conn.Provider == cConnection.enProvider.MSAccess)
+            if (conn.Provider == cConnection.enProvider.Access)
             {
                 // MS Access keeps the balances in Konten, while SQL Server keeps them per year in
                 // Kontensalden.
@@ -756,7 +757,7 @@ namespace PribeRel.Buchen
 
             var sql = string.Empty;
 
-            if (conn.Provider == cConnection.enProvider.MSAccess)
+            if (conn.Provider == cConnection.enProvider.Access)
             {
                 sql = "SELECT Anfangshaben, Haben, Anfangssoll, Soll, Stapelbuchung_Haben, Stapelbuchung_Soll FROM Konten WHERE Nr=@Nr";
             }

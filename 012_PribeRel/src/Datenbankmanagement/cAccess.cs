@@ -1,4 +1,4 @@
-using QuavoLix.Datenbankmanagement.DatabaseManagementMsSqlServerLocal;
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Data.Common;

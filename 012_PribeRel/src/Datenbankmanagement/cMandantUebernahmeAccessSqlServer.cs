@@ -4,10 +4,8 @@ using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
 
-using RALBETOAccountingExport;
 using QuavoLix;
 using RalvaFen;
-using SMSCFiBu;
 
 namespace PribeRel.Datenbankmanagement
 {
@@ -45,7 +43,6 @@ namespace PribeRel.Datenbankmanagement
         private DataTable tblAnzahlungsarten;
         private DataTable tblLieferanten;
 
-        private string _dokumentenpfadGUIDAccess;
 
         /// <summary>
         /// Connectionstring an die Access Mandantendatenbank
@@ -644,7 +641,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                mandant = new cMandant(AccessMandantdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                mandant = new cMandant(AccessMandantdatenbankConnectionstring, cConnection.enProvider.Access);
 
                 System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                 fieldList.Add("Nr", Mandant);
@@ -653,7 +650,7 @@ namespace PribeRel.Datenbankmanagement
                 mandant.LoadFromDB(null, fieldList);
 
                 // Mandanten mit gleichem Matchcode prüfen
-                using (cConnection conn = new cConnection(cConnection.enProvider.MSSQLServer, SQLServerConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                 {
                     conn.Open();
 
@@ -678,7 +675,7 @@ namespace PribeRel.Datenbankmanagement
 
                 mandant.Dokumentenstorage = (Int32?)Dokumentstorage;
                 mandant.DokumentenpfadGUID = Dokumentenverzeichnis;
-                mandant.Provider = cConnection.enProvider.MSSQLServer;
+                mandant.Provider = cConnection.enProvider.SQLServer;
                 mandant.ConnectionString = SQLServerConnectionstring;
                 // Clearing Geladen makes the next SaveToDB treat the object as new and insert it
                 // into SQL Server, instead of updating a row with its Access number.
@@ -689,7 +686,7 @@ namespace PribeRel.Datenbankmanagement
                 {
                     Int32 nrfinanzamt = 0;
 
-                    using (cConnection conn = new cConnection(cConnection.enProvider.MSSQLServer, SQLServerConnectionstring))
+                    using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, SQLServerConnectionstring))
                     {
                         conn.Open();
                         
@@ -710,7 +707,7 @@ namespace PribeRel.Datenbankmanagement
                     {
                         cFinanzamt fiaementry = (cFinanzamt)mandant.FinanzamtObjekt.Clone();
                         fiaementry.Geladen = false;
-                        fiaementry.Provider = cConnection.enProvider.MSSQLServer;
+                        fiaementry.Provider = cConnection.enProvider.SQLServer;
                         fiaementry.ConnectionString = SQLServerConnectionstring;
 
                         fiaementry.SaveToDB(null, null, null);
@@ -747,7 +744,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 tblLaender = new DataTable();
 
-                using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
 
@@ -764,7 +761,7 @@ namespace PribeRel.Datenbankmanagement
 
                 foreach (DataRow row in tblLaender.Rows)
                 {
-                    cLand laenderentry = new cLand(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.OLEDB);
+                    cLand laenderentry = new cLand(AccessProgrammdatenbankConnectionstring, cConnection.enProvider.Access);
 
                     System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                     fieldList.Add("Nr", cHelper.VarToInt(row["Nr"]));
@@ -774,7 +771,7 @@ namespace PribeRel.Datenbankmanagement
                     // loaded Access record into an insert on SQL Server; the new Nr is read back
                     // after SaveToDB.
                     laenderentry.Geladen = false;
-                    laenderentry.Provider = cConnection.enProvider.MSSQLServer;
+                    laenderentry.Provider = cConnection.enProvider.SQLServer;
                     laenderentry.ConnectionString = SQLServerConnectionstring;
                     laenderentry.Geaendert_von = this.Systembenutzerbezeichnung;
                     laenderentry.Geaendert_am = cHelper.NowOLEDBCompliant();
@@ -804,7 +801,7 @@ namespace PribeRel.Datenbankmanagement
             {
                 DataTable tblEinstellungen = new DataTable();
 
-                using (cConnection conn = new cConnection(cConnection.enProvider.OLEDB, AccessProgrammdatenbankConnectionstring))
+                using (cConnection conn = new cConnection(cConnection.enProvider.Access, AccessProgrammdatenbankConnectionstring))
                 {
                     conn.Open();
 
@@ -824,7 +821,7 @@ namespace PribeRel.Datenbankmanagement
 
                 cWirtschaftsjahr wirtschaftsjahrentry;
 
-                wirtschaftsjahrentry = new cWirtschaftsjahr(this.SQLServerConnectionstring, cConnection.enProvider.MSSQLServer);
+                wirtschaftsjahrentry = new cWirtschaftsjahr(this.SQLServerConnectionstring, cConnection.enProvider.SQLServer);
 
                 wirtschaftsjahrentry.Von = cHelper.VarToDate(rowEinstellungen["Von"]);
                 wirtschaftsjahrentry.Bis = cHelper.VarToDate(rowEinstellungen["Bis"]);
@@ -853,7 +850,7 @@ namespace PribeRel.Datenbankmanagement
         {
             try
             {
-                QuavoLix.cSystembenutzer systembenutzer = new QuavoLix.cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.MSSQLServer);
+                cSystembenutzer systembenutzer = new cSystembenutzer(this.SQLServerConnectionstring, RalvaFen.cConnection.enProvider.SQLServer);
 
                 System.Collections.Specialized.ListDictionary fieldList = new System.Collections.Specialized.ListDictionary();
                 fieldList.Add("Bezeichnung", Systembenutzerbezeichnung);
@@ -869,7 +866,7 @@ namespace PribeRel.Datenbankmanagement
 
                 // Adds one client entry with Bearbeiten set, then saves the user together with its
                 // client list.
-                QuavoLix.cSystembenutzer_Mandanten newMandantLesen = new QuavoLix.cSystembenutzer_Mandanten();
+                cSystembenutzer_Mandanten newMandantLesen = new cSystembenutzer_Mandanten();
                 newMandantLesen.Bearbeiten = true;
                 newMandantLesen.Mandant = this._mandantNrSQLServer;
                 systembenutzer.Systembenutzer_Mandanten.Add(newMandantLesen);

@@ -1,15 +1,13 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.IO;
-using PribeRel.Konstanten;
 using RalvaFen;
 using PribeRel.AFA;
-using JALROZAAccountingDLL;
 using System.Globalization;
-using PribeRel.Common;
 using System.Data.Common;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -31,8 +32,8 @@ namespace PribeRel.KoRe
 
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
-        [DisplayInGrid(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]
+        [DisplayInDropdown(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "Nummer", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string Nummer { get; set; }
 
         [IsFeld(true)]
@@ -49,7 +50,7 @@ namespace PribeRel.KoRe
         public int? GKZ { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
+        [DisplayInGrid(Columnname = "Saldo_beibehalten", ColumnCaption = "Saldo am Jahresende beibehalten", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Saldo_beibehalten { get; set; }
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace PribeRel.KoRe
         public string Anmerkung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DATE)]
+        [DisplayInGrid(ColumnCaption = "geändert am", Columnname = "geaendert_am", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -77,15 +78,15 @@ namespace PribeRel.KoRe
         public string Geaendert_von { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
-        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.CHECKBOX)]
+        [DisplayInDropdown(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(ColumnCaption = "Inaktiv", Columnname = "Inaktiv", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Inaktiv { get; set; }
 
         /// <summary>
         /// This column exists only in the SQL Server table, matching the CREATE TABLE statements
         /// below.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.ONLY_SQLSERVER)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
         /// <summary>
         /// This is not a database field. It selects which fiscal year's balances are loaded and
@@ -99,7 +100,7 @@ namespace PribeRel.KoRe
         public static string QueryBebuchteKostentraeger(cConnection.enProvider provider)
         {
             StringBuilder sbQuery = new StringBuilder();
-            if (provider == cConnection.enProvider.ACCESS)
+            if (provider == cConnection.enProvider.Access)
             {
                 sbQuery.Append("SELECT Kosten_Buchungen.Nr, Kosten_Buchungen.Manuell, Kosten_Buchungen.BuchungNr, Kosten_Buchungen.SplitNr, Kosten_Buchungen.Stapel, Kosten_Buchungen.Belegkreis, Kosten_Buchungen.Belegnummer, ");
                 // Access needs the boolean literal False here, while the other branch uses 0. The
@@ -206,7 +207,7 @@ namespace PribeRel.KoRe
                     string strQuery = string.Empty;
                     // Access tables have no Mandant column, so there the number must be unique
                     // across the whole table. On SQL Server it only has to be unique per client.
-                    if (this.Provider == cConnection.enProvider.ACCESS)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         strQuery = "SELECT COUNT(Nr) FROM Kostentraeger WHERE Nummer=@Nummer";
                     }
@@ -218,7 +219,7 @@ namespace PribeRel.KoRe
                     using (cCommand cmd = new cCommand(strQuery, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Nummer", this.Nummer));
-                        if (this.Provider == cConnection.enProvider.SQLSERVER)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -258,7 +259,7 @@ namespace PribeRel.KoRe
 
             if (geladen)
             {
-                if (Provider == cConnection.enProvider.ACCESS)
+                if (Provider == cConnection.enProvider.Access)
                 {
 
                     using (cCommand cmd = new cCommand("SELECT Vorjahressoll, Vorjahreshaben, Soll, Haben, Stapelbuchung_Soll, Stapelbuchung_Haben FROM " + this.Tabellenname + " WHERE Nr=@Nr", conn))
@@ -321,7 +322,7 @@ namespace PribeRel.KoRe
         {
             string strCreate = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // The Access table holds the balance columns directly. The SQL Server table omits
                 // them and adds a required Mandant column instead.
@@ -342,7 +343,7 @@ namespace PribeRel.KoRe
         {
             // On SQL Server every list is restricted to the current client. A non-empty where must
             // already start with WHERE, because the client condition is appended with AND.
-            if (this.Provider == cConnection.enProvider.SQLSERVER)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -359,7 +360,7 @@ namespace PribeRel.KoRe
         {
             // This applies the same client restriction as TableView, so the synchronous and
             // asynchronous lists return the same rows.
-            if (this.Provider == cConnection.enProvider.SQLSERVER)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -380,7 +381,7 @@ namespace PribeRel.KoRe
         /// </summary>
         public void KostentraegerSaldenNeuBerechnen()
         {
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 this.kostentraegersaldenBerechnenAccess();
             }

@@ -1,5 +1,6 @@
 namespace PribeRel.StatistikAustria
 {
+    using QuavoLix;
     using System;
 
     using QuavoLix.Core;
@@ -132,7 +133,7 @@ namespace PribeRel.StatistikAustria
         /// <value>
         /// The Mandant.
         /// </value>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.AccessOnly)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -169,7 +170,7 @@ namespace PribeRel.StatistikAustria
         {
             // This runs only at the one schema step that brings in KZS: Access step 2043 or MSSQL
             // step 44. Other steps leave the table as it is.
-            if ((Provider == cConnection.enProvider.ACCESS && version == 2043) || (Provider == cConnection.enProvider.MSSQL && version == 44))
+            if ((Provider == cConnection.enProvider.Access && version == 2043) || (Provider == cConnection.enProvider.SQLServer && version == 44))
             {
                 // Neuer Eintrag in 2.0.44 / 2.0.2043;
 
@@ -181,7 +182,7 @@ namespace PribeRel.StatistikAustria
                     // ColumnExist guards the change, so running this step twice adds nothing and
                     // does not fail.
                     string strSQL = string.Empty;
-                    if (Provider == cConnection.enProvider.ACCESS)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         // Access wants ADD COLUMN and VarChar. MSSQL wants plain ADD and nvarchar,
                         // in the branch below.
@@ -208,7 +209,7 @@ namespace PribeRel.StatistikAustria
         {
             string strSQL = string.Empty;
 
-            if (Provider == cConnection.enProvider.ACCESS)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // Access has no Mandant column, and the new-table script has no KZS on either
                 // provider; KZS is added only by the upgrade step, so a newly made table stays
