@@ -196,8 +196,8 @@ namespace PribeRel
                 cSachkonto konsolidierungsimtkonto = new cSachkonto(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), cConnection.enProvider.Access);
                 konsolidierungsimtkonto.Kontonummer = this.Konsolidierungskonto;
                 konsolidierungsimtkonto.Bezeichnung = "Konsolidierung";
-                konsolidierungsimtkonto.Sachkontoart = (int)cSachkonto.enSachkontoart.Aktivkonto;
-                konsolidierungsimtkonto.Typ = (int)cSachkonto.enTyp.EinzelkontoMitSaldo;
+                konsolidierungsimtkonto.Sachkontoart = (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto;
+                konsolidierungsimtkonto.Typ = (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar;
                 konsolidierungsimtkonto.Geaendert_am = DateTime.Now;
                 konsolidierungsimtkonto.Geaendert_von = this.Systembenutzername;
                 konsolidierungsimtkonto.SaveToDB(null, null, null);
@@ -246,8 +246,8 @@ namespace PribeRel
                             // accounts are carried over.
                             using (cCommand command = new cCommand(@"SELECT Nr, Kontonummer FROM Konten WHERE Sachkontoart NOT IN (@Debitorenkonto, @Kreditorenkonto) ORDER BY Kontonummer", conn))
                             {
-                                command.Parameters.Add(new cParameter("@Debitorenkonto", (int)cSachkonto.enSachkontoart.Debitorenkonto));
-                                command.Parameters.Add(new cParameter("@Kreditorenkonto", (int)cSachkonto.enSachkontoart.Kreditorenkonto));
+                                command.Parameters.Add(new cParameter("@Debitorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto));
+                                command.Parameters.Add(new cParameter("@Kreditorenkonto", (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto));
                                 var reader = command.ExecuteReader();
                                 myTable.Load(reader);
                                 reader.Close();
@@ -294,7 +294,7 @@ namespace PribeRel
                // The consolidation database is taken from programmdatenbankKonsolidierungsmandant.
                // That field must already be set, either by creating the company or by looking up
                // an existing one, before this method runs.
-               SMSDatenbank konsolidierungDb = cHelper.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+               SMSDatenbank konsolidierungDb = SMSDatenbank.AktuelleDBVorbereiten(cHelper.BuildConnectionString(this.programmdatenbankKonsolidierungsmandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                
                using (cCommand command = new cCommand(@"SELECT Nr, Kontonummer, Bezeichnung FROM Konten ORDER BY Kontonummer", konsolidierungDb.Conn))
                {
@@ -321,7 +321,7 @@ namespace PribeRel
                List<SMSDatenbank> datenbanken = new List<SMSDatenbank>();
 
                // datenbank erstellen zum Abrufen der Salden im EBMandant
-               SMSDatenbank basismandantDatenbank = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+               SMSDatenbank basismandantDatenbank = SMSDatenbank.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(this.Basismandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                // The base company's balances are added in as well, even though it is not part of
                // ZuKonsolidierendeMandanten.
                datenbanken.Add(basismandantDatenbank);
@@ -329,7 +329,7 @@ namespace PribeRel
                // datenbanken erstellen zum Abrufen der Salden im zu konsolidierenden Mandanten
                foreach (cMandant mandant in this.ZuKonsolidierendeMandanten)
                {
-                   SMSDatenbank c = cHelper.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Access, null, null, true);
+                   SMSDatenbank c = SMSDatenbank.AktuelleDBVorbereiten(ermittleConnectionstringZuDatenbank(mandant), string.Empty, cConnection.enProvider.Access, null, null, true);
                    datenbanken.Add(c);
                }
 
@@ -586,7 +586,7 @@ namespace PribeRel
                     // Result and expense accounts use the profit-and-loss code class, and all
                     // other account types use the balance-sheet class. Both are looked up in the
                     // same Gliederungskennzahlen table by GKZNr.
-                    if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
+                    if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto)
                     {
                         cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);
@@ -644,7 +644,7 @@ namespace PribeRel
                 {
                     where = new ListDictionary();
                     where.Add("Nr", konto.GKZHaben.Value);
-                    if (konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Ergebnkonto || konto.Sachkontoart == (int)cSachkonto.enSachkontoart.Aufwandskonto)
+                    if (konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto || konto.Sachkontoart == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto)
                     {
                         cGliederungskennzahlGuV GKZ_GuV = new cGliederungskennzahlGuV(strConnBasis, cConnection.enProvider.Access);
                         GKZ_GuV.LoadFromDB(conn, where);

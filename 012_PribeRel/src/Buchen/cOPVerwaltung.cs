@@ -289,7 +289,7 @@ namespace PribeRel.Buchen
                             {
                                 var ausgleich = new cOPAusgleich();
                                 ausgleich.Verbuchen = true;
-                                ausgleich.OPAusgleichTyp = op.PersonenkontoSachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ? cOPAusgleich.enOPAusgleichTyp.posKreditorVerbucht : cOPAusgleich.enOPAusgleichTyp.posDebitorVerbucht;
+                                ausgleich.OPAusgleichTyp = op.PersonenkontoSachkontoart == SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorenkonto ? cOPAusgleich.enOPAusgleichTyp.Kreditoren : cOPAusgleich.enOPAusgleichTyp.Debitoren;
                                 ausgleich.Stapelbuchung = Buchung.Stapelbuchung;
                                 ausgleich.OPNr = cHelper.VarToInt(dr["Nr"]);
                                 ausgleich.OPNummer = cHelper.VarToString(dr["OPNummer"]);
@@ -851,7 +851,7 @@ namespace PribeRel.Buchen
             {
                 // A tax rate entry is recorded only when the counter account is a sales tax
                 // account, a no-tax account or a partly deductible input tax account.
-                if (buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Ohne_Steuer ||
+                if (buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar ||
                     buchungszeile.Habenkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer_teilabzugsfaehig)
                 {
                     ss = new cOffenerPostenSteuersatz();
@@ -862,7 +862,7 @@ namespace PribeRel.Buchen
             }
             else
             {
-                if (buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Ohne_Steuer ||
+                if (buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Umsatzsteuer || buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar ||
                     buchungszeile.Sollkonto_Typ == SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_Vorsteuer_teilabzugsfaehig)
                 {
                     ss = new cOffenerPostenSteuersatz();

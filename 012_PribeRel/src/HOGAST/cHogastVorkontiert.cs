@@ -186,7 +186,7 @@ namespace PribeRel.HOGAST
             {
                 // A single database connection serves the whole import, including all lookups and
                 // postings.
-                using (SMSDatenbank datenbank = cHelper.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
+                using (SMSDatenbank datenbank = SMSDatenbank.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
                 {
                     // Converts the configured internal account Nr into the account number string
                     // that appears in the file lines.
@@ -401,14 +401,14 @@ namespace PribeRel.HOGAST
                                     // already used the line's rate. If the counter account is an
                                     // expense/revenue account, only the stored rate is then reset
                                     // to 0.
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
@@ -609,14 +609,14 @@ namespace PribeRel.HOGAST
 
                                 if (umdrehen)
                                 {
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }

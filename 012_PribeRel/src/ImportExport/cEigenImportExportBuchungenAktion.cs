@@ -316,7 +316,7 @@ namespace PribeRel.ImportExport
             cBuchung buchung = null;
             List<cImportKostenbuchungPosition> kostenBuchungPositionen = null;
 
-            using (SMSDatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
+            using (SMSDatenbank db = SMSDatenbank.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
             {
                 try
                 {
@@ -555,7 +555,7 @@ namespace PribeRel.ImportExport
                 // booking, so nothing of it is posted.
                 foreach (cBuchungszeile bz in buchung.Buchungszeilen)
                 {
-                    if (bz.Validate(ref meldung, this.NegativenKassensaldoErlauben) != cBuchungszeile.enErrors.NoError)
+                    if (bz.Validate(ref meldung, this.NegativenKassensaldoErlauben) != cBuchungszeile.enBuchungszeileFehlermeldungen.OK)
                     {
                         this.fehlerAufgetreten = true;
                         this.anzahlFehler++;
