@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using QuavoLix;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel
 {
@@ -51,7 +51,7 @@ namespace PribeRel
         /// </summary>
         public string AufbauAbgleichen(cJahresabschluss_Aufbau aufbau)
         {
-            if (this.Provider == cConnection.enProvider.SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 throw new Exception("Diese Funktion ist nur im Access Betrieb möglich!");
             }
@@ -112,8 +112,8 @@ namespace PribeRel
                                 // go to the current database through conn.
                                 using (cCommand cmd2 = new cCommand("SELECT * FROM Gliederungskennzahlen WHERE GKZNr=@GKZNr AND GKZ_Auswertung_Typ=@AuswertungTyp", conn))
                                 {
-                                    cmd2.Parameters.Add(new cParameter("@GKZNr", cHelper.VarToInt(row["GKZNr"]), cParameter.enDataType.Integer));
-                                    cmd2.Parameters.Add(new cParameter("@AuswertungTyp", aufbau.Typ, cParameter.enDataType.Integer));
+                                    cmd2.Parameters.Add(new cParameter("@GKZNr", cHelper.VarToInt(row["GKZNr"]), cParameter.enDataType.Number));
+                                    cmd2.Parameters.Add(new cParameter("@AuswertungTyp", aufbau.Typ, cParameter.enDataType.Number));
                                     using (cDataAdapter da = new cDataAdapter(cmd2))
                                     {
                                         using (cCommandBuilder cb = new cCommandBuilder(da))

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -86,8 +87,8 @@ namespace PribeRel
         ]
         public Int32 Nr { get; set; }
         [IsFeld(true),
-        DisplayInDropdown(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.asc),
-        DisplayInGrid(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.asc)]
+        DisplayInDropdown(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending),
+        DisplayInGrid(Columnname = "Kontonummer", ColumnCaption = "Kontonummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public String Kontonummer { get; set; }
 
         [IsFeld(true),
@@ -234,11 +235,11 @@ namespace PribeRel
         public Int16 Einzug { get; set; }
 
         [IsFeld(true),
-        DisplayInGrid(Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.D, ColumnCaption = "geändert am", Visible = true, VisibleIndex = 15)]
+        DisplayInGrid(Columnname = "geaendert_am", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date, ColumnCaption = "geändert am", Visible = true, VisibleIndex = 15)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true),
-        DisplayInGrid(Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Text, ColumnCaption = "geändert von", Visible = true, VisibleIndex = 16)]
+        DisplayInGrid(Columnname = "geaendert_von", DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, ColumnCaption = "geändert von", Visible = true, VisibleIndex = 16)]
         public String Geaendert_von { get; set; }
 
         [IsFeld(true)]
@@ -345,7 +346,7 @@ namespace PribeRel
                     // The OLE database has no Mandant column, so uniqueness there is checked
                     // across all accounts. Under SQL Server the check is limited to the current
                     // Mandant.
-                    if (this.Provider == cConnection.enProvider.OLE)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         strsql = "SELECT COUNT(Nr) FROM Konten " +
                             "WHERE Kontonummer=@Kontonummer";
@@ -359,7 +360,7 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(strsql, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer));
-                        if (this.Provider == cConnection.enProvider.SQL)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -460,7 +461,7 @@ namespace PribeRel
 
             // Under SQL Server, every list query is restricted to the current Mandant. Mandant is
             // concatenated into the SQL text, not passed as a parameter.
-            if (this.Provider == cConnection.enProvider.SQL)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -476,11 +477,11 @@ namespace PribeRel
             // appended with AND. orderby must likewise include its leading " ORDER BY ".
             if (!String.IsNullOrEmpty(where))
             {
-                strsql = strsql + where + " AND Konten.Sachkontoart = " + MIVIZA_Win1AFiBu.GetStringSachkontoart(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
+                strsql = strsql + where + " AND Konten.Sachkontoart = " + SMST_Win1AFiBu.GetStringSachkontoart(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
             }
             else
             {
-                strsql = strsql + " WHERE Konten.Sachkontoart=" + MIVIZA_Win1AFiBu.GetStringSachkontoart(MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
+                strsql = strsql + " WHERE Konten.Sachkontoart=" + SMST_Win1AFiBu.GetStringSachkontoart(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorenkonto);
             }
             if (!String.IsNullOrEmpty(orderby))
             {
@@ -545,7 +546,7 @@ namespace PribeRel
                 // OLE keeps balances on the account row. SQL Server keeps them per fiscal year in
                 // Kontensalden, so without Wirtschaftsjahr the balances there stay at their
                 // defaults.
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     String strsql = "SELECT Vorjahressoll, Vorjahressoll_2, Vorjahreshaben, Vorjahreshaben_2, Anfangssoll, Anfangssoll_2, Anfangshaben, Anfangshaben_2, Haben, Haben_2, Stapelbuchung_Haben, Stapelbuchung_Haben_2, Soll, Soll_2, Stapelbuchung_Soll, Stapelbuchung_Soll_2 FROM Konten WHERE Nr=@Nr";
                     using (cCommand cmd = new cCommand(strsql, conn))
@@ -756,7 +757,7 @@ namespace PribeRel
             try
             {
                 String strsql = String.Empty;
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // Kontonummer is text, so it is converted to a number before MAX. Otherwise
                     // "9999" would sort above "10000".
@@ -775,7 +776,7 @@ namespace PribeRel
                     {
                         // 11 is the Sachkontoart code used here for customer accounts.
                         cmd.Parameters.Add(new cParameter("@Sachkontoart", 11));
-                        if (Provider == cConnection.enProvider.SQL)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                         }
@@ -823,7 +824,7 @@ namespace PribeRel
             using (cCommand cmd = new cCommand(strsql, conn, transaction))
             {
                 cmd.Parameters.Add(new cParameter("@Kontonummer", this.Kontonummer, cParameter.enDataType.Text, 50));
-                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.YesNo));
+                cmd.Parameters.Add(new cParameter("@DSAktuell", true, cParameter.enDataType.Bool));
 
                 using (cDataAdapter da = new cDataAdapter(cmd))
                 {
@@ -908,7 +909,7 @@ namespace PribeRel
                             dRow["IsDebi"] = -1;
                             dRow["DSAktuell"] = true;
 
-                            if (Provider == cConnection.enProvider.SQL)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 dRow["Mandant"] = this.Mandant;
                             }
@@ -980,7 +981,7 @@ namespace PribeRel
 
                             dRow2["IsDebi"] = -1;
                             dRow2["DSAktuell"] = false;
-                            if (Provider == cConnection.enProvider.SQL)
+                            if (Provider == cConnection.enProvider.SQLServer)
                             {
                                 dRow2["Mandant"] = this.Mandant;
                             }
@@ -1314,7 +1315,7 @@ namespace PribeRel
                 conn.Open();
                 String strsql = String.Empty;
 
-                if (Provider == cConnection.enProvider.OLE)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strsql = "SELECT TOP 1 Nr FROM Konten WHERE Sachkontoart=@Sachkontoart";
                 }
@@ -1325,7 +1326,7 @@ namespace PribeRel
                 using (cCommand cmd = new cCommand(strsql, conn))
                 {
                     cmd.Parameters.Add(new cParameter("@Sachkontoart", 14));
-                    if (Provider == cConnection.enProvider.SQL)
+                    if (Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                     }
@@ -1357,7 +1358,7 @@ namespace PribeRel
         {
             ListDictionary lst = new ListDictionary();
             lst.Add("StandardDebitor", true);
-            if (Provider == cConnection.enProvider.SQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 lst.Add("Mandant", this.Mandant);
             }

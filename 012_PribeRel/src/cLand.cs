@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -24,13 +25,13 @@ namespace PribeRel
         [IsFeld(true), IsPrimaryKey(true), DisplayInDropdown(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true), DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, VisibleIndex = -1, PrimaryKeyField = true)]
         public int Nr { get; set; }
 
-        [IsFeld(true), DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending), DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.ascending)]
+        [IsFeld(true), DisplayInDropdown(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending), DisplayInGrid(Columnname = "ISOCode", ColumnCaption = "ISOCode", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]
         public string ISOCode { get; set; }
 
         [IsFeld(true), DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2), DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
         public string Bezeichnung { get; set; }
 
-        [IsFeld(true), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.date), DataType(DataType = cParameter.enDataType.DateTime)]
+        [IsFeld(true), DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date), DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true), DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "Geändert von", Visible = true, VisibleIndex = 4)]
@@ -40,7 +41,7 @@ namespace PribeRel
         /// Mapped for all database types but flagged differently from other fields, since only the
         /// SQL Server table has this column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.all, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         private const string objectGUID = "{500C50BC-C79A-473C-BE38-F4C652436616}";
@@ -96,7 +97,7 @@ namespace PribeRel
 
                     // SQLite checks uniqueness across the whole table, SQL Server only within the
                     // client, matching the unique indexes created below.
-                    if (Provider == cConnection.enProvider.sqlite)
+                    if (Provider == cConnection.enProvider.Access)
                         strCmd = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode";
                     else
                         strCmd = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE ISOCode=@ISOCode AND Mandant=@Mandant";
@@ -107,7 +108,7 @@ namespace PribeRel
 
                         // Only SQL Server gets the client parameter; any other non-SQLite provider
                         // would run the client query without it.
-                        if (Provider == cConnection.enProvider.sqlserver)
+                        if (Provider == cConnection.enProvider.SQLServer)
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
 
                         // Opens its own connection outside any caller transaction, so a pending
@@ -152,7 +153,7 @@ namespace PribeRel
                 string strCmd = string.Empty;
 
                 // Tabelle erstellen
-                if (Provider == cConnection.enProvider.sqlite)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strCmd = "CREATE TABLE [Laender] " +
                              "([Nr] Long PRIMARY KEY, " +
@@ -178,7 +179,7 @@ namespace PribeRel
                 }
 
                 // Indizes erstellen
-                if (Provider == cConnection.enProvider.sqlite)
+                if (Provider == cConnection.enProvider.Access)
                     strCmd = "CREATE UNIQUE INDEX [Index_ISOCode] ON [Laender] ([ISOCode]) WITH DISALLOW NULL";
                 else
                     strCmd = "CREATE UNIQUE INDEX [Index_ISOCode] ON [Laender] ([ISOCode], [Mandant])";
@@ -205,7 +206,7 @@ namespace PribeRel
         public override System.Data.DataTable TableView(string where, string orderby, System.Collections.Generic.List<cParameter> parameter = null)
         {
             // Für MSSQL die Mandantennummer immer anhängen
-            if (Provider == cConnection.enProvider.sqlserver)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Mandantennummer mit anhängen
                 if (string.IsNullOrEmpty(where))

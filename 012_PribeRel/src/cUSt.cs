@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -48,8 +49,8 @@ namespace PribeRel {
         public string Bezeichnung { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.EditableItem, VisibleIndex = 2)]
-        [DisplayInGrid(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.EditableItem, VisibleIndex = 2)]
+        [DisplayInDropdown(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, VisibleIndex = 2)]
+        [DisplayInGrid(Columnname = "Satz", ColumnCaption = "Satz", Nachkommastellen = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Standard, VisibleIndex = 2)]
         public double Satz { get; set; }
 
         [IsFeld(true)]
@@ -86,7 +87,7 @@ namespace PribeRel {
 
         [IsFeld(true)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTimeCell)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
         public System.DateTime Geaendert_am { get; set; }
 
         #endregion
@@ -108,7 +109,7 @@ namespace PribeRel {
         /// <summary>
         /// Stored only on MsSQL; TableView filters on it there.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.MsSQL)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion
@@ -161,7 +162,7 @@ namespace PribeRel {
 
             try {
                 StringBuilder sb = new StringBuilder();
-                if (Provider == cConnection.enProvider.Jet) {
+                if (Provider == cConnection.enProvider.Access) {
                     // Jet columns omit Mandant, so a Jet database keeps one set of rates; only the
                     // MsSQL layout stores rates per client company.
                     sb.Append("CREATE TABLE [USt] ([Nr] Long PRIMARY KEY, [Bezeichnung] VarChar(50), [Satz] Double, [Typ] Short, [ErhalteneSkonti] Long, [GewaehrteSkonti] Long, ");
@@ -175,7 +176,7 @@ namespace PribeRel {
                     cmd1.ExecuteNonQuery();
 
                 sb.Clear();
-                if (Provider == cConnection.enProvider.Jet) {
+                if (Provider == cConnection.enProvider.Access) {
                     // On Jet a Bezeichnung must be unique across the whole table and may not be
                     // null.
                     sb.Append("CREATE UNIQUE INDEX [Index_Bezeichnung] ON [USt] ([Bezeichnung]) WITH DISALLOW NULL");
@@ -225,7 +226,7 @@ namespace PribeRel {
 
             // On MsSQL the list is always limited to the current Mandant. A caller's where text
             // must therefore start with " WHERE", because the filter is appended with " AND".
-            if (Provider == cConnection.enProvider.MsSQL) {
+            if (Provider == cConnection.enProvider.SQLServer) {
                 if (string.IsNullOrEmpty(where))
                     where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();
                 else

@@ -1,6 +1,6 @@
+using QuavoLix;
 using RalvaFen;
 
-using ZaldeVel100;
 
 using System;
 using System.Collections.Generic;
@@ -437,7 +437,7 @@ namespace PribeRel.Buchen
                                 dr["Faelligkeit"] = faelligkeitErrechnen(op, _buchung.Datenbank);
                                 dr["geaendert_von"] = _buchung.Systembenutzer;
                                 dr["geaendert_am"] = _buchung.Geaendert_Am != null ? _buchung.Geaendert_Am.Value : DateTime.Now;
-                                if (_buchung.Datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (_buchung.Datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                     dr["Mandant"] = _buchung.Datenbank.Mandant;
                                 ds.Tables[0].Rows.Add(dr);
                                 da.Update(ds);
@@ -634,7 +634,7 @@ namespace PribeRel.Buchen
         /// If anything fails, for example the payment-terms query, the document date is returned as
         /// the due date.
         /// </summary>
-        private DateTime faelligkeitErrechnen(cOffenerPosten op, RALBETODatenbank db)
+        private DateTime faelligkeitErrechnen(cOffenerPosten op, SMSDatenbank db)
         {
             try
             {
@@ -664,7 +664,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int hoechsteOPNummer(string tabelle, RALBETODatenbank db)
+        private int hoechsteOPNummer(string tabelle, SMSDatenbank db)
         {
             int result = 0;
             using (cCommand cmd = new cCommand("SELECT MAX(Nr)+1 FROM " + tabelle, db.Conn, this.Transaction))
@@ -880,7 +880,7 @@ namespace PribeRel.Buchen
             offeneposten.Add(op);
         }
 
-        private void zahlungszielinformationenAusPersonenkonto(int personenkonto, RALBETODatenbank db, ref int tage1, ref double skonto1, ref int tage2, ref double skonto2, ref int tagenetto, ref int zahlungszielnr)
+        private void zahlungszielinformationenAusPersonenkonto(int personenkonto, SMSDatenbank db, ref int tage1, ref double skonto1, ref int tage2, ref double skonto2, ref int tagenetto, ref int zahlungszielnr)
         {
             using (cCommand cmd = new cCommand("SELECT Tage1, Skonto1, Tage2, Skonto2, TageNetto, Zahlungszielnr FROM Konten WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -901,7 +901,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private bool mahnsperreAusZahlungsziel(int kontonr, RALBETODatenbank db)
+        private bool mahnsperreAusZahlungsziel(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT Zahlungsziele.Mahnsperre FROM Zahlungsziele INNER JOIN Konten ON(Zahlungsziele.Nr = Konten.Zahlungszielnr) AND(Zahlungsziele.Nr = Konten.Zahlungszielnr) WHERE Konten.Nr=@KontoNr", db.Conn, this.Transaction))
             {
@@ -910,7 +910,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int waehrungenNrPersonenkonto(int kontonr, RALBETODatenbank db)
+        private int waehrungenNrPersonenkonto(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT Waehrungennr FROM Konten WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -918,7 +918,7 @@ namespace PribeRel.Buchen
                 return cHelper.VarToInt(cmd.ExecuteScalar());
             }
         }
-        private string waehrungISOCode(int waehrungennr, RALBETODatenbank db)
+        private string waehrungISOCode(int waehrungennr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT ISOCode FROM Waehrungen WHERE Nr=@Nr", db.Conn, this.Transaction))
             {
@@ -927,7 +927,7 @@ namespace PribeRel.Buchen
             }
         }
 
-        private int uStNummer(int kontonr, RALBETODatenbank db)
+        private int uStNummer(int kontonr, SMSDatenbank db)
         {
             using (cCommand cmd = new cCommand("SELECT USt.Nr FROM USt, Konten where USt.nr = Konten.USt AND Konten.Nr = @KontoNr", db.Conn, this.Transaction))
             {

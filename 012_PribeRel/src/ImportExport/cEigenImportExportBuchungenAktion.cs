@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -6,11 +7,10 @@ using System.Data.Common;
 using System.Text;
 using System.ComponentModel;
 using System.IO;
-using QuavoLix.Drucken;
 using RalvaFen;
 using PribeRel.Buchen;
 using PribeRel.KoRe;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.ImportExport
 {
@@ -233,7 +233,7 @@ namespace PribeRel.ImportExport
             {
                 cmd.Parameters.Add(new cParameter("@Bezeichnung", "Import"));
 
-                if(this.Provider == cConnection.enProvider.SQL)
+                if(this.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                 }
@@ -316,7 +316,7 @@ namespace PribeRel.ImportExport
             cBuchung buchung = null;
             List<cImportKostenbuchungPosition> kostenBuchungPositionen = null;
 
-            using (RALBETODatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
+            using (SMSDatenbank db = cHelper.AktuelleDBVorbereiten(this.Connectionstring, this.KoReConnectionstring, this.Provider, this.Mandant, this.Wirtschaftsjahr, true))
             {
                 try
                 {
@@ -633,7 +633,7 @@ namespace PribeRel.ImportExport
                                     kostenbuchung.Geaendert_am = DateTime.Now;
                                     kostenbuchung.Geaendert_von = this.SystembenutzerBezeichnung;
 
-                                    if (this.Provider == cConnection.enProvider.SQL)
+                                    if (this.Provider == cConnection.enProvider.SQLServer)
                                     {
                                         kostenbuchung.Mandant = this.Mandant;
                                         kostenbuchung.Wirtschaftsjahr = this.Wirtschaftsjahr;
@@ -745,7 +745,7 @@ namespace PribeRel.ImportExport
             return importKostenbuchung;
         }
 
-        private cBuchungszeile importBuchungszeileKB(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeileKB(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegdatum = 0;
             int _iBelegnummer = 1;
@@ -827,7 +827,7 @@ namespace PribeRel.ImportExport
             return null;
         }
 
-        private cBuchungszeile importBuchungszeileEA(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeileEA(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegdatum = 0;
             int _iBelegnummer = 1;
@@ -896,7 +896,7 @@ namespace PribeRel.ImportExport
             return null;
         }
 
-        private cBuchungszeile importBuchungszeile(string datenzeile, RALBETODatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
+        private cBuchungszeile importBuchungszeile(string datenzeile, SMSDatenbank db, bool splitzeile, bool stapelbuchung, ref int stapelnr)
         {
             int _iBelegkreis = 0;
             int _iBelegdatum = 1;
@@ -1174,7 +1174,7 @@ namespace PribeRel.ImportExport
                 ListDictionary para = new ListDictionary();
                 para.Add("Bezeichnung", stapelbezeichnung);
 
-                if (this.Provider == cConnection.enProvider.SQL)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                 {
                     para.Add("Mandant", this.Mandant);
                 }
@@ -1418,7 +1418,7 @@ namespace PribeRel.ImportExport
             {
                 cmd.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
 
-                if (this.Provider == cConnection.enProvider.SQL)
+                if (this.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Mandant", this.Mandant));
                 }

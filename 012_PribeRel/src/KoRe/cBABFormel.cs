@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Data;
 using System.Collections.Generic;
@@ -29,15 +30,15 @@ namespace PribeRel.KoRe
 		public string Bezeichnung { get; set; }
 
 		[IsFeld(true)]
-		[DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
-		[DataType(DataType = cParameter.enDataType.Datetime)]
+		[DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
+		[DataType(DataType = cParameter.enDataType.DateTime)]
 		public DateTime Geaendert_am { get; set; }
 
 		[IsFeld(true)]
 		[DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "geändert von", Visible = false, VisibleIndex = 3)]
 		public string Geaendert_von { get; set; }
 
-		[IsFeld(true, IsFeldAttribute.enDatabaseType.OnlyPostgreSQL)]
+		[IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
 		public int? Mandant { get; set; }
 
 		public List<cBABFormel_Position> Positionen { get; set; }
@@ -194,7 +195,7 @@ namespace PribeRel.KoRe
         {
 			string strSQL = string.Empty;
 
-			if (Provider == cConnection.enProvider.OleDb)
+			if (Provider == cConnection.enProvider.Access)
 			{
 				strSQL += " CREATE TABLE [" + "Formeln" + "] (";
 				strSQL += " [" + "Nr" + "] Long NOT NULL IDENTITY(1,1) PRIMARY KEY,";
@@ -226,7 +227,7 @@ namespace PribeRel.KoRe
 		{
 			// On PostgreSQL every list is limited to the current client; the filter is appended to
 			// any given WHERE clause with AND. A null Mandant yields "Mandant=" with no value.
-			if (Provider == cConnection.enProvider.PostgreSQL)
+			if (Provider == cConnection.enProvider.SQLServer)
 			{
 				if (string.IsNullOrEmpty(where))
 					where = " WHERE " + Tabellenname + ".Mandant=" + Mandant.ToString();

@@ -94,7 +94,7 @@ namespace PribeRel.KoRe
         [DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "Geändert von", Visible = true, VisibleIndex = 4)]
         public string Geaendert_von { get; set; }
 
-        [IsFeld(true, IsFeld.enDatabaseType.JALROZAFiBu, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace PribeRel.KoRe
 
                 // OleDb uses Access-style Long and VarChar types and has no Mandant column; SQL
                 // Server adds a required Mandant.
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sql = "CREATE TABLE [" + this.Tabellenname + "] " +
                         "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -203,15 +203,15 @@ namespace PribeRel.KoRe
 
             // On SQL Server the client filter is always added; a null Mandant becomes whatever
             // VarToInt yields for null, so no unfiltered listing is possible here.
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
-                    where = " WHERE Kosten.Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant);
+                    where = " WHERE Kosten.Mandant=" + QuavoLix.cHelper.VarToInt(Mandant);
                 }
                 else
                 {
-                    where += " AND Kosten.Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant);
+                    where += " AND Kosten.Mandant=" + QuavoLix.cHelper.VarToInt(Mandant);
                 }
             }
 
@@ -255,8 +255,8 @@ namespace PribeRel.KoRe
                             {
                                 // A Gemeinkostenart value outside 1 to 3, including 0 from an
                                 // empty column, shows as "nicht definiert".
-                                row["GemeinkostenartText"] = GetGemeinkostenartBezeichnung((enKostenart)JALROZAFiBu_Helper.cHelper.VarToInt(row["Gemeinkostenart"]));
-                                row["SachkontoartText"] = MIVIZA_Win1AFiBu.GetSachkontoartBezeichnung((MIVIZA_Win1AFiBu.EnumKONTO_SAKO_ART)JALROZAFiBu_Helper.cHelper.VarToInt(row["Sachkontoart"]));
+                                row["GemeinkostenartText"] = GetGemeinkostenartBezeichnung((enKostenart)QuavoLix.cHelper.VarToInt(row["Gemeinkostenart"]));
+                                row["SachkontoartText"] = SMST_Win1AFiBu.GetSachkontoartBezeichnung((SMST_Win1AFiBu.EnumKONTO_SAKO_ART)QuavoLix.cHelper.VarToInt(row["Sachkontoart"]));
                             }
 
                             return ds.Tables[0];
