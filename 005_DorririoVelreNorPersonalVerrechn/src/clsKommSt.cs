@@ -173,7 +173,7 @@ namespace Dorririo.VelreNor.PersonalVerrechnung.KommSt {
         /// </summary>
         public bool bWebService_möglich {
             get {
-                return SystemInfos.OSVersionInfo.IsWindowsVistaOrGreater;
+                return FrameWork.SystemInfos.OSVersionInfo.IsWindowsVistaOrGreater;
             }
         }
         public clsHersteller Hersteller_einfügen() {
@@ -557,11 +557,11 @@ namespace Dorririo.VelreNor.PersonalVerrechnung.KommSt {
                 // Participant, user and PIN are stored encrypted in the settings and decrypted
                 // only for this call.
                 if (FonWSV2Service.LoginToSession(Properties.Settings.Default.TeilnehmerID.Entschlüsseln(), Properties.Settings.Default.BenutzerID.Entschlüsseln(),
-                                                    Properties.Settings.Default.PIN.Entschlüsseln(), false, out sSessionID, out sReturnMessage) == cFonWSV2.enSessionLoginReturnCodes.LOGIN_OK) {
+                                                    Properties.Settings.Default.PIN.Entschlüsseln(), false, out sSessionID, out sReturnMessage) == cFonWSV2.enSessionLoginReturnCodes.ok) {
                     // The upload goes to the test system when TestÜbermittlung is set or the
                     // project runs in debug mode; otherwise to production.
-                    if (FonWSV2Service.UploadDataFile(cFonWSV2.enUploadSubmissionType.KOMSTER, Properties.Settings.Default.TestÜbermittlung || cProjekt.DebugModus ? cFonWSV2.enUploadSubmissionProductionType.Test : cFonWSV2.enUploadSubmissionProductionType.Prod,
-                                                        pDatei, out sReturnMessage) == cFonWSV2.enUploadReturnCodes.CALL_OK) {
+                    if (FonWSV2Service.UploadDataFile(cFonWSV2.enUploadSubmissionType.KOMU, Properties.Settings.Default.TestÜbermittlung || cProjekt.DebugModus ? cFonWSV2.enUploadSubmissionProductionType.T : cFonWSV2.enUploadSubmissionProductionType.P,
+                                                        pDatei, out sReturnMessage) == cFonWSV2.enUploadReturnCodes.ok) {
                         bFehlerUploadRückmeldung = false;
                         Protokoll_erstellen(pDatei, true);
                         RaiseVB6MsgBox(sReturnMessage, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -577,7 +577,7 @@ namespace Dorririo.VelreNor.PersonalVerrechnung.KommSt {
                     // written, so its message does not reach the protocol.
                     FonWSV2Service.LogOutFromSession(out sReturnMessage);
 
-                    // Returns true only when the upload call returned CALL_OK.
+                    // Returns true only when the upload call returned ok.
                     return !bFehlerUploadRückmeldung;
                 } else {
                     Protokoll_erstellen(pDatei, true, sReturnMessage);
