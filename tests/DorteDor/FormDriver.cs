@@ -26,7 +26,7 @@ namespace Tests.DorteDor
                     busy = true;
                     try
                     {
-                        Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && !done.Contains(f));
+                        Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => !f.InvokeRequired && f.Visible && !done.Contains(f));
                         if (DateTime.Now > until)
                         {
                             failure = new TimeoutException("dialog left open: " + (top == null ? "-" : top.GetType().Name + " " + top.Text));
@@ -71,5 +71,17 @@ namespace Tests.DorteDor
             var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             return field == null ? box.Text : (string)field.GetValue(box);
         }
+    }
+}
+
+namespace Tests.DorteDor
+{
+    /// <summary>
+    /// The DorteDor tests run alone: their windows share the thread-wide open-form list, and Mono's
+    /// shell-execute (remote maintenance) is not safe beside other tests starting processes.
+    /// </summary>
+    [Xunit.CollectionDefinition("DorteDor", DisableParallelization = true)]
+    public class DorteDorCollection
+    {
     }
 }

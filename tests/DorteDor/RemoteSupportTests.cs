@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.DorteDor
 {
+    [Collection("DorteDor")]
     public class RemoteSupportTests
     {
         /// <summary>

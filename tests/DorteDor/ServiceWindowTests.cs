@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.DorteDor
 {
+    [Collection("DorteDor")]
     public class ServiceWindowTests
     {
         /// <summary>

@@ -297,10 +297,19 @@ namespace SqlServer
             }
             else if ((m = Backup.Match(sql)).Success)
             {
-                // a backup is a copy of the database's SQLite file
+                // a backup is a copy of the database's SQLite file, with what its WAL file holds
                 string datei = Program.DateiZu(Wert(m.Groups[1].Value, parameter));
                 if (datei == null) throw new InvalidOperationException("Database '" + Wert(m.Groups[1].Value, parameter) + "' does not exist. Make sure that the name is entered correctly.");
-                File.Copy(datei, Wert(m.Groups[2].Value, parameter), true);
+                string ziel = Wert(m.Groups[2].Value, parameter);
+                File.Delete(ziel);
+                using (SqliteConnection quelle = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10"))
+                using (SqliteCommand cmd = quelle.CreateCommand())
+                {
+                    quelle.Open();
+                    cmd.CommandText = "VACUUM INTO @ziel";
+                    cmd.Parameters.Add(new SqliteParameter("@ziel", ziel));
+                    cmd.ExecuteNonQuery();
+                }
             }
             else if ((m = RestoreFileList.Match(sql)).Success)
             {
@@ -313,6 +322,8 @@ namespace SqlServer
             {
                 string datei = Program.DateiAnlegen(Wert(m.Groups[1].Value, parameter));
                 SqliteConnection.ClearAllPools();
+                File.Delete(datei + "-wal");
+                File.Delete(datei + "-shm");
                 File.Copy(Wert(m.Groups[2].Value, parameter), datei, true);
             }
             else if (!SqlUmschreiber.IstIgnoriert(sql))
