@@ -65,6 +65,18 @@ namespace Tests.DorteDor
             }
         }
 
+        /// <summary>Restores a sent backup as database; returns the open master connection.</summary>
+        static SqlConnection Wiederherstellen(string database, string datei)
+        {
+            var c = new SqlConnection(SqlServerStandIn.ConnectionString("master"));
+            c.Open();
+            var restore = new SqlCommand("RESTORE DATABASE @db FROM DISK = @file WITH REPLACE", c);
+            restore.Parameters.AddWithValue("@db", database);
+            restore.Parameters.AddWithValue("@file", datei);
+            restore.ExecuteNonQuery();
+            return c;
+        }
+
         static List<string> Kontakte(string database)
         {
             using (var c = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
@@ -115,13 +127,8 @@ namespace Tests.DorteDor
             Assert.Contains("Anhang: " + Path.GetFileName(zip), mail);
 
             // the backup is the database; the copy made for it is gone again
-            using (var c = new SqlConnection(SqlServerStandIn.ConnectionString("master")))
+            using (var c = Wiederherstellen("DorteDorSupportGesendet", backup[1]))
             {
-                c.Open();
-                var restore = new SqlCommand("RESTORE DATABASE @db FROM DISK = @file WITH REPLACE", c);
-                restore.Parameters.AddWithValue("@db", "DorteDorSupportGesendet");
-                restore.Parameters.AddWithValue("@file", backup[1]);
-                restore.ExecuteNonQuery();
                 var kopie = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @db", c);
                 kopie.Parameters.AddWithValue("@db", "DorteDorSupport_Support");
                 Assert.Equal(0, Convert.ToInt32(kopie.ExecuteScalar()));
@@ -148,14 +155,7 @@ namespace Tests.DorteDor
             Assert.Equal("Die Supportanfrage wurde erfolgreich übermittelt.", info);
             string zip;
             string[] backup = UploadedBackup(out zip).Split('|');
-            using (var c = new SqlConnection(SqlServerStandIn.ConnectionString("master")))
-            {
-                c.Open();
-                var restore = new SqlCommand("RESTORE DATABASE @db FROM DISK = @file WITH REPLACE", c);
-                restore.Parameters.AddWithValue("@db", "DorteDorGreenwichGesendet");
-                restore.Parameters.AddWithValue("@file", backup[1]);
-                restore.ExecuteNonQuery();
-            }
+            Wiederherstellen("DorteDorGreenwichGesendet", backup[1]).Dispose();
             Assert.Equal(new[] { "X|X|X", "X|X|X" }, Kontakte("DorteDorGreenwichGesendet"));
             Assert.Equal(new[] { "Anna|Berger|0664 1234567", "Max|Huber|0676 7654321" }, Kontakte("DorteDorGreenwich"));
         }
