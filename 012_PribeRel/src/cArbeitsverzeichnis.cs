@@ -1,3 +1,4 @@
+using QuavoLix;
 using Newtonsoft.Json;
 using RalvaFen;
 using System.IO;
@@ -97,7 +98,7 @@ namespace PribeRel
             {
                 // For the ACC provider the year comes from the Einstellungen table and wj is
                 // ignored. Other providers look up the fiscal year by its number.
-                if (provider == cConnection.enProvider.ACC)
+                if (provider == cConnection.enProvider.Access)
                 {
                     using (cConnection conn = new cConnection(provider, connectionstring))
                     {

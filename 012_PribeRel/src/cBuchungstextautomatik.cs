@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using RalvaFen;
 using System;
@@ -46,7 +47,7 @@ namespace PribeRel
         [IsFeld(true)]
         public string Automatik { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion
@@ -118,10 +119,10 @@ namespace PribeRel
 
                     //prüfen, ob der neue Name in einem bestehenden Datensatz verwendet wird, wenn ja Abbruch
                     string commandString = String.Empty;
-                    // With den_DevartODBC the table has no Mandant column, so the name must be
+                    // With Access the table has no Mandant column, so the name must be
                     // unique across the whole table. The other providers count only rows of the
                     // same Mandant.
-                    if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                    if (this.Provider == cConnection.enProvider.Access)
                     {
                         commandString = "SELECT COUNT(Nr) FROM " + this.Tabellenname + " WHERE Bezeichnung=@Bezeichnung";
                     }
@@ -132,10 +133,10 @@ namespace PribeRel
                     using (cCommand cmd = new cCommand(commandString, conn))
                     {
                         cmd.Parameters.Add(new cParameter("@Bezeichnung", Bezeichnung));
-                        // The @Mandant parameter is added only for den_SageDB. Any other provider
-                        // that is not den_DevartODBC gets a query that names @Mandant without a
+                        // The @Mandant parameter is added only for SQL Server. Any other provider
+                        // that is not Access gets a query that names @Mandant without a
                         // value being supplied.
-                        if (this.Provider == cConnection.enProvider.den_SageDB)
+                        if (this.Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -248,7 +249,7 @@ namespace PribeRel
         /// <param name="conn">Datenbankverbindung</param>
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
-            // The table and, for den_DevartODBC, the unique index are created in one transaction,
+            // The table and, for Access, the unique index are created in one transaction,
             // so if the index fails the table is rolled back as well.
             DbTransaction trans = conn.BeginTransaction();
             try
@@ -256,7 +257,7 @@ namespace PribeRel
                 string commandString = string.Empty;
 
                 //Tabelle
-                if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     // Without a Mandant column this provider enforces unique names through the
                     // index below. The other providers create no index, so there uniqueness
@@ -273,7 +274,7 @@ namespace PribeRel
                 }
 
                 //Index
-                if (this.Provider == cConnection.enProvider.den_DevartODBC)
+                if (this.Provider == cConnection.enProvider.Access)
                 {
                     commandString = "CREATE UNIQUE INDEX [Index_Bezeichnung] ON [Buchungstextautomatik] ([Bezeichnung]) WITH DISALLOW NULL";
                     using (cCommand cmd = new cCommand(commandString, conn, trans))
@@ -302,9 +303,9 @@ namespace PribeRel
         /// <returns></returns>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            // Only den_SageDB filters the grid by Mandant. Mandant is written into the SQL as
+            // Only SQL Server filters the grid by Mandant. Mandant is written into the SQL as
             // text, so a null Mandant gives "Mandant=" with nothing after it.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

@@ -44,10 +44,10 @@ namespace PribeRel
         /// Stored with an explicit Integer database type; a null value cannot be written to the SQL
         /// Server table, where this column is NOT NULL.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
 
@@ -77,7 +77,7 @@ namespace PribeRel
 
             // The OleDb table has no Mandant or Wirtschaftsjahr columns, although both properties
             // are marked as fields, so the two providers produce different table layouts.
-            if (this.Provider == cConnection.enProvider.OleDb)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 strSQL = "CREATE TABLE [Debitoren_Kurse_Bewertung] (" +
                     "[NR] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +

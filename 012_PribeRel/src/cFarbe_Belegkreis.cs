@@ -1,3 +1,4 @@
+using QuavoLix;
 using RalvaFen;
 using System;
 using System.Collections.Generic;
@@ -287,7 +288,7 @@ namespace PribeRel
         {
             string sql = string.Empty;
 
-            if (this.Provider == cConnection.enProvider.ACCESS)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 sql = @"CREATE TABLE [Farbe_Belegkreis] " +
                       @"([Systembenutzer] Long, " +

@@ -1,4 +1,4 @@
-using QuavoLix.Finanzbuchhaltung.Buchungen.Buchung;
+using QuavoLix;
 using RalvaFen;
 using QuavoLix.Core;
 using System;
@@ -72,11 +72,11 @@ namespace PribeRel
                 // Ertraege Habenkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Unterbilanzkonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
 				// Only SQL Server filters by client. On other providers every Konten row is used
 				// whatever mandant is passed.
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -105,9 +105,9 @@ namespace PribeRel
                 // Ertraege Sollkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Unterbilanzkonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -132,9 +132,9 @@ namespace PribeRel
 				// Aufwaende Habenkonto
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -160,9 +160,9 @@ namespace PribeRel
                 // Aufwaende Sollkonto
                 //=========================================================================
 
-                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Kopf).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
+                s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Buchung).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn AND " + tabelle2 + ".Belegdatum<=@Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -185,9 +185,9 @@ namespace PribeRel
 				// Aufwaende Sollkonto Nicht Abziehbar Reverse Charge
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Sollbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Sollkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -211,9 +211,9 @@ namespace PribeRel
 				// Ertraege Habenkonto Nicht Abziehbar Reverse Charge
 				//=========================================================================
 
-				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)cKonten.enSachkontoArt.Ueberschusskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)cBuchungstabelle.enSplitbelegart.Buchungssatz).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
+				s = "SELECT SUM(" + tabelle2 + ".Habenbetrag) FROM Konten INNER JOIN " + tabelle2 + " ON Konten.Nr = " + tabelle2 + ".Habenkonto WHERE Konten.Sachkontoart=" + ((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto).ToString() + " AND Konten.Nicht_abziehbar_ReverseCharge=@NichtAbziehbarReverseCharge AND " + tabelle2 + ".Zeilentyp = " + ((int)SMST_Win1AFiBu.EnumZEILENTYP.ZEILENTYP_Steuer).ToString() + " AND (" + tabelle2 + ".Belegdatum>=@Beginn And " + tabelle2 + ".Belegdatum <= @Ende)";
 
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					s += " AND Konten.Mandant=" + mandant.ToString();
 				}
@@ -274,7 +274,7 @@ namespace PribeRel
 
 			DataTable tblAnlagekonten = null;
 			s = "SELECT Nr FROM Konten WHERE AFAKonto=@AFAKonto";
-			if (conn.Provider == cConnection.enProvider.SQLSERVER)
+			if (conn.Provider == cConnection.enProvider.SQLServer)
 			{
 				s += " AND Mandant=@Mandant";
 			}
@@ -282,7 +282,7 @@ namespace PribeRel
 			using (cCommand cmd = new cCommand(s, conn))
 			{
 				cmd.Parameters.Add(new cParameter("@AFAKonto", true));
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Mandant", mandant));
 				}
@@ -328,7 +328,7 @@ namespace PribeRel
 
 			DataTable tblZahllastkonten = null;
 			s = "SELECT Nr FROM Konten WHERE Zahllastkonto=@Zahllastkonto";
-			if (conn.Provider == cConnection.enProvider.SQLSERVER)
+			if (conn.Provider == cConnection.enProvider.SQLServer)
 			{
 				s += " AND Mandant=@Mandant";
 			}
@@ -336,7 +336,7 @@ namespace PribeRel
 			using (cCommand cmd = new cCommand(s, conn))
 			{
                 cmd.Parameters.Add(new cParameter("@Zahllastkonto", true));
-				if (conn.Provider == cConnection.enProvider.SQLSERVER)
+				if (conn.Provider == cConnection.enProvider.SQLServer)
 				{
 					cmd.Parameters.Add(new cParameter("@Mandant", mandant));
 				}

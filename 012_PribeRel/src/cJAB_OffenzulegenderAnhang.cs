@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using RalvaFen;
 using System.Collections.Generic;
@@ -27,9 +28,9 @@ namespace PribeRel
         public double Wert { get; set; }
         [IsFeldAttribute(true)]
         public int Anzahl { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
-        [IsFeldAttribute(true, databaseType: IsFeldAttribute.enDatabaseType.SQLServer)]
+        [IsFeldAttribute(true, datenbanktyp: IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         public cJAB_OffenzulegenderAnhang(string connectionstring, cConnection.enProvider provider)
         {
@@ -47,7 +48,7 @@ namespace PribeRel
             if ((version == 2008) && (!cHelper.ColumnExist(Tabellenname, "UGBText", conn, trans)))
             {
                 string strSQL = string.Empty;
-                if (Provider == cConnection.enProvider.MSAccess)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // UGBText is added with length 30 here; it is not part of the CREATE TABLE
                     // below, so new tables get it only through this upgrade.
@@ -72,7 +73,7 @@ namespace PribeRel
         public override void DatenbanktabelleErstellen(RalvaFen.cConnection conn)
         {
             string strSQL = string.Empty;
-            if (Provider == cConnection.enProvider.MSAccess)
+            if (Provider == cConnection.enProvider.Access)
             {
                 // No primary key is created in either variant, although Nr is marked as key on the
                 // property.

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Specialized;
 using System.Data;
@@ -167,10 +168,10 @@ namespace PribeRel.ImportExport
                                         if (_aktuellerkreditor != null)
                                         {
                                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerkreditor.Kontonummer);
-                                            cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
+                                            cKreditor.enValidation _validierung = (cKreditor.enValidation)_aktuellerkreditor.ValidateObject();
                                             switch (_validierung)
                                             {
-                                                case cKreditor.enValidation.Ok:
+                                                case cKreditor.enValidation.OK:
                                                     _aktuellerkreditor.SaveToDB(null, null);
                                                     // Geladen is true only when kreditorAnlegen loaded
                                                     // an existing account, which happens when
@@ -226,10 +227,10 @@ namespace PribeRel.ImportExport
                                     cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                                     ListDictionary _where = new ListDictionary();
                                     _where.Add("Kontonummer", _werte[0]);
-                                    // The Mandant filter is added only for the Thomas provider.
+                                    // The Mandant filter is added only for the SQL Server provider.
                                     // Other providers look the account up across the whole
                                     // database.
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -249,7 +250,7 @@ namespace PribeRel.ImportExport
                                         cSachkonto _neuessammelkonto = new cSachkonto(Connectionstring, Provider);
                                         _where = new ListDictionary();
                                         _where.Add("Sachkontoart", 14);
-                                        if (Provider == cConnection.enProvider.Thomas)
+                                        if (Provider == cConnection.enProvider.SQLServer)
                                         {
                                             _where.Add("Mandant", Mandant);
                                         }
@@ -275,7 +276,7 @@ namespace PribeRel.ImportExport
                                     // Payment terms are matched by their name. If no match is
                                     // found, the term set earlier is kept and nothing is logged.
                                     _where.Add("Bezeichnung", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -298,7 +299,7 @@ namespace PribeRel.ImportExport
                                     // the currency is left unchanged, which can later fail
                                     // validation with KeineWaehrung.
                                     _where.Add("ISOCode", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -322,10 +323,10 @@ namespace PribeRel.ImportExport
                         try
                         {
                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerkreditor.Kontonummer);
-                            cKreditor.enValidation _validierung = _aktuellerkreditor.ValidateObject();
+                            cKreditor.enValidation _validierung = (cKreditor.enValidation)_aktuellerkreditor.ValidateObject();
                             switch (_validierung)
                             {
-                                case cKreditor.enValidation.Ok:
+                                case cKreditor.enValidation.OK:
                                     _aktuellerkreditor.SaveToDB(null, null);
                                     if (!_aktuellerkreditor.Geladen)
                                         _protokoll.Append(_aktuellerkreditor.Kontonummer + " neu angelegt");
@@ -493,10 +494,10 @@ namespace PribeRel.ImportExport
                                         if (_aktuellerDebitor != null)
                                         {
                                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerDebitor.Kontonummer);
-                                            cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
+                                            cDebitor.enValidation _validierung = (cDebitor.enValidation)_aktuellerDebitor.ValidateObject();
                                             switch (_validierung)
                                             {
-                                                case cDebitor.enValidation.Ok:
+                                                case cDebitor.enValidation.OK:
                                                     _aktuellerDebitor.SaveToDB(null, null);
                                                     if (!_aktuellerDebitor.Geladen)
                                                         _protokoll.Append(_aktuellerDebitor.Kontonummer + " neu angelegt");
@@ -552,7 +553,7 @@ namespace PribeRel.ImportExport
                                     cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                                     ListDictionary _where = new ListDictionary();
                                     _where.Add("Kontonummer", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -570,7 +571,7 @@ namespace PribeRel.ImportExport
                                         cSachkonto _neuessammelkonto = new cSachkonto(Connectionstring, Provider);
                                         _where = new ListDictionary();
                                         _where.Add("Sachkontoart", 13);
-                                        if (Provider == cConnection.enProvider.Thomas)
+                                        if (Provider == cConnection.enProvider.SQLServer)
                                         {
                                             _where.Add("Mandant", Mandant);
                                         }
@@ -596,7 +597,7 @@ namespace PribeRel.ImportExport
                                     // Payment terms are matched by their name. If no match is
                                     // found, the term is left unchanged.
                                     _where.Add("Bezeichnung", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -618,7 +619,7 @@ namespace PribeRel.ImportExport
                                     // Currencies are matched by ISO code. If no match is found,
                                     // the currency is left unchanged.
                                     _where.Add("ISOCode", _werte[0]);
-                                    if (Provider == cConnection.enProvider.Thomas)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         _where.Add("Mandant", Mandant);
                                     }
@@ -641,10 +642,10 @@ namespace PribeRel.ImportExport
                         try
                         {
                             EigenImportProgress?.Invoke("Erstelle " + _aktuellerDebitor.Kontonummer);
-                            cDebitor.enValidation _validierung = _aktuellerDebitor.ValidateObject();
+                            cDebitor.enValidation _validierung = (cDebitor.enValidation)_aktuellerDebitor.ValidateObject();
                             switch (_validierung)
                             {
-                                case cDebitor.enValidation.Ok:
+                                case cDebitor.enValidation.OK:
                                     _aktuellerDebitor.SaveToDB(null, null);
                                     if (!_aktuellerDebitor.Geladen)
                                         _protokoll.Append(_aktuellerDebitor.Kontonummer + " neu angelegt");
@@ -697,7 +698,7 @@ namespace PribeRel.ImportExport
 
         /// <summary>
         /// Builds a customer from one data line without saving it. The line needs at least 29
-        /// fields (indices 0 to 28), 31 fields with the SMS provider, and 35 fields when Einzug is
+        /// fields (indices 0 to 28), 31 fields with the SQL Server provider, and 35 fields when Einzug is
         /// 1; shorter lines throw and the caller logs them. Indices 21, 22, 24, 27, 31 and 32 are
         /// not read.
         /// </summary>
@@ -710,14 +711,14 @@ namespace PribeRel.ImportExport
             // 11 is the ledger account type written for customers. Collective accounts for
             // customers are looked up with type 13.
             _neuerDebitor.Sachkontoart = 11;
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerDebitor.Mandant = Mandant;
                 _neuerDebitor.Wirtschaftsjahr = Wirtschaftsjahr;
             }
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }
@@ -771,9 +772,9 @@ namespace PribeRel.ImportExport
 
             // Normalised to 0 or 1. For example, "2" or "" becomes 0.
             _neuerDebitor.Einzug = (short)(cHelper.VarToInt(_werte[28]) == 1 ? 1 : 0);
-            // The one-time account flag at index 30 is read only for the SMS provider. All other
+            // The one-time account flag at index 30 is read only for the SQL Server provider. All other
             // providers always get false.
-            if (Provider == cConnection.enProvider.SMS)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerDebitor.Einmalkonto = (cHelper.VarToInt(_werte[30]) == 1);
             }
@@ -814,7 +815,7 @@ namespace PribeRel.ImportExport
                 cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                 _where = new ListDictionary();
                 _where.Add("Sachkontoart", 13);
-                if (Provider == cConnection.enProvider.Thomas)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     _where.Add("Mandant", Mandant);
                 }
@@ -846,7 +847,7 @@ namespace PribeRel.ImportExport
             _neuerKreditor.Sachkontoart = 12;
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }
@@ -900,7 +901,7 @@ namespace PribeRel.ImportExport
             _neuerKreditor.Geaendert_am = DateTime.Now;
             _neuerKreditor.Geaendert_von = SystembenutzerBezeichnung;
             // Mandant is set after any load, so it takes the current value in both cases.
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _neuerKreditor.Mandant = Mandant;
             }
@@ -912,7 +913,7 @@ namespace PribeRel.ImportExport
                 cSachkonto _sammelkonto = new cSachkonto(Connectionstring, Provider);
                 _where = new ListDictionary();
                 _where.Add("Sachkontoart", 14);
-                if (Provider == cConnection.enProvider.Thomas)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     _where.Add("Mandant", Mandant);
                 }
@@ -949,14 +950,14 @@ namespace PribeRel.ImportExport
             string[] _werte = zeile.Split(';');
 
             cSachkonto _sachkonto = new cSachkonto(Connectionstring, Provider);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _sachkonto.Mandant = Mandant;
                 _sachkonto.Wirtschaftsjahr = Wirtschaftsjahr;
             }
             ListDictionary _where = new ListDictionary();
             _where.Add("Kontonummer", _werte[0]);
-            if (Provider == cConnection.enProvider.Thomas)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 _where.Add("Mandant", Mandant);
             }

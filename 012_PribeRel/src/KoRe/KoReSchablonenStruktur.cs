@@ -1,3 +1,4 @@
+using QuavoLix;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
@@ -29,18 +30,18 @@ namespace PribeRel.KoRe
         public string SchabloneGuid { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex= 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]        
-        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.ASC)]               
+        [DisplayInDropdown(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex= 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]        
+        [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 1, SortIndex = 1, SortOrder = cGridDisplayColumn.enSortOrder.Ascending)]               
         public string Bezeichnung { get; set; }
 
         [IsFeldAttribute(true)]
-        [DisplayInDropdown (ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible =true, VisibleIndex =2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumnBool)]
-        [DisplayInGrid(ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumnBool)]
+        [DisplayInDropdown (ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible =true, VisibleIndex =2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
+        [DisplayInGrid(ColumnCaption = "Automatische Aufteilung", Columnname = "Automatik", Visible = false, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Automatik { get; set; }
 
 
         [IsFeldAttribute(true)]
-        [DisplayInGrid(ColumnCaption="geändert am", Columnname="geaendert_am", Visible=false, VisibleIndex=-1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.ykbcolumndate)]
+        [DisplayInGrid(ColumnCaption="geändert am", Columnname="geaendert_am", Visible=false, VisibleIndex=-1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Geaendert_am { get; set; }
 
@@ -51,7 +52,7 @@ namespace PribeRel.KoRe
         /// <summary>
         /// Stored only on SQL Server, where one database holds several clients.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLserver)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
          
         #endregion
@@ -260,7 +261,7 @@ namespace PribeRel.KoRe
                 // Access gets Long columns; SQL Server gets int and float. In the Access layout
                 // Anteil is an integer column, while the SQL Server layout uses float for
                 // fractional shares.
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     sqlstr = "CREATE TABLE [Schablonen] " +
                             "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -338,7 +339,7 @@ namespace PribeRel.KoRe
             // On SQL Server every list is limited to the current client. The clause is built by
             // string concatenation, and if Mandant is null it ends up as "Mandant=" with nothing
             // after it.
-            if (base.Provider == cConnection.enProvider.ADONetSQL)
+            if (base.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {
@@ -542,7 +543,7 @@ namespace PribeRel.KoRe
         [IsFeldAttribute(true)]
         public string Belegkreis { get; set; }
 
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLserver)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion
@@ -556,7 +557,7 @@ namespace PribeRel.KoRe
             // The header table name depends on the provider (Buchungsschablonen for Access,
             // Kostenbuchungschablonen for SQL Server). The positions table keeps the same name on
             // both.
-            if(Provider == cConnection.enProvider.OleDb)
+            if(Provider == cConnection.enProvider.Access)
             {
                 Tabellenname = "Buchungsschablonen";
             }
@@ -750,7 +751,7 @@ namespace PribeRel.KoRe
         public override void DatenbanktabelleErstellen(cConnection conn)
         {
             string sqlstr = string.Empty;
-            if (Provider == cConnection.enProvider.OleDb)
+            if (Provider == cConnection.enProvider.Access)
             {
                 sqlstr = "CREATE TABLE [Buchungsschablonen] " +
                     "([Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -810,7 +811,7 @@ namespace PribeRel.KoRe
         /// </summary>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            if (base.Provider == cConnection.enProvider.ADONetSQL)
+            if (base.Provider == cConnection.enProvider.SQLServer)
             {
                 if (string.IsNullOrEmpty(where))
                 {

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -43,11 +44,11 @@ namespace PribeRel.KoRe
         /// places.
         /// </summary>
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Spaltenposition", ColumnCaption = "Spaltenposition", Visible = true, VisibleIndex = 2, Nachkommastellen = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Zahl)]
+        [DisplayInGrid(Columnname = "Spaltenposition", ColumnCaption = "Spaltenposition", Visible = true, VisibleIndex = 2, Nachkommastellen = 0, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric)]
         public int Spaltenposition { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Datum)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "geändert am", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
@@ -55,7 +56,7 @@ namespace PribeRel.KoRe
         [DisplayInGrid(Columnname = "geaendert_von", ColumnCaption = "geändert von", Visible = true, VisibleIndex = 4)]
         public string Geaendert_von { get; set; }
 
-        [IsFeld(true, enDatabaseType.Beide)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         /// <summary>
@@ -117,7 +118,7 @@ namespace PribeRel.KoRe
                 {
                     string sql = string.Empty;
                     // Jet and SQL Server name the integer type differently, LONG versus int.
-                    if (Provider == cConnection.enProvider.Jet)
+                    if (Provider == cConnection.enProvider.Access)
                         sql = "ALTER TABLE " + Tabellenname + " ADD COLUMN Spaltenposition LONG";
                     else
                         sql = "ALTER TABLE " + Tabellenname + " ADD COLUMN Spaltenposition int";
@@ -139,7 +140,7 @@ namespace PribeRel.KoRe
             string strSql = string.Empty;
 
             #region Statement für Table-Create erstellen
-            if (Provider == cConnection.enProvider.Jet)
+            if (Provider == cConnection.enProvider.Access)
             {
                 strSql = @"CREATE TABLE [" + Tabellenname + "] (" +
                        "[Nr] Long NOT NULL IDENTITY(1,1) PRIMARY KEY, " +
@@ -174,7 +175,7 @@ namespace PribeRel.KoRe
         {
             // Only SQL Server rows are filtered by client here; a Jet table is queried with the
             // caller's filter unchanged.
-            if (Provider == cConnection.enProvider.SQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 // Filtern nach Mandanten
                 if (String.IsNullOrEmpty(where))

@@ -48,10 +48,10 @@ namespace PribeRel.VAT
         /// Mandant and Wirtschaftsjahr are nullable here, but only the non-MSSQL table has these
         /// columns, and there they are NOT NULL.
         /// </summary>
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.Integer)]
+        [IsFeldAttribute(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
 
         public enum enValidation
@@ -88,7 +88,7 @@ namespace PribeRel.VAT
         {
             string statement = string.Empty;
 
-            if (Provider == cConnection.enProvider.MSSQL)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 statement = $"CREATE TABLE [{Tabellenname}] ([Nr] int NOT NULL IDENTITY(1,1) PRIMARY KEY, [BuchungNr] int, [BuchungDatum] DateTime, [BuchungSplitNr] int, [Stapel] Bit NOT NULL, [Code] VarChar(10), [Subcode] VarChar(10), [Beschreibung] VarChar(100))";
             }
