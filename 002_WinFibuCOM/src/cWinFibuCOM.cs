@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RalvaFen;
+using QuavoLix;
 using System.Data;
 using System.Data.Common;
 using System.Collections;
@@ -86,7 +87,7 @@ namespace WinFibuCOM
 		/// </summary>
 		public ArrayList MandantenErmitteln()
 		{
-			cMandant mandant = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cMandant mandant = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			using (DataTable dtMandanten = mandant.ErmittleTabellenWerte(" ORDER BY Kurzbez", null, new string[] { "Nr" }))
 			{
@@ -95,7 +96,7 @@ namespace WinFibuCOM
 				{
 					// Each company is loaded again by its Nr to get its full details and its
 					// tax-office object; the first query returns only the numbers.
-					cMandant mandantDetail = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+					cMandant mandantDetail = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 					ListDictionary listDictionary = new ListDictionary();
 					listDictionary.Add("Nr", cHelper.VarToInt(dr["Nr"]));
 					mandantDetail.LoadFromDB(null, listDictionary);
@@ -150,7 +151,7 @@ namespace WinFibuCOM
 		/// </summary>
 		public ArrayList StapelErmitteln(bool inklusiveWiederkehrenderStapel)
 		{
-			cStapel stapel = new cStapel(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cStapel stapel = new cStapel(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary listDictionaryErmitteln = new ListDictionary();
 
@@ -199,7 +200,7 @@ namespace WinFibuCOM
 			// instead of an exception.
 			try
 			{
-				cKostenstelle kostenstelle = new cKostenstelle(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+				cKostenstelle kostenstelle = new cKostenstelle(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 				ListDictionary listDictionaryErmitteln = new ListDictionary();
 
 				if (SQLServerBetrieb)
@@ -237,7 +238,7 @@ namespace WinFibuCOM
 
 			try
 			{
-				cKostentraeger kostentraeger = new cKostentraeger(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+				cKostentraeger kostentraeger = new cKostentraeger(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 				ListDictionary listDictionaryErmitteln = new ListDictionary();
 
 				if (SQLServerBetrieb)
@@ -276,7 +277,7 @@ namespace WinFibuCOM
 			// On any error the caller gets the accounts collected so far, usually none.
 			try
 			{
-				cSachkonto sachkonto = new cSachkonto(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+				cSachkonto sachkonto = new cSachkonto(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 				List<cParameter> parameters = new List<cParameter>();
 
@@ -286,53 +287,53 @@ namespace WinFibuCOM
 				if (ertragskonten)
 				{
 					stringBuilder.Append("@Ertragskonto, ");
-					parameters.Add(new cParameter("@Ertragskonto", Enumerations.EnumSachkontoart.Ertragskonto));
+					parameters.Add(new cParameter("@Ertragskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto));
 				}
 				if (aufwandskonten)
 				{
 					stringBuilder.Append("@Aufwandkonto, ");
-					parameters.Add(new cParameter("@Aufwandkonto", Enumerations.EnumSachkontoart.Aufwandskonto));
+					parameters.Add(new cParameter("@Aufwandkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto));
 				}
 				if (bestandskonten)
 				{
 					stringBuilder.Append("@Bestandskonto, ");
-					parameters.Add(new cParameter("@Bestandskonto", Enumerations.EnumSachkontoart.Bestandskonto));
+					parameters.Add(new cParameter("@Bestandskonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto));
 				}
 				// A single flag selects all three input-tax account types: standard, construction
 				// services and EU.
 				if (vorsteuerkonten)
 				{
 					stringBuilder.Append("@Vorsteuerkonto, ");
-					parameters.Add(new cParameter("@Vorsteuerkonto", Enumerations.EnumSachkontoart.Vorsteuerkonto));
+					parameters.Add(new cParameter("@Vorsteuerkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto));
 					stringBuilder.Append("@VorsteuerkontoBauleistungen, ");
-					parameters.Add(new cParameter("@VorsteuerkontoBauleistungen", Enumerations.EnumSachkontoart.VSTKontoBauleistungen));
+					parameters.Add(new cParameter("@VorsteuerkontoBauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_Bauleistungen));
 					stringBuilder.Append("@VorsteuerkontoEU, ");
-					parameters.Add(new cParameter("@VorsteuerkontoEU", Enumerations.EnumSachkontoart.VSTKontoEU));
+					parameters.Add(new cParameter("@VorsteuerkontoEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto_EU));
 				}
 				// A single flag selects all three output-tax account types: standard, construction
 				// services and EU.
 				if (ustkonten)
 				{
 					stringBuilder.Append("@Umsatzsteuerkonto, ");
-					parameters.Add(new cParameter("@Umsatzsteuerkonto", Enumerations.EnumSachkontoart.Umsatzsteuerkonto));
+					parameters.Add(new cParameter("@Umsatzsteuerkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto));
 					stringBuilder.Append("@UmsatzsteuerkontoBauleistungen, ");
-					parameters.Add(new cParameter("@UmsatzsteuerkontoBauleistungen", Enumerations.EnumSachkontoart.UStKontoBauleistungen));
+					parameters.Add(new cParameter("@UmsatzsteuerkontoBauleistungen", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_Bauleistungen));
 					stringBuilder.Append("@UmsatzsteuerkontoEU, ");
-					parameters.Add(new cParameter("@UmsatzsteuerkontoEU", Enumerations.EnumSachkontoart.UStKontoEU));
+					parameters.Add(new cParameter("@UmsatzsteuerkontoEU", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto_EU));
 				}
 				if (zahlungsmittelkonten)
 				{
 					stringBuilder.Append("@Kasse, ");
-					parameters.Add(new cParameter("@Kasse", Enumerations.EnumSachkontoart.Kasse));
+					parameters.Add(new cParameter("@Kasse", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse));
 					stringBuilder.Append("@Bank, ");
-					parameters.Add(new cParameter("@Bank", Enumerations.EnumSachkontoart.Bank));
+					parameters.Add(new cParameter("@Bank", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bank));
 				}
 				if (sammelkonten)
 				{
 					stringBuilder.Append("@KrediSammelkonto, ");
-					parameters.Add(new cParameter("@KrediSammelkonto", Enumerations.EnumSachkontoart.KrediSammelkonto));
+					parameters.Add(new cParameter("@KrediSammelkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kreditorensammelkonto));
 					stringBuilder.Append("@DebiSammelkonto, ");
-					parameters.Add(new cParameter("@DebiSammelkonto", Enumerations.EnumSachkontoart.DebiSammelkonto));
+					parameters.Add(new cParameter("@DebiSammelkonto", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Debitorensammelkonto));
 				}
 
 				// Every placeholder is appended with a trailing ", ", so the last two characters
@@ -379,7 +380,7 @@ namespace WinFibuCOM
 			using (SMSDatenbank datenbank = new SMSDatenbank())
 			{
 				datenbank.Connectionstring = connString;
-				datenbank.Conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB, connString);
+				datenbank.Conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access, connString);
 				datenbank.Conn.Open();
 
 				if (SQLServerBetrieb)
@@ -432,7 +433,7 @@ namespace WinFibuCOM
 
 					if (this._koreaktiv)
 					{
-						datenbank.KoreConn = new cConnection(cConnection.enProvider.OleDB, koreConnectionstringermitteln());
+						datenbank.KoreConn = new cConnection(cConnection.enProvider.Access, koreConnectionstringermitteln());
 					}
 				}
 
@@ -520,7 +521,7 @@ namespace WinFibuCOM
 
 					// A tax rate is passed on only when the caller flagged it and neither account
 					// is a tax account, so the tax is not applied twice.
-					if (bcom.SteuersatzGesetzt && !sanoArtSoll.Equals(Enumerations.EnumSachkontoart.SteuerkontoNr) && !sakoArtHaben.Equals(Enumerations.EnumSachkontoart.SteuerkontoNr))
+					if (bcom.SteuersatzGesetzt && !sanoArtSoll.Equals(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto) && !sakoArtHaben.Equals(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto))
 					{
 						buchungszeile.Umsatzsteuersatz = bcom.Steuersatz;
 					}
@@ -563,7 +564,7 @@ namespace WinFibuCOM
 						{
 							foreach (cBuchungszeile bzeile in buchung.Buchungszeilen)
 							{
-								cKostenBuchung kobuch = new cKostenBuchung(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+								cKostenBuchung kobuch = new cKostenBuchung(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 								kobuch.Geaendert_am = DateTime.Now;
 								kobuch.Geaendert_von = this.Systembenutzer;
 								kobuch.Anmerkung = String.Empty;
@@ -621,7 +622,7 @@ namespace WinFibuCOM
 									// works because the loop above added exactly one
 									// cBuchungszeile per COM line, in the same order.
 									cBuchungszeile bzeile = buchung.Buchungszeilen[i];
-									cKostenBuchung kobuch = new cKostenBuchung(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+									cKostenBuchung kobuch = new cKostenBuchung(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 									kobuch.Mandant = this.MandantNr;
 
 									if (SQLServerBetrieb)
@@ -652,7 +653,7 @@ namespace WinFibuCOM
 										// is simply left as null.
 										if (kostenstellenNr != null)
 										{
-											cKostenBuchungPosition kobuchposition = new cKostenBuchungPosition(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+											cKostenBuchungPosition kobuchposition = new cKostenBuchungPosition(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 											// Position numbers count from 1, and only positions
 											// that are actually added get one.
 											kobuchposition.PositionNr = posnr;
@@ -732,7 +733,7 @@ namespace WinFibuCOM
 				}
 				else
 				{
-					using (cConnection conn = new cConnection(cConnection.enProvider.OleDB, cHelper.AccessConnectionstring(this.AccessMandantendatenbank, pwMandantendatenbank)))
+					using (cConnection conn = new cConnection(cConnection.enProvider.Access, cHelper.AccessConnectionstring(this.AccessMandantendatenbank, pwMandantendatenbank)))
 					{
 						conn.Open();
 
@@ -762,7 +763,7 @@ namespace WinFibuCOM
 
 		private int? kostenstelleErmitteln(string kostenstelleNummer)
 		{
-			cKostenstelle kostenstelle = new cKostenstelle(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cKostenstelle kostenstelle = new cKostenstelle(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary listDictionaryErmitteln = new ListDictionary();
 			listDictionaryErmitteln.Add("Nummer", kostenstelleNummer);
@@ -783,7 +784,7 @@ namespace WinFibuCOM
 
 		private int? kostentraegerErmitteln(string kostentraegerNummer)
 		{
-			cKostentraeger kostentraeger = new cKostentraeger(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cKostentraeger kostentraeger = new cKostentraeger(koreConnectionstringermitteln(), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary listDictionaryErmitteln = new ListDictionary();
 			listDictionaryErmitteln.Add("Nummer", kostentraegerNummer);
@@ -803,7 +804,7 @@ namespace WinFibuCOM
 
 		private DataRow kontodatenErmitteln(string kontonummer)
 		{
-			cSachkonto sachkonto = new cSachkonto(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cSachkonto sachkonto = new cSachkonto(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary sachlist = new ListDictionary();
 			sachlist.Add("Kontonummer", kontonummer);
@@ -833,7 +834,7 @@ namespace WinFibuCOM
 		/// </summary>
 		private int standardStapelErmitteln()
 		{
-			cStapel stapel = new cStapel(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cStapel stapel = new cStapel(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary listDictionaryErmitteln = new ListDictionary();
 			listDictionaryErmitteln.Add("Bezeichnung", "Standardstapel");
@@ -861,7 +862,7 @@ namespace WinFibuCOM
 
 		private ArrayList wirtschaftsjahreZuMandantErmittelnAccess(int mandantNr)
 		{
-			cMandant mandant = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cMandant mandant = new cMandant(connectionstringErmitteln(true), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary ld = new ListDictionary();
 			ld.Add("Nr", mandantNr);
@@ -889,7 +890,7 @@ namespace WinFibuCOM
 			cWirtschaftsjahr wirtschaftsjahr = new cWirtschaftsjahr(cHelper.SqlConnectionstring(SQLServer, SQLDatenbank, SQLBenutzer, SQLKennwort), cConnection.enProvider.SQLServer);
 			wirtschaftsjahr.Mandant = mandantNr;
 
-			using (DataTable dtWirtschaftsjahre = wirtschaftsjahr.TableView())
+			using (DataTable dtWirtschaftsjahre = wirtschaftsjahr.TableView(string.Empty, string.Empty))
 			{
 				ArrayList retVal = new ArrayList(); 
 
@@ -948,7 +949,7 @@ namespace WinFibuCOM
 
 		private bool kostenrechnungAktiv()
 		{
-			using (cConnection conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB, connectionstringErmitteln(false)))
+			using (cConnection conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access, connectionstringErmitteln(false)))
 			{
 				conn.Open();
 
@@ -980,7 +981,7 @@ namespace WinFibuCOM
 
 		public double SchnittstelleSaldoHolen(string kennzahl, WinFibuComEnums.EnumSchnittstellenProgramm programm, DateTime von, DateTime bis, ref double soll, ref double haben)
 		{
-			cKonten_Zusatzfelder zusfelder = new cKonten_Zusatzfelder(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB);
+			cKonten_Zusatzfelder zusfelder = new cKonten_Zusatzfelder(connectionstringErmitteln(false), SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access);
 
 			ListDictionary list = new ListDictionary();
 
@@ -1006,7 +1007,7 @@ namespace WinFibuCOM
 
 			using (DataTable table = zusfelder.ErmittleTabellenWerte(list, new string[] { "KontoNr" }))
 			{
-				using (cConnection conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.OleDB, connectionstringErmitteln(false)))
+				using (cConnection conn = new cConnection(SQLServerBetrieb ? cConnection.enProvider.SQLServer : cConnection.enProvider.Access, connectionstringErmitteln(false)))
 				{
 					conn.Open();
 
