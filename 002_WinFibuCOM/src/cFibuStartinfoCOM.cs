@@ -1,49 +1,55 @@
+using System;
+using System.IO;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
-using QuavoLix;
+using Newtonsoft.Json;
 
 namespace WinFibuCOM
 {
 	/// <summary>
-	/// What the accounting program was last started with, so that a host can set up cWinFibuCOM
-	/// the same way: the database mode, the databases and the company and fiscal year in use.
+	/// How the accounting was last started on this machine: SQL Server or Access mode, the
+	/// server and database or the Access files, and the company and fiscal year that were open.
+	/// A host reads it to set up cWinFibuCOM the same way. It is kept in Startinfo.json in the
+	/// accounting's per-user folder, next to Arbeitsverzeichnisse.json.
 	/// </summary>
-	[ComVisible(true),
-	Guid("379C7A45-350D-4165-B93F-134816F41CFA"),
-	ClassInterfaceAttribute(ClassInterfaceType.AutoDual)]
+	[ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual)]
+	[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 	public class cFibuStartinfoCOM
 	{
-		const string schluessel = @"Software\VB and VBA Program Settings\Win1A-FiBu\Einstellungen";
-
+		[JsonProperty]
 		public bool SQLServerBetrieb { get; set; }
+		[JsonProperty]
 		public string SQLServer { get; set; }
+		[JsonProperty]
 		public string SQLDatenbank { get; set; }
-		public string AccessMandantendatenbank { get; set; }
+		[JsonProperty]
 		public string AccessProgrammdatenbank { get; set; }
+		[JsonProperty]
+		public string AccessMandantendatenbank { get; set; }
+		[JsonProperty]
 		public int MandantNr { get; set; }
+		[JsonProperty]
 		public int SQLWirtschaftsjahrNr { get; set; }
+		[JsonProperty]
+		public string Systembenutzer { get; set; }
 
 		/// <summary>
-		/// Reads the start settings from the program's settings key of the current user. Without
-		/// the key every value keeps its default.
+		/// False when the accounting has not been started here yet (no start info stored).
+		/// </summary>
+		public bool Vorhanden { get; set; }
+
+		public static string Datei
+		{
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Win1A-FiBu", "Startinfo.json"); }
+		}
+
+		/// <summary>
+		/// Reads the stored start info; without a file everything stays empty and Vorhanden false.
 		/// </summary>
 		public void Laden()
 		{
-			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(schluessel, false))
-			{
-				if (key == null)
-				{
-					return;
-				}
-
-				SQLServerBetrieb = cHelper.VarToBool(key.GetValue("SQLServerBetrieb"));
-				SQLServer = cHelper.VarToString(key.GetValue("SQLServer"));
-				SQLDatenbank = cHelper.VarToString(key.GetValue("SQLDatenbank"));
-				AccessMandantendatenbank = cHelper.VarToString(key.GetValue("AccessMandantendatenbank"));
-				AccessProgrammdatenbank = cHelper.VarToString(key.GetValue("AccessProgrammdatenbank"));
-				MandantNr = cHelper.VarToInt(key.GetValue("MandantNr"));
-				SQLWirtschaftsjahrNr = cHelper.VarToInt(key.GetValue("SQLWirtschaftsjahrNr"));
-			}
+			Vorhanden = File.Exists(Datei);
+			if (Vorhanden)
+				JsonConvert.PopulateObject(File.ReadAllText(Datei), this);
 		}
 	}
 }

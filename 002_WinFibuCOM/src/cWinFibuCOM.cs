@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RalvaFen;
-using QuavoLix;
 using System.Data;
 using System.Data.Common;
 using System.Collections;
@@ -11,6 +10,7 @@ using PribeRel.Buchen;
 using System.Collections.Specialized;
 using System.Text;
 using System.Runtime.InteropServices;
+using QuavoLix;
 
 namespace WinFibuCOM
 {
@@ -521,7 +521,7 @@ namespace WinFibuCOM
 
 					// A tax rate is passed on only when the caller flagged it and neither account
 					// is a tax account, so the tax is not applied twice.
-					if (bcom.SteuersatzGesetzt && !sanoArtSoll.Equals(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto) && !sakoArtHaben.Equals(SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_VST_Konto))
+					if (bcom.SteuersatzGesetzt && !sanoArtSoll.Equals((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto) && !sakoArtHaben.Equals((int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_UST_Konto))
 					{
 						buchungszeile.Umsatzsteuersatz = bcom.Steuersatz;
 					}

@@ -5,10 +5,12 @@ using System.Runtime.InteropServices;
 namespace WinFibuCOM
 {
 	/// <summary>
-	/// The COM face of cWinFibuCOM: everything a host sets and calls.
+	/// COM interface of cWinFibuCOM: what the host programs (payroll, analysis tools) call to read
+	/// the accounting's master data and to post batch bookings into it.
 	/// </summary>
 	[ComVisible(true),
-	Guid("B434CC49-4917-494A-BE8F-9509BFAA4605")]
+	Guid("6C1F2D3A-8E47-4B59-9A61-3F2E7D8C4B10"),
+	InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface iWinFiBuCom
 	{
 		string AccessMandantendatenbank { get; set; }
