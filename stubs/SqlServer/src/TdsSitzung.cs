@@ -375,9 +375,11 @@ namespace SqlServer
                 {
                     foreach (KeyValuePair<string, object> p in parameter)
                     {
-                        // bound under the spelling the statement uses: T-SQL names ignore case, SQLite's don't
-                        Match m = Regex.Match(sql, Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
-                        if (m.Success && !cmd.Parameters.Contains(m.Value)) cmd.Parameters.Add(new SqliteParameter(m.Value, SqliteWert(p.Value)));
+                        // T-SQL names ignore case, SQLite's don't: every spelling in the statement becomes the parameter's own
+                        Regex name = new Regex(Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
+                        if (!name.IsMatch(cmd.CommandText) || cmd.Parameters.Contains(p.Key)) continue;
+                        cmd.CommandText = name.Replace(cmd.CommandText, p.Key.Replace("$", "$$"));
+                        cmd.Parameters.Add(new SqliteParameter(p.Key, SqliteWert(p.Value)));
                     }
                 }
                 CommandBehavior verhalten = fmtOnly ? CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo : browse ? CommandBehavior.KeyInfo : CommandBehavior.Default;
