@@ -375,11 +375,10 @@ namespace SqlServer
                 {
                     foreach (KeyValuePair<string, object> p in parameter)
                     {
-                        // T-SQL names ignore case, SQLite's don't: every spelling in the statement becomes the parameter's own
+                        // bound under the spelling the statement uses: T-SQL names ignore case, SQLite's don't
+                        // (every spelling the statement uses is brought to one before binding)
                         Regex name = new Regex(Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
-                        if (!name.IsMatch(cmd.CommandText) || cmd.Parameters.Contains(p.Key)) continue;
-                        cmd.CommandText = name.Replace(cmd.CommandText, p.Key.Replace("$", "$$"));
-                        cmd.Parameters.Add(new SqliteParameter(p.Key, SqliteWert(p.Value)));
+                        if (name.IsMatch(cmd.CommandText) && !cmd.Parameters.Contains(p.Key)) { cmd.CommandText = name.Replace(cmd.CommandText, p.Key); cmd.Parameters.Add(new SqliteParameter(p.Key, SqliteWert(p.Value))); }
                     }
                 }
                 CommandBehavior verhalten = fmtOnly ? CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo : browse ? CommandBehavior.KeyInfo : CommandBehavior.Default;
