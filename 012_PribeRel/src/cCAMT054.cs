@@ -1,3 +1,4 @@
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -52,7 +53,7 @@ namespace PribeRel
         public DateTime ValueDate { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Amount", Visible = true, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Money, Nachkommastellen = 2, VisibleIndex = 6)]
+        [DisplayInGrid(ColumnCaption = "Betrag", Columnname = "Amount", Visible = true, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2, VisibleIndex = 6)]
         public double Amount { get; set; }
 
         [IsFeld(true)]
@@ -101,12 +102,12 @@ namespace PribeRel
 
         /// <summary>
         /// Mandant and Wirtschaftsjahr exist as columns only in the schema used by providers other
-        /// than den_DevartODBC.
+        /// than Access.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.PERSISTENT)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Wirtschaftsjahr { get; set; }
         #endregion
 
@@ -159,7 +160,7 @@ namespace PribeRel
             string commandString = string.Empty;
 
             //Tabelle
-            if (this.Provider == cConnection.enProvider.den_DevartODBC)
+            if (this.Provider == cConnection.enProvider.Access)
             {
                 // Columns are sized to the ISO 20022 limits, for example 35 characters for
                 // identifiers and IBANs and 140 for names and remittance text.
@@ -330,7 +331,7 @@ namespace PribeRel
         /// <param name="bankkonto">Bankkonto</param>
         /// <param name="db">Aktuelle Datenbankverbindung</param>
         /// <returns></returns>
-        public string Verbuchen(int stapelnr, string belegkreis, int bankkonto, bool istversteuerung, bool kleinunternehmer, string systembenutzer, RALBETODatenbank db)
+        public string Verbuchen(int stapelnr, string belegkreis, int bankkonto, bool istversteuerung, bool kleinunternehmer, string systembenutzer, SMSDatenbank db)
         {
             //Kontonummer zuordnen
             int kontonr = ermittleKontoNrAnhandIBAN(db.Conn);
@@ -437,9 +438,9 @@ namespace PribeRel
         /// <returns></returns>
         public override DataTable TableView(string where, string orderby, List<cParameter> parameter = null)
         {
-            // Only den_SageDB filters by Mandant and Wirtschaftsjahr. Both are written into the
+            // Only SQL Server filters by Mandant and Wirtschaftsjahr. Both are written into the
             // SQL as text, so a null value leaves an incomplete condition.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {
@@ -465,7 +466,7 @@ namespace PribeRel
         {
             // Must stay identical to the filter in TableView so that sync and async loads return
             // the same rows.
-            if (this.Provider == cConnection.enProvider.den_SageDB)
+            if (this.Provider == cConnection.enProvider.SQLServer)
             {
                 if (String.IsNullOrEmpty(where))
                 {

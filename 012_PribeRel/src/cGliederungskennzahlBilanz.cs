@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -35,8 +36,8 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Nr", ColumnCaption = "Nr", Visible = false, PrimaryKeyField = true, VisibleIndex = -1)]
         public int Nr { get; set; }
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
-        [DisplayInGrid(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInDropdown(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
+        [DisplayInGrid(Columnname = "GKZNr", ColumnCaption = "Nummer", Visible = true, VisibleIndex = 1, SortIndex = 0, SortOrder = QuavoLix.UI.Grid.cGridDisplayColumn.enSortOrder.Ascending)]
         public int GKZNr { get; set; }
         [IsFeld(true)]
         public int GKZ_Auswertung_Typ { get; set; }
@@ -45,13 +46,13 @@ namespace PribeRel
         [DisplayInGrid(Columnname = "Bezeichnung", ColumnCaption = "Bezeichnung", Visible = true, VisibleIndex = 2)]
         public string Bezeichnung { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+        [DisplayInGrid(Columnname = "Aktiva", ColumnCaption = "Aktiva", Visible = true, VisibleIndex = 3, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Aktiva { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.CheckBox)]
+        [DisplayInGrid(Columnname = "Passiva", ColumnCaption = "Passiva", Visible = true, VisibleIndex = 4, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Passiva { get; set; }
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 5, DisplayStyle = UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 5, DisplayStyle = QuavoLix.UI.Grid.cGridDisplayColumn.enGridDisplayStyle.Date)]
         [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
         [IsFeld(true)]
@@ -66,7 +67,7 @@ namespace PribeRel
         /// <summary>
         /// Only stored on the Sql provider; the OleDb table has no Mandant column.
         /// </summary>
-        [IsFeld(true, IsFeldAttribute.enDatabaseType.NumeroPlus)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         //************************************************************************************************************************
@@ -107,7 +108,7 @@ namespace PribeRel
                 {
                     conn.Open();
                     string strSql = string.Empty;
-                    if (Provider == cConnection.enProvider.OleDb)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         strSql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     }
@@ -122,7 +123,7 @@ namespace PribeRel
                     {
                         cmd.Parameters.Add(new cParameter("@AuswertungTyp", GKZAuswertungTypBilanz));
                         cmd.Parameters.Add(new cParameter("@GKZNr", GKZNr));
-                        if (Provider == cConnection.enProvider.Sql)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
@@ -156,7 +157,7 @@ namespace PribeRel
             try
             {
                 string strSql;
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     strSql = "CREATE TABLE [Gliederungskennzahlen] ([Nr] Long PRIMARY KEY, [GKZNr] Long, [GKZ_Auswertung_Typ] Short, [Bezeichnung] VarChar(150), [Aktiva] Bit NOT NULL, [Passiva] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [JABGKZ] VarChar(25),[EBilanzGKZ] VarChar(25))";
                 }
@@ -171,7 +172,7 @@ namespace PribeRel
                     cmd.ExecuteNonQuery();
                 }
 
-                if (Provider == cConnection.enProvider.OleDb)
+                if (Provider == cConnection.enProvider.Access)
                 {
                     // The index enforces one GKZNr per report type; DISALLOW NULL is Access syntax
                     // and rejects rows with null key parts.
@@ -205,7 +206,7 @@ namespace PribeRel
 
             // Mandant is added by text; when it is null ToString gives an empty string, producing
             // "Mandant=" and invalid SQL.
-            if (Provider == cConnection.enProvider.Sql) // Mandantenbezogene Gliederungskennzahlen
+            if (Provider == cConnection.enProvider.SQLServer) // Mandantenbezogene Gliederungskennzahlen
             {
                 if (string.IsNullOrEmpty(where))
                 {

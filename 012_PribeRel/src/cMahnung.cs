@@ -1,4 +1,4 @@
-using QuavoLix.Base;
+using QuavoLix;
 using QuavoLix.Core;
 using QuavoLix.UI.Grid;
 using RalvaFen;
@@ -34,8 +34,8 @@ namespace PribeRel {
         public short? Waehrungennr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDate)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DisplayInGrid(Columnname = "Datum", ColumnCaption = "Datum", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Datum { get; set; }
 
         [IsFeld(true)]
@@ -87,29 +87,29 @@ namespace PribeRel {
         public string Ansprechpartner { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 0)]
-        [DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 0)]
+        [DisplayInDropdown(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 2, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
+        [DisplayInGrid(Columnname = "Mahnstufe", ColumnCaption = "Mahnstufe", Visible = true, VisibleIndex = 4, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 0)]
         public int Mahnstufe { get; set; }
 
         [IsFeld(true)]
-        [DisplayInDropdown(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
-        [DisplayInGrid(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInDropdown(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 3, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Mahnbetrag", ColumnCaption = "Mahnbetrag", Visible = true, VisibleIndex = 5, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Mahnbetrag { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Mahngebuehren", ColumnCaption = "Mahngebühren", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Mahngebuehren", ColumnCaption = "Mahngebühren", Visible = true, VisibleIndex = 6, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Mahngebuehren { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Verzugszinsen", ColumnCaption = "Verzugszinsen", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Verzugszinsen", ColumnCaption = "Verzugszinsen", Visible = true, VisibleIndex = 7, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Verzugszinsen { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "SonstGebuehren", ColumnCaption = "sonstige Gebühren", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "SonstGebuehren", ColumnCaption = "sonstige Gebühren", Visible = true, VisibleIndex = 8, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double SonstGebuehren { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayNumber, Nachkommastellen = 2)]
+        [DisplayInGrid(Columnname = "Gesamtbetrag", ColumnCaption = "Gesamtbetrag", Visible = true, VisibleIndex = 9, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Numeric, Nachkommastellen = 2)]
         public double Gesamtbetrag { get; set; }
 
         [IsFeldAttribute(true)]
@@ -120,7 +120,7 @@ namespace PribeRel {
         public string Rechnungsnr { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "Rechnungsdatum", ColumnCaption = "Rechnungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDate)]
+        [DisplayInGrid(Columnname = "Rechnungsdatum", ColumnCaption = "Rechnungsdatum", Visible = false, VisibleIndex = -1, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Date)]
         public DateTime? Rechnungsdatum { get; set; }
 
         [IsFeld(true)]
@@ -130,16 +130,16 @@ namespace PribeRel {
         public bool Historisch { get; set; }
 
         [IsFeld(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime Mahnlauf_Datum { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "gedruckt", ColumnCaption = "Gedruckt", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayCheckbox)]
+        [DisplayInGrid(Columnname = "gedruckt", ColumnCaption = "Gedruckt", Visible = true, VisibleIndex = 10, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.Boolean)]
         public bool Gedruckt { get; set; }
 
         [IsFeld(true)]
-        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DisplayDateTime)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDateTime)]
+        [DisplayInGrid(Columnname = "geaendert_am", ColumnCaption = "Geändert am", Visible = true, VisibleIndex = 11, DisplayStyle = cGridDisplayColumn.enGridDisplayStyle.DateTime)]
+        [DataType(DataType = cParameter.enDataType.DateTime)]
         public DateTime Geaendert_am { get; set; }
 
         [IsFeld(true)]
@@ -147,15 +147,15 @@ namespace PribeRel {
         public string Geaendert_von { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ValutadatumEingabe { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ZahlbarBis { get; set; }
 
         [IsFeldAttribute(true)]
-        [DataType(DataType = cParameter.enDataType.DbTypeDate)]
+        [DataType(DataType = cParameter.enDataType.Date)]
         public DateTime? ZahlungenBeruecksichtigtBis { get; set; }
 
         [IsFeld(true)]
@@ -214,7 +214,7 @@ namespace PribeRel {
         public override bool UpdateDatabaseObject(cConnection conn, DbTransaction trans, int version) {
             // Schema upgrade for version 2022 on OLEDB only: widens PLZ to 8 characters to match
             // the SQL Server definition below.
-            if (Provider == cConnection.enProvider.OLEDB && version == 2022) {
+            if (Provider == cConnection.enProvider.Access && version == 2022) {
                 using (cCommand comm = new cCommand("ALTER TABLE " + Tabellenname + " ALTER COLUMN PLZ VarChar(8)", conn, trans)) {
                     comm.ExecuteNonQuery();
                 }
@@ -225,7 +225,7 @@ namespace PribeRel {
         public override void DatenbanktabelleErstellen(cConnection conn) {
             string sql = string.Empty;
 
-            if (Provider == cConnection.enProvider.OLEDB) {
+            if (Provider == cConnection.enProvider.Access) {
                 sql = "CREATE TABLE [Mahnungen] ([Nr] Long PRIMARY KEY, [Konto] Long, [Waehrungennr] Short, [Datum] DateTime, [Firmenname] VarChar(50), [Zusatz] VarChar(50), [Strasse] VarChar(50), [Land] VarChar(2), [Plz] VarChar(6), [Ort] VarChar(50), [EMailadresse] LongText, [Telefon] VarChar(25), [Mobil] VarChar(25), [Fax] VarChar(25), [Anmerkung] VarChar(250), [Ansprechpartner] VarChar(50), [Mahnstufe] Short, [Mahnbetrag] Double, [Mahngebuehren] Double, [Verzugszinsen] Double, [SonstGebuehren] Double, [Gesamtbetrag] Double, [Kurs] Double, [Rechnungsnr] VarChar(50), [Rechnungsdatum] DateTime, [Valutadatum] DateTime, [historisch] Bit NOT NULL, [Mahnlauf_Datum] DateTime, [gedruckt] Bit NOT NULL, [geaendert_am] DateTime, [geaendert_von] VarChar(35), [ValutadatumEingabe] DateTime, [ZahlbarBis] DateTime, [ZahlungenBeruecksichtigtBis] DateTime, [Status] VarChar(11), [BulkEmail] Bit NOT NULL, [BulkEMailDatum] DateTime)";
             } else {
                 // The SQL Server table also has a Mandant column with NOT NULL, which the OLEDB
@@ -365,7 +365,7 @@ namespace PribeRel {
             if (erg) {
                 using (transaction = conn.BeginTransaction()) {
                     string sql = string.Empty;
-                    if (Provider == cConnection.enProvider.OLEDB) {
+                    if (Provider == cConnection.enProvider.Access) {
                         // Positions are deleted and rewritten rather than updated, so removing an
                         // item from Positionen removes its row.
                         sql = "DELETE * FROM Mahnungen_Positionen WHERE Mahnungennr=@Mahnungennr";
@@ -418,7 +418,7 @@ namespace PribeRel {
                 conn.Open();
                 connectionLocal = true;
             }
-            if (Provider == cConnection.enProvider.OLEDB) {
+            if (Provider == cConnection.enProvider.Access) {
                 sql = "DELETE * FROM " + Tabellenname + " WHERE Nr=@Nr";
             } else {
                 sql = "DELETE FROM " + Tabellenname + " WHERE Nr=@Nr";
@@ -427,7 +427,7 @@ namespace PribeRel {
                 comm.Parameters.Add(new cParameter("@Nr", Nr));
                 comm.ExecuteNonQuery();
             }
-            if(Provider == cConnection.enProvider.OLEDB) {
+            if(Provider == cConnection.enProvider.Access) {
                 sql = "DELETE * FROM Mahnlauf WHERE Mahnungennr=@Nr";
             } else {
                 sql = "DELETE FROM Mahnlauf WHERE Mahnungennr=@Nr";

@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +7,7 @@ using System.Data;
 using System.Data.Common;
 
 using RalvaFen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.Buchen
 {
@@ -1973,10 +1974,10 @@ namespace PribeRel.Buchen
                     }
                 }
 
-                // The fiscal year is passed only for providers other than SQL Server. SQL Server
+                // The fiscal year is passed only for providers other than Access. Access
                 // keeps balances on the Konten row, the others per year in Kontensalden (see
                 // kontensaldenaktualisieren).
-                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _sollkontonr, (datenbank.Conn.Provider != cConnection.enProvider.SQLServer ? (int?)datenbank.Wirtschaftsjahr : null));
+                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _sollkontonr, (datenbank.Conn.Provider != cConnection.enProvider.Access ? (int?)datenbank.Wirtschaftsjahr : null));
 
                 // The magnitude is shown with S for a positive balance and H otherwise, so a
                 // balance of -250.50 reads "250.50 H" (in culture format) and zero reads H.
@@ -2034,7 +2035,7 @@ namespace PribeRel.Buchen
                     }
                 }
 
-                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _habenkontonr, (datenbank.Conn.Provider != cConnection.enProvider.SQLServer ? (int?)datenbank.Wirtschaftsjahr : null));
+                double saldo = cBuchenHelper.AktuellerKontosaldo(datenbank.Conn, _habenkontonr, (datenbank.Conn.Provider != cConnection.enProvider.Access ? (int?)datenbank.Wirtschaftsjahr : null));
 
                 bz1.HabenSaldoAktuell = string.Format("{0:n2}", Math.Abs(saldo)) + (saldo > 0 ? " S" : " H");
                 // The Haben side subtracts: a balance of 100.00 S with Habenbetrag 30.00 becomes
@@ -2136,7 +2137,7 @@ namespace PribeRel.Buchen
 
             string sqlstr = string.Empty;
 
-            if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+            if (datenbank.Conn.Provider == cConnection.enProvider.Access)
             {
                 sqlstr = "SELECT Kontonummer, Bezeichnung, Anfangssoll, Anfangshaben, Soll, Haben, Stapelbuchung_Soll, Stapelbuchung_Haben FROM Konten WHERE Nr=@Nr";
             }
@@ -2152,7 +2153,7 @@ namespace PribeRel.Buchen
             using (cCommand cmd = new cCommand(sqlstr, datenbank.Conn))
             {
                 cmd.Parameters.Add(new cParameter("@Nr", kontonr));
-                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                 }
@@ -2491,11 +2492,11 @@ namespace PribeRel.Buchen
             try
             {
                 // Stores the last used document number, and the last OP number if one is present,
-                // per Belegkreis. On SQL Server the series is per Belegkreis only; other providers
-                // keep it per Mandant and fiscal year. The series is read by count and then
+                // per Belegkreis. On Access the series is per Belegkreis only; SQL Server keeps
+                // it per Mandant and fiscal year. The series is read by count and then
                 // inserted or updated inside trans.
                 int anzahl = 0;
-                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+                if (datenbank.Conn.Provider == cConnection.enProvider.Access)
                 {
                     using (cCommand cmd = new cCommand("SELECT COUNT(Belegkreis) FROM Belegkreis_Nummern WHERE Belegkreis=@Belegkreis", datenbank.Conn, trans))
                     {
@@ -2645,9 +2646,9 @@ namespace PribeRel.Buchen
                 // new row is always appended, and the row it fetches is never changed.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2715,9 +2716,9 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                // The MySQL schema keeps Mandant and fiscal year on each row, and
+                                // The SQL Server schema keeps Mandant and fiscal year on each row, and
                                 // the Habenbuchung column has to be filled there.
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2770,9 +2771,9 @@ namespace PribeRel.Buchen
                 // Same shape and rules as durchbuchungspeichern; only the error label differs.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2837,7 +2838,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -2889,9 +2890,9 @@ namespace PribeRel.Buchen
                 // Same shape as durchbuchungspeichern. Tax lines store no Buchungstext.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -2954,7 +2955,7 @@ namespace PribeRel.Buchen
                                     dr["Stapelnr"] = stapelnr;
                                 }
 
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Habenbuchung"] = false;
                                     dr["Mandant"] = datenbank.Mandant;
@@ -3008,9 +3009,9 @@ namespace PribeRel.Buchen
                 // same transaction.
                 using (cCommand cmd = new cCommand("SELECT TOP 1 * FROM " + (stapel ? "Stapel_Buchungen" : "Buchungen") + " WHERE Belegdatum=@Belegdatum AND Nr=@Nr AND SplitNr=@SplitNr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.cDate));
-                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.cLongInt));
-                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Belegdatum", Belegdatum, cParameter.enDataType.Date));
+                    cmd.Parameters.Add(new cParameter("@Nr", buchungnr, cParameter.enDataType.Number));
+                    cmd.Parameters.Add(new cParameter("@SplitNr", splitnr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3278,7 +3279,7 @@ namespace PribeRel.Buchen
                                     dr["SBBuchung"] = SBBuchung;
                                 }
                                 dr["SoLei"] = SoLei;
-                                if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                                if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                                 {
                                     dr["Mandant"] = datenbank.Mandant;
                                     dr["Wirtschaftsjahr"] = datenbank.Wirtschaftsjahr;
@@ -3391,11 +3392,11 @@ namespace PribeRel.Buchen
                 }
             }
 
-            if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+            if (datenbank.Conn.Provider == cConnection.enProvider.Access)
             {
                 using (cCommand cmd = new cCommand("SELECT Nr, " + feld + ", " + feld_2 + " FROM Konten WHERE Nr=@Nr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))
@@ -3405,7 +3406,7 @@ namespace PribeRel.Buchen
                                 //Call the Fill method of the data adapter object to populate 
                                 //the DataSet
                                 adp.Fill(ds);
-                                // On SQL Server the balances live on the Konten row, so the
+                                // On Access the balances live on the Konten row, so the
                                 // account must exist, otherwise Rows[0] throws. The add is rounded
                                 // to 2 decimals: 1200.50 + 99.50 = 1300.00.
                                 DataRow dr = ds.Tables[0].Rows[0];
@@ -3427,7 +3428,7 @@ namespace PribeRel.Buchen
                                                         WHERE KontoNr=@Nr
                                                         AND Wirtschaftsjahr=@Wirtschaftsjahr", datenbank.Conn, trans))
                 {
-                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@Nr", kontonr, cParameter.enDataType.Number));
                     cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
@@ -3437,7 +3438,7 @@ namespace PribeRel.Buchen
                             {
                                 DataRow dr = null;
                                 adp.Fill(ds);
-                                // Other providers keep balances per account and fiscal year; the
+                                // SQL Server keeps balances per account and fiscal year; the
                                 // first posting of a year creates the Kontensalden row.
                                 if (ds.Tables[0].Rows.Count == 0)
                                 {
@@ -3473,7 +3474,7 @@ namespace PribeRel.Buchen
             try
             {
                 // Loads one account row, with tax type, rate, currency, flags and current
-                // balances, in one of three shapes: non-EA on SQL Server, non-EA on other
+                // balances, in one of three shapes: non-EA on Access, non-EA on other
                 // providers, and EA. Returns null when there is no row or on error; the error is
                 // reported.
                 DataRow dr = null;
@@ -3482,7 +3483,7 @@ namespace PribeRel.Buchen
 
                 if (EARechnung == false)
                 {
-                    if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
+                    if (datenbank.Conn.Provider == cConnection.enProvider.Access)
                     {
                         sqlstr = @"SELECT Konten.Kontonummer, 
                                           Konten.Bezeichnung AS Kontenbezeichnung, 
@@ -3577,7 +3578,7 @@ namespace PribeRel.Buchen
                         cmd.Transaction = Transaction;
                     }
                     cmd.Parameters.Add(new cParameter("@KontoNr", kontonr));
-                    if (datenbank.Conn.Provider == cConnection.enProvider.MySQL)
+                    if (datenbank.Conn.Provider == cConnection.enProvider.SQLServer)
                     {
                         cmd.Parameters.Add(new cParameter("@Wirtschaftsjahr", datenbank.Wirtschaftsjahr));
                     }
@@ -4354,7 +4355,7 @@ namespace PribeRel.Buchen
             {
                 using (cCommand cmd = new cCommand("SELECT * FROM " + tabkey3 + " WHERE OPNummer=@OPNummer", datenbank.Conn))
                 {
-                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.cLongInt));
+                    cmd.Parameters.Add(new cParameter("@OPNummer", op, cParameter.enDataType.Number));
                     using (cDataAdapter adp = new cDataAdapter(cmd))
                     {
                         using (cCommandBuilder cb = new cCommandBuilder(adp))

@@ -1,5 +1,6 @@
+using QuavoLix;
 using PribeRel.Buchen;
-using SMST_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -90,7 +91,7 @@ namespace PribeRel.FlexiblerImport
         {
             try
             {
-                using (var datenbank = cHelper.AktuelleDBVorbereiten(conn.Connection.ConnectionString, KoReConnectionstring, conn.Provider, Mandant, Wirtschaftsjahr, true))
+                using (var datenbank = SMSDatenbank.AktuelleDBVorbereiten(conn.Connection.ConnectionString, KoReConnectionstring, conn.Provider, Mandant, Wirtschaftsjahr, true))
                 {
                     var buchung = new PribeRel.Buchen.cBuchung(datenbank);
                     buchung.Istversteuerung = false;

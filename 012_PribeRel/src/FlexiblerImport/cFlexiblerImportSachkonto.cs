@@ -1,9 +1,10 @@
+using QuavoLix;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using RalvaFen;
-using MIVIZA_Win1AFiBu;
+using static PribeRel.SMST_Win1AFiBu;
 
 namespace PribeRel.FlexiblerImport
 {
@@ -100,9 +101,9 @@ namespace PribeRel.FlexiblerImport
                 
                 cSachkonto sachkonto = new cSachkonto(conn.Connection.ConnectionString, conn.Provider);
                 sachkonto.Mandant = mandant;
-                // Only Oracle stores the fiscal year on the account; other providers leave it
+                // Only SQL Server stores the fiscal year on the account; other providers leave it
                 // unset.
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     sachkonto.Wirtschaftsjahr = Wirtschaftsjahr;
                 }
@@ -110,12 +111,12 @@ namespace PribeRel.FlexiblerImport
 
                 dic = new ListDictionary();
                 dic.Add("Kontonummer", this.Kontonummer);
-                if (conn.Provider == cConnection.enProvider.ORACLE)
+                if (conn.Provider == cConnection.enProvider.SQLServer)
                 {
                     dic.Add("Mandant", mandant);
                 }
 
-                // Lookup by account number only; under Oracle the client is part of the key, so
+                // Lookup by account number only; under SQL Server the client is part of the key, so
                 // the same number may exist for other clients without counting as a duplicate.
                 if (sachkonto.ErmittleTabellenWerte(conn, dic, new string[] { "Nr" }).Rows.Count > 0)
                 {
@@ -297,7 +298,7 @@ namespace PribeRel.FlexiblerImport
                 // A validation result not listed in the switch below neither saves nor throws, so
                 // the row is still reported as successfully imported.
                 cSachkonto.enValidation validierungsergebnis = (cSachkonto.enValidation)sachkonto.ValidateObject();
-                if (validierungsergebnis == cSachkonto.enValidation.Passed)
+                if (validierungsergebnis == cSachkonto.enValidation.OK)
                 {
                     sachkonto.SaveToDB(conn, null, null);
                 }
@@ -336,7 +337,7 @@ namespace PribeRel.FlexiblerImport
             gkzBilanz.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("GKZNr", gliederungskennzahl);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -364,7 +365,7 @@ namespace PribeRel.FlexiblerImport
             Land.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("ISOCode", landBezeichnung);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -390,7 +391,7 @@ namespace PribeRel.FlexiblerImport
             sachkonto1.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Kontonummer", kontonummer);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }
@@ -414,7 +415,7 @@ namespace PribeRel.FlexiblerImport
             USt.Mandant = mandant;
             ListDictionary dic = new ListDictionary();
             dic.Add("Bezeichnung", ustsatz);
-            if (conn.Provider == cConnection.enProvider.ORACLE)
+            if (conn.Provider == cConnection.enProvider.SQLServer)
             {
                 dic.Add("Mandant", mandant);
             }

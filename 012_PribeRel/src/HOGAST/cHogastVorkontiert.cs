@@ -1,3 +1,4 @@
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -5,7 +6,6 @@ using System.Linq;
 using System.Text;
 using RalvaFen;
 using PribeRel.Buchen;
-using SMSAccountingExport;
 
 namespace PribeRel.HOGAST
 {
@@ -186,7 +186,7 @@ namespace PribeRel.HOGAST
             {
                 // A single database connection serves the whole import, including all lookups and
                 // postings.
-                using (SMSDatenbank datenbank = cHelper.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
+                using (SMSDatenbank datenbank = SMSDatenbank.AktuelleDBVorbereiten(Connectionstring, string.Empty, Provider, MandantNr, Wirtschaftsjahr, true))
                 {
                     // Converts the configured internal account Nr into the account number string
                     // that appears in the file lines.
@@ -249,7 +249,7 @@ namespace PribeRel.HOGAST
                                 // On SQL Server the lookup is by account number alone. The other
                                 // query also filters by client, and the client parameter is added
                                 // for Firebird.
-                                if (Provider == cConnection.enProvider.SqlServer)
+                                if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     sql = "SELECT Sachkontoart FROM Konten WHERE Kontonummer=@Kontonummer";
                                 }
@@ -260,7 +260,7 @@ namespace PribeRel.HOGAST
                                 using (cCommand comm = new cCommand(sql, datenbank.Conn))
                                 {
                                     comm.Parameters.Add(new cParameter("@Kontonummer", buchungszeile.Kontonummer));
-                                    if (Provider == cConnection.enProvider.FirebirdSql)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                                     }
@@ -401,14 +401,14 @@ namespace PribeRel.HOGAST
                                     // already used the line's rate. If the counter account is an
                                     // expense/revenue account, only the stored rate is then reset
                                     // to 0.
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
@@ -497,7 +497,7 @@ namespace PribeRel.HOGAST
                             foreach (cHogastBuchungszeile buchungszeile in buchungssatz.Buchungszeilen.FindAll(x => !x.Kontonummer.Equals(hogastverrechnungskonto)))
                             {
                                 string sql = string.Empty;
-                                if (Provider == cConnection.enProvider.SqlServer)
+                                if (Provider == cConnection.enProvider.SQLServer)
                                 {
                                     sql = "SELECT Sachkontoart FROM Konten WHERE Kontonummer=@Kontonummer";
                                 }
@@ -508,7 +508,7 @@ namespace PribeRel.HOGAST
                                 using (cCommand comm = new cCommand(sql, datenbank.Conn))
                                 {
                                     comm.Parameters.Add(new cParameter("@Kontonummer", buchungszeile.Kontonummer));
-                                    if (Provider == cConnection.enProvider.FirebirdSql)
+                                    if (Provider == cConnection.enProvider.SQLServer)
                                     {
                                         comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                                     }
@@ -609,14 +609,14 @@ namespace PribeRel.HOGAST
 
                                 if (umdrehen)
                                 {
-                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.HabenUST_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
                                 }
                                 else
                                 {
-                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_ART.KONTO_ART_AufwandErtrag)
+                                    if (cHelper.VarToInt(zeile.SollUSt_Typ) == (int)SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertrags_Aufwandskonto)
                                     {
                                         zeile.Umsatzsteuersatz = 0;
                                     }
@@ -683,7 +683,7 @@ namespace PribeRel.HOGAST
         private Boolean kontovorhanden(String kontonummer, cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sql = "SELECT COUNT(Nr) FROM Konten WHERE Kontonummer=@Kontonummer";
             }
@@ -694,7 +694,7 @@ namespace PribeRel.HOGAST
             using (cCommand comm = new cCommand(sql, conn))
             {
                 comm.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
-                if (Provider == cConnection.enProvider.FirebirdSql)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }
@@ -855,7 +855,7 @@ namespace PribeRel.HOGAST
         private int ermittleNrZuKontonummer(string kontonummer, cConnection conn)
         {
             string sql = string.Empty;
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 sql = "SELECT Nr FROM Konten WHERE Kontonummer=@Kontonummer";
             }
@@ -866,7 +866,7 @@ namespace PribeRel.HOGAST
             using (cCommand comm = new cCommand(sql, conn))
             {
                 comm.Parameters.Add(new cParameter("@Kontonummer", kontonummer));
-                if (Provider == cConnection.enProvider.FirebirdSql)
+                if (Provider == cConnection.enProvider.SQLServer)
                 {
                     comm.Parameters.Add(new cParameter("@Mandant", MandantNr));
                 }

@@ -84,7 +84,7 @@ namespace PribeRel.KoRe
         /// Mandant is optional and marked for the JALROZAFiBu database only; on SQL Server it
         /// scopes lookups to one client.
         /// </summary>
-        [IsFeld(true, IsFeld.enDatabaseType.JALROZAFiBu, false)]
+        [IsFeld(true, IsFeldAttribute.enDatabaseType.SQLServer)]
         public int? Mandant { get; set; }
 
         #endregion
@@ -113,7 +113,7 @@ namespace PribeRel.KoRe
                     string sql = string.Empty;
                     // OleDb storage has no Mandant column, so uniqueness there spans all rows of
                     // the type; SQL Server checks per client.
-                    if (Provider == cConnection.enProvider.OleDb)
+                    if (Provider == cConnection.enProvider.Access)
                     {
                         sql = "SELECT COUNT(Nr) FROM " + Tabellenname + " WHERE GKZ_Auswertung_Typ=@AuswertungTyp AND GKZNr=@GKZNr";
                     }
@@ -129,14 +129,14 @@ namespace PribeRel.KoRe
 
                         // Added only for SQL Server, matching the query that names @Mandant; a
                         // null Mandant compares as unknown and finds no duplicate.
-                        if (Provider == cConnection.enProvider.SqlServer)
+                        if (Provider == cConnection.enProvider.SQLServer)
                         {
                             cmd.Parameters.Add(new cParameter("@Mandant", Mandant));
                         }
 
                         // Any count above zero, e.g. 1 for GKZNr 10 already stored under type 4,
                         // rejects the save.
-                        if (JALROZAFiBu_Helper.cHelper.VarToInt(cmd.ExecuteScalar()) > 0)
+                        if (QuavoLix.cHelper.VarToInt(cmd.ExecuteScalar()) > 0)
                         {
                             return enValidation.NummerBereitsVorhanden;
                         }
@@ -175,11 +175,11 @@ namespace PribeRel.KoRe
 
             // With Mandant null on SQL Server no client filter is added and rows of all clients
             // are listed.
-            if (Provider == cConnection.enProvider.SqlServer)
+            if (Provider == cConnection.enProvider.SQLServer)
             {
                 if (Mandant != null)
                 {
-                    sql.Append(" AND " + Tabellenname + ".Mandant=" + JALROZAFiBu_Helper.cHelper.VarToInt(Mandant));
+                    sql.Append(" AND " + Tabellenname + ".Mandant=" + QuavoLix.cHelper.VarToInt(Mandant));
                 }
             }
 

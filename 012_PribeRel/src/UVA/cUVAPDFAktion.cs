@@ -1,4 +1,4 @@
-using JALROZA.Helper;
+using QuavoLix;
 using System;
 using System.Collections.Generic;
 
