@@ -90,6 +90,22 @@ namespace Tests.QuavoLix
         }
 
         [Fact]
+        public void Auto_value_key_is_read_back_after_insert()
+        {
+            string cs = NeueDatenbank("QuavoLix_Autowert");
+            cTestRechnung erste = new cTestRechnung(cs, cConnection.enProvider.SQLServer) { KundeNr = 5 };
+            erste.SaveToDB();
+            cTestRechnung zweite = new cTestRechnung(cs, cConnection.enProvider.SQLServer) { KundeNr = 6 };
+            zweite.SaveToDB();
+
+            Assert.Equal(1, erste.Nr);
+            Assert.Equal(2, zweite.Nr);
+            ListDictionary where = new ListDictionary();
+            where.Add("Nr", zweite.Nr);
+            Assert.Equal(6, zweite.ErmittleTabellenWerte(where, "KundeNr").Rows[0]["KundeNr"]);
+        }
+
+        [Fact]
         public void Delete_is_refused_while_a_related_row_exists()
         {
             string cs = NeueDatenbank("QuavoLix_Relation");

@@ -42,7 +42,7 @@ namespace Tests.QuavoLix
         public string Notiz { get; set; }
     }
 
-    /// <summary>An invoice that refers to a customer.</summary>
+    /// <summary>An invoice that refers to a customer; its number is given by the database.</summary>
     public class cTestRechnung : cDatabaseObject
     {
         public cTestRechnung(string connectionstring, cConnection.enProvider provider) : base(connectionstring, provider)
@@ -50,7 +50,7 @@ namespace Tests.QuavoLix
             Tabellenname = "Rechnungen";
         }
 
-        [IsFeld(true), IsPrimaryKey(true)]
+        [IsFeld(true), IsPrimaryKey(true), IsAutoWertFeld(true)]
         public int Nr { get; set; }
 
         [IsFeld(true)]

@@ -167,14 +167,18 @@ namespace QuavoLix.Core
 					continue;
 				}
 				cDatabasePrimaryKey pk = primaryKeys.Where(x => x.PropertyName.Equals(property.Name)).FirstOrDefault();
-				query.Append("[" + property.Name + "] " + datenbankFeldtyp(property.PropertyType, pk != null && pk.AutoWert, Provider));
+				query.Append("[" + property.Name + "] " + datenbankFeldtyp(property.PropertyType, pk != null, pk != null && pk.AutoWert, Provider));
 				if (pk != null)
 				{
 					query.Append(" NOT NULL");
+					if (primaryKeys.Count == 1)
+					{
+						query.Append(" PRIMARY KEY");
+					}
 				}
 				query.Append(", ");
 			}
-			if (primaryKeys.Count > 0)
+			if (primaryKeys.Count > 1)
 			{
 				query.Append("PRIMARY KEY (" + string.Join(", ", primaryKeys.Select(x => "[" + x.PropertyName + "]")) + "), ");
 			}
@@ -1094,7 +1098,7 @@ namespace QuavoLix.Core
 		/// <summary>
 		/// Ermittelt den Spaltentyp zum Typ eines Properties für den angegebenen Datenbankprovider
 		/// </summary>
-		private static string datenbankFeldtyp(Type typ, bool autoWert, cConnection.enProvider provider)
+		private static string datenbankFeldtyp(Type typ, bool schluessel, bool autoWert, cConnection.enProvider provider)
 		{
 			typ = Nullable.GetUnderlyingType(typ) ?? typ;
 			bool access = provider == cConnection.enProvider.Access;
@@ -1116,6 +1120,8 @@ namespace QuavoLix.Core
 				return "DateTime";
 			if (typ == typeof(byte[]))
 				return access ? "LongBinary" : "varbinary(max)";
+			if (schluessel)
+				return access ? "VarChar(255)" : "nvarchar(255)";
 			return access ? "LongText" : "nvarchar(max)";
 		}
 
