@@ -17,11 +17,11 @@ namespace ZalsaNix
         // Settings of the component itself, not fields of the form
         private static readonly string[] KeineFelder = { "UnlockKey", "Verzeichnis_Basis_Pdf", "Verzeichnis_Erstelltes_PDf", "Datei_Erstelltes_PDF" };
 
-        /// <summary>One line "Feld: Wert" per public property of the data object.</summary>
+        /// <summary>One line "Feld: Wert" per public field property of the data object (carriers it holds are listed on their own).</summary>
         public static List<string> Zeilen(object daten)
         {
             return daten.GetType().GetProperties()
-                .Where(p => p.GetIndexParameters().Length == 0 && !KeineFelder.Contains(p.Name))
+                .Where(p => p.GetIndexParameters().Length == 0 && !KeineFelder.Contains(p.Name) && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
                 .Select(p => p.Name + ": " + Text(p.GetValue(daten, null)))
                 .ToList();
         }
