@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using DevExpress.XtraEditors.Popup;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
@@ -84,6 +85,7 @@ namespace Tests.QuavoLix
                 Fenster.Taste("Kundenliste", "Delete");
                 Fenster.Klicken("Yes");
                 Fenster.Warten(() => fenster.Dialog() == "frmErrorMessagebox:Fehler", "error message");
+                Thread.Sleep(500);
                 Fenster.Bildschirmfoto("QuavoLix_Loeschfehler");
                 Assert.Contains("Der Kunde hat noch Rechnungen.", fenster.Invoke(() => ((global::QuavoLix.UI.frmErrorMessagebox)Application.OpenForms["frmErrorMessagebox"] ?? FindeFehler()).Fehlermeldung));
                 Fenster.Klicken("OK");

@@ -17,7 +17,7 @@ namespace QuavoLix.UI
         {
             Text = "Fehler";
             ClientSize = new Size(520, 300);
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             lblFehlermeldung.SetBounds(12, 12, 496, 60);
             txtDetails.SetBounds(12, 78, 496, 176);
             txtDetails.Multiline = true;
