@@ -108,5 +108,72 @@ namespace Tests.FrameWork
                 form.Close();
             }
         }
+
+        private class Baum : ctrlTreeView
+        {
+            public void Ziehen(DragEventArgs e) { OnDragOver(e); }
+            public void Ablegen(DragEventArgs e) { OnDragDrop(e); }
+        }
+
+        private static DragEventArgs Ereignis(Control ziel, object daten, int x, int y)
+        {
+            var bildschirm = ziel.PointToScreen(new System.Drawing.Point(x, y));
+            return new DragEventArgs(new DataObject(daten), 0, bildschirm.X, bildschirm.Y, DragDropEffects.Move, DragDropEffects.None);
+        }
+
+        [Fact]
+        public void Baum_legt_gezogene_Knoten_ueber_unter_und_in_einen_Knoten()
+        {
+            using (var form = new Form { Width = 300, Height = 300 })
+            {
+                var baum = new Baum { Dock = DockStyle.Fill };
+                foreach (string name in new[] { "A", "B", "C" }) baum.Nodes.Add(new UltraTreeNode(name, name));
+                form.Controls.Add(baum);
+                form.Show();
+                Application.DoEvents();
+                var a = (UltraTreeNode)baum.Nodes[0];
+                var b = (UltraTreeNode)baum.Nodes[1];
+                var c = (UltraTreeNode)baum.Nodes[2];
+                SelectedNodesCollection gezogen = null;
+                baum.NodeDragDrop += knoten => gezogen = knoten;
+
+                // The lower edge band of C (a third of its height) means "below C".
+                b.Selected = true;
+                var über = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2);
+                baum.Ziehen(über);
+                Assert.Equal(DragDropEffects.Move, über.Effect);
+                baum.Ablegen(Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2));
+                Assert.Equal(new[] { "A", "C", "B" }, baum.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(new[] { b }, gezogen.ToArray());
+
+                // The middle of A means "into A".
+                baum.Ziehen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
+                baum.Ablegen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
+                Assert.Same(a, b.Parent);
+
+                // Child nodes may not be dragged into other nodes when that is switched off: the middle is refused.
+                baum.AllowDragDropChildNodes = false;
+                var mitte = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Top + c.Bounds.Height / 2);
+                baum.Ziehen(mitte);
+                Assert.Equal(DragDropEffects.None, mitte.Effect);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void Datum_laufend_und_ausserhalb_des_Bereichs()
+        {
+            var datum = new ctrlDatum { Datum = new DateTime(2024, 5, 1) };
+            // Without bLaufend the "laufend" date is past the last enterable day and is ignored.
+            datum.Datum = cKonst.cDatum.Laufend;
+            Assert.Equal(new DateTime(2024, 5, 1), datum.Datum);
+
+            datum.bLaufend = true;
+            datum.Datum = cKonst.cDatum.Laufend;
+            Assert.Null(datum.DateTimeEditor.Value);
+            Assert.Equal("laufend", datum.DateTimeEditor.Text);
+            Assert.Equal(cKonst.cDatum.Laufend, datum.Datum);
+            Assert.Null(datum.CalendarCombo.Value);
+        }
     }
 }

@@ -51,5 +51,26 @@ namespace Tests.FrameWork
                 File.Delete(ziel);
             }
         }
+
+        [Fact]
+        public void Konvertieren_macht_Feldnamen_zu_Bezeichnern()
+        {
+            string datei = Path.Combine(Path.GetTempPath(), "fw_konv_" + Guid.NewGuid().ToString("N") + ".pdf");
+            WindowsFonts.FontResolver.Registrieren();
+            // A form whose field name isn't a C# identifier.
+            PdfDocument vorlage = PdfReader.Open(Vorlage(), PdfDocumentOpenMode.Modify);
+            vorlage.AcroForm.Fields["Name"].Elements.SetString("/T", "Kunden-Nr 1");
+            vorlage.Save(datei);
+            try
+            {
+                new clsPDF().Konvertieren(datei);
+                PdfDocument doc = PdfReader.Open(datei, PdfDocumentOpenMode.Import);
+                Assert.Equal(new[] { "Betrag", "Kunden_Nr_1" }, doc.AcroForm.Fields.Names.OrderBy(n => n).ToArray());
+            }
+            finally
+            {
+                File.Delete(datei);
+            }
+        }
     }
 }

@@ -82,5 +82,26 @@ namespace Tests.FrameWork
                 Directory.Delete(ordner, true);
             }
         }
+
+        [Fact]
+        public void Ohne_Einstellungen_kein_Empfaenger_und_Fehler()
+        {
+            string ordner = Path.Combine(Path.GetTempPath(), "fw_upload_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(ordner);
+            string altAdresse = clsDaten.EinstellungenAdresse;
+            try
+            {
+                clsDaten.EinstellungenAdresse = ordner + Path.DirectorySeparatorChar;
+                var upload = new clsUpload("UNBEKANNT");
+                Assert.True(upload.bFehler);
+                Assert.Contains("UNBEKANNT.xml", upload.Fehler);
+                Assert.Equal(0, upload.Empfänger_Count);
+            }
+            finally
+            {
+                clsDaten.EinstellungenAdresse = altAdresse;
+                Directory.Delete(ordner, true);
+            }
+        }
     }
 }
