@@ -18,7 +18,6 @@ namespace Dorririo.VelreNor.FrameWork
             grdProtokoll.Dock = DockStyle.Fill;
             grdProtokoll.ReadOnly = true;
             grdProtokoll.AllowUserToAddRows = false;
-            grdProtokoll.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             this.Controls.Add(grdProtokoll);
         }
 
@@ -28,6 +27,12 @@ namespace Dorririo.VelreNor.FrameWork
             dvProtokoll.Sort = "Datum DESC";
             grdProtokoll.DataSource = dvProtokoll;
             this.ShowDialog();
+        }
+
+        protected override void OnShown(System.EventArgs e)
+        {
+            base.OnShown(e);
+            grdProtokoll.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
         }
     }
 }
