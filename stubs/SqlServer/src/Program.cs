@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Mono.Data.Sqlite;
 
 namespace SqlServer
 {
@@ -31,6 +32,7 @@ namespace SqlServer
             int port = einstellungen.TryGetValue("port", out wert) ? int.Parse(wert) : 14330;
             datenordner = Path.GetFullPath(einstellungen.TryGetValue("data", out wert) ? wert : "data");
             Directory.CreateDirectory(datenordner);
+            SqliteFunction.RegisterFunction(typeof(SqlServerSortierung));
             SqlUmschreiber.Datenbanken = () => Directory.GetFiles(datenordner, "*.sqlite").Select(Path.GetFileNameWithoutExtension);
 
             // parent=<pid>: end together with the process that started this one (test runs)

@@ -71,12 +71,12 @@ namespace SqlServer
             new Regel(null, @"\bWITH\s*\(\s*NOLOCK\s*\)", ""),
             new Regel(null, @"^\s*BEGIN\s+TRAN(SACTION)?\b", "BEGIN"),
             new Regel(null, @"^\s*(COMMIT|ROLLBACK)\s+TRAN(SACTION)?\b", "$1"),
-            // SQL Server types in table definitions; text columns compare case-insensitively as on SQL Server
+            // SQL Server types in table definitions; text columns compare as on SQL Server (SqlServerSortierung)
             new Regel(Tabellendefinition, @"\bn?varchar\s*\(\s*max\s*\)", "ntext"),
             new Regel(Tabellendefinition, @"\bvarbinary\s*\(\s*max\s*\)", "image"),
             // SQL Server refuses a text longer than the column ("String or binary data would be truncated")
             new Regel(Tabellendefinition, @"(\[[^\]]+\]|(?<![\w\]])\w+)\s+(n?varchar|n?char|varbinary|binary)\s*\(\s*(\d+)\s*\)", "$1 $2($3) CHECK (length($1) <= $3)"),
-            new Regel(Tabellendefinition, @"(?<=[\]\w""]\s+)(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$1$2 COLLATE NOCASE"),
+            new Regel(Tabellendefinition, @"(?<=[\]\w""]\s+)(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$1$2 COLLATE SQLSERVER"),
             // index names belong to their table on SQL Server, to the whole database on SQLite
             new Regel(null, @"^\s*CREATE\s+(UNIQUE\s+)?INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?", "CREATE $1INDEX [$3_$2] ON [$3]"),
             new Regel(null, @"^\s*DROP\s+INDEX\s+\[?(\w+)\]?\s+ON\s+\[?(\w+)\]?\s*$", "DROP INDEX [$2_$1]"),
