@@ -294,10 +294,19 @@ namespace SqlServer
             }
             else if ((m = Backup.Match(sql)).Success)
             {
-                // a backup is a copy of the database's SQLite file
+                // a backup is a copy of the database's SQLite file, with what its WAL file holds
                 string datei = Program.DateiZu(Wert(m.Groups[1].Value, parameter));
                 if (datei == null) throw new InvalidOperationException("Database '" + Wert(m.Groups[1].Value, parameter) + "' does not exist. Make sure that the name is entered correctly.");
-                File.Copy(datei, Wert(m.Groups[2].Value, parameter), true);
+                string ziel = Wert(m.Groups[2].Value, parameter);
+                File.Delete(ziel);
+                using (SqliteConnection quelle = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10"))
+                using (SqliteCommand cmd = quelle.CreateCommand())
+                {
+                    quelle.Open();
+                    cmd.CommandText = "VACUUM INTO @ziel";
+                    cmd.Parameters.Add(new SqliteParameter("@ziel", ziel));
+                    cmd.ExecuteNonQuery();
+                }
             }
             else if ((m = RestoreFileList.Match(sql)).Success)
             {
@@ -310,6 +319,8 @@ namespace SqlServer
             {
                 string datei = Program.DateiAnlegen(Wert(m.Groups[1].Value, parameter));
                 SqliteConnection.ClearAllPools();
+                File.Delete(datei + "-wal");
+                File.Delete(datei + "-shm");
                 File.Copy(Wert(m.Groups[2].Value, parameter), datei, true);
             }
             else if (!SqlUmschreiber.IstIgnoriert(sql))
@@ -317,10 +328,31 @@ namespace SqlServer
                 string fehler = SqlUmschreiber.DerivedTableOhneName(sql);
                 if (fehler != null) throw new InvalidOperationException(fehler);
                 foreach (string teil in SqlUmschreiber.TopLevelTeilen(SqlUmschreiber.Umschreiben(sql), ';'))
-                    SqliteAusfuehren(teil.Trim(), parameter, a, done);
+                {
+                    // SQLite re-checks every view when a column is dropped and fails on views over
+                    // nested joins; SQL Server does not: the views are set aside meanwhile
+                    List<string> ansichten = DropColumn.IsMatch(teil) ? AnsichtenAbnehmen() : null;
+                    try { SqliteAusfuehren(teil.Trim(), parameter, a, done); }
+                    finally { if (ansichten != null) foreach (string ansicht in ansichten) Sql(ansicht); }
+                }
                 return;
             }
             a.DoneToken(done, TdsAntwort.DoneMore, 0, 0);
+        }
+
+        static readonly Regex DropColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+DROP\s+COLUMN\b", Ri);
+
+        List<string> AnsichtenAbnehmen()
+        {
+            List<KeyValuePair<string, string>> ansichten = new List<KeyValuePair<string, string>>();
+            using (SqliteCommand cmd = sqlite.CreateCommand())
+            {
+                cmd.CommandText = "SELECT name, sql FROM sqlite_master WHERE type = 'view'";
+                using (SqliteDataReader r = cmd.ExecuteReader())
+                    while (r.Read()) ansichten.Add(new KeyValuePair<string, string>(r.GetString(0), r.GetString(1)));
+            }
+            foreach (KeyValuePair<string, string> ansicht in ansichten) Sql("DROP VIEW [" + ansicht.Key + "]");
+            return ansichten.ConvertAll(x => x.Value);
         }
 
         /// <summary>A name or file in BACKUP/RESTORE: a parameter's value, a quoted text or a [name].</summary>
@@ -355,8 +387,9 @@ namespace SqlServer
                     foreach (KeyValuePair<string, object> p in parameter)
                     {
                         // bound under the spelling the statement uses: T-SQL names ignore case, SQLite's don't
-                        Match m = Regex.Match(sql, Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
-                        if (m.Success && !cmd.Parameters.Contains(m.Value)) cmd.Parameters.Add(new SqliteParameter(m.Value, SqliteWert(p.Value)));
+                        // (every spelling the statement uses is brought to one before binding)
+                        Regex name = new Regex(Regex.Escape(p.Key) + @"\b", RegexOptions.IgnoreCase);
+                        if (name.IsMatch(cmd.CommandText) && !cmd.Parameters.Contains(p.Key)) { cmd.CommandText = name.Replace(cmd.CommandText, p.Key); cmd.Parameters.Add(new SqliteParameter(p.Key, SqliteWert(p.Value))); }
                     }
                 }
                 CommandBehavior verhalten = fmtOnly ? CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo : browse ? CommandBehavior.KeyInfo : CommandBehavior.Default;
