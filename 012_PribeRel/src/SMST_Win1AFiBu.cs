@@ -118,6 +118,46 @@ namespace PribeRel
         }
 
         /// <summary>
+        /// Umsatzsteuerkennzahl of an account (column Konten.Umsatzsteuerkennzahl): the Austrian
+        /// return code the account's amounts go to (list in cUStKennziffern.Kennziffern).
+        /// Each value is the code that the export of the accounts (cSachkontenExportFremdbuchhaltungAktion)
+        /// and the VAT return (UVA/) handle the same way as the export of the bookings does for the member.
+        /// </summary>
+        public enum EnumUMSATZSTEUERKENNZIFFER
+        {
+            // BMD code 28/29 (non-deductible/deductible) for code 48 in ermittleBMDSteuercodeVSTBauleistungenEG;
+            // cUStKennziffern: "048 = 082 - Steuerschuld gem. § 19 Abs. 1a (Bauleistungen)"
+            KENNZIFFER_Installationsleistungen_oder_typ_sonstigelLeistung_nach_19_1a_UStG = 48,
+            // BMD code 22/23 for code 44 in ermittleBMDSteuercodeVSTBauleistungenEG; "044 = 087 - Steuerschuld gem. § 19 Abs. 1b"
+            KENNZIFFER_Forderungsabtretung = 44,
+            // BMD code 18/19 for code 57 in ermittleBMDSteuercodeVSTBauleistungenEG; "057 = 066 - Reverse Charge"
+            KENNZIFFER_Laeufende_Buchhaltung = 57,
+            // BMD code 58/59 for code 32 in ermittleBMDSteuercodeVSTBauleistungenEG; "032 = 089"
+            KENNZIFFER_Grundstuecksumsaetze = 32,
+            // BMD code 8/9 for the codes 72, 73, 75 and 88 (all "= 065", UVA/cUmsatzsteuerverprobungAktion);
+            // the four members give the same results, so each takes one of these codes in the order written.
+            KENNZIFFER_Verkauf_neuer_km_von_Fahrzeugen_Kleinunternehmer = 72,
+            KENNZIFFER_Übergabe_u_Verwertung_strafrechtl_beschlagn_Gegenständen_unbewegl_Vermögen = 73,
+            KENNZIFFER_Carsharing = 75,
+            KENNZIFFER_Österr_hocheffz_Klimatechnik = 88,
+            // BMD code 9 always for code 8 in ermittleBMDSteuercodeVSTBauleistungenEG; code 10 is the
+            // tenth code of the reverse-charge group (8, 10, 32, 44, 48, 57, 72, 73, 75, 88 in
+            // cUmsatzsteuerverprobungAktion, "= 065" like 8). Same results, so in the order written.
+            KENNZIFFER_Vermittlung_u_Vermarktung_v_Sportgroßveranstaltungen_durch_Vereine = 8,
+            KENNZIFFER_Lieferung_v_Edelmetallen_nicht_für_Anlagezwecke_vom_Produzenten = 10,
+            // Reverse charge revenue: BMD code 27, with own consumption 73, for code 21 in ermittleBMDSteuercode;
+            // cBuchungszeile treats 21 as reverse charge; cUStKennziffern: "021 = Reverse Charge Umsätze"
+            KENNZIFFER_Vereinigtes_Königreich_Immobilien = 21,
+            // Third country: BMD code 5 for code 11 in ermittleBMDSteuercode; cUStKennziffern: "011 = USt Drittland"
+            // (the RZL export marks these bookings IsThirdCountryPosting)
+            KENNZIFFER_EUST_Kaufleistung = 11,
+            // No code of the program gives these two a number (no other place maps a code to BMD 7/73 or 35):
+            // values that no account's code holds, so their branches are not taken.
+            KENNZIFFER_Auszufuehren_durch_Leistungsempfaenger = -1,
+            KENNZIFFER_69_19_1_EU_Verkauf = -2,
+        }
+
+        /// <summary>
         /// Unlike GetSachkontoartBezeichnung, an unlisted value yields an empty string rather than
         /// "unbekannt", so callers see a blank label.
         /// </summary>
