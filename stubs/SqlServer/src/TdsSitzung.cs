@@ -95,9 +95,10 @@ namespace SqlServer
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
+            catch (SqliteException ex) { Console.Error.WriteLine("[" + datenbank + "] session ended: " + ex.Message); }
             finally
             {
-                Zuruecksetzen();
+                try { Zuruecksetzen(); } catch (SqliteException) { }
                 if (sqlite != null) sqlite.Dispose();
                 client.Close();
             }
@@ -150,7 +151,14 @@ namespace SqlServer
                 a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneError, 0, 0);
                 return;
             }
-            Oeffnen(name);
+            try { Oeffnen(name); }
+            catch (SqliteException ex)
+            {
+                // e.g. the file locked by another program past the busy timeout: an error reply, not the end of the server
+                Fehler(a, ex, "login to " + name);
+                a.DoneToken(TdsAntwort.Done, TdsAntwort.DoneError, 0, 0);
+                return;
+            }
             loginDatenbank = datenbank;
             a.EnvChange(1, datenbank, "master");
             a.EnvChangeBytes(7, TdsAntwort.Collation, new byte[0]);
