@@ -54,9 +54,6 @@ namespace Tests.PribeRelUVA
                 nr = neu.Nr;
             }
 
-            // The stand-in keeps a lock from the pooled first session (its SQLite statements stay
-            // open), which makes the next login of this database wait and fail; see the report.
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
             cUVAPDFAktion aktion = new cUVAPDFAktion(cs, cConnection.enProvider.SQLServer);
             using (cConnection conn = new cConnection(cConnection.enProvider.SQLServer, cs))
             {
