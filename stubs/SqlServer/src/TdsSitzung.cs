@@ -299,7 +299,7 @@ namespace SqlServer
                 if (datei == null) throw new InvalidOperationException("Database '" + Wert(m.Groups[1].Value, parameter) + "' does not exist. Make sure that the name is entered correctly.");
                 string ziel = Wert(m.Groups[2].Value, parameter);
                 File.Delete(ziel);
-                using (SqliteConnection quelle = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10"))
+                using (SqliteConnection quelle = new SqliteConnection("Data Source=" + datei + ";Version=3;Default Timeout=10;Journal Mode=WAL"))
                 using (SqliteCommand cmd = quelle.CreateCommand())
                 {
                     quelle.Open();
