@@ -22,48 +22,14 @@ namespace Tests.WinFibuCOM
 
         static string FirmendatenbankAnlegen()
         {
-            SqlServerStandIn.ConnectionString("master");
-            string programm = Path.Combine(SqlServerStandIn.DataFolder, "WinFibuProgramm");
-            Directory.CreateDirectory(programm);
-            File.WriteAllText(Path.Combine(programm, "Finanzaemter.txt"),
-                "Land;Nummer;Finanzamt;Bezirk;Strasse;Plz;Ort;Telefon;Mobil;Fax;Mail;IBAN;BIC;Bank;Grossbetrieb\r\n" +
-                "AT;3;Wien 3/6/7/11/15 Schwechat Gerasdorf;Wien;Marxergasse 4;1030;Wien;;;;;;;;\r\n");
-            cSQLServer sqlServer = new cSQLServer();
-            sqlServer.Programmverzeichnis = programm;
-            sqlServer.CreateSQLDatabase("127.0.0.1," + SqlServerStandIn.Port, "sa", "sa", "WinFibu_Firma");
-            string cs = SqlServerStandIn.ConnectionString("WinFibu_Firma");
+            string cs = Tests.PribeRelExport.Firmendatenbank.Anlegen("WinFibu_Firma", out mandantNr, out wirtschaftsjahrNr);
             const cConnection.enProvider sql = cConnection.enProvider.SQLServer;
-
-            cMandant mandant = new cMandant(cs, sql);
-            mandant.Kurzbez = "MUSTER";
-            mandant.Firmenname = "Muster GmbH";
-            mandant.Strasse = "Hauptstraße";
-            mandant.Hausnummer = "1";
-            mandant.PLZ = "1030";
-            mandant.Ort = "Wien";
-            mandant.Finanzamt = 1;
-            mandant.SaveToDB(null);
-            mandantNr = mandant.Nr;
-
-            cWirtschaftsjahr wj = new cWirtschaftsjahr(cs, sql);
-            wj.Von = new DateTime(2024, 1, 1);
-            wj.Bis = new DateTime(2024, 12, 31);
-            wj.Mandant = mandantNr;
-            wj.SaveToDB(null);
-            wirtschaftsjahrNr = wj.Nr;
-
-            cWaehrung euro = new cWaehrung(cs, sql);
-            euro.ISOCode = "EUR";
-            euro.Bezeichnung = "Euro";
-            euro.Mandant = mandantNr;
-            euro.Geaendert_am = DateTime.Now;
-            euro.SaveToDB(null);
 
             Konto(cs, "2700", "Kassa", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Kasse);
             Konto(cs, "4000", "Erlöse", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Ertragskonto);
             Konto(cs, "7000", "Büromaterial", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Aufwandskonto, "A100");
             Konto(cs, "9800", "Eröffnungsbilanz", SMST_Win1AFiBu.EnumKONTO_SAKO_ART.KONTO_SAKO_ART_Bestandskonto);
-            new cKontenrahmen().ProgrammdatenbankEinstellungen(cs, sql, wj.Von, wj.Bis, cKontenrahmen.enKontenrahmen.RLG_Klein, string.Empty, false, false, mandantNr, wirtschaftsjahrNr, null);
+            new cKontenrahmen().ProgrammdatenbankEinstellungen(cs, sql, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31), cKontenrahmen.enKontenrahmen.RLG_Klein, string.Empty, false, false, mandantNr, wirtschaftsjahrNr, null);
 
             using (cConnection conn = new cConnection(sql, cs))
             {
@@ -108,16 +74,9 @@ namespace Tests.WinFibuCOM
 
         static void Konto(string cs, string nummer, string bezeichnung, SMST_Win1AFiBu.EnumKONTO_SAKO_ART art, string analyseKennzahl = null)
         {
-            cSachkonto konto = new cSachkonto(cs, cConnection.enProvider.SQLServer);
-            konto.Kontonummer = nummer;
-            konto.Bezeichnung = bezeichnung;
-            konto.Sachkontoart = (int)art;
-            konto.Typ = (int)SMST_Win1AFiBu.EnumKONTO_TYP.KONTO_TYP_nicht_steuerbar;
-            konto.Mandant = mandantNr;
-            konto.Wirtschaftsjahr = wirtschaftsjahrNr;
+            cSachkonto konto = Tests.PribeRelExport.Firmendatenbank.Konto(cs, mandantNr, wirtschaftsjahrNr, nummer, bezeichnung, art);
             konto.Konten_Zusatzfelder.GKZ_Win1A_Analyse = analyseKennzahl;
             konto.Konten_Zusatzfelder.GKZ_Win1A_Analyse_Haben = analyseKennzahl;
-            konto.Geaendert_am = DateTime.Now;
             konto.SaveToDB(null);
         }
 
