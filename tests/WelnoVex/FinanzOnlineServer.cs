@@ -74,6 +74,7 @@ namespace Tests.WelnoVex
         }
     }
 
-    [CollectionDefinition("FinanzOnline")]
+    // Runs alone: its window tests must not share Mono's Windows Forms with windows of tests running beside them.
+    [CollectionDefinition("FinanzOnline", DisableParallelization = true)]
     public class FinanzOnlineCollection : ICollectionFixture<FinanzOnlineServer> { }
 }

@@ -19,7 +19,7 @@ namespace Janus.Windows.GridEX
 
     public delegate void UpdatingCellEventHandler(object sender, UpdatingCellEventArgs e);
 
-    public class UpdatingCellEventArgs : CancelEventArgs
+    public class UpdatingCellEventArgs : EventArgs
     {
         public UpdatingCellEventArgs(GridEXColumn column, object value)
         {
@@ -271,7 +271,8 @@ namespace Janus.Windows.GridEX
             get
             {
                 if (neueZeile != null) return neueZeile;
-                if (base.CurrentRow == null) return null;
+                // A row whose object is just being removed from the list is no longer current.
+                if (base.CurrentRow == null || base.CurrentRow.DataBoundItem == null) return null;
                 return new GridEXRow(this, base.CurrentRow.Index, base.CurrentRow.DataBoundItem);
             }
         }
@@ -378,15 +379,11 @@ namespace Janus.Windows.GridEX
             base.OnUserDeletingRow(e);
         }
 
-        /// <summary>An edited cell is announced through UpdatingCell before it is written to the row.</summary>
+        /// <summary>A cell the user changed is announced through UpdatingCell before its value is written to the row.</summary>
         protected override void OnCellValidating(DataGridViewCellValidatingEventArgs e)
         {
-            if (IsCurrentCellDirty)
-            {
-                var u = new UpdatingCellEventArgs(RootTable.Columns[Columns[e.ColumnIndex].Name], e.FormattedValue);
-                UpdatingCell?.Invoke(this, u);
-                e.Cancel = u.Cancel;
-            }
+            if (IsCurrentCellInEditMode && Convert.ToString(e.FormattedValue) != Convert.ToString(Rows[e.RowIndex].Cells[e.ColumnIndex].FormattedValue))
+                UpdatingCell?.Invoke(this, new UpdatingCellEventArgs(RootTable.Columns[Columns[e.ColumnIndex].Name], e.FormattedValue));
             base.OnCellValidating(e);
         }
     }
