@@ -7,23 +7,20 @@ using System.Windows.Forms;
 namespace Tests.QuavoLix
 {
     /// <summary>
-    /// Runs a window on its own UI thread under Xvfb and drives it with real X key presses (xdotool),
-    /// as a user would; screenshots go to the test output folder.
+    /// One UI thread for the windows of a test class, as in an application; it ends with the class, so that
+    /// later tests' windows have Mono's X connection to themselves.
     /// </summary>
-    internal sealed class Fenster : IDisposable
+    public sealed class UiThread : IDisposable
     {
-        private static readonly Lazy<Control> uiThread = new Lazy<Control>(uiThreadStarten, LazyThreadSafetyMode.ExecutionAndPublication);
-        private Form form;
+        private readonly Thread thread;
 
-        /// <summary>One UI thread for all windows of the test process, as in an application.</summary>
-        private static Control uiThreadStarten()
+        public UiThread()
         {
-            Control marshal = null;
             ManualResetEvent bereit = new ManualResetEvent(false);
-            Thread thread = new Thread(() =>
+            thread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
+                Marshal = new Control();
+                Marshal.CreateControl();
                 bereit.Set();
                 Application.Run();
             });
@@ -31,13 +28,33 @@ namespace Tests.QuavoLix
             thread.IsBackground = true;
             thread.Start();
             bereit.WaitOne();
-            return marshal;
         }
 
-        public Fenster(Func<Form> erstellen)
+        internal Control Marshal { get; private set; }
+
+        public void Dispose()
+        {
+            Marshal.Invoke(new Action(() =>
+            {
+                Marshal.Dispose();
+                Application.ExitThread();
+            }));
+            thread.Join(10000);
+        }
+    }
+
+    /// <summary>
+    /// Runs a window on the UI thread under Xvfb and drives it with real X key presses (xdotool),
+    /// as a user would; screenshots go to the test output folder.
+    /// </summary>
+    internal sealed class Fenster : IDisposable
+    {
+        private Form form;
+
+        public Fenster(UiThread uiThread, Func<Form> erstellen)
         {
             ManualResetEvent gezeigt = new ManualResetEvent(false);
-            uiThread.Value.Invoke(new Action(() =>
+            uiThread.Marshal.Invoke(new Action(() =>
             {
                 form = erstellen();
                 form.Shown += (s, e) => gezeigt.Set();

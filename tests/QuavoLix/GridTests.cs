@@ -12,8 +12,15 @@ namespace Tests.QuavoLix
 {
     /// <summary>The list grid and the dropdown of an entity in a window under Xvfb, on the SQL Server stand-in.</summary>
     [Collection("Fenster")]
-    public class GridTests
+    public class GridTests : IClassFixture<UiThread>
     {
+        private readonly UiThread uiThread;
+
+        public GridTests(UiThread uiThread)
+        {
+            this.uiThread = uiThread;
+        }
+
         /// <summary>A window as a host builds it: the entity's list grid, reloaded when the grid asks for it (F5, after a delete).</summary>
         private static Form Kundenliste(string cs, out GridControl grid, out ucDatabaseObjectListGridView view)
         {
@@ -39,7 +46,7 @@ namespace Tests.QuavoLix
             DatabaseObjectTests.NeuerKunde(cs, "Huber", 99);
             GridControl grid = null;
             ucDatabaseObjectListGridView view = null;
-            using (Fenster fenster = new Fenster(() => Kundenliste(cs, out grid, out view)))
+            using (Fenster fenster = new Fenster(uiThread, () => Kundenliste(cs, out grid, out view)))
             {
                 Assert.Equal(2, fenster.Invoke(() => view.DataRowCount));
                 Assert.Equal(new[] { "Name", "Umsatz" }, fenster.Invoke(() => new[] { grid.Columns[0].HeaderText, grid.Columns[1].HeaderText }));
@@ -79,7 +86,7 @@ namespace Tests.QuavoLix
             new cTestRechnung(cs, cConnection.enProvider.SQLServer) { KundeNr = huber.Nr }.SaveToDB();
             GridControl grid = null;
             ucDatabaseObjectListGridView view = null;
-            using (Fenster fenster = new Fenster(() => Kundenliste(cs, out grid, out view)))
+            using (Fenster fenster = new Fenster(uiThread, () => Kundenliste(cs, out grid, out view)))
             {
                 fenster.Klicken(grid, 0, 0);
                 Fenster.Taste("Kundenliste", "Delete");
@@ -111,7 +118,7 @@ namespace Tests.QuavoLix
             DatabaseObjectTests.NeuerKunde(cs, "Zeller", 10);
             DatabaseObjectTests.NeuerKunde(cs, "Huber", 20);
             ucDatabaseObjectDropdown dropdown = null;
-            using (Fenster fenster = new Fenster(() =>
+            using (Fenster fenster = new Fenster(uiThread, () =>
             {
                 Form form = new Form { Text = "Kundenauswahl", Size = new Size(320, 300), StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) };
                 dropdown = new ucDatabaseObjectDropdown { Location = new Point(10, 10) };
