@@ -16,20 +16,23 @@ namespace Tests.DorteDor
         [Fact]
         public void Fernwartung_oeffnet_die_Seite_ueber_den_Systemoeffner()
         {
-            using (var start = new global::DorteDor.frmStart())
+            UiThread.Run(() =>
             {
-                start.Show();
-                Button button = FormDriver.Find<Button>(start, "btnRemoteSupport");
-
-                Exception ex = Record.Exception(() => button.PerformClick());
-
-                if (ex != null)
+                using (var start = new global::DorteDor.frmStart())
                 {
-                    Assert.IsType<Win32Exception>(ex);
-                    Assert.Contains("StartWithShellExecuteEx", ex.StackTrace);
-                    Assert.Contains("frmStart.btnRemoteSupport_Click", ex.StackTrace);
+                    start.Show();
+                    Button button = FormDriver.Find<Button>(start, "btnRemoteSupport");
+
+                    Exception ex = Record.Exception(() => button.PerformClick());
+
+                    if (ex != null)
+                    {
+                        Assert.IsType<Win32Exception>(ex);
+                        Assert.Contains("StartWithShellExecuteEx", ex.StackTrace);
+                        Assert.Contains("frmStart.btnRemoteSupport_Click", ex.StackTrace);
+                    }
                 }
-            }
+            });
         }
     }
 }

@@ -60,59 +60,62 @@ namespace Tests.DorteDor
         [Fact]
         public void Servicefenster_Zugangscode_falsch_und_richtig_dann_UPDATE_und_SELECT()
         {
-            Kontakte("DorteDorService");
-            using (var start = new frmStart())
+            UiThread.Run(() =>
             {
-                start.Show();
-                Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
-
-                string meldung = null;
-                FormDriver.Run(() => oeffnen.PerformClick(), form =>
+                Kontakte("DorteDorService");
+                using (var start = new frmStart())
                 {
-                    if (form is ServiceWindowLogin)
-                    {
-                        FormDriver.Find<TextBox>(form, "TextSecurityCode").Text = "9999";
-                        FormDriver.Later(form, () => FormDriver.Find<Button>(form, "ButtonCheckSecurityCode").PerformClick());
-                        return true;
-                    }
-                    meldung = FormDriver.MessageText(form);
-                    form.Close();
-                    return true;
-                });
-                Assert.Equal("Fehler: \nZugang zum Servicefenster verweigert!", meldung);
-                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is ServiceWindowForm);
-            }
+                    start.Show();
+                    Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
 
-            // Mono leaves that start window disabled (the login disposes itself after its message box),
-            // so the valid code is given in a new one
-            using (var start = new frmStart())
-            {
-                start.Show();
-                Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
-                string info = null, ergebnis = null;
-                List<string> zeilen = null;
-                for (int versuch = 0; versuch < 10 && zeilen == null; versuch++)
-                {
+                    string meldung = null;
                     FormDriver.Run(() => oeffnen.PerformClick(), form =>
                     {
-                        if (form is ServiceWindowLogin) return Anmelden(form, (int)ServiceSecurityLevels.All, "DorteDorService");
-                        if (!(form is ServiceWindowForm)) return false;
-                        FormDriver.Find<TextBox>(form, "MemoSqlCommand").Text =
-                            "UPDATE [Contacts] SET [Phone] = '0000' WHERE [LastName] = 'Huber'\r\nGo\r\nSELECT [FirstName], [LastName], [Phone] FROM [Contacts] ORDER BY [LastName]";
-                        FormDriver.Find<Button>(form, "ButtonRunSqlCommand").PerformClick();
-                        info = FormDriver.Find<Label>(form, "LabelInfo").Text;
-                        ergebnis = form.Controls.OfType<TextBox>().Single(t => t.ReadOnly).Text;
-                        zeilen = form.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>()
-                            .Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToList();
+                        if (form is ServiceWindowLogin)
+                        {
+                            FormDriver.Find<TextBox>(form, "TextSecurityCode").Text = "9999";
+                            FormDriver.Later(form, () => FormDriver.Find<Button>(form, "ButtonCheckSecurityCode").PerformClick());
+                            return true;
+                        }
+                        meldung = FormDriver.MessageText(form);
                         form.Close();
                         return true;
                     });
+                    Assert.Equal("Fehler: \nZugang zum Servicefenster verweigert!", meldung);
+                    Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is ServiceWindowForm);
                 }
 
-                Assert.Equal("Fertig: Gesamt 3 Zeilen betroffen", info);
-                Assert.Contains("1 Zeile betroffen", ergebnis);
-                Assert.Equal(new[] { "Anna|Berger|0664 1234567", "Max|Huber|0000" }, zeilen);
-            }
+                // Mono leaves that start window disabled (the login disposes itself after its message box),
+                // so the valid code is given in a new one
+                using (var start = new frmStart())
+                {
+                    start.Show();
+                    Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
+                    string info = null, ergebnis = null;
+                    List<string> zeilen = null;
+                    for (int versuch = 0; versuch < 10 && zeilen == null; versuch++)
+                    {
+                        FormDriver.Run(() => oeffnen.PerformClick(), form =>
+                        {
+                            if (form is ServiceWindowLogin) return Anmelden(form, (int)ServiceSecurityLevels.All, "DorteDorService");
+                            if (!(form is ServiceWindowForm)) return false;
+                            FormDriver.Find<TextBox>(form, "MemoSqlCommand").Text =
+                                "UPDATE [Contacts] SET [Phone] = '0000' WHERE [LastName] = 'Huber'\r\nGo\r\nSELECT [FirstName], [LastName], [Phone] FROM [Contacts] ORDER BY [LastName]";
+                            FormDriver.Find<Button>(form, "ButtonRunSqlCommand").PerformClick();
+                            info = FormDriver.Find<Label>(form, "LabelInfo").Text;
+                            ergebnis = form.Controls.OfType<TextBox>().Single(t => t.ReadOnly).Text;
+                            zeilen = form.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>()
+                                .Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToList();
+                            form.Close();
+                            return true;
+                        });
+                    }
+
+                    Assert.Equal("Fertig: Gesamt 3 Zeilen betroffen", info);
+                    Assert.Contains("1 Zeile betroffen", ergebnis);
+                    Assert.Equal(new[] { "Anna|Berger|0664 1234567", "Max|Huber|0000" }, zeilen);
+                }
+            });
         }
     }
 }

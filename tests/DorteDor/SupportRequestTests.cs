@@ -92,48 +92,51 @@ namespace Tests.DorteDor
         [Fact]
         public void Supportanfrage_mit_SQL_Server_Datenbank_wird_hochgeladen()
         {
-            ServiceWindowTests.Kontakte("DorteDorSupport");
-            string info = null;
-            using (var start = new frmStart())
+            UiThread.Run(() =>
             {
-                start.Show();
-                Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
-                for (int versuch = 0; versuch < 10 && info == null; versuch++)
+                ServiceWindowTests.Kontakte("DorteDorSupport");
+                string info = null;
+                using (var start = new frmStart())
                 {
-                    // access level "BackupFtpUpload": a message, then the support request with the database
-                    FormDriver.Run(() => oeffnen.PerformClick(), form =>
+                    start.Show();
+                    Button oeffnen = FormDriver.Find<Button>(start, "btnServiceWindow");
+                    for (int versuch = 0; versuch < 10 && info == null; versuch++)
                     {
-                        if (form is ServiceWindowLogin) return ServiceWindowTests.Anmelden(form, (int)ServiceSecurityLevels.BackupFtpUpload, "DorteDorSupport");
-                        if (form is global::DorteDor.SupportRequest.SupportRequest)
+                        // access level "BackupFtpUpload": a message, then the support request with the database
+                        FormDriver.Run(() => oeffnen.PerformClick(), form =>
                         {
-                            info = Senden(form);
+                            if (form is ServiceWindowLogin) return ServiceWindowTests.Anmelden(form, (int)ServiceSecurityLevels.BackupFtpUpload, "DorteDorSupport");
+                            if (form is global::DorteDor.SupportRequest.SupportRequest)
+                            {
+                                info = Senden(form);
+                                form.Close();
+                                return true;
+                            }
                             form.Close();
                             return true;
-                        }
-                        form.Close();
-                        return true;
-                    });
+                        });
+                    }
                 }
-            }
 
-            Assert.Equal("Die Supportanfrage wurde erfolgreich übermittelt.", info);
-            string zip;
-            string[] backup = UploadedBackup(out zip).Split('|');
-            Assert.StartsWith(Path.Combine("manager-software", "K4711", "Supportanfrage "), zip);
-            Assert.Equal("DorteDorSupport_Support.bak", backup[0]);
-            string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(ordner, "mails")).Single());
-            Assert.Contains("Subject: Supportanfrage K4711: Saldo falsch", mail);
-            Assert.Contains("Die Saldenliste stimmt nicht.", mail);
-            Assert.Contains("Anhang: " + Path.GetFileName(zip), mail);
+                Assert.Equal("Die Supportanfrage wurde erfolgreich übermittelt.", info);
+                string zip;
+                string[] backup = UploadedBackup(out zip).Split('|');
+                Assert.StartsWith(Path.Combine("manager-software", "K4711", "Supportanfrage "), zip);
+                Assert.Equal("DorteDorSupport_Support.bak", backup[0]);
+                string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(ordner, "mails")).Single());
+                Assert.Contains("Subject: Supportanfrage K4711: Saldo falsch", mail);
+                Assert.Contains("Die Saldenliste stimmt nicht.", mail);
+                Assert.Contains("Anhang: " + Path.GetFileName(zip), mail);
 
-            // the backup is the database; the copy made for it is gone again
-            using (var c = Wiederherstellen("DorteDorSupportGesendet", backup[1]))
-            {
-                var kopie = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @db", c);
-                kopie.Parameters.AddWithValue("@db", "DorteDorSupport_Support");
-                Assert.Equal(0, Convert.ToInt32(kopie.ExecuteScalar()));
-            }
-            Assert.Equal(Kontakte("DorteDorSupport"), Kontakte("DorteDorSupportGesendet"));
+                // the backup is the database; the copy made for it is gone again
+                using (var c = Wiederherstellen("DorteDorSupportGesendet", backup[1]))
+                {
+                    var kopie = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @db", c);
+                    kopie.Parameters.AddWithValue("@db", "DorteDorSupport_Support");
+                    Assert.Equal(0, Convert.ToInt32(kopie.ExecuteScalar()));
+                }
+                Assert.Equal(Kontakte("DorteDorSupport"), Kontakte("DorteDorSupportGesendet"));
+            });
         }
 
         /// <summary>
@@ -143,21 +146,24 @@ namespace Tests.DorteDor
         [Fact]
         public void Supportanfrage_anonymisiert_die_Kopie_nicht_das_Original()
         {
-            ServiceWindowTests.Kontakte("DorteDorGreenwich");
-            var cs = new SqlConnectionStringBuilder(SqlServerStandIn.ConnectionString("DorteDorGreenwich"));
-            string info = null;
-            using (var anfrage = new global::DorteDor.SupportRequest.SupportRequest("manager-software", "K4711", "Greenwich", "1.0", 14, 1, 2026, string.Empty, "support@helpdesk.example;*", string.Empty, cs.DataSource, cs.InitialCatalog, "sa", "sa"))
+            UiThread.Run(() =>
             {
-                anfrage.Show();
-                info = Senden(anfrage);
-            }
+                ServiceWindowTests.Kontakte("DorteDorGreenwich");
+                var cs = new SqlConnectionStringBuilder(SqlServerStandIn.ConnectionString("DorteDorGreenwich"));
+                string info = null;
+                using (var anfrage = new global::DorteDor.SupportRequest.SupportRequest("manager-software", "K4711", "Greenwich", "1.0", 14, 1, 2026, string.Empty, "support@helpdesk.example;*", string.Empty, cs.DataSource, cs.InitialCatalog, "sa", "sa"))
+                {
+                    anfrage.Show();
+                    info = Senden(anfrage);
+                }
 
-            Assert.Equal("Die Supportanfrage wurde erfolgreich übermittelt.", info);
-            string zip;
-            string[] backup = UploadedBackup(out zip).Split('|');
-            Wiederherstellen("DorteDorGreenwichGesendet", backup[1]).Dispose();
-            Assert.Equal(new[] { "X|X|X", "X|X|X" }, Kontakte("DorteDorGreenwichGesendet"));
-            Assert.Equal(new[] { "Anna|Berger|0664 1234567", "Max|Huber|0676 7654321" }, Kontakte("DorteDorGreenwich"));
+                Assert.Equal("Die Supportanfrage wurde erfolgreich übermittelt.", info);
+                string zip;
+                string[] backup = UploadedBackup(out zip).Split('|');
+                Wiederherstellen("DorteDorGreenwichGesendet", backup[1]).Dispose();
+                Assert.Equal(new[] { "X|X|X", "X|X|X" }, Kontakte("DorteDorGreenwichGesendet"));
+                Assert.Equal(new[] { "Anna|Berger|0664 1234567", "Max|Huber|0676 7654321" }, Kontakte("DorteDorGreenwich"));
+            });
         }
     }
 }

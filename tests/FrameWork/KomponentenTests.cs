@@ -77,36 +77,39 @@ namespace Tests.FrameWork
         [Fact]
         public void Steuerelemente_zeigen_ihre_Werte()
         {
-            using (Form form = Fenster_bauen())
+            UiThread.Run(() =>
             {
-                form.Show();
-                Application.DoEvents();
+                using (Form form = Fenster_bauen())
+                {
+                    form.Show();
+                    Application.DoEvents();
 
-                Assert.Equal(new DateTime(2024, 2, 29), Finde<ctrlDatum>(form, "Datum").Datum);
-                Assert.Equal("29.02.2024", Finde<ctrlDatum>(form, "Datum").DateTimeEditor.Text);
-                Assert.Equal(1234.5, Finde<ctrlZahlen>(form, "Betrag").Value);
-                Assert.Equal(1234.5.ToString(cKonst.cFormate.Zahlen(2)), Finde<ctrlZahlen>(form, "Betrag").Text);
-                Assert.Equal("Arbeiter", Finde<ctrlAuswahl>(form, "Art").Text);
-                Assert.Equal("Muster", Finde<ctrlText>(form, "Name").Text);
+                    Assert.Equal(new DateTime(2024, 2, 29), Finde<ctrlDatum>(form, "Datum").Datum);
+                    Assert.Equal("29.02.2024", Finde<ctrlDatum>(form, "Datum").DateTimeEditor.Text);
+                    Assert.Equal(1234.5, Finde<ctrlZahlen>(form, "Betrag").Value);
+                    Assert.Equal(1234.5.ToString(cKonst.cFormate.Zahlen(2)), Finde<ctrlZahlen>(form, "Betrag").Text);
+                    Assert.Equal("Arbeiter", Finde<ctrlAuswahl>(form, "Art").Text);
+                    Assert.Equal("Muster", Finde<ctrlText>(form, "Name").Text);
 
-                var leiste = (ctrlToolBar)form.Tag;
-                Assert.Equal("Meier", leiste.Text["Suche"]);
-                Assert.Equal(2025, leiste.GetSelectedValueFromComboBox("Jahr"));
-                Assert.Equal("2025", leiste.GetSelectedTextFromComboBox("Jahr"));
-                ToolStrip strip = form.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<ToolStrip>()).Single(s => s.Name == "Leiste");
-                Assert.Equal(new[] { "&Neu", "Suche:", "Meier", "2025" }, strip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+                    var leiste = (ctrlToolBar)form.Tag;
+                    Assert.Equal("Meier", leiste.Text["Suche"]);
+                    Assert.Equal(2025, leiste.GetSelectedValueFromComboBox("Jahr"));
+                    Assert.Equal("2025", leiste.GetSelectedTextFromComboBox("Jahr"));
+                    ToolStrip strip = form.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<ToolStrip>()).Single(s => s.Name == "Leiste");
+                    Assert.Equal(new[] { "&Neu", "Suche:", "Meier", "2025" }, strip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 
-                var status = form.Controls.OfType<ctrlStatusBar>().Single();
-                Assert.Equal("Bereit", status.LabelText["Info"]);
-                Assert.Equal(40, status.ProgressBarValue["Fortschritt"]);
+                    var status = form.Controls.OfType<ctrlStatusBar>().Single();
+                    Assert.Equal("Bereit", status.LabelText["Info"]);
+                    Assert.Equal(40, status.ProgressBarValue["Fortschritt"]);
 
-                // A control on a page that isn't shown brings its page to the front when focused.
-                var register = Finde<ctrlRegister>(form, "Register");
-                register.SelectedIndex = 1;
-                Finde<ctrlText>(form, "Name").Focus();
-                Assert.Equal(0, register.SelectedIndex);
-                form.Close();
-            }
+                    // A control on a page that isn't shown brings its page to the front when focused.
+                    var register = Finde<ctrlRegister>(form, "Register");
+                    register.SelectedIndex = 1;
+                    Finde<ctrlText>(form, "Name").Focus();
+                    Assert.Equal(0, register.SelectedIndex);
+                    form.Close();
+                }
+            });
         }
 
         private class Baum : ctrlTreeView
@@ -124,56 +127,62 @@ namespace Tests.FrameWork
         [Fact]
         public void Baum_legt_gezogene_Knoten_ueber_unter_und_in_einen_Knoten()
         {
-            using (var form = new Form { Width = 300, Height = 300 })
+            UiThread.Run(() =>
             {
-                var baum = new Baum { Dock = DockStyle.Fill };
-                foreach (string name in new[] { "A", "B", "C" }) baum.Nodes.Add(new UltraTreeNode(name, name));
-                form.Controls.Add(baum);
-                form.Show();
-                Application.DoEvents();
-                var a = (UltraTreeNode)baum.Nodes[0];
-                var b = (UltraTreeNode)baum.Nodes[1];
-                var c = (UltraTreeNode)baum.Nodes[2];
-                SelectedNodesCollection gezogen = null;
-                baum.NodeDragDrop += knoten => gezogen = knoten;
+                using (var form = new Form { Width = 300, Height = 300 })
+                {
+                    var baum = new Baum { Dock = DockStyle.Fill };
+                    foreach (string name in new[] { "A", "B", "C" }) baum.Nodes.Add(new UltraTreeNode(name, name));
+                    form.Controls.Add(baum);
+                    form.Show();
+                    Application.DoEvents();
+                    var a = (UltraTreeNode)baum.Nodes[0];
+                    var b = (UltraTreeNode)baum.Nodes[1];
+                    var c = (UltraTreeNode)baum.Nodes[2];
+                    SelectedNodesCollection gezogen = null;
+                    baum.NodeDragDrop += knoten => gezogen = knoten;
 
-                // The lower edge band of C (a third of its height) means "below C".
-                b.Selected = true;
-                var über = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2);
-                baum.Ziehen(über);
-                Assert.Equal(DragDropEffects.Move, über.Effect);
-                baum.Ablegen(Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2));
-                Assert.Equal(new[] { "A", "C", "B" }, baum.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
-                Assert.Equal(new[] { b }, gezogen.ToArray());
+                    // The lower edge band of C (a third of its height) means "below C".
+                    b.Selected = true;
+                    var über = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2);
+                    baum.Ziehen(über);
+                    Assert.Equal(DragDropEffects.Move, über.Effect);
+                    baum.Ablegen(Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Bottom - 2));
+                    Assert.Equal(new[] { "A", "C", "B" }, baum.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                    Assert.Equal(new[] { b }, gezogen.ToArray());
 
-                // The middle of A means "into A".
-                baum.Ziehen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
-                baum.Ablegen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
-                Assert.Same(a, b.Parent);
+                    // The middle of A means "into A".
+                    baum.Ziehen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
+                    baum.Ablegen(Ereignis(baum, baum.SelectedNodes, a.Bounds.Left + 5, a.Bounds.Top + a.Bounds.Height / 2));
+                    Assert.Same(a, b.Parent);
 
-                // Child nodes may not be dragged into other nodes when that is switched off: the middle is refused.
-                baum.AllowDragDropChildNodes = false;
-                var mitte = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Top + c.Bounds.Height / 2);
-                baum.Ziehen(mitte);
-                Assert.Equal(DragDropEffects.None, mitte.Effect);
-                form.Close();
-            }
+                    // Child nodes may not be dragged into other nodes when that is switched off: the middle is refused.
+                    baum.AllowDragDropChildNodes = false;
+                    var mitte = Ereignis(baum, baum.SelectedNodes, c.Bounds.Left + 5, c.Bounds.Top + c.Bounds.Height / 2);
+                    baum.Ziehen(mitte);
+                    Assert.Equal(DragDropEffects.None, mitte.Effect);
+                    form.Close();
+                }
+            });
         }
 
         [Fact]
         public void Datum_laufend_und_ausserhalb_des_Bereichs()
         {
-            var datum = new ctrlDatum { Datum = new DateTime(2024, 5, 1) };
-            // Without bLaufend the "laufend" date is past the last enterable day and is ignored.
-            datum.Datum = cKonst.cDatum.Laufend;
-            Assert.Equal(new DateTime(2024, 5, 1), datum.Datum);
+            UiThread.Run(() =>
+            {
+                var datum = new ctrlDatum { Datum = new DateTime(2024, 5, 1) };
+                // Without bLaufend the "laufend" date is past the last enterable day and is ignored.
+                datum.Datum = cKonst.cDatum.Laufend;
+                Assert.Equal(new DateTime(2024, 5, 1), datum.Datum);
 
-            datum.bLaufend = true;
-            datum.Datum = cKonst.cDatum.Laufend;
-            Assert.Null(datum.DateTimeEditor.Value);
-            Assert.Equal("laufend", datum.DateTimeEditor.Text);
-            Assert.Equal(cKonst.cDatum.Laufend, datum.Datum);
-            Assert.Null(datum.CalendarCombo.Value);
+                datum.bLaufend = true;
+                datum.Datum = cKonst.cDatum.Laufend;
+                Assert.Null(datum.DateTimeEditor.Value);
+                Assert.Equal("laufend", datum.DateTimeEditor.Text);
+                Assert.Equal(cKonst.cDatum.Laufend, datum.Datum);
+                Assert.Null(datum.CalendarCombo.Value);
+            });
         }
     }
 }

@@ -43,65 +43,71 @@ namespace Tests.FrameWork
         [Fact]
         public void Upload_zum_Dienst()
         {
-            string ordner = Path.Combine(Path.GetTempPath(), "fw_upload_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(ordner);
-            var server = new SupportUpload.SupportUploadServer(FreierPort(), Path.Combine(ordner, "uploads"), Path.Combine(ordner, "mails"));
-            server.Start();
-            string altAdresse = clsDaten.EinstellungenAdresse;
-            try
+            UiThread.Run(() =>
             {
-                Einstellungen_schreiben(Path.Combine(ordner, "TESTPROG.xml"), server.Url);
-                clsDaten.EinstellungenAdresse = ordner + Path.DirectorySeparatorChar;
-                string anhang = Path.Combine(ordner, "Log.txt");
-                File.WriteAllText(anhang, "Inhalt des Protokolls");
+                string ordner = Path.Combine(Path.GetTempPath(), "fw_upload_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(ordner);
+                var server = new SupportUpload.SupportUploadServer(FreierPort(), Path.Combine(ordner, "uploads"), Path.Combine(ordner, "mails"));
+                server.Start();
+                string altAdresse = clsDaten.EinstellungenAdresse;
+                try
+                {
+                    Einstellungen_schreiben(Path.Combine(ordner, "TESTPROG.xml"), server.Url);
+                    clsDaten.EinstellungenAdresse = ordner + Path.DirectorySeparatorChar;
+                    string anhang = Path.Combine(ordner, "Log.txt");
+                    File.WriteAllText(anhang, "Inhalt des Protokolls");
 
-                var upload = new clsUpload("TESTPROG");
-                Assert.Equal("", upload.Fehler);
-                Assert.Equal(2, upload.Empfänger_Count);
-                Assert.Equal("eins@support.example", upload.Empfänger(0).MailAdresse);
+                    var upload = new clsUpload("TESTPROG");
+                    Assert.Equal("", upload.Fehler);
+                    Assert.Equal(2, upload.Empfänger_Count);
+                    Assert.Equal("eins@support.example", upload.Empfänger(0).MailAdresse);
 
-                upload.Datei_hinzufügen(anhang);
-                string ergebnis = upload.Upload(true, false, "KUNDE", upload.Empfänger(0).MailAdresse, "Fehler beim Monatsabschluss", "Bitte ansehen.", "System: Test", false);
+                    upload.Datei_hinzufügen(anhang);
+                    string ergebnis = upload.Upload(true, false, "KUNDE", upload.Empfänger(0).MailAdresse, "Fehler beim Monatsabschluss", "Bitte ansehen.", "System: Test", false);
 
-                Assert.Equal("", ergebnis);
-                string[] dateien = Directory.GetFiles(Path.Combine(ordner, "uploads", "TESTPROG", "KUNDE", upload.SupportID));
-                string zip = dateien.Single(d => d.EndsWith(".zip"));
-                using (ZipFile archiv = ZipFile.Read(zip))
-                    Assert.Single(archiv.Entries, e => e.FileName.EndsWith("Log.txt"));
-                string info = File.ReadAllText(dateien.Single(d => d.EndsWith(".txt")), System.Text.Encoding.Default);
-                Assert.Contains("Betreff: Fehler beim Monatsabschluss", info);
-                Assert.Contains("System: Test", info);
-                string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(ordner, "mails")).Single());
-                Assert.Contains("To: eins@support.example", mail);
-                Assert.Contains("Bitte ansehen.", mail);
-            }
-            finally
-            {
-                clsDaten.EinstellungenAdresse = altAdresse;
-                server.Stop();
-                Directory.Delete(ordner, true);
-            }
+                    Assert.Equal("", ergebnis);
+                    string[] dateien = Directory.GetFiles(Path.Combine(ordner, "uploads", "TESTPROG", "KUNDE", upload.SupportID));
+                    string zip = dateien.Single(d => d.EndsWith(".zip"));
+                    using (ZipFile archiv = ZipFile.Read(zip))
+                        Assert.Single(archiv.Entries, e => e.FileName.EndsWith("Log.txt"));
+                    string info = File.ReadAllText(dateien.Single(d => d.EndsWith(".txt")), System.Text.Encoding.Default);
+                    Assert.Contains("Betreff: Fehler beim Monatsabschluss", info);
+                    Assert.Contains("System: Test", info);
+                    string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(ordner, "mails")).Single());
+                    Assert.Contains("To: eins@support.example", mail);
+                    Assert.Contains("Bitte ansehen.", mail);
+                }
+                finally
+                {
+                    clsDaten.EinstellungenAdresse = altAdresse;
+                    server.Stop();
+                    Directory.Delete(ordner, true);
+                }
+            });
         }
 
         [Fact]
         public void Ohne_Einstellungen_kein_Empfaenger_und_Fehler()
         {
-            string ordner = Path.Combine(Path.GetTempPath(), "fw_upload_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(ordner);
-            string altAdresse = clsDaten.EinstellungenAdresse;
-            try
+            UiThread.Run(() =>
             {
-                clsDaten.EinstellungenAdresse = ordner + Path.DirectorySeparatorChar;
-                var upload = new clsUpload("UNBEKANNT");
-                Assert.True(upload.bFehler);
-                Assert.Contains("UNBEKANNT.xml", upload.Fehler);
-                Assert.Equal(0, upload.Empfänger_Count);
-            }
-            finally
-            {
-                clsDaten.EinstellungenAdresse = altAdresse;
-                Directory.Delete(ordner, true);
-            }
+                string ordner = Path.Combine(Path.GetTempPath(), "fw_upload_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(ordner);
+                string altAdresse = clsDaten.EinstellungenAdresse;
+                try
+                {
+                    clsDaten.EinstellungenAdresse = ordner + Path.DirectorySeparatorChar;
+                    var upload = new clsUpload("UNBEKANNT");
+                    Assert.True(upload.bFehler);
+                    Assert.Contains("UNBEKANNT.xml", upload.Fehler);
+                    Assert.Equal(0, upload.Empfänger_Count);
+                }
+                finally
+                {
+                    clsDaten.EinstellungenAdresse = altAdresse;
+                    Directory.Delete(ordner, true);
+                }
+            });
         }
     }
 }

@@ -30,16 +30,19 @@ namespace Tests.FrameWork
         [Fact]
         public void Wartefenster_mit_Fortschritt()
         {
-            var job = new Job();
-            var warten = new clsWarten { Titel = "Bitte warten", bMitFortschritt = true, MinFortschritt = 0, MaxFortschritt = 10 };
+            UiThread.Run(() =>
+            {
+                var job = new Job();
+                var warten = new clsWarten { Titel = "Bitte warten", bMitFortschritt = true, MinFortschritt = 0, MaxFortschritt = 10 };
 
-            object ergebnis = warten.Anzeigen(job);
+                object ergebnis = warten.Anzeigen(job);
 
-            Assert.Equal(42, ergebnis);
-            Assert.Equal(new[] { "Start", "Ende" }, job.Aufrufe);
-            Assert.Equal(10, warten.Fortschritt);
-            Assert.Equal("Schritt 10", warten.InfoText);
-            Assert.False(warten.bAbgebrochen);
+                Assert.Equal(42, ergebnis);
+                Assert.Equal(new[] { "Start", "Ende" }, job.Aufrufe);
+                Assert.Equal(10, warten.Fortschritt);
+                Assert.Equal("Schritt 10", warten.InfoText);
+                Assert.False(warten.bAbgebrochen);
+            });
         }
     }
 }

@@ -67,15 +67,10 @@ namespace Tests.KommSt
             return k;
         }
 
-        /// <summary>Runs a window job on its own STA thread, as the host's UI thread would.</summary>
+        /// <summary>Runs a window job on the UI thread of the tests, as the host's UI thread would.</summary>
         private static void Sta(Action aktion)
         {
-            Exception fehler = null;
-            var t = new Thread(() => { try { aktion(); } catch (Exception ex) { fehler = ex; } });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Assert.True(t.Join(60000), "Fenster blieb offen");
-            if (fehler != null) throw new Exception("Fehler im Fenster-Thread", fehler);
+            Assert.True(UiThread.Run(aktion, 60000), "Fenster blieb offen");
         }
 
         /// <summary>Acts on the first window of type T once it is open (as a user would).</summary>

@@ -12,37 +12,19 @@ namespace Tests.QuavoLix
     /// </summary>
     internal sealed class Fenster : IDisposable
     {
-        private static readonly Lazy<Control> uiThread = new Lazy<Control>(uiThreadStarten, LazyThreadSafetyMode.ExecutionAndPublication);
         private Form form;
 
-        /// <summary>One UI thread for all windows of the test process, as in an application.</summary>
-        private static Control uiThreadStarten()
-        {
-            Control marshal = null;
-            ManualResetEvent bereit = new ManualResetEvent(false);
-            Thread thread = new Thread(() =>
-            {
-                marshal = new Control();
-                marshal.CreateControl();
-                bereit.Set();
-                Application.Run();
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            bereit.WaitOne();
-            return marshal;
-        }
-
+        /// <summary>Shows the window on the UI thread of the tests (one for all windows of the test process, as in an application).</summary>
         public Fenster(Func<Form> erstellen)
         {
             ManualResetEvent gezeigt = new ManualResetEvent(false);
-            uiThread.Value.Invoke(new Action(() =>
+            UiThread.Invoke(() =>
             {
                 form = erstellen();
                 form.Shown += (s, e) => gezeigt.Set();
                 form.Show();
-            }));
+                return form;
+            });
             Assert(gezeigt.WaitOne(30000), "window not shown");
             Thread.Sleep(300);
         }

@@ -88,7 +88,7 @@ namespace Tests.ZenviRa
             using (var server = new Server(Port))
             {
                 server.Start();
-                var thread = new Thread(() =>
+                Assert.True(UiThread.Run(() =>
                 {
                     bool clicked = false;
                     var timer = new System.Windows.Forms.Timer { Interval = 500 };
@@ -118,10 +118,8 @@ namespace Tests.ZenviRa
                     timer.Start();
                     result = frmZenviRa.ShowZenviRaForm("x", new List<string> { "P1" }, new List<string> { "M1" }, 5, 0, string.Empty, "127.0.0.1", frmZenviRa.LicenseFormAction.None);
                     timer.Stop();
-                });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                Assert.True(thread.Join(60000));
+                    timer.Dispose();
+                }, 60000));
             }
             // Only the check's message, no login attempt (which would offer the web portal).
             Assert.Equal(new[] { "Anmeldeinformation - TALTANOR" }, captions);
