@@ -7,59 +7,24 @@ using System.Windows.Forms;
 namespace Tests.QuavoLix
 {
     /// <summary>
-    /// One UI thread for the windows of a test class, as in an application; it ends with the class, so that
-    /// later tests' windows have Mono's X connection to themselves.
-    /// </summary>
-    public sealed class UiThread : IDisposable
-    {
-        private readonly Thread thread;
-
-        public UiThread()
-        {
-            ManualResetEvent bereit = new ManualResetEvent(false);
-            thread = new Thread(() =>
-            {
-                Marshal = new Control();
-                Marshal.CreateControl();
-                bereit.Set();
-                Application.Run();
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            bereit.WaitOne();
-        }
-
-        internal Control Marshal { get; private set; }
-
-        public void Dispose()
-        {
-            Marshal.Invoke(new Action(() =>
-            {
-                Marshal.Dispose();
-                Application.ExitThread();
-            }));
-            thread.Join(10000);
-        }
-    }
-
-    /// <summary>
-    /// Runs a window on the UI thread under Xvfb and drives it with real X key presses (xdotool),
+    /// Runs a window on its own UI thread under Xvfb and drives it with real X key presses (xdotool),
     /// as a user would; screenshots go to the test output folder.
     /// </summary>
     internal sealed class Fenster : IDisposable
     {
         private Form form;
 
-        public Fenster(UiThread uiThread, Func<Form> erstellen)
+        /// <summary>Shows the window on the UI thread of the tests (one for all windows of the test process, as in an application).</summary>
+        public Fenster(Func<Form> erstellen)
         {
             ManualResetEvent gezeigt = new ManualResetEvent(false);
-            uiThread.Marshal.Invoke(new Action(() =>
+            UiThread.Invoke(() =>
             {
                 form = erstellen();
                 form.Shown += (s, e) => gezeigt.Set();
                 form.Show();
-            }));
+                return form;
+            });
             Assert(gezeigt.WaitOne(30000), "window not shown");
             Thread.Sleep(300);
         }
