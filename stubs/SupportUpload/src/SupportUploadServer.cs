@@ -109,6 +109,8 @@ namespace SupportUpload
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = "text/xml; charset=utf-8";
             ctx.Response.ContentLength64 = bytes.Length;
+            // One connection per call: Mono's HTTP client hangs now and then on a kept-alive connection.
+            ctx.Response.KeepAlive = false;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.OutputStream.Close();
         }
